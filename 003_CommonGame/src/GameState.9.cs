@@ -1,0 +1,536 @@
+using System;
+using System.Linq;
+using Common.Game.Physics;
+using ES;
+
+namespace Common.Game
+{
+    public partial class GameState
+    {
+        private sealed class CharacterStateCardsSystem
+        {
+            public ES.Query.Entity1JoinTo0By0<GameStateTables>.E1Components2cc<CharacterState, CharacterStateCards>.Entity2JoinTo1By2<GameStateTables>.E2Components1c<CardToUse>.Prepared queryBody;
+            public ES.Query.Entity1JoinTo0By0<GameStateTables>.E1Components2cc<CharacterState, CharacterStateCards>.Entity2JoinTo1By2<GameStateTables>.E2Components1c<CardToUse>.Prepared queryMove;
+            public ES.Query.Entity1JoinTo0By0<GameStateTables>.E1Components2cc<CharacterState, CharacterStateCards>.Entity2JoinTo1By2<GameStateTables>.E2Components1c<CardToUse>.Prepared queryAim;
+
+            public void UpdateCharacterStatesCards(GameState gs)
+            {
+                // Process body
+                queryBody.Exec(gs.tables, gs.tables, (ulong charID, ref CharacterState state, ref CharacterStateCards cards, ulong cardID, ref CardToUse bodyCardToUse) =>
+                {
+                    // Enum values index the card tables directly, so every body, move and aim
+                    // value must have an entry or the lookup throws.
+                    bodyCardToUse.card = bodyStateID[(int)state.body];
+                });
+
+                // Process move
+                queryMove.Exec(gs.tables, gs.tables, (ulong charID, ref CharacterState state, ref CharacterStateCards cards, ulong cardID, ref CardToUse moveCardToUse) =>
+                {
+                    moveCardToUse.card = moveStateID[(int)state.move];
+                });
+
+                // Process aim
+                queryAim.Exec(gs.tables, gs.tables, (ulong charID, ref CharacterState state, ref CharacterStateCards cards, ulong cardID, ref CardToUse aimCardToUse) =>
+                {
+                    aimCardToUse.card = aimStateID[(int)state.aim];
+                });
+            }
+        }
+
+        private sealed class WeaponCardSystem
+        {
+            public ES.Query.Entity1JoinTo0By0<GameStateTables>.E1Components2cc<CurrentWeapon, CurrentWeaponCard>.Entity2JoinTo1By2<GameStateTables>.E2Components1c<CardToUse>.Entity3JoinTo1By2<GameStateTables>.E3Components1c<CardToUse>.Prepared queryWeaponCard;
+
+            public void UpdateWeaponCard(GameState gs)
+            {
+                queryWeaponCard.Exec(gs.tables, gs.tables, gs.tables, (ulong charID, ref CurrentWeapon currentWeapon, ref CurrentWeaponCard weaponCard, ulong weaponCardID, ref CardToUse cardToUse, ulong weaponStateCardID, ref CardToUse weaponStateCardToUse) =>
+                {
+                    // The card is rebuilt only when the equipped weapon changes; health changes on
+                    // the same weapon do not update the state card.
+                    if (weaponCard.weapon != currentWeapon.weapon)
+                    {
+                        var weaponPossessionId = gs.tables.equippedPossession.GetCopy(currentWeapon.weapon).possession;
+                        weaponCard.weapon = currentWeapon.weapon;
+                        cardToUse.card = weaponPossessionId;
+                        var weaponHealth = new PossessionHealth();
+                        // A possession with no health record yet gets one at full health (100) and
+                        // the undamaged card.
+                        if (!gs.profiles.possessionHealth.TryGetCopy(weaponPossessionId, ref weaponHealth))
+                        {
+                            gs.profiles.possessionHealth.Add(weaponPossessionId, new PossessionHealth{health = 100});
+                            weaponStateCardToUse.card = weaponStateID[0];
+                        }
+                        else
+                        {
+                            // Health bands: below 60 uses card 2, 60 to 79 uses card 1, 80 and
+                            // above uses card 0.
+                            if (weaponHealth.health < 60)
+                            {
+                                weaponStateCardToUse.card = weaponStateID[2];
+                            }
+                            else if (weaponHealth.health < 80)
+                            {
+                                weaponStateCardToUse.card = weaponStateID[1];
+                            }
+                            else
+                            {
+                                weaponStateCardToUse.card = weaponStateID[0];
+                            }
+                        }
+                    }
+                });
+            }
+        }
+
+        private sealed class MegaWeaponCardSystem
+        {
+            public ES.Query.Entity1JoinTo0By0<GameStateTables>.E1Components1c<ForgeMegaCardWeapon>.Prepared queryMegaWeaponItems;
+            public ES.Query.Entity1JoinTo0By0<CardTables>.E1Components1c<CardWeaponLevel>.Entity2JoinTo1By1<IdTables>.E2Components1c<EmptyIdComponent>.Prepared queryUpgrades;
+            public ES.Query.Entity1JoinTo0By0<GameStateTables>.E1Components1c<WeaponMod>.Entity2JoinTo1By1<IdTables>.E2Components1c<EmptyIdComponent>.Prepared queryMods;
+            public IdTables idTables;
+
+            public void UpdateMegaWeaponCard(GameState gs)
+            {
+                // Early return skips the queries and keeps the mega card version unchanged when
+                // nothing was requested.
+                if (gs.tables.forgeMegaCardWeapon.Empty())
+                {
+                    return;
+                }
+
+                queryMegaWeaponItems.Exec(gs.tables, (ulong megaID, ref ForgeMegaCardWeapon forgeMegaCard) =>
+                {
+                    // Create and add first piece
+                    var megaPiece1ID = gs.megaCards.megaCardEntity.Next();
+                    gs.megaCards.megaCardPiece.Add(megaPiece1ID, new MegaCardPiece { megaCard = megaID, pieceCard = forgeMegaCard.item });
+                    // The shared id table is reused as a filter: first the forged item, to find
+                    // its upgrade cards, then the weapon, to find its mods. It is cleared after
+                    // each use so the next mega card starts empty.
+                    idTables.ids.Clear();
+                    idTables.ids.Add(forgeMegaCard.item);
+
+                    var weaponLevel = forgeMegaCard.level;
+                    // Add upgrade pieces
+                    queryUpgrades.Exec(gs.cards, idTables, (ulong cardID, ref CardWeaponLevel level, ulong emptyID, ref EmptyIdComponent empty) =>
+                    {
+                        // Only upgrades at or below the forged level become pieces; for level 2,
+                        // upgrade cards of levels 1 and 2 are added and level 3 is skipped.
+                        if (level.level <= weaponLevel)
+                        {
+                            var megaPieceXLID = gs.megaCards.megaCardEntity.Next();
+                            gs.megaCards.megaCardPiece.Add(megaPieceXLID, new MegaCardPiece { megaCard = megaID, pieceCard = cardID });
+                        }
+                    });
+                    idTables.ids.Clear();
+                    idTables.ids.Add(forgeMegaCard.weapon);
+
+                    // Add mod pieces
+                    queryMods.Exec(gs.tables, idTables, (ulong modID, ref WeaponMod mod, ulong emptyID, ref EmptyIdComponent empty) =>
+                    {
+                        var megaPieceXLID = gs.megaCards.megaCardEntity.Next();
+                        gs.megaCards.megaCardPiece.Add(megaPieceXLID, new MegaCardPiece { megaCard = megaID, pieceCard = mod.mod });
+                    });
+                    idTables.ids.Clear();
+                });
+
+                // Clear requests
+                gs.tables.forgeMegaCardWeapon.Clear();
+                // Version is bumped once per batch of forge requests so readers can detect that
+                // pieces were added.
+                ++gs.megaCards.Version;
+            }
+        }
+
+        private sealed partial class ShellDataInitSystem
+        {
+            internal sealed class SpawnContext
+            {
+                public ShellDataInitSystem system;
+                public GameStateTables tables;
+                public UserTables profiles;
+                public DeferredDeleter deleterCharSheetParams;
+                public DeferredDeleter deleterCardsToUse;
+                public GameState gs;
+
+                public void InitAvatar(ulong spawnID, ref CreateAvatar spawn, ulong avatarID, ref CharacterSheetParams charSheetParams)
+                {
+                    tables.health.Add(avatarID, new Health { hp = (int)charSheetParams.health, maxHp = (int)charSheetParams.health, ap = (int)charSheetParams.armour, maxAp = (int)charSheetParams.armour });
+                    tables.regeneration.Add(avatarID, new Regeneration { nextTick = 0, paused = false });
+                    tables.endurance.Add(avatarID, new Endurance{ endurance = charSheetParams.endurance });
+                    tables.jumpCooldown.Add(avatarID, new JumpCooldown { power = 1f });
+                    tables.shootCooldown.Add(avatarID, new ShootCooldown { value = 1f });
+                    tables.transformation.Add(avatarID, new Transformation
+                    {
+                        position = spawn.position,
+                        rotation = spawn.rotation
+                    });
+                    tables.look.Add(avatarID, new Look { dir = spawn.rotation });
+                    // Hands start in ShowWeapon for two seconds after spawn.
+                    tables.hands.Add(avatarID, new Hands { state = Hands.State.ShowWeapon, endTime = gs.Time + ToTicksExtension.ToTicks(2) });
+                    tables.aiming.Add(avatarID, new Aiming {normalizedTime = 0 });
+
+                    // Controller
+                    var characterControllerDescID = gs.phyDescTables.characterController.First();
+                    tables.characterController.Add(avatarID, new CharacterController { lookRotation = spawn.rotation });
+                    gs.tables.characterControllerDesc.Add(avatarID, new CharacterControllerDesc {controller = characterControllerDescID});
+                    tables.bodyVelocity.Add(avatarID);
+
+                    tables.mannequin.Add(avatarID, new Mannequin { mannequinDesc = gs.phyDescTables.mannequinDesc.First(a => a.type == MannequinType.HumanoidStand) });
+
+                    // mine
+                    var mineCount = charSheetParams.mineCount;
+                    system.queryMine.Exec(tables, (ulong mineID, ref MineBag mineBag, ref EquippedItem equippedItem) =>
+                    {
+                        if (equippedItem.avatar == avatarID)
+                        {
+                            mineBag.amount = (int)mineCount;
+                        }
+                    });
+
+                    // beacon
+                    var beaconCount = charSheetParams.beaconCount;
+                    system.queryBeacon.Exec(tables, (ulong beaconID, ref BeaconBag beaconBag, ref EquippedItem equippedItem) =>
+                    {
+                        if (equippedItem.avatar == avatarID)
+                        {
+                            beaconBag.amount = (int)beaconCount;
+                        }
+                    });
+
+                    // grenade
+                    var grenadeCount = charSheetParams.grenadeCount;
+                    system.queryGrenade.Exec(tables, profiles, (ulong grenadeID, ref GrenadeBag grenadeBag, ref EquippedItem equippedItem, ref EquippedPossesion equippedPossesion, ulong possessionId, ref Possession possession) =>
+                    {
+                        // Grenades are granted only when the player's possession still holds at
+                        // least one.
+                        if (equippedItem.avatar == avatarID && possession.amount > 0)
+                        {
+                            grenadeBag.amount = (int)grenadeCount;
+                        }
+                    });
+                }
+
+                public void InitWeaponAmmo(ulong weaponID, ref WeaponAmmo wpAmmo, ref CharacterSheetParams weaponCharSheetParams)
+                {
+                    wpAmmo.ammoInClip = (uint)weaponCharSheetParams.weaponAmmoInClip;
+                    wpAmmo.ammoInInventory = (uint)weaponCharSheetParams.weaponAmmoInInventory;
+
+                    // delete params
+                    deleterCharSheetParams.Delete(weaponID);
+                    deleterCardsToUse.Delete(weaponID);
+                }
+            }
+        }
+
+        private sealed class AimingSystem
+        {
+            public ES.Query.Entity1JoinTo0By0<GameStateTables>.E1Components3ccc<Aiming, CharacterState, CharacterSheetParams>.Prepared query;
+
+            public void UpdateAiming(GameState gs)
+            {
+                query.Exec(gs.tables, (ulong id, ref Aiming aiming, ref CharacterState characterState, ref CharacterSheetParams characterSheetParams) =>
+                {
+                    var speed = characterSheetParams.aimingSpeed;
+                    if (characterState.aim == CharacterState.Aim.Not)
+                    {
+                        // Aim progress moves towards 0 or 1 by speed per second and is clamped;
+                        // with speed 4, a full aim takes 0.25 s.
+                        aiming.normalizedTime = Math.Max(aiming.normalizedTime - speed * TickDurationSec, 0f);
+                    }
+                    else
+                    {
+                        aiming.normalizedTime = Math.Min(aiming.normalizedTime + speed * TickDurationSec, 1f);
+                    }
+                });
+            }
+        }
+
+        private sealed class EnduranceSystem
+        {
+            public ES.Query.Entity1JoinTo0By0<GameStateTables>.E1Components3ccc<Endurance, CharacterState, CharacterSheetParams>.Prepared query;
+
+            public void UpdateEndurance(GameState gs)
+            {
+                query.Exec(gs.tables, (ulong id, ref Endurance endurance, ref CharacterState charState, ref CharacterSheetParams charSheetParam) =>
+                {
+                    if (charState.move == CharacterState.Move.Run)
+                    {
+                        endurance.endurance -= charSheetParam.enduranceDepletionRun * TickDurationSec;
+                        // Running until endurance is empty forces Walk; holding breath until empty
+                        // forces Exhausted. Endurance regenerates only when doing neither, capped
+                        // at the sheet maximum.
+                        if (endurance.endurance <= 0f)
+                        {
+                            endurance.endurance = 0f;
+                            charState.move = CharacterState.Move.Walk;
+                        }
+                    }
+                    else if (charState.breath == CharacterState.Breath.Hold)
+                    {
+                        endurance.endurance -= charSheetParam.enduranceDepletionHoldBreath*TickDurationSec;
+                        if (endurance.endurance <= 0f)
+                        {
+                            endurance.endurance = 0f;
+                            charState.breath = CharacterState.Breath.Exhausted;
+                        }
+                    }
+                    else
+                    {
+                        endurance.endurance = Math.Min(endurance.endurance + charSheetParam.enduranceRegen * TickDurationSec, charSheetParam.endurance);
+                    }
+                });
+            }
+        }
+
+        private sealed class ScoreSystem
+        {
+            public ES.Query.Entity1JoinTo0By0<GameStateTables>.E1Components1c<Avatar>.Entity2JoinTo1By1<GameStateTables>.E2Components1c<Client>.Entity3JoinTo2ByID<MatchStateTables>.E3Components1c<ClientScore>.Prepared queryScore;
+            public ES.Query.Entity1JoinTo0By0<InputActionTables>.E1Components2cc<MoveAction, InputAction>.Entity2JoinTo1By2<IdTables>.E2Components1c<EmptyIdComponent>.Prepared queryJump;
+            public IdTables tmpIdList;
+
+            public void UpdateScore(GameState gs)
+            {
+                if (!IsScoringEnabled(gs))
+                {
+                    return;
+                }
+
+                queryScore.Exec(gs.tables, gs.tables, gs.matchState, (ulong avatarID, ref Avatar avatar, ulong clientID, ref Client client, ulong scoreID, ref ClientScore liveScore) =>
+                {
+                    var bodyVelocity = gs.tables.bodyVelocity.GetCopy(avatarID);
+                    var velocityLength = bodyVelocity.linearVelocity.Length();
+                    var state = gs.tables.characterState.GetCopy(avatarID);
+
+                    // average velocity used instead of start/end positions as the avatar can return to the same position in the same tick
+                    if (state.move == CharacterState.Move.Run)
+                    {
+                        liveScore.runDistance += velocityLength;
+                    }
+                    else if (state.move == CharacterState.Move.Walk)
+                    {
+                        liveScore.walkDistance += velocityLength;
+                    }
+                    if (state.ground == CharacterState.Ground.Air)
+                    {
+                        liveScore.flyDistance += velocityLength;
+                    }
+                    if (state.aim == CharacterState.Aim.Aim)
+                    {
+                        ++liveScore.aimTime;
+                    }
+                    if (state.body == CharacterState.Body.Crouch)
+                    {
+                        ++liveScore.crouchTime;
+                    }
+
+                    // The id list filters the jump query to actions of this avatar only; it is
+                    // cleared first so ids from the previous avatar do not leak in.
+                    tmpIdList.Clear();
+                    tmpIdList.ids.Add(avatarID);
+                    // Jumps are counted into a local because the ref liveScore parameter cannot be
+                    // captured by the inner lambda; the result is written back after the query.
+                    var jumpCount = liveScore.jumpCount;
+                    queryJump.Exec(gs.inputActions, tmpIdList, (ulong actionID, ref MoveAction moveAction, ref InputAction inputAction, ulong avID, ref EmptyIdComponent empty) =>
+                    {
+                        if (moveAction.jump)
+                        {
+                            ++jumpCount;
+                        }
+                    });
+                    liveScore.jumpCount = jumpCount;
+                });
+            }
+        }
+
+        private sealed class ShotScoreSystem
+        {
+            public ES.Query.Entity1JoinTo0By0<GameStateTables>.E1Components1t<WeaponShotEffect>.Entity2JoinTo1By1<GameStateTables>.E2Components2cc<CharacterState, Avatar>.Entity3JoinTo2By2<MatchStateTables>.E3Components1c<ClientScore>.Prepared queryShots;
+            public ES.Query.Entity1JoinTo0By0<GameStateTables>.E1Components1f<Damage>.Entity2JoinTo1By1<MatchStateTables>.E2Components1c<ClientScore>.Prepared queryHits;
+
+            public void UpdateShots(GameState gs)
+            {
+                if (!IsScoringEnabled(gs))
+                {
+                    return;
+                }
+
+                queryShots.Exec(gs.tables, gs.tables, gs.matchState, gs.Time, (ulong shotID, ref WeaponShotEffect effect, ulong avatarID, ref CharacterState charState, ref Avatar avatar, ulong clientID, ref ClientScore score) =>
+                {
+                    ++score.shots;
+                    // A shot counts as a hip shot when the shooter is not aiming at the moment of
+                    // the effect.
+                    if (charState.aim == CharacterState.Aim.Not)
+                    {
+                        ++score.hipShots;
+                    }
+                });
+
+                queryHits.Exec(gs.tables, gs.matchState, (ulong damageID, ref Damage damage, ulong clientID, ref ClientScore score) =>
+                {
+                    ++score.hits;
+                    // Headshots count only weapon damage to the head hitbox; every damage record
+                    // still counts as a hit.
+                    if (damage.hitBoxType == HitBoxType.Head && damage.dmgType == DamageType.Weapon)
+                    {
+                        ++score.headshots;
+                    }
+                    score.damage += damage.absoluteDamage;
+                });
+            }
+        }
+
+        private sealed class TotalScoreSystem
+        {
+            public ES.Query.Entity1JoinTo0By0<MatchStateTables>.E1Components4cccc<UpdateTotalAndBestScore, ClientScore, ClientScore, ClientScore>.Prepared queryUpdateTotal;
+
+            public void UpdateTotalScore(GameState gs)
+            {
+                queryUpdateTotal.Exec(gs.matchState, (ulong clientID, ref UpdateTotalAndBestScore add, ref ClientScore totalScore, ref ClientScore bestScore, ref ClientScore liveScore) =>
+                {
+                    // Sums every public field of ClientScore from the live score into the running
+                    // total and zeroes the live value, so one request moves a whole round into the
+                    // total. Any field added to ClientScore is picked up here; it must be float or
+                    // int, because every other type falls to the int branch and its cast would
+                    // throw.
+                    var fields = typeof(ClientScore).GetFields();
+                    foreach (var fieldInfo in fields)
+                    {
+                        // killedEnemyTeam and rescuedTeam are OR-ed rather than added, so
+                        // repeating a flag across rounds leaves its bit set instead of growing the
+                        // count; they are also excluded from best score.
+                        if (fieldInfo.Name == nameof(ClientScore.killedEnemyTeam))
+                        {
+                            totalScore.killedEnemyTeam |= liveScore.killedEnemyTeam;
+                            liveScore.killedEnemyTeam = 0;
+                        }
+                        else if (fieldInfo.Name == nameof(ClientScore.rescuedTeam))
+                        {
+                            totalScore.rescuedTeam |= liveScore.rescuedTeam;
+                            liveScore.rescuedTeam = 0;
+                        }
+                        else if (fieldInfo.FieldType == typeof(float))
+                        {
+                            var val = (float)fieldInfo.GetValue(liveScore);
+                            // ClientScore is boxed before FieldInfo.SetValue because setting a
+                            // field on an unboxed struct would write to a temporary copy; the
+                            // boxed copy is then unboxed back into the ref parameter.
+                            var obj1 = (object)totalScore;
+                            fieldInfo.SetValue(obj1, (float)fieldInfo.GetValue(totalScore) + val);
+                            totalScore = (ClientScore)obj1;
+                            var obj2 = (object)liveScore;
+                            fieldInfo.SetValue(obj2, 0f);
+                            liveScore = (ClientScore)obj2;
+
+                            // bestScore
+                            var bestScoreVal = (float)fieldInfo.GetValue(bestScore);
+                            if (val > bestScoreVal)
+                            {
+                                var obj3 = (object)bestScore;
+                                fieldInfo.SetValue(obj3, val);
+                                bestScore = (ClientScore)obj3;
+                            }
+                        }
+                        else
+                        {
+                            var val = (int)fieldInfo.GetValue(liveScore);
+                            var obj1 = (object)totalScore;
+                            fieldInfo.SetValue(obj1, (int)fieldInfo.GetValue(totalScore) + val);
+                            totalScore = (ClientScore)obj1;
+                            var obj2 = (object)liveScore;
+                            fieldInfo.SetValue(obj2, 0);
+                            liveScore = (ClientScore)obj2;
+
+                            // bestScore
+                            var bestScoreVal = (int)fieldInfo.GetValue(bestScore);
+                            if (val > bestScoreVal)
+                            {
+                                var obj3 = (object)bestScore;
+                                fieldInfo.SetValue(obj3, val);
+                                bestScore = (ClientScore)obj3;
+                            }
+                        }
+                    }
+                });
+
+                // Requests are consumed here; without clearing, every later tick would add the
+                // already-zeroed live score again and keep the entity in the query.
+                gs.matchState.updateTotalAndBestScore.Clear();
+            }
+        }
+
+        private sealed class HandStateSystem
+        {
+            public ES.Query.Entity1JoinTo0By0<GameStateTables>.E1Components1t<Hands>.Prepared query;
+
+            public void UpdateHandStates(GameState gs)
+            {
+                query.Exec(gs.tables, gs.Time, (ulong id, ref Hands hands) =>
+                {
+                    // Each tick the query visits hands whose time has passed: ShowWeapon settles
+                    // to WeaponIdle, and any other state turns the weapon off.
+                    if (hands.state == Hands.State.ShowWeapon)
+                    {
+                        hands.state = Hands.State.WeaponIdle;
+                    }
+                    else
+                    {
+                        hands.state = Hands.State.WeaponOff;
+                    }
+                });
+            }
+        }
+
+        private sealed class HealthRegenerationSystem
+        {
+            public ES.Query.Entity1JoinTo0By0<GameStateTables>.E1Components4cccc<Regeneration, Health, CharacterSheetParams, Avatar>.Entity2JoinTo1By4<MatchStateTables>.E2Components1c<ClientScore>.Prepared query;
+
+            public void UpdateHealthRegeneration(GameState gs)
+            {
+                // Regeneration to health
+                query.Exec(gs.tables, gs.matchState, (ulong id, ref Regeneration regen, ref Health health, ref CharacterSheetParams charSheetParams, ref Avatar avatar, ulong clientID, ref ClientScore liveScore) =>
+                {
+                    var cooldownElapsed = gs.Time - health.lastDamageTime;
+                    // Cooldown elapsed
+                    if (cooldownElapsed > charSheetParams.regenerationCooldown.ToTicks())
+                    {
+                        // Regeneration was paused and is resumed, recalculate regen time
+                        if (regen.paused)
+                        {
+                            // On resume, hp is left unchanged: Math.Max of maxHp and hp only
+                            // raises hp to maxHp, and only when hp already meets the threshold.
+                            if (health.hp >= (int)charSheetParams.regenerationThreshold)
+                            {
+                                health.hp = Math.Max(health.maxHp, health.hp);
+                            }
+
+                            regen.paused = false;
+                            // The first regen tick is due exactly one cooldown after the damage,
+                            // which may already lie in the past, so it runs this same tick.
+                            regen.nextTick = health.lastDamageTime + charSheetParams.regenerationCooldown.ToTicks();
+                        }
+                    }
+                    // We are still on cooldown, pause regeneration
+                    else
+                    {
+                        regen.paused = true;
+                    }
+
+                    // Perform regeneration
+                    if (!regen.paused && regen.nextTick <= gs.Time)
+                    {
+                        // Adds at most the regen amount and never past maxHp; with hp 95, maxHp
+                        // 100 and amount 10, it adds 5, and the same amount is credited to the
+                        // regeneration score.
+                        var addAmt = Math.Min((int)charSheetParams.regenerationAmount, Math.Max(health.maxHp - health.hp, 0));
+                        health.hp += addAmt;
+                        liveScore.regeneration += addAmt;
+
+                        // Next tick advances from the scheduled time rather than from now, which
+                        // keeps the cadence steady.
+                        regen.nextTick += charSheetParams.regenerationTickTime.ToTicks();
+                    }
+                });
+            }
+        }
+    }
+}

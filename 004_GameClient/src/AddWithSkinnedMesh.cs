@@ -1,0 +1,9 @@
+using UnityEngine;
+
+
+namespace GameClient
+{
+    public class AddWithSkinnedMesh : MonoBehaviour
+    {
+    }
+}

@@ -1,0 +1,9 @@
+using UnityEngine;
+
+
+namespace GameClient
+{
+    public class ChromeConnector : MonoBehaviour
+    {
+    }
+}

@@ -1,0 +1,101 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using GameClient.Inventory.Weapons;
+using GameClient.Loaders;
+using GameClient.Resources;
+using UnityEngine;
+
+namespace GameClient.Inventory.Loaders
+{
+    /// <summary>
+    /// Preloads a weapon's effects and sounds asynchronously once the WeaponLoader on the same
+    /// object has built its weapon, then sets IsDone.
+    /// </summary>
+    public class WeaponEffectsLoader : MonoBehaviour
+    {
+
+        /// <summary>
+        /// Each flag is cleared by a load callback. The array starts all false and nothing here
+        /// sets a flag to true, so the wait below does not hold for pending loads.
+        /// </summary>
+        private bool[] loading = new bool[6];
+
+        public bool IsDone { get; private set; }
+
+        private void Awake()
+        {
+            StartCoroutine(LoadEffects());
+        }
+
+        private IEnumerator LoadEffects()
+        {
+            WeaponLoader weaponLoader = GetComponent<WeaponLoader>();
+
+            // This waits on Weapon rather than Description, because both are set by the time the
+            // weapon exists.
+            while (weaponLoader.Weapon == null)
+            {
+                yield return new WaitForEndOfFrame();
+            }
+
+            string baseUrl = Launcher.ConfigStorage.resourceUrl;
+
+            if (!string.IsNullOrEmpty(weaponLoader.Description.firstPersonShotEffect.resourceName))
+            {
+                ResourceLoader.LoadAsync(ResourceUtility.GetPathForResource(weaponLoader.Description.firstPersonShotEffect.resourceName, ResourceType.Weapon, ResourceFormat.ParticlesEffect),
+                    (asset) => { loading[0] = false; });
+            }
+
+            // The akimbo effects share slots 0 and 2 with the primary effects, so either callback
+            // clears the shared flag.
+            if (!string.IsNullOrEmpty(weaponLoader.Description.firstPersonShotEffect2.resourceName))
+            {
+                ResourceLoader.LoadAsync(ResourceUtility.GetPathForResource(weaponLoader.Description.firstPersonShotEffect2.resourceName, ResourceType.Weapon, ResourceFormat.ParticlesEffect),
+                    (asset) => { loading[0] = false; });
+            }
+
+	        if (!string.IsNullOrEmpty(weaponLoader.Description.firstPersonInAimShotEffect))
+	        {
+		        ResourceLoader.LoadAsync(ResourceUtility.GetPathForResource(weaponLoader.Description.firstPersonInAimShotEffect, ResourceType.Weapon, ResourceFormat.ParticlesEffect),
+			        (asset) => { loading[1] = false; });
+	        }
+
+            if (!string.IsNullOrEmpty(weaponLoader.Description.thirdPersonShotEffect.resourceName))
+            {
+                ResourceLoader.LoadAsync(ResourceUtility.GetPathForResource(weaponLoader.Description.thirdPersonShotEffect.resourceName, ResourceType.Weapon, ResourceFormat.ParticlesEffect),
+                    (asset) => { loading[2] = false; });
+            }
+
+            if (!string.IsNullOrEmpty(weaponLoader.Description.thirdPersonShotEffect2.resourceName))
+            {
+                ResourceLoader.LoadAsync(ResourceUtility.GetPathForResource(weaponLoader.Description.thirdPersonShotEffect2.resourceName, ResourceType.Weapon, ResourceFormat.ParticlesEffect),
+                    (asset) => { loading[2] = false; });
+            }
+
+            if (!string.IsNullOrEmpty(weaponLoader.Description.weaponHideSoundEffect))
+            {
+                ResourceLoader.LoadAsync(ResourceUtility.GetPathForResource(weaponLoader.Description.weaponHideSoundEffect, ResourceType.Weapon, ResourceFormat.Sound),
+                    (asset) =>
+                    {
+                        loading[3] = false;
+                    });
+            }
+
+            if (!string.IsNullOrEmpty(weaponLoader.Description.weaponShowSoundEffect))
+            {
+                ResourceLoader.LoadAsync(ResourceUtility.GetPathForResource(weaponLoader.Description.weaponShowSoundEffect, ResourceType.Weapon, ResourceFormat.Sound),
+                    (asset) => { loading[5] = false; });
+            }
+
+            // Slot 4 is never cleared by any callback; the loop would only hang on it if it were
+            // ever set true.
+            while (!Array.TrueForAll(loading, l => { return l == false; }))
+            {
+                yield return new WaitForEndOfFrame();
+            }
+
+            IsDone = true;
+        }
+    }
+}
