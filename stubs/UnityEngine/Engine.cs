@@ -1,0 +1,104 @@
+// Stand-in for the engine's services the client calls besides the object model: Input (no key is ever down),
+// Random, Screen, QualitySettings, LayerMask, Physics (nothing to hit), asset bundles (empty), Android bridge (inert),
+// script attributes and enums.
+using System;
+using System.Collections.Generic;
+
+namespace UnityEngine
+{
+    public enum KeyCode { None = 0, Escape = 27, Alpha1 = 49, Alpha2, Alpha3, Alpha4, Alpha5, B = 98, I = 105, J, K, L, M, N, P = 112, U = 117, V, F5 = 286, F12 = 293, RightShift = 303, LeftShift }
+
+    public sealed class Input
+    {
+        public static Vector3 mousePosition => Vector3.zero;
+        public static bool anyKeyDown => false;
+        public static bool GetKey(KeyCode key) => false;
+        public static bool GetKeyDown(KeyCode key) => false;
+        public static bool GetMouseButtonDown(int button) => false;
+        public static float GetAxis(string axisName) => 0;
+        public static void ResetInputAxes() { }
+    }
+
+    public sealed class Random
+    {
+        static readonly System.Random random = new System.Random();
+        public static float value => (float)random.NextDouble();
+        public static float Range(float min, float max) => min + (float)random.NextDouble() * (max - min);
+        public static int Range(int min, int max) => max <= min ? min : random.Next(min, max);
+        public static Vector3 onUnitSphere
+        {
+            get
+            {
+                Vector3 v;
+                do v = new Vector3(Range(-1f, 1f), Range(-1f, 1f), Range(-1f, 1f)); while (v.sqrMagnitude > 1 || v.sqrMagnitude < 1e-6f);
+                return v.normalized;
+            }
+        }
+    }
+
+    public struct Resolution { public int width, height; }
+
+    public sealed class Screen
+    {
+        public static int width { get; private set; } = 1280;
+        public static int height { get; private set; } = 720;
+        public static bool fullScreen { get; set; }
+        public static Resolution currentResolution => new Resolution { width = width, height = height };
+        public static void SetResolution(int width, int height, bool fullscreen) { Screen.width = width; Screen.height = height; fullScreen = fullscreen; }
+    }
+
+    public sealed class QualitySettings : Object { public static int vSyncCount { get; set; } }
+
+    public struct LayerMask
+    {
+        // The engine's built-in layers; the project's own layers get the free ones in order of first use.
+        static readonly List<string> layers = new List<string> { "Default", "TransparentFX", "Ignore Raycast", "", "Water", "UI", "", "" };
+        public static int NameToLayer(string layerName)
+        {
+            int i = layers.IndexOf(layerName);
+            if (i < 0 && layers.Count < 32) { i = layers.Count; layers.Add(layerName); }
+            return i;
+        }
+    }
+
+    public struct Ray
+    {
+        public Vector3 origin, direction;
+        public Ray(Vector3 origin, Vector3 direction) { this.origin = origin; this.direction = direction.normalized; }
+    }
+    public struct RaycastHit
+    {
+        public Collider collider => null;
+        public Vector3 normal => Vector3.zero;
+        public Vector3 point => Vector3.zero;
+    }
+    public class Physics
+    {
+        public static bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance, int layerMask) { hitInfo = default(RaycastHit); return false; }
+        public static int RaycastNonAlloc(Ray ray, RaycastHit[] results, float maxDistance, int layerMask) => 0;
+    }
+
+    public sealed class AssetBundle : Object
+    {
+        public static AssetBundleCreateRequest LoadFromMemoryAsync(byte[] binary) => new AssetBundleCreateRequest { done = true, bundle = new AssetBundle() };
+        public AssetBundleRequest LoadAssetAsync(string name) => new AssetBundleRequest { done = true };
+        public AssetBundleRequest LoadAssetAsync<T>(string name) => new AssetBundleRequest { done = true };
+        public void Unload(bool unloadAllLoadedObjects) { }
+    }
+    public class AssetBundleCreateRequest : AsyncOperation { internal AssetBundle bundle; public AssetBundle assetBundle => bundle; }
+    public class AssetBundleRequest : AsyncOperation { public Object asset => null; }
+
+    public class AndroidJavaObject : IDisposable
+    {
+        public FieldType GetStatic<FieldType>(string fieldName) => default(FieldType);
+        public ReturnType CallStatic<ReturnType>(string methodName, params object[] args) => default(ReturnType);
+        public void CallStatic(string methodName, params object[] args) { }
+        public void Dispose() { }
+    }
+    public class AndroidJavaClass : AndroidJavaObject { public AndroidJavaClass(string className) { } }
+
+    public class PropertyAttribute : Attribute { }
+    [AttributeUsage(AttributeTargets.Field)]
+    public sealed class RangeAttribute : PropertyAttribute { public RangeAttribute(float min, float max) { } }
+    public sealed class ExecuteInEditMode : Attribute { }
+}

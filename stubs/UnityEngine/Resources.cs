@@ -1,0 +1,154 @@
+// Stand-in for the engine's Resources (text assets and prefab views from the client's Resources folder),
+// TextAsset, PlayerPrefs (kept in a file) and JsonUtility (handed on to System.Text.Json).
+//
+// Resources.Load(path) looks for a file "<PlayerLoopHost.resourcesPath>/<path>.<any extension>".
+// - "<path>.prefab" is a prefab view: a text file, one object per line,
+//       Path/Under/Root: ComponentType, OtherType
+//   The root itself is written with an empty path (": Canvas"); every object on a path is created; a leading
+//   '!' on the path leaves that object inactive; lines starting with '#' are comments. Component types are
+//   looked up by full name, else by simple name (engine types first) among the loaded assemblies.
+//   The root is named after the file. Load<GameObject> gives the root, Load<SomeComponent> that component of it.
+// - Load<TextAsset> gives any other file's bytes and text.
+// - Art (sprites, textures, materials, audio, mixers, animator controllers) is a blank placeholder object of
+//   the asked type, given when a file of that path exists (an empty file will do).
+// - Nothing found gives null, as the engine does.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Runtime.CompilerServices;
+using System.Text;
+using System.Text.Json;
+
+namespace UnityEngine
+{
+    public sealed class Resources
+    {
+        static readonly Dictionary<string, Object> cache = new Dictionary<string, Object>();
+        internal static void Clear() => cache.Clear();
+
+        public static Object Load(string path) => Load<Object>(path);
+        public static T Load<T>(string path) where T : Object => Load(path, typeof(T)) as T;
+        public static T[] LoadAll<T>(string path) where T : Object
+        {
+            string dir = Path.Combine(PlayerLoopHost.resourcesPath, path);
+            if (!Directory.Exists(dir)) return new T[0];
+            return Directory.GetFiles(dir).Select(f => Load<T>(Path.Combine(path, Path.GetFileNameWithoutExtension(f)).Replace('\\', '/')))
+                .Where(a => a != null).Distinct().ToArray();
+        }
+
+        static Object Load(string path, Type type)
+        {
+            string full = Path.Combine(PlayerLoopHost.resourcesPath, path);
+            string dir = Path.GetDirectoryName(full), name = Path.GetFileName(full);
+            if (!Directory.Exists(dir)) return null;
+            string[] files = Directory.GetFiles(dir, name + ".*").Where(f => Path.GetFileNameWithoutExtension(f) == name).ToArray();
+            if (files.Length == 0) return null;
+            string view = files.FirstOrDefault(f => f.EndsWith(".prefab"));
+            if (view != null && (type == typeof(Object) || type == typeof(GameObject) || typeof(Component).IsAssignableFrom(type)))
+            {
+                var root = (GameObject)Cached(view, () => BuildView(view, name));
+                return type == typeof(GameObject) || type == typeof(Object) ? root : root.GetComponent(type);
+            }
+            string file = files.FirstOrDefault(f => f != view);
+            if (file == null || type == typeof(GameObject) || typeof(Component).IsAssignableFrom(type)) return null;
+            if (type == typeof(Object) || type == typeof(TextAsset))
+                return Cached(file, () => new TextAsset(File.ReadAllBytes(file)) { name = name });
+            if (type.IsAbstract) return null;
+            return Cached(file + "|" + type.FullName, () =>
+            {
+                var o = (Object)(type.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) != null
+                    ? Activator.CreateInstance(type, true) : RuntimeHelpers.GetUninitializedObject(type));
+                o.name = name;
+                return o;
+            });
+        }
+
+        static Object Cached(string key, Func<Object> make)
+        {
+            if (!cache.TryGetValue(key, out Object o) || o == null) cache[key] = o = make();
+            return o;
+        }
+
+        static GameObject BuildView(string file, string name)
+        {
+            var root = new GameObject(name) { asset = true };
+            foreach (string raw in File.ReadAllLines(file))
+            {
+                string line = raw.Trim();
+                if (line.Length == 0 || line.StartsWith("#")) continue;
+                int colon = line.LastIndexOf(':');
+                string path = colon < 0 ? line : line.Substring(0, colon).Trim();
+                GameObject g = root;
+                foreach (string part in path.Split(new[] { '/' }, StringSplitOptions.RemoveEmptyEntries))
+                {
+                    bool off = part.StartsWith("!");
+                    string n = off ? part.Substring(1) : part;
+                    Transform t = g.transform.Find(n);
+                    if (t == null) { t = new GameObject(n).transform; t.SetParent(g.transform, false); }
+                    g = t.gameObject;
+                    if (off) g.active = false;
+                }
+                if (colon < 0) continue;
+                foreach (string c in line.Substring(colon + 1).Split(',').Select(s => s.Trim()).Where(s => s.Length > 0))
+                    if (g.GetComponent(FindType(c)) == null) g.AddComponent(FindType(c));
+            }
+            var all = new List<Transform>();
+            void Walk(Transform t) { all.Add(t); foreach (Transform c in t.children) Walk(c); }
+            Walk(root.transform);
+            foreach (Transform t in all) PlayerLoopHost.objects.Remove(t.gameObject);
+            return root;
+        }
+
+        static readonly Dictionary<string, Type> types = new Dictionary<string, Type>();
+        static Type FindType(string name)
+        {
+            if (types.TryGetValue(name, out Type found)) return found;
+            var all = AppDomain.CurrentDomain.GetAssemblies().OrderBy(a => a == typeof(Object).Assembly ? 0 : 1)
+                .SelectMany(a => { try { return a.GetTypes(); } catch (ReflectionTypeLoadException e) { return e.Types.Where(t => t != null).ToArray(); } })
+                .Where(t => typeof(Component).IsAssignableFrom(t));
+            Type type = all.FirstOrDefault(t => t.FullName == name) ?? all.FirstOrDefault(t => t.Name == name);
+            if (type == null) throw new ArgumentException("Prefab view names an unknown component type: " + name);
+            return types[name] = type;
+        }
+    }
+
+    public sealed class TextAsset : Object
+    {
+        readonly byte[] data;
+        internal TextAsset(byte[] data) { this.data = data; }
+        public byte[] bytes => data;
+        public string text => new StreamReader(new MemoryStream(data), Encoding.UTF8, true).ReadToEnd();
+        public override string ToString() => text;
+    }
+
+    public class PlayerPrefs
+    {
+        static Dictionary<string, string[]> prefs;
+        static string File_ => Path.Combine(PlayerLoopHost.persistentDataPath, "PlayerPrefs.json");
+        static Dictionary<string, string[]> Prefs =>
+            prefs ?? (prefs = File.Exists(File_) ? JsonSerializer.Deserialize<Dictionary<string, string[]>>(File.ReadAllText(File_)) : new Dictionary<string, string[]>());
+        internal static void Clear() => prefs = null;
+        static void Set(string key, string kind, string value) { Prefs[key] = new[] { kind, value }; Save(); }
+        static string Get(string key, string kind) => Prefs.TryGetValue(key, out string[] v) && v[0] == kind ? v[1] : null;
+        public static bool HasKey(string key) => Prefs.ContainsKey(key);
+        public static void DeleteKey(string key) { Prefs.Remove(key); Save(); }
+        public static void Save() => File.WriteAllText(File_, JsonSerializer.Serialize(Prefs));
+        public static void SetFloat(string key, float value) => Set(key, "f", value.ToString("R", System.Globalization.CultureInfo.InvariantCulture));
+        public static void SetInt(string key, int value) => Set(key, "i", value.ToString(System.Globalization.CultureInfo.InvariantCulture));
+        public static void SetString(string key, string value) => Set(key, "s", value);
+        public static float GetFloat(string key) => GetFloat(key, 0);
+        public static float GetFloat(string key, float defaultValue) { string v = Get(key, "f"); return v == null ? defaultValue : float.Parse(v, System.Globalization.CultureInfo.InvariantCulture); }
+        public static int GetInt(string key) => GetInt(key, 0);
+        public static int GetInt(string key, int defaultValue) { string v = Get(key, "i"); return v == null ? defaultValue : int.Parse(v, System.Globalization.CultureInfo.InvariantCulture); }
+        public static string GetString(string key) => Get(key, "s") ?? "";
+    }
+
+    public static class JsonUtility
+    {
+        static readonly JsonSerializerOptions options = new JsonSerializerOptions { IncludeFields = true };
+        public static string ToJson(object obj) => obj == null ? "" : JsonSerializer.Serialize(obj, obj.GetType(), options);
+        public static T FromJson<T>(string json) => JsonSerializer.Deserialize<T>(json, options);
+    }
+}
