@@ -15,7 +15,7 @@ using Common.Game;
 using Common.Game.Weapons;
 using Common.Game.Physics;
 using Common.Game.Input;
-using Common.Game.Commands;
+using static Common.Game.Commands;
 
 using GameClient.Input;
 using GameClient.Network;

@@ -13,7 +13,7 @@ using Common.Matchmaker;
 
 using Common.Game;
 using Common.Game.Physics;
-using Common.Game.Commands;
+using static Common.Game.Commands;
 using Common.Game.Input;
 
 using GameClient.Tutorial;

@@ -115,7 +115,7 @@ namespace GameClient {
 		private void LoadConfigFromResources() {
 			// Without a Config resource, or if it fails to parse, the defaults from
 			// Config.GetDefault stay in use.
-			TextAsset file = Resources.Load<TextAsset>("Config");
+			TextAsset file = UnityEngine.Resources.Load<TextAsset>("Config");
 			if(file != null) {
 				Config config = Common.Utility.DeserializeCustomObject<Config>(file.bytes, Config.ExtraTypes);
 				if(config != null) {
@@ -188,7 +188,7 @@ namespace GameClient {
 			}
 			state = State.Wait;
 
-			TextAsset version = Resources.Load<TextAsset>("Version");
+			TextAsset version = UnityEngine.Resources.Load<TextAsset>("Version");
 			if(version != null) {
 				clientVersionText = version.text;
 			}
@@ -257,7 +257,7 @@ namespace GameClient {
 		/// The window text is Russian when the system language is Russian and English otherwise.
 		/// </summary>
 		private void CreateErrorWindow(string textEn, string textRu, string buttonTextEn, string buttonTextRu, UnityEngine.Events.UnityAction onClick) {
-			Transform prefab = Resources.Load<Transform>("Prefabs/LaunchError");
+			Transform prefab = UnityEngine.Resources.Load<Transform>("Prefabs/LaunchError");
 			errorMessage = Transform.Instantiate(prefab);
 			errorMessage.SetParent(MainCanvas.Canvas.transform, false);
 			

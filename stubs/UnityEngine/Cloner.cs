@@ -49,7 +49,7 @@ namespace UnityEngine
         }
 
         // Engine types copy all their fields; project types the fields the engine serializes (public or [SerializeField]).
-        // Event fields keep the fresh instance: listeners added at run time are not copied.
+        // Readonly and event fields keep the fresh instance: listeners added at run time are not copied.
         static void Fields(Component from, Component to, Dictionary<Object, Object> map)
         {
             if (from is Behaviour b) ((Behaviour)to).isEnabled = b.isEnabled;
@@ -58,8 +58,8 @@ namespace UnityEngine
                 bool engine = t.Assembly == typeof(Object).Assembly;
                 foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
                 {
-                    if (f.IsNotSerialized || typeof(Events.UnityEventBase).IsAssignableFrom(f.FieldType)) continue;
-                    if (!engine && (f.IsInitOnly || !(f.IsPublic || f.IsDefined(typeof(SerializeField), false)))) continue;
+                    if (f.IsDefined(typeof(NonSerializedAttribute), false) || f.IsInitOnly || typeof(Events.UnityEventBase).IsAssignableFrom(f.FieldType)) continue;
+                    if (!engine && !(f.IsPublic || f.IsDefined(typeof(SerializeField), false))) continue;
                     f.SetValue(to, Remap(f.GetValue(from), map));
                 }
             }

@@ -64,7 +64,7 @@ namespace UnityEngine
                 if (wait > 0) System.Threading.Thread.Sleep(TimeSpan.FromSeconds(wait));
             }
             double now = clock.Elapsed.TotalSeconds;
-            float dt = frameCount == 0 ? 0.02f : frameTime > 0 ? frameTime : (float)Math.Min(now - lastFrameStart, 0.3333);
+            float dt = frameTime > 0 ? frameTime : frameCount == 0 ? 0.02f : (float)Math.Min(now - lastFrameStart, 0.3333);
             lastFrameStart = now;
             frameCount++;
             Time.unscaledDeltaTime = dt;

@@ -369,7 +369,7 @@ namespace GameClient.Managers
                 {
                     // If Resources.Load returns null, Instantiate throws before the null check
                     // below can run.
-                    guiCanvas = UnityEngine.Object.Instantiate(Resources.Load<Transform>(HudCanvasResourcePath));
+                    guiCanvas = UnityEngine.Object.Instantiate(UnityEngine.Resources.Load<Transform>(HudCanvasResourcePath));
                     if (guiCanvas == null)
                     {
                         Debug.LogError(
@@ -454,7 +454,7 @@ namespace GameClient.Managers
             if (!this.fatalMessageShowed)
             {
                 Transform fatalErrorMessage =
-                    GameObject.Instantiate(Resources.Load<GameObject>(FATAL_ERROR_PREFAB_PATH)).transform;
+                    GameObject.Instantiate(UnityEngine.Resources.Load<GameObject>(FATAL_ERROR_PREFAB_PATH)).transform;
                 fatalErrorMessage.SetParent(MainCanvas.Canvas.transform, false);
                 this.fatalMessageShowed = true;
             }
@@ -469,7 +469,7 @@ namespace GameClient.Managers
             // nothing.
             if (reconnectMessagesStack.Count == 0)
             {
-                GameObject fatalErrorMessage = UnityEngine.Object.Instantiate(Resources.Load<GameObject>(RECONNECT_MESSAGE_PREFAB_PATH));
+                GameObject fatalErrorMessage = UnityEngine.Object.Instantiate(UnityEngine.Resources.Load<GameObject>(RECONNECT_MESSAGE_PREFAB_PATH));
                 fatalErrorMessage.GetComponent<Button>().onClick.AddListener(
                     () =>
                     {
@@ -492,7 +492,7 @@ namespace GameClient.Managers
             // Creates the window only once; later updates go through SetAutoReconnectMessage.
             if (autoReconnectWindow == null)
             {
-                Transform reconnectMessage = UnityEngine.Object.Instantiate(Resources.Load<GameObject>(AUTO_RECONNECT_MESSAGE_PREFAB_PATH)).transform;
+                Transform reconnectMessage = UnityEngine.Object.Instantiate(UnityEngine.Resources.Load<GameObject>(AUTO_RECONNECT_MESSAGE_PREFAB_PATH)).transform;
                 reconnectMessage.SetParent(MainCanvas.Canvas.transform, false);
                 autoReconnectWindow = new AutoReconnectWindow(reconnectMessage);
             }

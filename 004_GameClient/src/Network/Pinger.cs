@@ -5,8 +5,8 @@ using System.Linq;
 
 using Common.Debug;
 using Common.Game.Protocol.GS2C;
-using Common.Lobby.Protocol.C2L;
-using Common.Lobby.Protocol.L2C;
+using static Common.Lobby.Protocol.C2L;
+using static Common.Lobby.Protocol.L2C;
 
 using GameClient;
 

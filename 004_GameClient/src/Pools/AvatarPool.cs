@@ -218,7 +218,7 @@ namespace GameClient.Pools
         /// </summary>
         public NickAbove AddNickAbove()
         {
-            var nickAboveAsset = Resources.Load<NickAbove>(NickAbovePath);
+            var nickAboveAsset = UnityEngine.Resources.Load<NickAbove>(NickAbovePath);
 
             if (nickAboveAsset != null)
             {
@@ -248,7 +248,7 @@ namespace GameClient.Pools
         /// </summary>
         public DeathMarker AddDeathMarker()
         {
-            var deathMarkerAsset = Resources.Load<DeathMarker>(DeathMarkerPath);
+            var deathMarkerAsset = UnityEngine.Resources.Load<DeathMarker>(DeathMarkerPath);
 
             if (deathMarkerAsset != null)
             {

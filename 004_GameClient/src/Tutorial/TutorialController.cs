@@ -240,7 +240,7 @@ namespace GameClient.Tutorial
         {
             TutorialMatch = true;
 
-            hud = Instantiate(Resources.Load<Transform>("Prefabs/UI/HUD/TutorialHUD"));
+            hud = Instantiate(UnityEngine.Resources.Load<Transform>("Prefabs/UI/HUD/TutorialHUD"));
             hud.name = "Tutorial HUD";
             hud.SetParent(MainCanvas.Canvas.transform, false);
 
@@ -564,7 +564,7 @@ namespace GameClient.Tutorial
             yield return new WaitForSeconds(1.0f);
             yield return HideImage(radioMessage, 2.0f);
 
-            rewardHud = Instantiate(Resources.Load<Transform>("Prefabs/UI/HUD/Reward"));
+            rewardHud = Instantiate(UnityEngine.Resources.Load<Transform>("Prefabs/UI/HUD/Reward"));
             rewardHud.name = "Reward HUD";
             rewardHud.SetParent(MainCanvas.Canvas.transform, false);
 

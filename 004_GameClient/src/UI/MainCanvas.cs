@@ -27,7 +27,7 @@ namespace GameClient.UI
 			// and advices.
 			if (!instance.loadingScreenTransform)
 			{
-				var prefab = Resources.Load<Transform>("Prefabs/UI/LoadingScreen");
+				var prefab = UnityEngine.Resources.Load<Transform>("Prefabs/UI/LoadingScreen");
 				instance.loadingScreenTransform = Instantiate(prefab);
 				instance.loadingScreenTransform.name = prefab.name;
 				instance.loadingScreenTransform.transform.SetParent(instance.transform, false);
@@ -51,7 +51,7 @@ namespace GameClient.UI
 				{
 					sprite = 3;
 				}
-				image.sprite = Resources.Load<Sprite>("Sprites/loading_" + sprite);
+				image.sprite = UnityEngine.Resources.Load<Sprite>("Sprites/loading_" + sprite);
 
 				// Index 0 draws the loading screen behind the canvas's other children.
 				instance.loadingScreenTransform.transform.SetSiblingIndex(0);

@@ -73,8 +73,8 @@ namespace GameClient.UI
 
 		public Reward()
 		{
-			targetPrefab = Resources.Load<Transform>("Prefabs/UI/RewardsScreen/Target");
-			sparkPrefab = Resources.Load<Transform>("Prefabs/UI/RewardsScreen/Spark");
+			targetPrefab = UnityEngine.Resources.Load<Transform>("Prefabs/UI/RewardsScreen/Target");
+			sparkPrefab = UnityEngine.Resources.Load<Transform>("Prefabs/UI/RewardsScreen/Spark");
 			// Initialize leaves the state at Spark, so the reveal starts as soon as updates are
 			// enabled.
 			Initialize();

@@ -27,7 +27,7 @@ namespace GameClient.UI
 		{
 			BackgroundAlpha = 200;
 			animationPlayer = CreateAnimationPlayer();
-			backgroundPrefab = Resources.Load<Transform>("Prefabs/UI/SecondaryWindowBackground");
+			backgroundPrefab = UnityEngine.Resources.Load<Transform>("Prefabs/UI/SecondaryWindowBackground");
 		}
 
 		public byte BackgroundAlpha { get; set; }

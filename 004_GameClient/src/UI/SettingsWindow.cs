@@ -46,7 +46,7 @@ namespace GameClient.UI
 			if (isAlive)
 				return;
 
-			var windowPrefab = Resources.Load<GameObject>("Prefabs/UI/Settings/SettingsWindow");
+			var windowPrefab = UnityEngine.Resources.Load<GameObject>("Prefabs/UI/Settings/SettingsWindow");
 			var windowGameObject = Instantiate(windowPrefab);
 			windowGameObject.transform.SetParent(MainCanvas.Canvas.transform, false);
 

@@ -100,7 +100,7 @@ namespace GameClient.UI
 
 		protected override Transform DownloadPrefab()
 		{
-			return Resources.Load<Transform>("Prefabs/UI/TextBox");
+			return UnityEngine.Resources.Load<Transform>("Prefabs/UI/TextBox");
 		}
 
 		protected override void BindGameObjects(Transform transform)

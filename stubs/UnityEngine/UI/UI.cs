@@ -72,8 +72,7 @@ namespace UnityEngine.UI
     {
         public class ButtonClickedEvent : UnityEvent { }
         public ButtonClickedEvent onClick { get; set; } = new ButtonClickedEvent();
-        public virtual void OnPointerClick(PointerEventData eventData) { if (IsActive()) onClick.Invoke(); }
-        internal bool IsActive() => interactable && isActiveAndEnabled;
+        public virtual void OnPointerClick(PointerEventData eventData) { if (interactable && isActiveAndEnabled) onClick.Invoke(); }
     }
     public class Toggle : Selectable, IPointerClickHandler
     {
@@ -84,28 +83,32 @@ namespace UnityEngine.UI
         public ToggleGroup group
         {
             get => toggleGroup;
-            set { toggleGroup?.toggles.Remove(this); toggleGroup = value; value?.toggles.Add(this); if (on) value?.TurnOn(this); }
+            set { toggleGroup?.toggles.Remove(this); toggleGroup = value; value?.toggles.Add(this); if (on) SwitchOthersOff(); }
         }
+        // In an active group that does not allow switching off, the last toggle on stays on.
         public bool isOn
         {
             get => on;
             set
             {
-                if (on == value || (!value && toggleGroup != null && !toggleGroup.allowSwitchOff && !toggleGroup.AnyOtherOn(this))) return;
+                bool grouped = toggleGroup != null && isActiveAndEnabled;
+                if (on == value || (!value && grouped && !toggleGroup.allowSwitchOff && !toggleGroup.toggles.Exists(o => o != this && o.on))) return;
                 on = value;
-                if (value) toggleGroup?.TurnOn(this);
+                if (value && grouped) SwitchOthersOff();
                 onValueChanged.Invoke(value);
             }
+        }
+        void SwitchOthersOff()
+        {
+            foreach (Toggle o in toggleGroup.toggles.ToArray())
+                if (o != this && o.on) { o.on = false; o.onValueChanged.Invoke(false); }
         }
         public virtual void OnPointerClick(PointerEventData eventData) { if (interactable && isActiveAndEnabled) isOn = !isOn; }
     }
     public class ToggleGroup : UIBehaviour
     {
-        internal readonly List<Toggle> toggles = new List<Toggle>();
+        internal List<Toggle> toggles = new List<Toggle>();
         public bool allowSwitchOff { get; set; }
-        internal bool AnyOtherOn(Toggle t) => toggles.Exists(o => o != t && o.isOn);
-        internal void TurnOn(Toggle t) { foreach (Toggle o in toggles.ToArray()) if (o != t && o.isOn) { allowSwitchOff |= false; ForceOff(o); } }
-        static void ForceOff(Toggle o) { var g = o.group; o.group = null; o.isOn = false; o.group = g; }
     }
     public class Slider : Selectable
     {

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using Common;
 using Common.Game;
-using Common.Game.Damage;
+using static Common.Game.Damage;
 using ES;
 using GameClient.Audio;
 using GameClient.Inventory.Controllers;

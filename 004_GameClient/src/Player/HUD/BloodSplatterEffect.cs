@@ -56,12 +56,12 @@ namespace GameClient.Player.HUD
             material = new Material(Shader.Find("Hidden/Overlay"));
 
             blood = new Texture[6];
-            blood[0] = Resources.Load<Texture>("Textures/Blood/blood_0");
-            blood[1] = Resources.Load<Texture>("Textures/Blood/blood_1");
-            blood[2] = Resources.Load<Texture>("Textures/Blood/blood_2");
-            blood[3] = Resources.Load<Texture>("Textures/Blood/blood_3");
-            blood[4] = Resources.Load<Texture>("Textures/Blood/blood_4");
-            blood[5] = Resources.Load<Texture>("Textures/Blood/blood_5");
+            blood[0] = UnityEngine.Resources.Load<Texture>("Textures/Blood/blood_0");
+            blood[1] = UnityEngine.Resources.Load<Texture>("Textures/Blood/blood_1");
+            blood[2] = UnityEngine.Resources.Load<Texture>("Textures/Blood/blood_2");
+            blood[3] = UnityEngine.Resources.Load<Texture>("Textures/Blood/blood_3");
+            blood[4] = UnityEngine.Resources.Load<Texture>("Textures/Blood/blood_4");
+            blood[5] = UnityEngine.Resources.Load<Texture>("Textures/Blood/blood_5");
 
             GetComponent<Camera>().AddCommandBuffer(CameraEvent.BeforeImageEffects, cb);
 

@@ -22,7 +22,7 @@ namespace GameClient.UI.HUD
 
 		public static DamageMarker AddDamageMarker()
 		{
-			var prefab = Resources.Load<GameObject>("Prefabs/UI/HUD/DamageMarker");
+			var prefab = UnityEngine.Resources.Load<GameObject>("Prefabs/UI/HUD/DamageMarker");
 			if (prefab == null)
 			{
 			    string errorStr = "Could not load damage marker! Resource path: \"Prefabs/UI/HUD/DamageMarker\"";

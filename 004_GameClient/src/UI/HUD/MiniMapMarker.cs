@@ -46,7 +46,7 @@ namespace GameClient.UI.HUD
 					break;
 			}
 
-			var prefab = Resources.Load<GameObject>(resourcePath);
+			var prefab = UnityEngine.Resources.Load<GameObject>(resourcePath);
 			if (prefab == null)
 			{
 			    string errorStr = "Could not load mini map marker! Resource path: \"" + resourcePath + "\"";

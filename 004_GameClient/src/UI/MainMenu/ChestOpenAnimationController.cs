@@ -5,8 +5,8 @@ using UnityEngine.UI;
 
 using Common;
 using Common.Lobby;
-using Common.Lobby.Protocol.L2C;
-using Common.Lobby.Protocol.L2C.Item;
+using static Common.Lobby.Protocol.L2C;
+using static Common.Lobby.Protocol.L2C.Item;
 using Common.Extensions;
 
 using GameClient.Network;

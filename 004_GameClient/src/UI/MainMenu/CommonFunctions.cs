@@ -178,7 +178,7 @@ namespace GameClient.UI.MainMenu
 
         private void DownloadCategoriesIcons()
         {
-            Sprite[] icons = Resources.LoadAll<Sprite>(CATEGORIES_IMAGES_SPRITES_PATH);
+            Sprite[] icons = UnityEngine.Resources.LoadAll<Sprite>(CATEGORIES_IMAGES_SPRITES_PATH);
 
             // Sprites with the same name overwrite each other, and the last one loaded wins.
             for (int i = 0; i < icons.Length; i++)

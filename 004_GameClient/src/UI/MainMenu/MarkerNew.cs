@@ -16,7 +16,7 @@ namespace GameClient.UI.MainMenu
 
         protected override Transform DownloadPrefab()
         {
-            Transform prefab = Resources.Load<Transform>(PREFAB_PATH);
+            Transform prefab = UnityEngine.Resources.Load<Transform>(PREFAB_PATH);
 
             // A missing prefab is only logged, and null is returned.
             if (prefab == null)

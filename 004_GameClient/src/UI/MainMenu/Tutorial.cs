@@ -600,7 +600,7 @@ namespace GameClient.UI.MainMenu
       EquipItemPossession defaultWeaponPossession = null;
 
       // Finds the first default item set entry that the player owns in the primary weapon slot.
-      // First throws if no entry matches.
+      // First returns 0 if no entry matches.
       LobbyNet.instance.Items.defaultItemSet.First(item =>
       {
         defaultWeaponPossession =
@@ -906,7 +906,7 @@ namespace GameClient.UI.MainMenu
 
     private void TryTakeTutorialAward()
     {
-      // First throws if no bundle category has this name, so the catalog must contain it.
+      // First returns 0 if no bundle category has this name, so the catalog must contain it.
       ulong tutorAwardCatId =
         LobbyNet.instance.Items.bundleCategory.First(
           entry => entry.name == "menu_tutor_award");

@@ -1,6 +1,6 @@
 using Common;
 using Common.Debug;
-using Common.Lobby.Protocol.L2C;
+using static Common.Lobby.Protocol.L2C;
 using GameClient.Network;
 using System;
 using System.Collections.Generic;

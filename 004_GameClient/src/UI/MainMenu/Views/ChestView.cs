@@ -1,7 +1,7 @@
 using System;
 using System.Linq;
 using Common;
-using Common.Lobby.Protocol.L2C;
+using static Common.Lobby.Protocol.L2C;
 using UnityEngine;
 using UnityEngine.UI;
 using GameClient.Analytics;

@@ -190,7 +190,7 @@ namespace GameClient.UI.MainMenu.Views
 
 		public EquipmentPreviewView(IMediator <MainMenuInfo> mediator)
 		{
-			prefab = Resources.Load <Transform>("Prefabs/UI/MainMenu/EquipmentPreview");
+			prefab = UnityEngine.Resources.Load <Transform>("Prefabs/UI/MainMenu/EquipmentPreview");
 			this.mediator = mediator;
 
 			if (prefab == null)

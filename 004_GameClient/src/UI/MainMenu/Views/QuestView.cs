@@ -6,7 +6,7 @@ namespace GameClient.UI.MainMenu.Views
     using GameClient.Resources;
     using GameClient.Network;
     using Common;
-    using Common.Lobby.Protocol.L2C;
+    using static Common.Lobby.Protocol.L2C;
 
     /// <summary>
     /// Screen that lists the player's quests, fills three activation slots and reports open, close,

@@ -1,6 +1,6 @@
 using System.Collections;
 using System.Collections.Generic;
-using Common.Lobby.Protocol.L2C;
+using static Common.Lobby.Protocol.L2C;
 using GameClient.UI.MainMenu.Controllers;
 using UnityEngine;
 using UnityEngine.UI;
@@ -46,7 +46,7 @@ namespace GameClient.UI.MainMenu.Views
 			levelProgressBar = UiExtensions.FindChildComponent<Scrollbar>(transform, "BattleReward*/Scrollbar*");
 
 			getCustomAwardButton = UiExtensions.FindChildComponent<Button>(transform, "CustomReward*/GetCustomRewardButton*");
-			itemPrefab = Resources.Load<GameObject>("Prefabs/UI/MainMenu/RewardItem");
+			itemPrefab = UnityEngine.Resources.Load<GameObject>("Prefabs/UI/MainMenu/RewardItem");
 			battleRewardGrid = UiExtensions.FindChildComponent<Transform>(transform, "BattleReward*/ItemsScrollRect*/ItemsGrid*");
 			customRewardGrid = UiExtensions.FindChildComponent<Transform>(transform, "CustomReward*/ItemsScrollView*/ItemsGrid*");
 			matchesCountText = UiExtensions.FindChildComponent<Text>(transform, "BattleReward*/Texts*/MatchesCountText*");

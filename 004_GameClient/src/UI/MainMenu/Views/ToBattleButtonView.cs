@@ -28,7 +28,7 @@ namespace GameClient.UI.MainMenu.Views
         public ToBattleButtonView(IMediator<MainMenuInfo> mediator)
         {
             this.mediator = mediator;
-            prefab = Resources.Load<Transform>("Prefabs/UI/MainMenu/ToBattleButton");
+            prefab = UnityEngine.Resources.Load<Transform>("Prefabs/UI/MainMenu/ToBattleButton");
         }
 
         public bool IsVisible { get { return transform != null; } }

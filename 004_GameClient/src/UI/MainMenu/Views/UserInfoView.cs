@@ -118,14 +118,14 @@ namespace GameClient.UI.MainMenu.Views
                 image.sprite = null;
             }
 
-            if (Resources.Load<Sprite>(LEAGUE_SPRITES_PATH + league.ToString()) == null)
+            if (UnityEngine.Resources.Load<Sprite>(LEAGUE_SPRITES_PATH + league.ToString()) == null)
             {
                 // The post-increment logs the unchanged league number.
                 ClientMonitor.logger.Log(LogTag.MainMenu, "There isn't sprite for league " + league++.ToString() + " in resources!");
                 return false;
             }
 
-            image.sprite = Resources.Load<Sprite>(LEAGUE_SPRITES_PATH + league.ToString());
+            image.sprite = UnityEngine.Resources.Load<Sprite>(LEAGUE_SPRITES_PATH + league.ToString());
             return true;
         }
 

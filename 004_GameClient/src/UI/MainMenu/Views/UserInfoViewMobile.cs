@@ -7,7 +7,7 @@ using Lobby.ClientControlCommon.InfoClasses;
 using Launcher;
 using Common;
 using Common.Debug;
-using Common.Lobby.Protocol.C2L;
+using static Common.Lobby.Protocol.C2L;
 using Common.Tech;
 using GameClient.Effects;
 using GameClient.Managers;
@@ -147,7 +147,7 @@ namespace GameClient.UI.MainMenu.Views
             // Each press creates a new invite view under the main canvas.
             vkOption.inviteFriendsButton.onClick.AddListener(delegate
                 {
-                    ((GameObject)Instantiate(Resources.Load<GameObject>("Prefabs/UI/MainMenu/InviteFriendsView"))).transform.SetParent(MainCanvas.Canvas.transform, false);
+                    ((GameObject)Instantiate(UnityEngine.Resources.Load<GameObject>("Prefabs/UI/MainMenu/InviteFriendsView"))).transform.SetParent(MainCanvas.Canvas.transform, false);
                 });
 
             closeButton               = transform.FindChildComponent<Button>("CloseButton*");
@@ -417,7 +417,7 @@ namespace GameClient.UI.MainMenu.Views
                 MainMenuApplication.Instance.View.BankView.Open(BankView.ProductCategory.HardCurrency);
                 return;
             }
-            ((GameObject)Instantiate(Resources.Load<GameObject>("Prefabs/UI/MainMenu/NameChange"))).transform.SetParent(MainCanvas.Canvas.transform, false);
+            ((GameObject)Instantiate(UnityEngine.Resources.Load<GameObject>("Prefabs/UI/MainMenu/NameChange"))).transform.SetParent(MainCanvas.Canvas.transform, false);
         }
 
         private void ShowProfile()

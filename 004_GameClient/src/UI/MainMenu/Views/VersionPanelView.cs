@@ -34,7 +34,7 @@ namespace GameClient.UI.MainMenu.Views
             // Leaving the resolver null stops the parser from fetching external DTDs or entities
             // named in the file, so loading never reaches outside the bundled text.
             versionDocument.XmlResolver = null;
-            var textAsset = Resources.Load<TextAsset>(url);
+            var textAsset = UnityEngine.Resources.Load<TextAsset>(url);
             // With no bundled version file the method returns early and the badge keeps its scene
             // state, hidden unless the scene enables it.
             if (textAsset == null)

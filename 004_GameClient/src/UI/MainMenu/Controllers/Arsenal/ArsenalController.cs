@@ -3,7 +3,7 @@
 using System;
 using Common;
 using Common.Lobby;
-using Common.Lobby.Protocol.L2C;
+using static Common.Lobby.Protocol.L2C;
 using GameClient.Analytics;
 using GameClient.Network;
 using GameClient.UI.MainMenu.Models;

@@ -2,7 +2,7 @@
 
 using System;
 using Common;
-using Common.Lobby.Protocol.L2C;
+using static Common.Lobby.Protocol.L2C;
 using GameClient.Analytics;
 using UnityEngine;
 using UnityEngine.UI;

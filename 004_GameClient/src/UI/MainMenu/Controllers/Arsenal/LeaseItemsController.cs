@@ -1,5 +1,5 @@
 using System;
-using Common.Lobby.Protocol.L2C;
+using static Common.Lobby.Protocol.L2C;
 using GameClient.Network;
 using GameClient.UI.MainMenu.Models.ArsenalWindow;
 using GameClient.UI.MainMenu.Views;

@@ -2,7 +2,7 @@
 
 using System;
 using System.Collections.Generic;
-using Common.Lobby.Protocol.L2C;
+using static Common.Lobby.Protocol.L2C;
 using GameClient.Analytics;
 using GameClient.Network;
 using GameClient.UI.MainMenu.Models.ArsenalWindow;

@@ -118,7 +118,7 @@ namespace GameClient.UI.MainMenu.Models.ArsenalWindow
 					else if (req.item == ItemsManager.Instance.UpgradePointsId)
 					{
 						upgradePoints = req.amount;
-						// First throws if no price row exists for this bundle.
+						// First returns 0 if no price row exists for this bundle.
 						priceId = LobbyNet.instance.Items.price.First(price => price.bundle == bundle.bundle);
 					}
 				}

@@ -6,7 +6,7 @@ using GameClient.UI.MainMenu.Models.ArsenalWindow;
 using UnityEngine;
 using UnityEngine.UI;
 using System;
-using Common.Lobby.Protocol.L2C;
+using static Common.Lobby.Protocol.L2C;
 using Common;
 
 namespace GameClient.UI.MainMenu.Views.Arsenal {

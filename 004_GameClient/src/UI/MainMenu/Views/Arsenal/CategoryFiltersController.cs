@@ -65,7 +65,7 @@ namespace GameClient.UI.MainMenu.Views.Arsenal
 
 		public CategoryFiltersController(Transform parent)
 		{
-			controllerTransform = Object.Instantiate(Resources.Load<Transform>("Prefabs/UI/MainMenu/FiltersContainer"), parent, false);
+			controllerTransform = Object.Instantiate(UnityEngine.Resources.Load<Transform>("Prefabs/UI/MainMenu/FiltersContainer"), parent, false);
 			decorTransform = controllerTransform.Find("Decor");
 
 			layoutGroup = controllerTransform.GetComponent<VerticalLayoutGroup>();

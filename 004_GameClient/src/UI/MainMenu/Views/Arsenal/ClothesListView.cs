@@ -102,7 +102,7 @@ namespace GameClient.UI.MainMenu.Views.Arsenal
             /// </summary>
             static ClothesButton()
             {
-                GrayscaleMaterial = Resources.Load<Material>("Materials/Grayscale");
+                GrayscaleMaterial = UnityEngine.Resources.Load<Material>("Materials/Grayscale");
                 
                 if (GrayscaleMaterial == null)
                 {

@@ -46,7 +46,7 @@ namespace GameClient.UI.MainMenu.Views.Arsenal
 				return;
 			}
 
-			arsenalItemObjectPrefab = Resources.Load<Transform>("Prefabs/UI/MainMenu/ArsenalItemObject");
+			arsenalItemObjectPrefab = UnityEngine.Resources.Load<Transform>("Prefabs/UI/MainMenu/ArsenalItemObject");
 
 			transform = contentParent;
 		}

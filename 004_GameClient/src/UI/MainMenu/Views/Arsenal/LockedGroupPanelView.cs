@@ -23,7 +23,7 @@ namespace GameClient.UI.MainMenu.Views.Arsenal
 
             static WeaponInfoObject()
             {
-                GrayScaleMaterial = Resources.Load<Material>("Materials/Grayscale");
+                GrayScaleMaterial = UnityEngine.Resources.Load<Material>("Materials/Grayscale");
             }
 
             public WeaponInfoObject(Transform objTransform)

@@ -68,7 +68,7 @@ namespace GameClient.UI.MainMenu.Views.Arsenal
 		{
 			// Icons come from the sprites under the slot's folder, indexed by stat index; with no
 			// sprite at that index the previous icon stays.
-			Sprite[] sprites = Resources.LoadAll<Sprite>(SPRITES_PATH + slot.ToString());
+			Sprite[] sprites = UnityEngine.Resources.LoadAll<Sprite>(SPRITES_PATH + slot.ToString());
 
 			if (statIndex >= sprites.Length)
 			{

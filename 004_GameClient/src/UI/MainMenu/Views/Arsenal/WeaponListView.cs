@@ -672,7 +672,7 @@ namespace GameClient.UI.MainMenu.Views.Arsenal
                 {
                     // This is loaded once for all buttons. If the resource is missing it is null,
                     // and grayed icons then fall back to the default material.
-                    GrayScaleMaterial = Resources.Load<Material>("Materials/Grayscale");
+                    GrayScaleMaterial = UnityEngine.Resources.Load<Material>("Materials/Grayscale");
                 }
 
                 public WeaponButton(Transform buttonTransform)
