@@ -2,7 +2,7 @@ using System.Runtime.InteropServices;
 
 namespace ILGenerated {
 [StructLayoutAttribute(LayoutKind.Auto, CharSet = CharSet.Auto)]
-public static class ILGenerated {
+public static partial class ILGenerated {
 
 /// <summary>
 /// Every table goes through Apply first, in index order 0 to 44. Only then are its columns patched.

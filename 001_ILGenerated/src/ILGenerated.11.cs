@@ -1,6 +1,6 @@
 namespace ILGenerated {
 	[System.Runtime.InteropServices.StructLayout(System.Runtime.InteropServices.LayoutKind.Auto, CharSet = System.Runtime.InteropServices.CharSet.Auto)]
-	public static class ILGenerated {
+	public static partial class ILGenerated {
 		/// <summary>
 		/// Emits the changes from _previous to _current. DoApply must replay the same steps, in the
 		/// same order and with the same widths, because every width set here decides how many bits

@@ -2,7 +2,7 @@ namespace ILGenerated {
     using System.Runtime.InteropServices;
 
     [StructLayout(LayoutKind.Auto, CharSet = CharSet.Auto)]
-    public static class ILGenerated {
+    public static partial class ILGenerated {
         /// <summary>
         /// Encodes the changes between two snapshots of the eight match tables. The work runs in
         /// two passes: first every table is compared with Diff, then every column of every table

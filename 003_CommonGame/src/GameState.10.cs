@@ -5,7 +5,7 @@ using System.Reflection.Emit;
 using BEPUutilities;
 using Common.Util;
 using ES;
-using ES.Query;
+using static ES.Query;
 
 namespace Common.Game
 {

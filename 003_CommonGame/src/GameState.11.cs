@@ -4,7 +4,7 @@ using Common.Utility;
 using Ext;
 using ES;
 using ES.System;
-using ES.Query;
+using static ES.Query;
 using BEPUphysics;
 using BEPUphysics.CollisionShapes.ConvexShapes;
 using BEPUphysics.CollisionRuleManagement;

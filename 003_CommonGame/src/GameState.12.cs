@@ -1,10 +1,10 @@
 using Common.Game.Physics;
 using BEPUutilities;
-using Common.Game.Character;
-using ES.Query;
+using static Common.Game.Character;
+using static ES.Query;
 using System;
 using System.Linq;
-using Common.Game.Weapon;
+using static Common.Game.Weapon;
 using ES.Table;
 
 namespace Common.Game

@@ -2,7 +2,7 @@ using BEPUutilities;
 using Common.Debug;
 using ES;
 using System;
-using ES.Query;
+using static ES.Query;
 using Math = System.Math;
 
 namespace Common.Game

@@ -4,7 +4,7 @@ using BEPUphysics.CollisionRuleManagement;
 using BEPUphysics.NarrowPhaseSystems.Pairs;
 using BEPUutilities;
 using Common.Util;
-using Common.Game.Commands;
+using static Common.Game.Commands;
 using Common.Game.Input;
 using Common.Game.Items;
 using BEPUphysics.UpdateableSystems;

@@ -402,7 +402,7 @@ namespace Common.Game
             
 			if (weaponStateID == null)
 				weaponStateID = new ulong[3];
-			// First throws InvalidOperationException if any of these named cards is missing from
+			// First returns 0 if any of these named cards is missing from
 			// the table.
 			weaponStateID[0] = cards.card.First(c => c.name == "weapon_brandnew");
 			weaponStateID[1] = cards.card.First(c => c.name == "weapon_worn");

@@ -7,7 +7,7 @@ using Common.Physics;
 using BEPUvector2 = BEPUutilities.Vector2;
 using BEPUvector3 = BEPUutilities.Vector3;
 using BEPUquaternion = BEPUutilities.Quaternion;
-using ES.Query;
+using static ES.Query;
 
 namespace Common.Game
 {

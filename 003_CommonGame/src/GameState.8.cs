@@ -1,7 +1,7 @@
 using System;
 using ES;
 using ES.Active;
-using ES.Query;
+using static ES.Query;
 using BEPUutilities;
 using Common.Debug;
 using Common.Game.Events;
@@ -434,7 +434,7 @@ namespace Common.Game
 
                     var userID = tables.client.GetCopy(clientID).user;
 
-                    // First throws if the user has no loadout. Only the first matching loadout is
+                    // First returns 0 if the user has no loadout. Only the first matching loadout is
                     // used.
                     var loadoutID = gs.profiles.loadout.First(l => l.account == userID);
                     // Keyed by loadout id. This links the loadout to the new avatar for

@@ -2,6 +2,7 @@ using System;
 using System.Linq;
 using Common.Game.Physics;
 using ES;
+using static Common.Game.Damage;
 
 namespace Common.Game
 {

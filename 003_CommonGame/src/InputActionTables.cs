@@ -1,5 +1,5 @@
 using BEPUutilities;
-using Common.Game.Commands;
+using static Common.Game.Commands;
 
 namespace Common.Game {
 // Game action can be just single command, or multiple commands in move.

@@ -61,6 +61,13 @@ namespace Common
 			Common = 0,
 			Rare = 1,
 			Legendary = 2,
+			// Names the UI uses for the same values. Uncommon must differ from Rare, where a
+			// switch lists both, so it takes the last value of the 2-bit column.
+			Stardart = Common,
+			Improved = Rare,
+			Expert = Legendary,
+			SuperRare = Legendary,
+			Uncommon = 3,
 		}
 
 		public AchievementQuest.Rarity rarity;

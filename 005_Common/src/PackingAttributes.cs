@@ -10,7 +10,7 @@ namespace Common
 	public class SizeAttribute : Attribute
 	{
 		public int bits;
-		public bool sign;
+		public int sign;
 		public int exponent;
 
 		public SizeAttribute(int bits)
@@ -21,7 +21,7 @@ namespace Common
 		public SizeAttribute(int bits, bool sign, int exponent)
 		{
 			this.bits = bits;
-			this.sign = sign;
+			this.sign = sign ? 1 : 0;
 			this.exponent = exponent;
 		}
 	}

@@ -294,7 +294,7 @@ namespace Common.Game.Physics {
                 .Join<PhyBackendTables>()
                     .Components<PhysicsCharacterController>(ts => ts.characterController)
                 .Join<GameStateTables>()
-                    .Components<CharacterState, JumpCooldown, CharacterController, CharacterControllerDesc>(
+                    .Components<CharacterState, JumpCooldown, CharacterController, Common.Game.CharacterControllerDesc>(
                         ts => ts.characterState, ts => ts.jumpCooldown, ts => ts.characterController, ts => ts.characterControllerDesc)
                     .Join<PhyDescTables>(ts => ts.characterControllerDesc, c => c.controller)
                         .Components<CharacterControllerDesc>(ts => ts.characterController)
@@ -306,7 +306,7 @@ namespace Common.Game.Physics {
                     .Join<PhyBackendTables>()
                         .Components<PhysicsCharacterController>(ts => ts.characterController)
                     .Join<GameStateTables>()
-                        .Components<CharacterState, JumpCooldown, CharacterController, CharacterControllerDesc>(
+                        .Components<CharacterState, JumpCooldown, CharacterController, Common.Game.CharacterControllerDesc>(
                             ts => ts.characterState, ts => ts.jumpCooldown, ts => ts.characterController, ts => ts.characterControllerDesc)
                         .Join<PhyDescTables>(ts => ts.characterControllerDesc, c => c.controller)
                             .Components<CharacterControllerDesc>(ts => ts.characterController)
@@ -624,6 +624,18 @@ namespace Common.Game.Physics {
 
         public void SetLocalController(ulong ctrl) {
             localController = ctrl;
+        }
+
+        // A standing capsule (centre position) that blocks character controllers until removed.
+        public PCapsule AddCapsuleCollider(Vector3 position, float halfHeight, float radius) {
+            var capsule = new PCapsule(halfHeight, radius);
+            capsule.RefreshBoxBrush(ref position);
+            phyScene.AddCapsule(capsule);
+            return capsule;
+        }
+
+        public void RemoveCapsuleCollider(PCapsule capsule) {
+            phyScene.RemoveCapsule(capsule);
         }
 
         public struct PhysicsBody : IComponent {

@@ -56,7 +56,7 @@ namespace GameClient.Player
             {
                 var ts = GameMatch.instance.gamestate.tables;
                 var localAvatarID = GameMatch.instance.localAvatarID;
-                query.Exec(ts, ts, (ulong weaponId, ref Weapon weapon, ref Common.Game.Reloading reloading, ulong characterId,
+                query.Exec(ts, ts, (ulong weaponId, ref Common.Game.Weapon weapon, ref Common.Game.Reloading reloading, ulong characterId,
                     ref CharacterState characterState, ref BodyVelocity bodyVelocity, ref Hands hands) =>
                 {
                     var linearVelocity = Geom.ToUnity(bodyVelocity.linearVelocity);

@@ -1,8 +1,10 @@
 using System;
 using Bepu = BEPUutilities;
 using ES;
+using Common;
 using Common.Game;
 using Common.Game.Physics;
+using CharacterControllerDesc = Common.Game.CharacterControllerDesc;
 
 namespace GameServer.NPC {
     /// <summary>

@@ -110,6 +110,8 @@ namespace Common.Lobby.Protocol
 
         public class GetGameServersResult : Message
         {
+            public const byte Id = (byte)MessageKind.GetGameServersResult;
+
             [DontPack]
             public ulong[] ips;
 
@@ -160,6 +162,8 @@ namespace Common.Lobby.Protocol
 
         public class RestoreSessionResult : TransactionResult
         {
+            public const byte Id = (byte)MessageKind.RestoreSessionResult;
+
             public override byte Kind
             {
                 get
@@ -216,6 +220,8 @@ namespace Common.Lobby.Protocol
 
         public class Kick : Message
         {
+            public const byte Id = (byte)MessageKind.Kick;
+
             public enum Reason
             {
                 AfkTime = 0,
@@ -230,6 +236,10 @@ namespace Common.Lobby.Protocol
                     return (byte)MessageKind.Kick;
                 }
             }
+        }
+
+        public static class Item
+        {
         }
 
         public class GetItemsResult : TransactionResult
@@ -340,6 +350,7 @@ namespace Common.Lobby.Protocol
             {
                 Success,
                 Failure,
+                AuthenticationError,
             }
 
             public Result result;
@@ -413,6 +424,8 @@ namespace Common.Lobby.Protocol
             {
                 Success,
                 Failure,
+                SUCCESS = Success,
+                Ok = Success,
             }
 
             public Result result;
@@ -545,6 +558,8 @@ namespace Common.Lobby.Protocol
 
         public class ToBattleResult : Message
         {
+            public const byte Id = (byte)MessageKind.ToBattleResult;
+
             public enum Result {
                 Success,
 
@@ -556,6 +571,7 @@ namespace Common.Lobby.Protocol
                 WeaponLeaseExpired,
                 CouldNotFindFreeGameServer,
                 GameServerResponseFailed,
+                Reconnect,
             }
 
             public Result result;
@@ -638,6 +654,8 @@ namespace Common.Lobby.Protocol
 
         public class MatchAward : Message
         {
+            public const byte Id = (byte)MessageKind.MatchAward;
+
             public ulong matchId;
 
             [DontPack]
@@ -716,6 +734,8 @@ namespace Common.Lobby.Protocol
 
         public class MatchFinishTable : Message
         {
+            public const byte Id = (byte)MessageKind.MatchFinishTable;
+
             public ulong matchId;
 
             public bool success;
