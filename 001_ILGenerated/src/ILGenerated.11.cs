@@ -1,5 +1,4 @@
 namespace ILGenerated {
-	[System.Runtime.InteropServices.StructLayout(System.Runtime.InteropServices.LayoutKind.Auto, CharSet = System.Runtime.InteropServices.CharSet.Auto)]
 	public static partial class ILGenerated {
 		/// <summary>
 		/// Emits the changes from _previous to _current. DoApply must replay the same steps, in the

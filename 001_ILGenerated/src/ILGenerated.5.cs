@@ -1,7 +1,6 @@
 namespace ILGenerated {
     using System.Runtime.InteropServices;
 
-    [StructLayout(LayoutKind.Auto, CharSet = CharSet.Auto)]
     public static partial class ILGenerated {
         /// <summary>
         /// Encodes the changes between two snapshots of the eight match tables. The work runs in
@@ -11,7 +10,7 @@ namespace ILGenerated {
         /// matchState, 4 scoringSettings, 5 team, 6 teamScore, 7 totalScore). Any index renumbered
         /// here must also change in the ProcessPatch calls for that table.
         /// </summary>
-        public static void DoDiff(ES.TablePacker packer, int tableIndex, ES.TableSet<global::Common.Game.MatchStateTables> previous, ES.TableSet<global::Common.Game.MatchStateTables> current) {
+        public static void DoDiff(ES.TablePacker packer, int tableIndex, global::Common.Game.MatchStateTables previous, global::Common.Game.MatchStateTables current) {
             global::Common.ColumnPatcher columnPatcher;
             global::Common.SizeAttribute size;
             // One size object is fetched from the packer's column patcher and then rewritten

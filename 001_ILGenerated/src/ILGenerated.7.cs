@@ -12,7 +12,7 @@ namespace ILGenerated
 		/// Each table keeps the same index, 0 to 9, in both passes, and each column call passes the
 		/// index of the table it belongs to.
 		/// </summary>
-		public static void DoApply(TablePacker tablePacker,System.Int32 tag,TableSet<CardTables> before,TableSet<CardTables> after)
+		public static void DoApply(TablePacker tablePacker,System.Int32 tag,CardTables before,CardTables after)
 		{
 			// cp is where the referred IDs for the reference columns are assigned. suuToSend is
 			// read once here, and its bits are reassigned before each group of columns below.

@@ -2,7 +2,6 @@ using System.Runtime.CompilerServices;
 using System.Reflection.Emit;
 using Common;
 using ES;
-using GameClient;
 
 namespace ILGenerated {
     public static partial class ILGenerated {

@@ -65,6 +65,10 @@ namespace Common.Lobby.Protocol
 			TakeTheirs,
 		}
 
+		public enum WarningMessageCategory
+		{
+		}
+
 		public static Func<BitPacker, Message>[] unpackers;
 
 		/// <summary>
