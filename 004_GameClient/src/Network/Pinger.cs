@@ -4,7 +4,7 @@ using System.Net;
 using System.Linq;
 
 using Common.Debug;
-using Common.Game.Protocol.GS2C;
+using static Common.Game.Protocol.GS2C;
 using static Common.Lobby.Protocol.C2L;
 using static Common.Lobby.Protocol.L2C;
 
