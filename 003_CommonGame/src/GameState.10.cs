@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Reflection;
 using System.Reflection.Emit;
 using BEPUutilities;
-using Common.Util;
 using ES;
 using static ES.Query;
 
@@ -11,6 +10,120 @@ namespace Common.Game
 {
 	public partial class GameState
 	{
+		/// <summary>Sets how ProduceCardsActions turns card tables into card actions.</summary>
+		public void MakeProcessorProduceCardsActions(QueryExecutor queryExecutor)
+		{
+			var builder = new CardActionBuilder();
+			builder.cardQuery = new Query().Join<CardTables>().Components(ts => ts.card).Prepare(queryExecutor);
+			builder.modAddQuery = new Query().Join<CardTables>().Components(ts => ts.modifierValue)
+				.Join<IdTables>(ts => ts.modifierValue, c => c.card).Components(ts => ts.ids)
+				.JoinTo1<CardTables>(ts => ts.modifierValue, c => c.charSheetParamName)
+				.Components(ts => ts.charSheetParamName, ts => ts.charSheetParamOperator, c => c.oper == CharSheetParamModifierOperator.Add).Prepare(queryExecutor);
+			builder.modMultQuery = new Query().Join<CardTables>().Components(ts => ts.modifierValue)
+				.Join<IdTables>(ts => ts.modifierValue, c => c.card).Components(ts => ts.ids)
+				.JoinTo1<CardTables>(ts => ts.modifierValue, c => c.charSheetParamName)
+				.Components(ts => ts.charSheetParamName, ts => ts.charSheetParamOperator, c => c.oper == CharSheetParamModifierOperator.Multiply).Prepare(queryExecutor);
+			builder.workingCard = new IdTables();
+			builder.gameState = this;
+			if (usePregeneratedCardActions)
+				generateCardsActions = builder.BuildPregeneratedActions;
+			else
+				generateCardsActions = builder.BuildDynamicActions;
+		}
+
+		[ProcessorMaker(ProcessorName.ComputeCharacterSheet)]
+		public static Action<GameState> MakeProcessorComputeCharacterSheet(QueryExecutor queryExecutor)
+		{
+			var applier = new CardActionApplier();
+			applier.query = new Query().Join<GameStateTables>().Components(ts => ts.cardsToUse)
+				.Join<GameStateTables>(ts => ts.cardsToUse, c => c.characterSheet).Components(ts => ts.characterSheetParams).Prepare(queryExecutor);
+			return applier.ApplyCardActions;
+		}
+
+		[ProcessorMaker(ProcessorName.CopyFromBaseCharacterSheetValues)]
+		public static Action<GameState> MakeProcessorCopyFromBaseCharacterSheetValues(QueryExecutor queryExecutor)
+		{
+			var reset = new CharacterSheetReset();
+			reset.query = new Query().Join<GameStateTables>().Components(ts => ts.characterSheetParams, ts => ts.characterSheet)
+				.Join<CardTables>(ts => ts.characterSheet, c => c.baseCharacterSheet).Components(ts => ts.baseCharacterSheetParams).Prepare(queryExecutor);
+			return reset.ResetCharacterSheets;
+		}
+
+		[ProcessorMaker(ProcessorName.Corpse)]
+		public static Action<GameState> MakeProcessorCorpse(QueryExecutor queryExecutor)
+		{
+			var cleaner = new CorpseCleaner();
+			cleaner.query = new Query().Join<GameStateTables>().Components(ts => ts.corpse, (c, t) => c.destroyTime <= t).Prepare(queryExecutor);
+			return cleaner.ClearCorpses;
+		}
+
+		[ProcessorMaker(ProcessorName.Death)]
+		public static Action<GameState> MakeProcessorDeath(QueryExecutor queryExecutor)
+		{
+			var drop = new DeathDrop();
+			drop.query = new Query().Join<GameStateTables>().Components(ts => ts.death)
+				.Join<GameStateTables>(ts => ts.death, c => c.victim).Components(ts => ts.transformation).Prepare(queryExecutor);
+			drop.queryDrop = new Query().Join<GameStateTables>().Components(ts => ts.drop).Prepare(queryExecutor);
+			var reinit = new AvatarReinit();
+			reinit.query = new Query().Join<GameStateTables>().Components(ts => ts.death)
+				.Join<GameStateTables>(ts => ts.death, c => c.victim).Components(ts => ts.avatar, ts => ts.transformation).Prepare(queryExecutor);
+			reinit.queryPrimaryWeapon = new Query().Join<UserTables>().Components(ts => ts.equipped, c => c.slot == EquipmentSlot.PrimaryWeapon)
+				.Join<UserTables>(ts => ts.equipped, c => c.possession).Components(ts => ts.possession)
+				.Join<IdTables>(ts => ts.possession, c => c.account).Components(ts => ts.ids).Prepare(queryExecutor);
+			reinit.spawnZoneQuery = new Query().Join<GameStateTables>().Components(ts => ts.spawnZone).Prepare(queryExecutor);
+			reinit.idTables = new IdTables();
+			var zombieDeath = GameServer.NPC.ZombieDeath.MakeProcessDeath(queryExecutor);
+			var mineDeath = new DeadMineSystem();
+			mineDeath.query = new Query().Join<GameStateTables>().Components(ts => ts.death)
+				.Join<GameStateTables>(ts => ts.death, c => c.victim).Components(ts => ts.mine, ts => ts.transformation).Prepare(queryExecutor);
+			var beaconDeath = new BeaconDeath();
+			beaconDeath.query = new Query().Join<GameStateTables>().Components(ts => ts.death)
+				.Join<GameStateTables>(ts => ts.death, c => c.victim).Components(ts => ts.beacon, ts => ts.transformation).Prepare(queryExecutor);
+			var deathLog = new DeathLogFiller();
+			deathLog.deathLogInitQuery = new Query().Join<GameStateTables>().Components(ts => ts.death).Prepare(queryExecutor);
+			deathLog.killerResolve = new Query().Join<GameStateTables>().Components(ts => ts.deathLog, (c, t) => c.createdTime == t)
+				.Join<GameStateTables>(ts => ts.deathLog, c => c.killerClientId).Components(ts => ts.client)
+				.Join<UserTables>(ts => ts.client, c => c.user).Components(ts => ts.account).Prepare(queryExecutor);
+			deathLog.victimResolve = new Query().Join<GameStateTables>().Components(ts => ts.deathLog, (c, t) => c.createdTime == t)
+				.Join<GameStateTables>(ts => ts.deathLog, c => c.victimAvatarId).Components(ts => ts.avatar)
+				.Join<GameStateTables>(ts => ts.avatar, c => c.client).Components(ts => ts.client)
+				.Join<UserTables>(ts => ts.client, c => c.user).Components(ts => ts.account).Prepare(queryExecutor);
+
+			return gs =>
+			{
+				// Every part reads the Death rows of this tick, which are cleared last.
+				drop.Exec(gs);
+				reinit.ReInitAvatars(gs);
+				zombieDeath(gs);
+				mineDeath.Exec(gs);
+				beaconDeath.Exec(gs);
+				deathLog.FillDeathLog(gs);
+				gs.tables.death.Clear();
+			};
+		}
+
+		[ProcessorMaker(ProcessorName.DestroyAvatar)]
+		public static Action<GameState> MakeProcessorDestroyAvatar(QueryExecutor queryExecutor)
+		{
+			var cleaner = new AvatarComponentCleaner();
+			cleaner.queryAvatar = new Query().Join<GameStateTables>().Components(ts => ts.destroyAvatar).Prepare(queryExecutor);
+			cleaner.queryWeapon = new Query().Join<GameStateTables>().Components(ts => ts.weapon)
+				.Join<GameStateTables>(ts => ts.weapon, c => c.owner).Components(ts => ts.destroyAvatar).Prepare(queryExecutor);
+			cleaner.queryEquipped = new Query().Join<GameStateTables>().Components(ts => ts.equippedItem)
+				.Join<GameStateTables>(ts => ts.equippedItem, c => c.avatar).Components(ts => ts.destroyAvatar).Prepare(queryExecutor);
+			cleaner.queryWeaponHit = new Query().Join<GameStateTables>().Components(ts => ts.weaponHitEffect)
+				.Join<GameStateTables>(ts => ts.weaponHitEffect, c => c.shooter).Components(ts => ts.destroyAvatar).Prepare(queryExecutor);
+			cleaner.queryWeaponShot = new Query().Join<GameStateTables>().Components(ts => ts.weaponShotEffect)
+				.Join<GameStateTables>(ts => ts.weaponShotEffect, c => c.shooter).Components(ts => ts.destroyAvatar).Prepare(queryExecutor);
+			cleaner.queryMine = new Query().Join<GameStateTables>().Components(ts => ts.mineBag, ts => ts.equippedItem)
+				.Join<GameStateTables>(ts => ts.equippedItem, c => c.avatar).Components(ts => ts.destroyAvatar).Prepare(queryExecutor);
+			cleaner.queryBeacon = new Query().Join<GameStateTables>().Components(ts => ts.beaconBag, ts => ts.equippedItem)
+				.Join<GameStateTables>(ts => ts.equippedItem, c => c.avatar).Components(ts => ts.destroyAvatar).Prepare(queryExecutor);
+			cleaner.queryGrenade = new Query().Join<GameStateTables>().Components(ts => ts.grenadeBag, ts => ts.equippedItem)
+				.Join<GameStateTables>(ts => ts.equippedItem, c => c.avatar).Components(ts => ts.destroyAvatar).Prepare(queryExecutor);
+			return cleaner.ClearAvatarComponents;
+		}
+
 		private sealed class CardActionBuilder
 		{
 			public Entity1JoinTo0By0<CardTables>.E1Components1c<Card>.Prepared cardQuery;
@@ -368,7 +481,7 @@ namespace Common.Game
 				public DeferredDeleter equippedDeleter;
 				public DeferredDeleter equippedPossessionDeleter;
 				public GameState gs;
-				private static Table<Beacon>.FindAndAssignCallback<ulong, GameState> beaconCallback;
+				private static Table<Beacon>.FindAndAssignCallback<ulong, GameState> cbu;
 
 				public void OnMine(ulong equippedItemID, ref MineBag mineBag, ref EquippedItem equippedItem, ulong avatarID, ref DestroyAvatar destroyAvatar)
 				{

@@ -1,7 +1,6 @@
 using Common.Debug;
 using Common.Game.Physics;
-using Common.Utility;
-using Ext;
+using static Common.Utility;
 using ES;
 using ES.System;
 using static ES.Query;
@@ -9,7 +8,6 @@ using BEPUphysics;
 using BEPUphysics.CollisionShapes.ConvexShapes;
 using BEPUphysics.CollisionRuleManagement;
 using BEPUphysics.CollisionShapes;
-using BEPUphysics.Collidables;
 using BEPUphysics.PositionUpdating;
 using BEPUphysics.Materials;
 using BEPUphysics.Entities;
@@ -19,35 +17,68 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using Common.Game.Input;
 using BEPUutilities;
-using Common.Game.Weapons;
-using Common.Scenarios;
-using Common.Scenarios.Objects;
 
 namespace Common.Game{
     public partial class GameState{
 
+        /// <summary>Turns one client command (with the buttons of the one before) into input actions.</summary>
+        public static Action<GameState, Commands.Command, Input.Buttons> MakeProducerInputActions(QueryExecutor queryExecutor) {
+            var commands = new PlayerCommands();
+            commands.query = new Query().Join<IdTables>().Components(ts => ts.ids)
+                .Join<GameStateTables>().Components(ts => ts.characterController, ts => ts.characterState, ts => ts.shootCooldown, ts => ts.characterSheetParams, ts => ts.currentWeapon)
+                .Join<GameStateTables>(ts => ts.currentWeapon, c => c.weapon).Components(ts => ts.weapon, ts => ts.weaponAmmo, ts => ts.reloading, ts => ts.changingWeapon).Prepare(queryExecutor);
+            commands.queryMine = new Query().Join<GameStateTables>().Components(ts => ts.mineBag, ts => ts.equippedItem)
+                .Join<IdTables>(ts => ts.equippedItem, c => c.avatar).Components(ts => ts.ids)
+                .JoinTo1<ItemTables>(ts => ts.equippedItem, c => c.item).Components(ts => ts.mine).Prepare(queryExecutor);
+            commands.queryBeacon = new Query().Join<GameStateTables>().Components(ts => ts.beaconBag, ts => ts.equippedItem)
+                .Join<IdTables>(ts => ts.equippedItem, c => c.avatar).Components(ts => ts.ids)
+                .JoinTo1<ItemTables>(ts => ts.equippedItem, c => c.item).Components(ts => ts.beacon).Prepare(queryExecutor);
+            commands.queryGrenade = new Query().Join<GameStateTables>().Components(ts => ts.grenadeBag, ts => ts.equippedItem)
+                .Join<IdTables>(ts => ts.equippedItem, c => c.avatar).Components(ts => ts.ids)
+                .JoinTo1<ItemTables>(ts => ts.equippedItem, c => c.item).Components(ts => ts.grenade).Prepare(queryExecutor);
+            commands.tmpIdList = new IdTables();
+            return commands.Process;
+        }
+
+        /// <summary>Clears the last tick's input actions and re-issues the deferred reloads and aims.</summary>
+        public static Action<GameState> MakeProcessorClearActions(QueryExecutor queryExecutor) {
+            var deferred = new DeferredCommands();
+            deferred.queryDeferredReloading = new Query().Join<GameStateTables>().Components(ts => ts.startDeferredReloading).Prepare(queryExecutor);
+            deferred.queryDeferredAiming = new Query().Join<GameStateTables>().Components(ts => ts.startDeferredAiming).Prepare(queryExecutor);
+            return deferred.Process;
+        }
+
+        [ProcessorMaker(ProcessorName.AvatarMovement)]
+        public static Action<GameState> MakeProcessorAvatarMovement(QueryExecutor queryExecutor) {
+            var movement = new InputActions();
+            movement.query = new Query().Join<InputActionTables>().Components(ts => ts.moveAction, ts => ts.inputAction)
+                .Join<GameStateTables>(ts => ts.inputAction, c => c.character)
+                .Components(ts => ts.transformation, ts => ts.look, ts => ts.characterController, ts => ts.characterSheetParams, ts => ts.characterState).Prepare(queryExecutor);
+            return movement.Process;
+        }
+
         #region Destroy avatar
 
-        private sealed partial class eh {
-            internal sealed partial class ei {
+        private sealed partial class AvatarComponentCleaner {
+            internal sealed partial class Cleanup {
 
-                public void DeleteBeaconBag( ulong equippedItemID, ref BeaconBag beaconBag, ref EquippedItem equippedItem, ulong avatarID, ref DestroyAvatar destroyAvatar ){
+                public void OnBeacon( ulong equippedItemID, ref BeaconBag beaconBag, ref EquippedItem equippedItem, ulong avatarID, ref DestroyAvatar destroyAvatar ){
                     beaconDeleter.Delete( equippedItemID );
                 }
 
-                public void DeleteGrenadeBag( ulong equippedItemID, ref GrenadeBag grenadeBag, ref EquippedItem equippedItem, ulong avatarID, ref DestroyAvatar destroyAvatar ){
+                public void OnGrenade( ulong equippedItemID, ref GrenadeBag grenadeBag, ref EquippedItem equippedItem, ulong avatarID, ref DestroyAvatar destroyAvatar ){
                     grenadeDeleter.Delete( equippedItemID );
                 }
 
-                public void DeleteWeaponHit( ulong id, ref WeaponHitEffect effect, ulong avatarID, ref DestroyAvatar destroyAvatar ){
+                public void OnWeaponHit( ulong id, ref WeaponHitEffect effect, ulong avatarID, ref DestroyAvatar destroyAvatar ){
                     weaponHitDeleter.Delete( id );
                 }
 
-                public void DeleteWeaponShot( ulong id, ref WeaponShotEffect effect, ulong avatarID, ref DestroyAvatar destroyAvatar ){
+                public void OnWeaponShot( ulong id, ref WeaponShotEffect effect, ulong avatarID, ref DestroyAvatar destroyAvatar ){
                     weaponShotDeleter.Delete( id );
                 }
 
-                public void DestroyAvatarTables( ulong id, ref DestroyAvatar destroy ){
+                public void OnAvatar( ulong id, ref DestroyAvatar destroy ){
                     gs.Log.Trace( LogTag.Game, "destroy avatar", id );
 
                     gs.tables.character.Delete( id );
@@ -119,7 +150,7 @@ namespace Common.Game{
                 /// A weapon's ammo, trigger, reload and switch state share the weapon's id, so all
                 /// of it goes with the weapon. Mods refer to the weapon by a field.
                 /// </summary>
-                public void DeleteWeapon( ulong weaponID, ref Weapon weapon, ulong avatarID, ref DestroyAvatar destroy ){
+                public void OnWeapon( ulong weaponID, ref Weapon weapon, ulong avatarID, ref DestroyAvatar destroy ){
                     delWeapon.Delete( weaponID );
                     gs.tables.weaponAmmo.Delete( weaponID );
                     gs.tables.weaponTrigger.Delete( weaponID );
@@ -128,7 +159,7 @@ namespace Common.Game{
                     gs.tables.weaponMod.RemoveAll( c => c.weapon == weaponID );
                 }
 
-                public void DeleteEquipped( ulong equippedID, ref EquippedItem equipped, ulong avatarID, ref DestroyAvatar destroy ){
+                public void OnEquipped( ulong equippedID, ref EquippedItem equipped, ulong avatarID, ref DestroyAvatar destroy ){
                     equippedDeleter.Delete( equippedID );
                     equippedPossessionDeleter.Delete( equippedID );
                 }
@@ -661,7 +692,7 @@ namespace Common.Game{
 
         #region Change body state
 
-        private sealed partial class ev {
+        private sealed partial class ChangeBodyStateSystem {
             public ES.Query.Entity1JoinTo0By0<InputActionTables>.E1Components2cc<ChangeBodyState, InputAction>.Entity2JoinTo1By2<GameStateTables>.E2Components1c<CharacterState>.Entity3JoinTo2ByID<GameStateTables>.E3Components1c<Mannequin>.Prepared query;
         }
 

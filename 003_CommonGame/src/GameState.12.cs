@@ -11,6 +11,124 @@ namespace Common.Game
 {
     public partial class GameState
     {
+        [ProcessorMaker(ProcessorName.ChangeBodyState)]
+        public static Action<GameState> MakeProcessorChangeBodyState(ES.QueryExecutor queryExecutor)
+        {
+            var system = new ChangeBodyStateSystem();
+            system.query = new ES.Query().Join<InputActionTables>().Components(ts => ts.changeBodyState, ts => ts.inputAction)
+                .Join<GameStateTables>(ts => ts.inputAction, c => c.character).Components(ts => ts.characterState)
+                .Join<GameStateTables>().Components(ts => ts.mannequin).Prepare(queryExecutor);
+            return system.Execute;
+        }
+
+        [ProcessorMaker(ProcessorName.ChangeMoveState)]
+        public static Action<GameState> MakeProcessorChangeMoveState(ES.QueryExecutor queryExecutor)
+        {
+            var system = new ChangeMoveStateSystem();
+            system.query = new ES.Query().Join<InputActionTables>().Components(ts => ts.changeMoveState, ts => ts.inputAction)
+                .Join<GameStateTables>(ts => ts.inputAction, c => c.character).Components(ts => ts.characterState).Prepare(queryExecutor);
+            return system.Execute;
+        }
+
+        [ProcessorMaker(ProcessorName.ChangeAimState)]
+        public static Action<GameState> MakeProcessorChangeAimState(ES.QueryExecutor queryExecutor)
+        {
+            var system = new ChangeAimingStateSystem();
+            system.query = new ES.Query().Join<InputActionTables>().Components(ts => ts.changeAimState, ts => ts.inputAction)
+                .Join<GameStateTables>(ts => ts.inputAction, c => c.character).Components(ts => ts.characterState, ts => ts.currentWeapon)
+                .Join<GameStateTables>(ts => ts.currentWeapon, c => c.weapon).Components(ts => ts.changingWeapon).Prepare(queryExecutor);
+            return system.Execute;
+        }
+
+        [ProcessorMaker(ProcessorName.PrepareRandom)]
+        public static Action<GameState> MakeProcessorPrepareRandom(ES.QueryExecutor queryExecutor)
+        {
+            var system = new UpdateProtagonSystem();
+            system.query = new ES.Query().Join<GameStateTables>().Components(ts => ts.rngState, ts => ts.avatar).Prepare(queryExecutor);
+            return system.Execute;
+        }
+
+        [ProcessorMaker(ProcessorName.LogicalReloading)]
+        public static Action<GameState> MakeProcessorLogicalReloading(ES.QueryExecutor queryExecutor)
+        {
+            var system = new ReloadNoClipSystem();
+            // Only a running reload counts; an inactive or cancelled one keeps its countTime unused.
+            system.query = new ES.Query().Join<GameStateTables>()
+                .Components(ts => ts.reloading, (c, t) => c.state != Reloading.State.Inactive && c.state != Reloading.State.Canceled && c.countTime <= t, ts => ts.weaponAmmo, ts => ts.weapon)
+                .Join<GameStateTables>(ts => ts.weapon, c => c.owner).Components(ts => ts.characterSheetParams).Prepare(queryExecutor);
+            return system.Execute;
+        }
+
+        [ProcessorMaker(ProcessorName.Reloading)]
+        public static Action<GameState> MakeProcessorReloading(ES.QueryExecutor queryExecutor)
+        {
+            var system = new ReloadDealWithProgressSystem();
+            system.query = new ES.Query().Join<GameStateTables>()
+                .Components(ts => ts.reloading, (c, t) => c.state != Reloading.State.Inactive && c.endTime <= t, ts => ts.weaponAmmo, ts => ts.weapon)
+                .Join<GameStateTables>(ts => ts.weapon, c => c.owner).Components(ts => ts.characterSheetParams).Prepare(queryExecutor);
+            return system.Execute;
+        }
+
+        [ProcessorMaker(ProcessorName.StartReloadingWeapon)]
+        public static Action<GameState> MakeProcessorStartReloadingWeapon(ES.QueryExecutor queryExecutor)
+        {
+            var system = new StartReloadingSystem();
+            system.query = new ES.Query().Join<InputActionTables>().Components(ts => ts.startReloadingWeapon, ts => ts.inputAction)
+                .Join<GameStateTables>(ts => ts.inputAction, c => c.character).Components(ts => ts.characterSheetParams, ts => ts.currentWeapon)
+                .Join<GameStateTables>(ts => ts.currentWeapon, c => c.weapon).Components(ts => ts.reloading, ts => ts.weaponAmmo, ts => ts.weapon).Prepare(queryExecutor);
+            return system.Execute;
+        }
+
+        [ProcessorMaker(ProcessorName.CancelReloadingWeapon)]
+        public static Action<GameState> MakeProcessorCancelReloadingWeapon(ES.QueryExecutor queryExecutor)
+        {
+            var system = new CancelReloadingSystem();
+            system.query = new ES.Query().Join<InputActionTables>().Components(ts => ts.cancelReloadingWeapon, ts => ts.inputAction)
+                .Join<GameStateTables>(ts => ts.inputAction, c => c.character).Components(ts => ts.characterSheetParams, ts => ts.currentWeapon)
+                .Join<GameStateTables>(ts => ts.currentWeapon, c => c.weapon).Components(ts => ts.reloading).Prepare(queryExecutor);
+            return system.Execute;
+        }
+
+        [ProcessorMaker(ProcessorName.WeaponTriggers)]
+        public static Action<GameState> MakeProcessorWeaponTriggers(ES.QueryExecutor queryExecutor)
+        {
+            var system = new ShootingSystem();
+            system.triggerQuery = new ES.Query().Join<InputActionTables>().Components(ts => ts.shotAction, ts => ts.inputAction)
+                .Join<GameStateTables>(ts => ts.inputAction, c => c.character).Components(ts => ts.currentWeapon)
+                .Join<GameStateTables>(ts => ts.currentWeapon, c => c.weapon).Components(ts => ts.weapon, ts => ts.weaponTrigger).Prepare(queryExecutor);
+            system.clearTriggerQuery = new ES.Query().Join<GameStateTables>().Components(ts => ts.weaponTrigger).Prepare(queryExecutor);
+            return system.Execute;
+        }
+
+        [ProcessorMaker(ProcessorName.WeaponDirection)]
+        public static Action<GameState> MakeProcessorWeaponDirection(ES.QueryExecutor queryExecutor)
+        {
+            var system = new ProduceWeaponDirectionSystem();
+            system.weaponDirectionQuery = new ES.Query().Join<InputActionTables>().Components(ts => ts.moveAction, ts => ts.inputAction)
+                .Join<GameStateTables>(ts => ts.inputAction, c => c.character).Components(ts => ts.transformation, ts => ts.look,
+                    ts => ts.characterSheetParams, ts => ts.barrelDirection, ts => ts.spreadState, ts => ts.viewKickState, ts => ts.gunKickState).Prepare(queryExecutor);
+            return system.Execute;
+        }
+
+        [ProcessorMaker(ProcessorName.WeaponShooting)]
+        public static Action<GameState> MakeProcessorWeaponShooting(ES.QueryExecutor queryExecutor)
+        {
+            var system = new WeaponShotSystem();
+            system.weaponShotQuery = new ES.Query().Join<GameStateTables>()
+                .Components(ts => ts.characterSheetParams, ts => ts.barrelDirection, ts => ts.rngState, ts => ts.currentWeapon)
+                .Join<GameStateTables>(ts => ts.currentWeapon, c => c.weapon).Components(ts => ts.weapon, ts => ts.weaponTrigger, ts => ts.weaponAmmo, ts => ts.equippedItem).Prepare(queryExecutor);
+            return system.Execute;
+        }
+
+        [ProcessorMaker(ProcessorName.SpawnZones)]
+        public static Action<GameState> MakeProcessorSpawnZones(ES.QueryExecutor queryExecutor)
+        {
+            var system = new SpawnZoneCaptureSystem();
+            system.query = new ES.Query().Join<GameStateTables>().Components(ts => ts.spawnZone).Prepare(queryExecutor);
+            system.avatarQuery = new ES.Query().Join<GameStateTables>().Components(ts => ts.transformation, ts => ts.avatar).Prepare(queryExecutor);
+            return system.Always;
+        }
+
         #region ChangeBodyState
         private sealed partial class ChangeBodyStateSystem
         {
@@ -541,7 +659,7 @@ namespace Common.Game
         #endregion
 
         #region Spawn
-        private sealed partial class SpawnSystem
+        private sealed partial class SpawnZoneCaptureSystem
         {
             public ES.Query.Entity1JoinTo0By0<GameStateTables>.E1Components1c<SpawnZone>.Prepared query;
             public ES.Query.Entity1JoinTo0By0<GameStateTables>.E1Components2cc<Transformation, Avatar>.Prepared avatarQuery;

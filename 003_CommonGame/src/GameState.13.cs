@@ -9,6 +9,50 @@ namespace Common.Game
 {
 	public partial class GameState
 	{
+		[ProcessorMaker(ProcessorName.ApplyDamage)]
+		public static Action<GameState> MakeProcessorApplyDamage(QueryExecutor queryExecutor)
+		{
+			var system = new DamageSystem();
+			system.query = new Query().Join<GameStateTables>().Components(ts => ts.damage)
+				.Join<GameStateTables>(ts => ts.damage, c => c.victimAvatar).Components(ts => ts.health).Prepare(queryExecutor);
+			return system.Always;
+		}
+
+		[ProcessorMaker(ProcessorName.InitShock)]
+		public static Action<GameState> MakeProcessorInitShock(QueryExecutor queryExecutor)
+		{
+			var system = new DamageShockInitSystem();
+			system.queryShock = new Query().Join<GameStateTables>().Components(ts => ts.damageShock)
+				.Join<GameStateTables>(ts => ts.damageShock, c => c.avatar).Components(ts => ts.characterSheetParams).Prepare(queryExecutor);
+			return system.Always;
+		}
+
+		[ProcessorMaker(ProcessorName.UpdateShock)]
+		public static Action<GameState> MakeProcessorUpdateShock(QueryExecutor queryExecutor)
+		{
+			var system = new DamageShockSystem();
+			system.queryResetShock = new Query().Join<GameStateTables>().Components(ts => ts.characterController).Prepare(queryExecutor);
+			system.queryCalcShock = new Query().Join<GameStateTables>().Components(ts => ts.damageShock)
+				.Join<GameStateTables>(ts => ts.damageShock, c => c.avatar).Components(ts => ts.characterController, ts => ts.characterSheetParams).Prepare(queryExecutor);
+			return system.Always;
+		}
+
+		[ProcessorMaker(ProcessorName.RespawnAvatars)]
+		public static Action<GameState> MakeProcessorRespawnAvatars(QueryExecutor queryExecutor)
+		{
+			var availability = new SpawnAvailabilitySystem();
+			availability.avatarQuery = new Query().Join<GameStateTables>().Components(ts => ts.avatar, ts => ts.transformation).Prepare(queryExecutor);
+			var system = new RespawnSystem();
+			system.query = new Query().Join<GameStateTables>().Components(ts => ts.respawnAvatar, ts => ts.client).Prepare(queryExecutor);
+			system.avatarQuery = new Query().Join<GameStateTables>().Components(ts => ts.transformation, ts => ts.avatar).Prepare(queryExecutor);
+			system.transformQuery = new Query().Join<GameStateTables>().Components(ts => ts.transformation).Prepare(queryExecutor);
+			system.spawnZoneQuery = new Query().Join<GameStateTables>().Components(ts => ts.spawnZone).Prepare(queryExecutor);
+			system.spawnPointQuery = new Query().Join<GameStateTables>().Components(ts => ts.spawnPoint)
+				.Join<GameStateTables>(ts => ts.spawnPoint, c => c.spawnZone).Components(ts => ts.spawnZone).Prepare(queryExecutor);
+			system.IsSpawnAvailable = availability.IsSpawnAvailable;
+			return system.Always;
+		}
+
 		private sealed partial class SpawnZoneCaptureSystem
 		{
 			/// <summary>
@@ -167,7 +211,7 @@ namespace Common.Game
 						dead.itemId = damage.itemId;
 						// Explosions never count as headshots, even if the hitbox reported is
 						// Head.
-						dead.isHeadShot = damage.hitBoxType == HitBoxType.Head && damage.dmgType != Damage.DamageType.Explosion;
+						dead.isHeadShot = damage.hitBoxType == Physics.HitBoxType.Head && damage.dmgType != Damage.DamageType.Explosion;
 						dead.dmgType = damage.dmgType;
 
 						gs.tables.death.Add(gs.tables.gameEntity.Next(), dead);
@@ -721,6 +765,20 @@ namespace Common.Game
 						public RespawnContext context;
 						public RespawnSystem system;
 						public Vector3 spawnPosition;
+
+						public void MeasureAvatar(ulong avatarId, ref Transformation transformation, ref Avatar avatar)
+						{
+							// As for enemy zones: keeps the zone with the largest distance to any enemy avatar.
+							if (avatar.team != clientContext.clientTeam)
+							{
+								float dist = Vector3.DistanceSquared(transformation.position, spawnPosition);
+								if (dist > search.furthestDist)
+								{
+									search.furthestDist = dist;
+									search.furthestZoneID = zoneId.spawnID;
+								}
+							}
+						}
 					}
 				}
 			}

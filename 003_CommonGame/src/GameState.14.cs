@@ -3,10 +3,8 @@ using BEPUphysics.BroadPhaseEntries;
 using BEPUphysics.CollisionRuleManagement;
 using BEPUphysics.NarrowPhaseSystems.Pairs;
 using BEPUutilities;
-using Common.Util;
 using static Common.Game.Commands;
 using Common.Game.Input;
-using Common.Game.Items;
 using BEPUphysics.UpdateableSystems;
 using BEPUphysics.Entities;
 
@@ -23,6 +21,24 @@ public partial class GameState {
 	}
 
 	#region game progress
+
+	[ProcessorMaker(ProcessorName.AutoRespawnAvatars)]
+	public static System.Action<GameState> MakeProcessorAutoRespawnAvatars (ES.QueryExecutor queryExecutor)
+	{
+		var all = new RespawnAllQuery ();
+		all.query = new ES.Query ().Join<GameStateTables> ().Components (ts => ts.allowRespawn, (c, t) => c.autoRespawnTime <= t).Prepare (queryExecutor);
+		return all.Run;
+	}
+
+	/// <summary>Respawns the commanding client when it presses respawn and is allowed to.</summary>
+	public static System.Action<GameState, Command> MakeProcessorRespawnCommands (ES.QueryExecutor queryExecutor)
+	{
+		var one = new RespawnOneQuery ();
+		one.query = new ES.Query ().Join<ES.IdTables> ().Components (ts => ts.ids)
+			.Join<GameStateTables> ().Components (ts => ts.allowRespawn, (c, t) => c.afterTime <= t).Prepare (queryExecutor);
+		one.tmpIdList = new ES.IdTables ();
+		return one.Run;
+	}
 
 	/// <summary>
 	/// Queues a respawn for every client that has an AllowRespawn row; AddReplace keeps a client

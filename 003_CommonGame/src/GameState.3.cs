@@ -12,81 +12,6 @@ namespace Common.Game
 {
 	public partial class GameState
 	{
-		public Monitor Monitor { get; private set; }
-		public ILogger Log { get; private set; }
-
-		int megaCardsVersion = -1;
-        
-		Dictionary<ulong, CardModificatorDelegate> cardModificatorActions =
-            new Dictionary<ulong, CardModificatorDelegate>();
-
-        Dictionary<ulong, List<CardFieldProcessorDelegate>> cardModificatorActions2 =
-            new Dictionary<ulong, List<CardFieldProcessorDelegate>>();
-
-        Dictionary<ulong, List<float>> cardModificatorParams2 =
-            new Dictionary<ulong, List<float>>();
-
-        public GameState(Monitor monitor,
-            TableComparer comparer,
-            PhyDescTables phyDescTables,
-            UserTables profiles, ItemTables items, CardTables cards, MatchStateTables matchState,
-            InputActionTables inputActions, NavAgentTables navTables,
-            AchievementTables pendingAchievements, AchievementTables grantedAchievements)
-		{
-			this.comparer = comparer;
-			Monitor = monitor;
-			Log = monitor.Log;
-			this.phyDescTables = phyDescTables;
-			this.profiles = profiles;
-			this.items = items;
-			this.cards = cards;
-			this.megaCards = new CardTables();
-			this.matchState = matchState;
-			this.inputActions = inputActions;
-			this.navTables = navTables;
-			this.pendingAchievements = pendingAchievements;
-			this.grantedAchievements = grantedAchievements;
-
-			tables = new GameStateTables();
-            var gameTimeRow = new GameTime();
-            gameTimeRow.time = 1;
-			// Game time lives in row 1 and starts at 1. rngState also gets a single row with id 1.
-			tables.gameTime.Add(1, gameTimeRow);
-			tables.rngState.Add(1);
-		}
-
-		public GameState(GameState gs2)
-		{
-			// tables.Copy copies the state tables into a fresh instance. The lookup tables and the
-			// card dictionaries are assigned by reference, so both GameStates share them.
-			tables = new GameStateTables();
-			Copy(gs2);
-		}
-
-		public void Copy(GameState gs2)
-		{
-			Monitor = gs2.Monitor;
-			Log = Monitor.Log;
-			comparer = gs2.comparer;
-			tables.Copy(gs2.tables);
-			phyDescTables = gs2.phyDescTables;
-			profiles = gs2.profiles;
-			items = gs2.items;
-			cards = gs2.cards;
-			megaCards = gs2.megaCards;
-			matchState = gs2.matchState;
-			inputActions = gs2.inputActions;
-			navTables = gs2.navTables;
-			// The card maps are shared, so ProduceCardsActions on either instance changes both.
-			cardModificatorActions = gs2.cardModificatorActions;
-			cardModificatorActions2 = gs2.cardModificatorActions2;
-			cardModificatorParams2 = gs2.cardModificatorParams2;
-			pendingAchievements = gs2.pendingAchievements;
-			grantedAchievements = gs2.grantedAchievements;
-		}
-
-		public float ShockDeferItervalSec = 0.25f;
-
 		[ProcessorMakerAttribute(ProcessorName.StoreScoreInfo)]
 		public static Action<GameState> MakeProcessorStoreScoreInfo(QueryExecutor queryExecutor)
 		{
@@ -290,13 +215,6 @@ namespace Common.Game
 			};
 		}
 
-		public static bool IsScoringEnabled(GameState gs)
-		{
-			// Reads the matchState row with id 1. This matches the single row the other processors
-			// read.
-			return gs.matchState.matchState.GetCopy(1).matchMode == MatchMode.Gameplay;
-		}
-
 		[ProcessorMakerAttribute(ProcessorName.Hands)]
 		public static Action<GameState> MakeProcessorHands(QueryExecutor queryExecutor)
 		{
@@ -366,47 +284,6 @@ namespace Common.Game
 					}
 				}
 			};
-		}
-
-		/// <summary>
-		/// Rebuilds all card delegates from scratch. generateCardsActions must already have been
-		/// set by MakeProcessorProduceCardsActions.
-		/// </summary>
-		public void ProduceCardsActions()
-		{
-			Log.Trace(LogTag.Note, "Producing card actions from tables version=" + cards.Version);
-			cardModificatorActions.Clear();
-            cardModificatorActions2.Clear();
-            cardModificatorParams2.Clear();
-			generateCardsActions(cards);
-			// megaCards is processed after cards, so a mega card with the same id overwrites the
-			// regular entry.
-			generateCardsActions(megaCards);
-
-			if (bodyStateID == null)
-				bodyStateID = new ulong[2];
-			// Each state-id array is indexed by the enum value of the state. The array sizes (2,
-			// 3, 2, 3) bound the valid enum values.
-			for (int i = 0; i < cards.cardBodyState.count; ++i)
-				bodyStateID[(int)cards.cardBodyState.data[i].state] = cards.cardBodyState.ids[i];
-
-			if (moveStateID == null)
-				moveStateID = new ulong[3];
-			for (int i = 0; i < cards.cardMoveState.count; ++i)
-				moveStateID[(int)cards.cardMoveState.data[i].state] = cards.cardMoveState.ids[i];
-
-			if (aimStateID == null)
-				aimStateID = new ulong[2];
-			for (int i = 0; i < cards.cardAimState.count; ++i)
-				aimStateID[(int)cards.cardAimState.data[i].state] = cards.cardAimState.ids[i];
-            
-			if (weaponStateID == null)
-				weaponStateID = new ulong[3];
-			// First returns 0 if any of these named cards is missing from
-			// the table.
-			weaponStateID[0] = cards.card.First(c => c.name == "weapon_brandnew");
-			weaponStateID[1] = cards.card.First(c => c.name == "weapon_worn");
-			weaponStateID[2] = cards.card.First(c => c.name == "weapon_broken");
 		}
 
 		public void MakeProcessorProduceCardsActions(QueryExecutor queryExecutor)

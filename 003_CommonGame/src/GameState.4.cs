@@ -9,144 +9,6 @@ using Vector3 = BEPUutilities.Vector3;
 
 namespace Common.Game {
 	public partial class GameState {
-		public void CopyTables(GameState gs2)
-		{
-			tables.Copy(gs2.tables);
-
-			// Each table set is copied only when its version differs from the source, so unchanged
-			// sets cost nothing per copy. The core tables and megaCards are always copied.
-			if (phyDescTables.Version != gs2.phyDescTables.Version)
-			{
-				phyDescTables.Copy(gs2.phyDescTables);
-			}
-
-			if (((TableSet<UserTables>) profiles).Version != ((TableSet<UserTables>) gs2.profiles).Version)
-			{
-				((TableSet<UserTables>) profiles).Copy(gs2.profiles);
-			}
-
-			if (((TableSet<ItemTables>) items).Version != ((TableSet<ItemTables>) gs2.items).Version)
-			{
-				((TableSet<ItemTables>) items).Copy(gs2.items);
-			}
-
-			if (((TableSet<CardTables>) cards).Version != ((TableSet<CardTables>) gs2.cards).Version)
-			{
-				((TableSet<CardTables>) cards).Copy(gs2.cards);
-			}
-
-			((TableSet<CardTables>) megaCards).Copy(gs2.megaCards);
-
-			if (matchState.Version != gs2.matchState.Version)
-			{
-				matchState.Copy(gs2.matchState);
-			}
-
-			if (inputActions.Version != gs2.inputActions.Version)
-			{
-				inputActions.Copy(gs2.inputActions);
-			}
-
-			if (navTables.Version != gs2.navTables.Version)
-			{
-				navTables.Copy(gs2.navTables);
-			}
-
-			if (pendingAchievements.Version != gs2.pendingAchievements.Version)
-			{
-				pendingAchievements.Copy(gs2.pendingAchievements);
-			}
-
-			// grantedAchievements may be null on either side. The target ends up null exactly when
-			// the source is null, and a fresh set is made when only the source has one.
-			if (grantedAchievements != null)
-			{
-				if (gs2.grantedAchievements != null)
-				{
-					if (grantedAchievements.Version != gs2.grantedAchievements.Version)
-					{
-						grantedAchievements.Copy(gs2.grantedAchievements);
-					}
-				}
-				else
-				{
-					grantedAchievements = null;
-				}
-			}
-			else
-			{
-				if (gs2.grantedAchievements != null)
-				{
-					grantedAchievements = new AchievementTables();
-					grantedAchievements.Copy(gs2.grantedAchievements);
-				}
-			}
-		}
-
-		/// <summary>
-		/// Registers the editor HTTP endpoints. Save and load always use the same state.json file
-		/// against the core tables.
-		/// </summary>
-		public void RegisterWWW(AutoServer.Server www, Debug.Editor editor, Func<string, Func<string, string>, string> postHook)
-		{
-			www.AddHandler(
-				"/state/new/",
-				(req => {
-					 var entity = tables.gameEntity.Next();
-					 Monitor.Editor.SetSelected(entity);
-					 return entity.ToString();
-				 })
-			);
-
-			www.AddHandler(
-				"/state/save/",
-				(req => {
-					 Debug.Editor.Save(tables, "state.json");
-					 return "saved";
-				 })
-			);
-			www.AddHandler(
-				"/state/load/",
-				(req => {
-					 Debug.Editor.Load(tables, "state.json");
-					 return "loaded";
-				 })
-			);
-
-			editor.AddTableSetEdit(
-				"state", (() => tables),
-				postHook
-			);
-			editor.AddTableSetEdit(
-				"megacards", (() => megaCards),
-				postHook
-			);
-		}
-
-		/// <summary>
-		/// The game time record is always stored under key 1, and the clock advances by one per
-		/// tick.
-		/// </summary>
-		public void StartTick()
-		{
-			var gameTime = tables.gameTime.GetCopy(1UL);
-			gameTime.time++;
-			tables.gameTime.AddReplace(1UL, ref gameTime);
-		}
-
-		ulong NewInputAction(int observeTime, ulong character)
-		{
-			var entity = inputActions.actionEntity.Next();
-			inputActions.inputAction.Add(
-				entity,
-				new InputAction
-				{
-					observeTime = observeTime, character = character,
-				}
-			);
-			return entity;
-		}
-
 		/// <summary>
 		/// Builds the per-tick producer that turns one command and its button state into
 		/// input-action rows for every living character. The queries are prepared once here and
@@ -1052,22 +914,6 @@ namespace Common.Game {
 			return process;
 		}
 
-		public float NextRandomFloat(ref RNGState rngState)  {
-			return RandomXoroshiro.NextFloat(ref rngState);
-		}
-
-		public float NextRandomFloat() {
-			return RandomXoroshiro.NextFloat(ref tables.rngState.data[0]);
-		}
-
-		public void SeedRandom(ulong seed) {
-			RandomXoroshiro.Seed(ref tables.rngState.data[0], seed);
-		}
-
-		public int NextRandomInt(int maxVal) {
-			return RandomXoroshiro.NextInt(ref tables.rngState.data[0], maxVal);
-		}
-
 		/// <summary>
 		/// Precomputes each lobby's RNG state for the tick where its commands will land, taking the
 		/// tick offset and half the lag into account.
@@ -1720,23 +1566,6 @@ namespace Common.Game {
 			}
 			
 			return process;
-		}
-
-		/// <summary>
-		/// Each processor's changes are committed before the next one runs, so later processors see
-		/// the earlier ones' results. Null entries are skipped.
-		/// </summary>
-		public void RunProcessors(Action<GameState>[] processors)
-		{
-			for (int i = 0; i < processors.Length; i++)
-			{
-				if (processors[i] != null)
-				{
-					processors[i](this);
-					tables.Commit();
-					pendingAchievements.Commit();
-				}
-			}
 		}
 	}
 }

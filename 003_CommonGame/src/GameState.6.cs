@@ -11,12 +11,72 @@ using BEPUutilities = global::BEPUutilities;
 //=============================================================================
 
 public partial class GameState {
+
+	[ProcessorMaker(ProcessorName.BeaconDetection)]
+	public static Action<GameState> MakeProcessorBeaconDetection(QueryExecutor queryExecutor) {
+		var system = new BeaconDetection();
+		system.queryBeacon = new Query().Join<GameStateTables>().Components(ts => ts.transformation, ts => ts.beacon)
+			.Join<GameStateTables>(ts => ts.beacon, c => c.owner).Components(ts => ts.avatar).Prepare(queryExecutor);
+		system.queryEnemy = new Query().Join<GameStateTables>().Components(ts => ts.avatar, ts => ts.transformation).Prepare(queryExecutor);
+		return system.Exec;
+	}
+
+	[ProcessorMaker(ProcessorName.UpdateMegaCards)]
+	public static Action<GameState> MakeProcessorUpdateMegaCards(QueryExecutor queryExecutor) {
+		var forge = new MegaCardForge();
+		forge.paramsQuery = new Query().Join<CardTables>().Components(ts => ts.charSheetParamName).Prepare(queryExecutor);
+		forge.cardsQuery = new Query().Join<CardTables>().Components(ts => ts.card).Prepare(queryExecutor);
+		forge.megaParamQuery = new Query().Join<MegaCardForgeTables>().Components(ts => ts.megaCardParameter).Prepare(queryExecutor);
+		forge.pieceCardsQuery = new Query().Join<CardTables>().Components(ts => ts.megaCardPiece)
+			.Join<IdTables>(ts => ts.megaCardPiece, c => c.megaCard).Components(ts => ts.ids).Prepare(queryExecutor);
+		forge.modAddQuery = new Query().Join<CardTables>().Components(ts => ts.modifierValue)
+			.Join<IdTables>(ts => ts.modifierValue, c => c.card).Components(ts => ts.ids)
+			.JoinTo1<MegaCardForgeTables>(ts => ts.modifierValue, c => c.charSheetParamName).Components(ts => ts.megaCardParameter)
+			.JoinTo1<CardTables>(ts => ts.modifierValue, c => c.charSheetParamName)
+			.Components(ts => ts.charSheetParamOperator, c => c.oper == CharSheetParamModifierOperator.Add).Prepare(queryExecutor);
+		forge.modMultQuery = new Query().Join<CardTables>().Components(ts => ts.modifierValue)
+			.Join<IdTables>(ts => ts.modifierValue, c => c.card).Components(ts => ts.ids)
+			.JoinTo1<MegaCardForgeTables>(ts => ts.modifierValue, c => c.charSheetParamName).Components(ts => ts.megaCardParameter)
+			.JoinTo1<CardTables>(ts => ts.modifierValue, c => c.charSheetParamName)
+			.Components(ts => ts.charSheetParamOperator, c => c.oper == CharSheetParamModifierOperator.Multiply).Prepare(queryExecutor);
+		forge.idTables = new IdTables();
+		forge.pieceCards = new IdTables();
+		return forge.Exec;
+	}
+
+	[ProcessorMaker(ProcessorName.TakeDrop)]
+	public static Action<GameState> MakeProcessorTakeDrop(QueryExecutor queryExecutor) {
+		var system = new an();
+		system.queryAvatarSelfTake = new Query().Join<GameStateTables>().Components(ts => ts.transformation, ts => ts.drop)
+			.Join<GameStateTables>(ts => ts.drop, c => c.owner).Components(ts => ts.avatar, ts => ts.transformation, ts => ts.characterSheetParams).Prepare(queryExecutor);
+		system.queryAction = new Query().Join<InputActionTables>().Components(ts => ts.takeDropAction, ts => ts.inputAction)
+			.Join<GameStateTables>(ts => ts.inputAction, c => c.character).Components(ts => ts.health, ts => ts.transformation, ts => ts.characterSheetParams).Prepare(queryExecutor);
+		system.queryDrop = new Query().Join<GameStateTables>().Components(ts => ts.drop, ts => ts.transformation).Prepare(queryExecutor);
+		system.queryHealth = new Query().Join<GameStateTables>().Components(ts => ts.health).Prepare(queryExecutor);
+		// Ammo goes to the weapons in the hands.
+		system.queryWeapon = new Query().Join<GameStateTables>().Components(ts => ts.weapon, ts => ts.weaponAmmo, ts => ts.equippedItem)
+			.Join<ItemTables>(ts => ts.equippedItem, c => c.item).Components(ts => ts.item, c => (c.slotMask & (EquipmentSlot.RightHand | EquipmentSlot.LeftHand)) != 0).Prepare(queryExecutor);
+		return system.Exec;
+	}
 	
 //-----------------------------------------------------------------------------
 
 	private sealed partial class h {
+		public GameState gs;
+		public int defaultEndTime;
+
 		internal sealed partial class j {
+			public ulong id, victimID, killerID, killerClientID;
+
+			internal sealed class n { }
+
 			internal sealed partial class q {
+				public j brm;
+				public h brn;
+				public int rescues, rescuedTeam;
+				public ulong victimPrimaryWeapon;
+				private static Table<ClientScore>.AssignCallback<int> brp;
+
 				/// <summary>
 				/// An attack on this kill's victim by anyone other than the killer counts as an
 				/// assist for that attacker. An attack by the victim on someone other than the
@@ -468,6 +528,45 @@ public partial class GameState {
 					// pass cannot take it again.
 					gs.tables.drop.Delete(nearest.dropId);
 					gs.tables.transformation.Delete(nearest.dropId);
+				}
+			}
+
+			/// <summary>Search for the nearest drop within pickup range of a character.</summary>
+			internal sealed class au {
+				public ao bub;
+				public an buc;
+				public ulong characterId;
+				public ulong dropId;
+				public Drop dropItem;
+				public float dropDistance;
+				public BEPUutilities.Vector3 pos;
+				public BEPUutilities.Vector3 posH;
+
+				public void bud(ulong id, ref Drop drop, ref Transformation transform) {
+					var dropPositionH = transform.position;
+					dropPositionH.Y = 0;
+					float distanceH = BEPUutilities.Vector3.Distance(dropPositionH, posH);
+					// Same cylinder as SelfTakeDrop; the nearest drop inside it wins.
+					if (distanceH > pickupDistanceH || Math.Abs(pos.Y - transform.position.Y) > pickupDistanceV || distanceH >= dropDistance) {
+						return;
+					}
+					dropId = id;
+					dropItem = drop;
+					dropDistance = distanceH;
+				}
+			}
+
+			/// <summary>Adds picked-up ammo to every weapon of the character.</summary>
+			internal sealed class av {
+				public au bue;
+				public ao buf;
+				public an bug;
+				public uint amount;
+
+				public void buh(ulong weaponId, ref Weapon weapon, ref WeaponAmmo weaponAmmo, ref EquippedItem eq, ulong itemId, ref Item item) {
+					if (weapon.owner == bue.characterId) {
+						weaponAmmo.ammoInInventory += amount;
+					}
 				}
 			}
 		}

@@ -2,8 +2,6 @@ using System;
 using System.Runtime.CompilerServices;
 using System.Linq;
 using Common;
-using Common.Mathematics.Vector;
-using Common.Physics;
 using BEPUvector2 = BEPUutilities.Vector2;
 using BEPUvector3 = BEPUutilities.Vector3;
 using BEPUquaternion = BEPUutilities.Quaternion;
@@ -13,6 +11,102 @@ namespace Common.Game
 {
     public partial class GameState
     {
+        [ProcessorMaker(ProcessorName.ShowWeapon)]
+        public static Action<GameState> MakeProcessorShowWeapon(ES.QueryExecutor queryExecutor)
+        {
+            var system = new DropSystem();
+            // A shown weapon with no deadline yet (endTime 0) is stamped once, then ends at it.
+            system.queryStart = new ES.Query().Join<GameStateTables>()
+                .Components(ts => ts.changingWeapon, c => c.state == ChangingWeapon.State.Show && c.endTime == 0, ts => ts.equippedItem)
+                .Join<GameStateTables>(ts => ts.equippedItem, c => c.avatar).Components(ts => ts.characterSheetParams).Prepare(queryExecutor);
+            system.queryFinish = new ES.Query().Join<GameStateTables>()
+                .Components(ts => ts.changingWeapon, (c, t) => c.state == ChangingWeapon.State.Show && c.endTime <= t).Prepare(queryExecutor);
+            return system.Run;
+        }
+
+        [ProcessorMaker(ProcessorName.SwitchWeapon)]
+        public static Action<GameState> MakeProcessorSwitchWeapon(ES.QueryExecutor queryExecutor)
+        {
+            var system = new DropFinishSystem();
+            system.query = new ES.Query().Join<GameStateTables>()
+                .Components(ts => ts.changingWeapon, (c, t) => c.state == ChangingWeapon.State.Hide && c.endTime <= t, ts => ts.weapon)
+                .Join<GameStateTables>(ts => ts.weapon, c => c.owner).Components(ts => ts.characterSheetParams, ts => ts.currentWeapon).Prepare(queryExecutor);
+            system.queryWeapons = new ES.Query().Join<GameStateTables>().Components(ts => ts.weapon, ts => ts.changingWeapon).Prepare(queryExecutor);
+            return system.Run;
+        }
+
+        [ProcessorMaker(ProcessorName.StartChangingWeapon)]
+        public static Action<GameState> MakeProcessorStartChangingWeapon(ES.QueryExecutor queryExecutor)
+        {
+            var system = new DropBeginSystem();
+            system.query = new ES.Query().Join<InputActionTables>().Components(ts => ts.startChangingWeapon, ts => ts.inputAction)
+                .Join<GameStateTables>(ts => ts.inputAction, c => c.character).Components(ts => ts.characterSheetParams, ts => ts.currentWeapon)
+                .Join<GameStateTables>(ts => ts.currentWeapon, c => c.weapon).Components(ts => ts.changingWeapon).Prepare(queryExecutor);
+            return system.Run;
+        }
+
+        [ProcessorMaker(ProcessorName.GunKick)]
+        public static Action<GameState> MakeProcessorGunKick(ES.QueryExecutor queryExecutor)
+        {
+            var system = new GunKickSystem();
+            system.queryState = new ES.Query().Join<GameStateTables>().Components(ts => ts.gunKickState, ts => ts.characterSheetParams, ts => ts.rngState).Prepare(queryExecutor);
+            return system.Run;
+        }
+
+        [ProcessorMaker(ProcessorName.ViewKick)]
+        public static Action<GameState> MakeProcessorViewKick(ES.QueryExecutor queryExecutor)
+        {
+            var system = new ViewKickSystem();
+            system.queryState = new ES.Query().Join<GameStateTables>().Components(ts => ts.viewKickState, ts => ts.characterSheetParams, ts => ts.rngState).Prepare(queryExecutor);
+            return system.Run;
+        }
+
+        [ProcessorMaker(ProcessorName.Knife)]
+        public static Action<GameState> MakeProcessorKnifeState(ES.QueryExecutor queryExecutor)
+        {
+            var system = new KnifeSystem();
+            system.queryState = new ES.Query().Join<GameStateTables>().Components(ts => ts.knifeState).Prepare(queryExecutor);
+            system.queryAction = new ES.Query().Join<InputActionTables>().Components(ts => ts.knifeAction, ts => ts.inputAction)
+                .Join<GameStateTables>(ts => ts.inputAction, c => c.character)
+                .Components(ts => ts.characterSheetParams, ts => ts.knifeState, ts => ts.barrelDirection).Prepare(queryExecutor);
+            return system.Run;
+        }
+
+        [ProcessorMaker(ProcessorName.Spread)]
+        public static Action<GameState> MakeProcessorSpread(ES.QueryExecutor queryExecutor)
+        {
+            var system = new SpreadSystem();
+            system.queryState = new ES.Query().Join<GameStateTables>()
+                .Components(ts => ts.spreadState, ts => ts.characterSheetParams, ts => ts.characterState, ts => ts.rngState).Prepare(queryExecutor);
+            return system.Run;
+        }
+
+        [ProcessorMaker(ProcessorName.ShootCooldown)]
+        public static Action<GameState> MakeProcessorShootCooldown(ES.QueryExecutor queryExecutor)
+        {
+            var system = new ShootCooldownSystem();
+            system.query = new ES.Query().Join<GameStateTables>().Components(ts => ts.shootCooldown, ts => ts.characterState, ts => ts.characterSheetParams).Prepare(queryExecutor);
+            return system.Run;
+        }
+
+        [ProcessorMaker(ProcessorName.JumpCooldown)]
+        public static Action<GameState> MakeProcessorJumpCooldown(ES.QueryExecutor queryExecutor)
+        {
+            var system = new JumpCooldownSystem();
+            system.query = new ES.Query().Join<GameStateTables>().Components(ts => ts.jumpCooldown, ts => ts.characterState, ts => ts.characterSheetParams).Prepare(queryExecutor);
+            return system.Run;
+        }
+
+        [ProcessorMaker(ProcessorName.FallDamage)]
+        public static Action<GameState> MakeProcessorFallDamage(ES.QueryExecutor queryExecutor)
+        {
+            var system = new FallDamageSystem();
+            system.queryHit = new ES.Query().Join<GameStateTables>()
+                .Components(ts => ts.characterController, ts => ts.characterSheetParams, ts => ts.health, ts => ts.bodyVelocity, ts => ts.avatar).Prepare(queryExecutor);
+            system.queryLethal = new ES.Query().Join<GameStateTables>().Components(ts => ts.health, ts => ts.bodyVelocity, ts => ts.avatar).Prepare(queryExecutor);
+            return system.Run;
+        }
+
         /// <summary>
         /// Weapon-switch timing for the shown weapon: queryStart stamps the end of the show
         /// animation and queryFinish returns the weapon to Inactive.
@@ -578,7 +672,7 @@ namespace Common.Game
             }
         }
 
-        private sealed partial class AimingSystem
+        private sealed partial class CharacterStateSystem
         {
             public Entity1JoinTo0By0<GameStateTables>.E1Components5ccccc<CharacterSheetParams, Aiming, SniperSway, CharacterState, Endurance>.Prepared query;
         }

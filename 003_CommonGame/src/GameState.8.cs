@@ -4,14 +4,120 @@ using ES.Active;
 using static ES.Query;
 using BEPUutilities;
 using Common.Debug;
-using Common.Game.Events;
 using Common.Game.Physics;
-using Common.Util;
 
 namespace Common.Game
 {
     public partial class GameState
     {
+        [ProcessorMaker(ProcessorName.SniperSway)]
+        public static Action<GameState> MakeProcessorSniperSway(QueryExecutor queryExecutor)
+        {
+            var system = new CharacterStateSystem();
+            system.query = new Query().Join<GameStateTables>()
+                .Components(ts => ts.characterSheetParams, ts => ts.aiming, ts => ts.sniperSway, ts => ts.characterState, ts => ts.endurance).Prepare(queryExecutor);
+            return system.Exec;
+        }
+
+        [ProcessorMaker(ProcessorName.Suicide)]
+        public static Action<GameState> MakeProcessorSuicide(QueryExecutor queryExecutor)
+        {
+            var system = new SuicideActionSystem();
+            system.query = new Query().Join<InputActionTables>().Components(ts => ts.suicide)
+                .Join<GameStateTables>(ts => ts.suicide, c => c.suicider).Components(ts => ts.avatar).Prepare(queryExecutor);
+            return system.Exec;
+        }
+
+        [ProcessorMaker(ProcessorName.ThrowGrenade)]
+        public static Action<GameState> MakeProcessorThrowGrenade(QueryExecutor queryExecutor)
+        {
+            var system = new ThrowGrenadeSystem();
+            system.triggerThrowQuery = new Query().Join<InputActionTables>().Components(ts => ts.throwGrenade)
+                .Join<GameStateTables>(ts => ts.throwGrenade, c => c.owner).Components(ts => ts.avatar, ts => ts.grenadeState, ts => ts.characterSheetParams).Prepare(queryExecutor);
+            system.updateSwingQuery = new Query().Join<GameStateTables>()
+                .Components(ts => ts.avatar, ts => ts.transformation, ts => ts.grenadeState, ts => ts.look, ts => ts.characterSheetParams).Prepare(queryExecutor);
+            return system.Exec;
+        }
+
+        [ProcessorMaker(ProcessorName.CheckGrenade)]
+        public static Action<GameState> MakeProcessorCheckGrenade(QueryExecutor queryExecutor)
+        {
+            var system = new GrenadeExplosionSystem();
+            system.queryGrenade = new Query().Join<GameStateTables>()
+                .Components(ts => ts.grenade, (c, t) => c.explosionTime <= t, ts => ts.transformation).Prepare(queryExecutor);
+            return system.Exec;
+        }
+
+        [ProcessorMaker(ProcessorName.UpdateKickWarning)]
+        public static Action<GameState> MakeProcessorUpdateKickWarning(QueryExecutor queryExecutor)
+        {
+            var system = new KickMessageSystem();
+            system.query = new Query().Join<GameStateTables>().Components(ts => ts.kickMessage).Prepare(queryExecutor);
+            return system.Exec;
+        }
+
+        [ProcessorMaker(ProcessorName.CheckMine)]
+        public static Action<GameState> MakeProcessorCheckMine(QueryExecutor queryExecutor)
+        {
+            var system = new MineActivationSystem();
+            system.queryMine = new Query().Join<GameStateTables>()
+                .Components(ts => ts.mine, (c, t) => c.activationTime <= t, ts => ts.transformation).Prepare(queryExecutor);
+            system.queryZombie = new Query().Join<GameStateTables>().Components(ts => ts.zombie, ts => ts.transformation).Prepare(queryExecutor);
+            system.queryAvatar = new Query().Join<GameStateTables>().Components(ts => ts.avatar, ts => ts.transformation).Prepare(queryExecutor);
+            return system.Exec;
+        }
+
+        [ProcessorMaker(ProcessorName.KillMine)]
+        public static Action<GameState> MakeProcessorKillMine(QueryExecutor queryExecutor)
+        {
+            var system = new DestroyMineSystem();
+            system.queryMine = new Query().Join<GameStateTables>().Components(ts => ts.mine, (c, t) => c.explosionTime <= t)
+                .Join<GameStateTables>(ts => ts.mine, c => c.owner).Components(ts => ts.avatar).Prepare(queryExecutor);
+            return system.Exec;
+        }
+
+        [ProcessorMaker(ProcessorName.CreateAvatars)]
+        public static Action<GameState> MakeProcessorCreateAvatars(QueryExecutor queryExecutor)
+        {
+            var system = new CreateAvatarSystem();
+            system.query = new Query().Join<GameStateTables>().Components(ts => ts.createAvatar).Prepare(queryExecutor);
+            system.equipQuery = new Query().Join<UserTables>().Components(ts => ts.equipped)
+                .Join<GameStateTables>(ts => ts.equipped, c => c.loadout).Components(ts => ts.equipAvatarLoadout)
+                .Join<GameStateTables>(ts => ts.equipAvatarLoadout, c => c.avatar).Components(ts => ts.avatar, ts => ts.currentWeapon)
+                .JoinTo1<UserTables>(ts => ts.equipped, c => c.possession).Components(ts => ts.possession)
+                .Join<ItemTables>(ts => ts.possession, c => c.item).Components(ts => ts.item).Prepare(queryExecutor);
+            system.weaponModsQuery = new Query().Join<UserTables>().Components(ts => ts.fittedWeaponModifier)
+                .Join<UserTables>(ts => ts.fittedWeaponModifier, c => c.modifierPossession).Components(ts => ts.possession)
+                .Join<ItemTables>(ts => ts.possession, c => c.item).Components(ts => ts.item, ts => ts.weaponModifier).Prepare(queryExecutor);
+            return system.Exec;
+        }
+
+        [ProcessorMaker(ProcessorName.PostCreateAvatars)]
+        public static Action<GameState> MakeProcessorPostCreateAvatars(QueryExecutor queryExecutor)
+        {
+            var system = new SpawnAvatarSystem();
+            system.querySpawn = new Query().Join<GameStateTables>().Components(ts => ts.createAvatar)
+                .Join<GameStateTables>(ts => ts.createAvatar, c => c.avatarID).Components(ts => ts.characterSheetParams).Prepare(queryExecutor);
+            system.queryWeapon = new Query().Join<GameStateTables>().Components(ts => ts.weaponAmmo, ts => ts.characterSheetParams).Prepare(queryExecutor);
+            system.queryMine = new Query().Join<GameStateTables>().Components(ts => ts.mineBag, ts => ts.equippedItem).Prepare(queryExecutor);
+            system.queryBeacon = new Query().Join<GameStateTables>().Components(ts => ts.beaconBag, ts => ts.equippedItem).Prepare(queryExecutor);
+            system.queryGrenade = new Query().Join<GameStateTables>().Components(ts => ts.grenadeBag, ts => ts.equippedItem, ts => ts.equippedPossession)
+                .Join<UserTables>(ts => ts.equippedPossession, c => c.possession).Components(ts => ts.possession).Prepare(queryExecutor);
+            return system.Exec;
+        }
+
+        [ProcessorMaker(ProcessorName.SpawnZombies)]
+        public static Action<GameState> MakeProcessorSpawnZombies(QueryExecutor queryExecutor)
+        {
+            return GameServer.NPC.ZombieSpawn.MakeProcessorSpawnLogic(queryExecutor);
+        }
+
+        [ProcessorMaker(ProcessorName.CreateZombies)]
+        public static Action<GameState> MakeProcessorCreateZombies(QueryExecutor queryExecutor)
+        {
+            return GameServer.NPC.ZombieSpawn.MakeProcessorSpawnZombie(queryExecutor);
+        }
+
         private sealed partial class CharacterStateSystem
         {
             public void Exec(GameState gs)

@@ -8,6 +8,111 @@ namespace Common.Game
 {
     public partial class GameState
     {
+        [ProcessorMaker(ProcessorName.CharacterStateCards)]
+        public static Action<GameState> MakeProcessorCharacterStateCards(QueryExecutor queryExecutor)
+        {
+            var system = new CharacterStateCardsSystem();
+            system.queryBody = new Query().Join<GameStateTables>().Components(ts => ts.characterState, ts => ts.characterStateCards)
+                .Join<GameStateTables>(ts => ts.characterStateCards, c => c.bodyCardInUse).Components(ts => ts.cardsToUse).Prepare(queryExecutor);
+            system.queryMove = new Query().Join<GameStateTables>().Components(ts => ts.characterState, ts => ts.characterStateCards)
+                .Join<GameStateTables>(ts => ts.characterStateCards, c => c.moveCardInUse).Components(ts => ts.cardsToUse).Prepare(queryExecutor);
+            system.queryAim = new Query().Join<GameStateTables>().Components(ts => ts.characterState, ts => ts.characterStateCards)
+                .Join<GameStateTables>(ts => ts.characterStateCards, c => c.aimCardInUse).Components(ts => ts.cardsToUse).Prepare(queryExecutor);
+            return system.UpdateCharacterStatesCards;
+        }
+
+        [ProcessorMaker(ProcessorName.WeaponCards)]
+        public static Action<GameState> MakeProcessorWeaponCards(QueryExecutor queryExecutor)
+        {
+            var system = new WeaponCardSystem();
+            system.queryWeaponCard = new Query().Join<GameStateTables>().Components(ts => ts.currentWeapon, ts => ts.currentWeaponCard)
+                .Join<GameStateTables>(ts => ts.currentWeaponCard, c => c.weaponCardInUse).Components(ts => ts.cardsToUse)
+                .JoinTo1<GameStateTables>(ts => ts.currentWeaponCard, c => c.weaponStateCardInUse).Components(ts => ts.cardsToUse).Prepare(queryExecutor);
+            return system.UpdateWeaponCard;
+        }
+
+        [ProcessorMaker(ProcessorName.AllWeaponUpgrades)]
+        public static Action<GameState> MakeProcessorAllWeaponUpgrades(QueryExecutor queryExecutor)
+        {
+            var system = new MegaWeaponCardSystem();
+            system.queryMegaWeaponItems = new Query().Join<GameStateTables>().Components(ts => ts.forgeMegaCardWeapon).Prepare(queryExecutor);
+            system.queryUpgrades = new Query().Join<CardTables>().Components(ts => ts.cardWeaponLevel)
+                .Join<IdTables>(ts => ts.cardWeaponLevel, c => c.weapon).Components(ts => ts.ids).Prepare(queryExecutor);
+            system.queryMods = new Query().Join<GameStateTables>().Components(ts => ts.weaponMod)
+                .Join<IdTables>(ts => ts.weaponMod, c => c.weapon).Components(ts => ts.ids).Prepare(queryExecutor);
+            system.idTables = new IdTables();
+            return system.UpdateMegaWeaponCard;
+        }
+
+        [ProcessorMaker(ProcessorName.Aiming)]
+        public static Action<GameState> MakeProcessorAiming(QueryExecutor queryExecutor)
+        {
+            var system = new AimingSystem();
+            system.query = new Query().Join<GameStateTables>().Components(ts => ts.aiming, ts => ts.characterState, ts => ts.characterSheetParams).Prepare(queryExecutor);
+            return system.UpdateAiming;
+        }
+
+        [ProcessorMaker(ProcessorName.Endurance)]
+        public static Action<GameState> MakeProcessorEndurance(QueryExecutor queryExecutor)
+        {
+            var system = new EnduranceSystem();
+            system.query = new Query().Join<GameStateTables>().Components(ts => ts.endurance, ts => ts.characterState, ts => ts.characterSheetParams).Prepare(queryExecutor);
+            return system.UpdateEndurance;
+        }
+
+        [ProcessorMaker(ProcessorName.StoreScoreInfo)]
+        public static Action<GameState> MakeProcessorStoreScoreInfo(QueryExecutor queryExecutor)
+        {
+            var system = new ScoreSystem();
+            system.queryScore = new Query().Join<GameStateTables>().Components(ts => ts.avatar)
+                .Join<GameStateTables>(ts => ts.avatar, c => c.client).Components(ts => ts.client)
+                .Join<MatchStateTables>().Components(ts => ts.liveScore).Prepare(queryExecutor);
+            system.queryJump = new Query().Join<InputActionTables>().Components(ts => ts.moveAction, ts => ts.inputAction)
+                .Join<IdTables>(ts => ts.inputAction, c => c.character).Components(ts => ts.ids).Prepare(queryExecutor);
+            system.tmpIdList = new IdTables();
+            return system.UpdateScore;
+        }
+
+        [ProcessorMaker(ProcessorName.ScoreShots)]
+        public static Action<GameState> MakeProcessorScoreShots(QueryExecutor queryExecutor)
+        {
+            var system = new ShotScoreSystem();
+            system.queryShots = new Query().Join<GameStateTables>().Components(ts => ts.weaponShotEffect, (c, t) => c.shotTime == t - 1)
+                .Join<GameStateTables>(ts => ts.weaponShotEffect, c => c.shooter).Components(ts => ts.characterState, ts => ts.avatar)
+                .Join<MatchStateTables>(ts => ts.avatar, c => c.client).Components(ts => ts.liveScore).Prepare(queryExecutor);
+            system.queryHits = new Query().Join<GameStateTables>().Components(ts => ts.damage, c => c.dmgType == Damage.DamageType.Shot)
+                .Join<MatchStateTables>(ts => ts.damage, c => c.attackerClient).Components(ts => ts.liveScore).Prepare(queryExecutor);
+            return system.UpdateShots;
+        }
+
+        [ProcessorMaker(ProcessorName.UpdateTotalScore)]
+        public static Action<GameState> MakeProcessorUpdateTotalScore(QueryExecutor queryExecutor)
+        {
+            var system = new TotalScoreSystem();
+            system.queryUpdateTotal = new Query().Join<MatchStateTables>()
+                .Components(ts => ts.updateTotalAndBestScore, ts => ts.totalScore, ts => ts.bestScore, ts => ts.liveScore).Prepare(queryExecutor);
+            return system.UpdateTotalScore;
+        }
+
+        [ProcessorMaker(ProcessorName.Hands)]
+        public static Action<GameState> MakeProcessorHands(QueryExecutor queryExecutor)
+        {
+            var system = new HandStateSystem();
+            // An idle weapon stays idle; any other state ends when its time is up.
+            system.query = new Query().Join<GameStateTables>()
+                .Components(ts => ts.hands, (c, t) => c.state != Hands.State.WeaponIdle && c.endTime <= t).Prepare(queryExecutor);
+            return system.UpdateHandStates;
+        }
+
+        [ProcessorMaker(ProcessorName.Regeneration)]
+        public static Action<GameState> MakeProcessorRegeneration(QueryExecutor queryExecutor)
+        {
+            var system = new HealthRegenerationSystem();
+            system.query = new Query().Join<GameStateTables>().Components(ts => ts.regeneration, ts => ts.health, ts => ts.characterSheetParams, ts => ts.avatar)
+                .Join<MatchStateTables>(ts => ts.avatar, c => c.client).Components(ts => ts.liveScore).Prepare(queryExecutor);
+            return system.UpdateHealthRegeneration;
+        }
+
         private sealed class CharacterStateCardsSystem
         {
             public ES.Query.Entity1JoinTo0By0<GameStateTables>.E1Components2cc<CharacterState, CharacterStateCards>.Entity2JoinTo1By2<GameStateTables>.E2Components1c<CardToUse>.Prepared queryBody;
@@ -142,18 +247,18 @@ namespace Common.Game
             }
         }
 
-        private sealed partial class ShellDataInitSystem
+        private sealed partial class SpawnAvatarSystem
         {
-            internal sealed class SpawnContext
+            internal sealed class SpawnPass
             {
-                public ShellDataInitSystem system;
+                public SpawnAvatarSystem system;
                 public GameStateTables tables;
                 public UserTables profiles;
                 public DeferredDeleter deleterCharSheetParams;
                 public DeferredDeleter deleterCardsToUse;
                 public GameState gs;
 
-                public void InitAvatar(ulong spawnID, ref CreateAvatar spawn, ulong avatarID, ref CharacterSheetParams charSheetParams)
+                public void SpawnAvatar(ulong spawnID, ref CreateAvatar spawn, ulong avatarID, ref CharacterSheetParams charSheetParams)
                 {
                     tables.health.Add(avatarID, new Health { hp = (int)charSheetParams.health, maxHp = (int)charSheetParams.health, ap = (int)charSheetParams.armour, maxAp = (int)charSheetParams.armour });
                     tables.regeneration.Add(avatarID, new Regeneration { nextTick = 0, paused = false });
@@ -211,7 +316,7 @@ namespace Common.Game
                     });
                 }
 
-                public void InitWeaponAmmo(ulong weaponID, ref WeaponAmmo wpAmmo, ref CharacterSheetParams weaponCharSheetParams)
+                public void SetupWeapon(ulong weaponID, ref WeaponAmmo wpAmmo, ref CharacterSheetParams weaponCharSheetParams)
                 {
                     wpAmmo.ammoInClip = (uint)weaponCharSheetParams.weaponAmmoInClip;
                     wpAmmo.ammoInInventory = (uint)weaponCharSheetParams.weaponAmmoInInventory;

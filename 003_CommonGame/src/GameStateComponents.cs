@@ -391,12 +391,13 @@ namespace Common.Game
 	public struct Mannequin : IComponent { [Size(64, false, 34)] public ulong mannequinDesc; }
 	public struct Marker : IComponent { public int endTime; }
 
-	// The generated code packs an avatar reference, then a signed float; the code reads and
-	// writes them as owner and detectionRangeSq, so these two are declared in column order.
+	// The generated code packs an avatar reference, then a signed float. Columns go in field-name
+	// order, so the float the code calls detectionRangeSq is kept in rangeSq (after owner).
 	public struct Mine : IComponent
 	{
 		[Refer("avatar")] public ulong owner;
-		[Size(7, true, 4)] public float detectionRangeSq;
+		[Size(7, true, 4)] public float rangeSq;
+		public float detectionRangeSq { get { return rangeSq; } set { rangeSq = value; } }
 		[DontPack] public int activationTime;
 		[DontPack] public int explosionDelay;
 		[DontPack] public int explosionTime;

@@ -1,8 +1,6 @@
 namespace Common.Game
 {
-	using Dev;
 	using ES;
-	using Common.Game.Message;
 	using BEPUutilities;
 
 	public interface IGameMatchWorker

@@ -305,6 +305,8 @@ namespace ES
 					{
 						readonly Plan plan;
 						internal E2Components2cc(Plan plan) { this.plan = plan; }
+						public Entity3JoinTo2By2<T3> Join<T3>(Func<T2, Table<C22>> sel, Func<C22, ulong> key) { return new Entity3JoinTo2By2<T3>(plan.Entity(1, 2, Plan.Key(key))); }
+						public Entity3JoinTo2By2<T2> Join(Func<T2, Table<C22>> sel, Func<C22, ulong> key) { return new Entity3JoinTo2By2<T2>(plan.Entity(1, 2, Plan.Key(key))); }
 						public Prepared Prepare(QueryExecutor qe) { return new Prepared(plan); }
 						public sealed class Prepared : Query
 						{
@@ -320,6 +322,48 @@ namespace ES
 								var c = plan.Start(0, ts1, ts2);
 								var t0 = (Table<C11>)c.tables[0]; var t1 = (Table<C21>)c.tables[1]; var t2 = (Table<C22>)c.tables[2];
 								while (c.Next()) f(ctx, c.ids[0], ref t0.data[c.rows[0]], c.ids[1], ref t1.data[c.rows[1]], ref t2.data[c.rows[2]]);
+							}
+						}
+						public sealed class Entity3JoinTo2By2<T3>
+						{
+							readonly Plan plan;
+							internal Entity3JoinTo2By2(Plan plan) { this.plan = plan; }
+							public E3Components1c<C31> Components<C31>(Func<T3, Table<C31>> s1) where C31 : IComponent, new()
+								{ return new E3Components1c<C31>(plan.Add(s1)); }
+							public sealed class E3Components1c<C31> where C31 : IComponent, new()
+							{
+								readonly Plan plan;
+								internal E3Components1c(Plan plan) { this.plan = plan; }
+								public Entity4JoinTo1By1<T4> JoinTo1<T4>(Func<T1, Table<C11>> sel, Func<C11, ulong> key) { return new Entity4JoinTo1By1<T4>(plan.Entity(0, 0, Plan.Key(key))); }
+								public sealed class Entity4JoinTo1By1<T4>
+								{
+									readonly Plan plan;
+									internal Entity4JoinTo1By1(Plan plan) { this.plan = plan; }
+									public E4Components3ccc<C41, C42, C43> Components<C41, C42, C43>(Func<T4, Table<C41>> s1, Func<T4, Table<C42>> s2, Func<T4, Table<C43>> s3) where C41 : IComponent, new() where C42 : IComponent, new() where C43 : IComponent, new()
+										{ return new E4Components3ccc<C41, C42, C43>(plan.Add(s1).Add(s2).Add(s3)); }
+									public sealed class E4Components3ccc<C41, C42, C43> where C41 : IComponent, new() where C42 : IComponent, new() where C43 : IComponent, new()
+									{
+										readonly Plan plan;
+										internal E4Components3ccc(Plan plan) { this.plan = plan; }
+										public Prepared Prepare(QueryExecutor qe) { return new Prepared(plan); }
+										public sealed class Prepared : Query
+										{
+											internal Prepared(Plan plan) : base(plan) { }
+											public void Exec(T1 ts1, T2 ts2, T3 ts3, T4 ts4, QueryCallback_1_2_1_3<C11, C21, C22, C31, C41, C42, C43> f)
+											{
+												var c = plan.Start(0, ts1, ts2, ts3, ts4);
+												var t0 = (Table<C11>)c.tables[0]; var t1 = (Table<C21>)c.tables[1]; var t2 = (Table<C22>)c.tables[2]; var t3 = (Table<C31>)c.tables[3]; var t4 = (Table<C41>)c.tables[4]; var t5 = (Table<C42>)c.tables[5]; var t6 = (Table<C43>)c.tables[6];
+												while (c.Next()) f(c.ids[0], ref t0.data[c.rows[0]], c.ids[1], ref t1.data[c.rows[1]], ref t2.data[c.rows[2]], c.ids[2], ref t3.data[c.rows[3]], c.ids[3], ref t4.data[c.rows[4]], ref t5.data[c.rows[5]], ref t6.data[c.rows[6]]);
+											}
+											public void Exec<X>(X ctx, T1 ts1, T2 ts2, T3 ts3, T4 ts4, QueryCallbackX_1_2_1_3<X, C11, C21, C22, C31, C41, C42, C43> f)
+											{
+												var c = plan.Start(0, ts1, ts2, ts3, ts4);
+												var t0 = (Table<C11>)c.tables[0]; var t1 = (Table<C21>)c.tables[1]; var t2 = (Table<C22>)c.tables[2]; var t3 = (Table<C31>)c.tables[3]; var t4 = (Table<C41>)c.tables[4]; var t5 = (Table<C42>)c.tables[5]; var t6 = (Table<C43>)c.tables[6];
+												while (c.Next()) f(ctx, c.ids[0], ref t0.data[c.rows[0]], c.ids[1], ref t1.data[c.rows[1]], ref t2.data[c.rows[2]], c.ids[2], ref t3.data[c.rows[3]], c.ids[3], ref t4.data[c.rows[4]], ref t5.data[c.rows[5]], ref t6.data[c.rows[6]]);
+											}
+										}
+									}
+								}
 							}
 						}
 					}
@@ -1818,6 +1862,8 @@ namespace ES
 	public delegate void QueryCallbackX_1_1_1_1<X, A1, A2, A3, A4>(X ctx, ulong id1, ref A1 c1, ulong id2, ref A2 c2, ulong id3, ref A3 c3, ulong id4, ref A4 c4);
 	public delegate void QueryCallback_1_1_4_1<A1, A2, A3, A4, A5, A6, A7>(ulong id1, ref A1 c1, ulong id2, ref A2 c2, ulong id3, ref A3 c3, ref A4 c4, ref A5 c5, ref A6 c6, ulong id4, ref A7 c7);
 	public delegate void QueryCallbackX_1_1_4_1<X, A1, A2, A3, A4, A5, A6, A7>(X ctx, ulong id1, ref A1 c1, ulong id2, ref A2 c2, ulong id3, ref A3 c3, ref A4 c4, ref A5 c5, ref A6 c6, ulong id4, ref A7 c7);
+	public delegate void QueryCallback_1_2_1_3<A1, A2, A3, A4, A5, A6, A7>(ulong id1, ref A1 c1, ulong id2, ref A2 c2, ref A3 c3, ulong id3, ref A4 c4, ulong id4, ref A5 c5, ref A6 c6, ref A7 c7);
+	public delegate void QueryCallbackX_1_2_1_3<X, A1, A2, A3, A4, A5, A6, A7>(X ctx, ulong id1, ref A1 c1, ulong id2, ref A2 c2, ref A3 c3, ulong id3, ref A4 c4, ulong id4, ref A5 c5, ref A6 c6, ref A7 c7);
 	public delegate void QueryCallback_1_2_3_1<A1, A2, A3, A4, A5, A6, A7>(ulong id1, ref A1 c1, ulong id2, ref A2 c2, ref A3 c3, ulong id3, ref A4 c4, ref A5 c5, ref A6 c6, ulong id4, ref A7 c7);
 	public delegate void QueryCallbackX_1_2_3_1<X, A1, A2, A3, A4, A5, A6, A7>(X ctx, ulong id1, ref A1 c1, ulong id2, ref A2 c2, ref A3 c3, ulong id3, ref A4 c4, ref A5 c5, ref A6 c6, ulong id4, ref A7 c7);
 	public delegate void QueryCallback_1_1_2_1_1<A1, A2, A3, A4, A5, A6>(ulong id1, ref A1 c1, ulong id2, ref A2 c2, ulong id3, ref A3 c3, ref A4 c4, ulong id4, ref A5 c5, ulong id5, ref A6 c6);

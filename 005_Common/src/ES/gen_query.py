@@ -9,7 +9,7 @@ c | cc | ccc | cccc | ccccc | t | f | tc | ct | fc
 c ; 1:1 c | c ; 1:1 cc | c ; 1:1 ccc | c ; 1:ID c | c ; 1:ID cc | c ; 1:ID ccc | c ; 1:ID cccc
 c ; 1:ID t | c ; 1:ID fc | cc ; 1:2 c | cc ; 1:2 ccc | cc ; 1:2 ccccc | cc ; 1:2 ccccccc
 ccc ; 1:3 c | ccc ; 1:3 f | cccc ; 1:4 c | cccc ; 1:4 cccc | tcc ; 1:3 c | f ; 1:1 c | t ; 1:1 c
-fc ; 1:1 ccc | fc ; 1:2 c | tc ; 1:2 cc
+fc ; 1:1 ccc | fc ; 1:2 c | tc ; 1:2 cc | c ; 1:1 cc ; 2:2 c ; 1:1 ccc
 cc ; 1:2 c ; 1:2 c | cc ; 1:2 cc ; 2:2 c | cc ; 1:2 c ; 2:1 cc | cc ; 1:2 c ; 2:ID c
 cc ; 1:2 cc ; 2:2 ccc | cc ; 1:2 c ; 2:ID cc | cc ; 1:ID cc ; 2:2 c
 c ; 1:1 c ; 1:1 cf | c ; 1:1 c ; 1:1 c | c ; 1:1 c ; 1:1 cc | c ; 1:1 c ; 2:1 cc | c ; 1:1 c ; 2:ID c
