@@ -26,6 +26,7 @@ namespace ILGenerated
 			a.burningState.Copy(b.burningState);
 			a.cardsToUse.Copy(b.cardsToUse);
 			a.changingWeapon.Copy(b.changingWeapon);
+			a.character.Copy(b.character);
 			a.characterController.Copy(b.characterController);
 			a.characterControllerDesc.Copy(b.characterControllerDesc);
 			a.characterSheet.Copy(b.characterSheet);
@@ -48,6 +49,7 @@ namespace ILGenerated
 			a.destroyAvatar.Copy(b.destroyAvatar);
 			a.detected.Copy(b.detected);
 			a.drop.Copy(b.drop);
+			a.endurance.Copy(b.endurance);
 			a.equipAvatarLoadout.Copy(b.equipAvatarLoadout);
 			a.equippedItem.Copy(b.equippedItem);
 			a.equippedPossession.Copy(b.equippedPossession);
@@ -77,6 +79,7 @@ namespace ILGenerated
 			a.look.Copy(b.look);
 			a.mannequin.Copy(b.mannequin);
 			a.mapEntity = b.mapEntity;
+			a.marker.Copy(b.marker);
 			a.mine.Copy(b.mine);
 			a.mineBag.Copy(b.mineBag);
 			a.movementController.Copy(b.movementController);
@@ -96,6 +99,7 @@ namespace ILGenerated
 			a.rngState.Copy(b.rngState);
 			a.shootCooldown.Copy(b.shootCooldown);
 			a.shot.Copy(b.shot);
+			a.sniperSway.Copy(b.sniperSway);
 			a.spawnPoint.Copy(b.spawnPoint);
 			a.spawnZombie.Copy(b.spawnZombie);
 			a.spawnZone.Copy(b.spawnZone);
@@ -143,6 +147,7 @@ namespace ILGenerated
 			a.burningState.Merge(b.burningState);
 			a.cardsToUse.Merge(b.cardsToUse);
 			a.changingWeapon.Merge(b.changingWeapon);
+			a.character.Merge(b.character);
 			a.characterController.Merge(b.characterController);
 			a.characterControllerDesc.Merge(b.characterControllerDesc);
 			a.characterSheet.Merge(b.characterSheet);
@@ -165,6 +170,7 @@ namespace ILGenerated
 			a.destroyAvatar.Merge(b.destroyAvatar);
 			a.detected.Merge(b.detected);
 			a.drop.Merge(b.drop);
+			a.endurance.Merge(b.endurance);
 			a.equipAvatarLoadout.Merge(b.equipAvatarLoadout);
 			a.equippedItem.Merge(b.equippedItem);
 			a.equippedPossession.Merge(b.equippedPossession);
@@ -197,6 +203,7 @@ namespace ILGenerated
 			a.mannequin.Merge(b.mannequin);
 			if (a.mapEntity.nextID > b.mapEntity.nextID)
 				a.mapEntity = b.mapEntity;
+			a.marker.Merge(b.marker);
 			a.mine.Merge(b.mine);
 			a.mineBag.Merge(b.mineBag);
 			a.movementController.Merge(b.movementController);
@@ -216,6 +223,7 @@ namespace ILGenerated
 			a.rngState.Merge(b.rngState);
 			a.shootCooldown.Merge(b.shootCooldown);
 			a.shot.Merge(b.shot);
+			a.sniperSway.Merge(b.sniperSway);
 			a.spawnPoint.Merge(b.spawnPoint);
 			a.spawnZombie.Merge(b.spawnZombie);
 			a.spawnZone.Merge(b.spawnZone);
