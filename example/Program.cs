@@ -3,7 +3,10 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using UnityEngine;
+using UnityEngine.SceneManagement;
+using UnityEngine.UI;
 using EditorCameraAnimator;
 
 static class Program
@@ -14,8 +17,9 @@ static class Program
         switch (job)
         {
             case "camera-path": return CameraPath();
+            case "launcher": return BootScene();
             default:
-                Console.Error.WriteLine("usage: dotnet run --project example -- camera-path");
+                Console.Error.WriteLine("usage: dotnet run --project example -- camera-path|launcher");
                 return 2;
         }
     }
@@ -47,5 +51,39 @@ static class Program
         Console.WriteLine(csv);
         Console.Write(File.ReadAllText(csv));
         return 0;
+    }
+
+    // The boot scene: Launcher with `singletons` (holding SingletonManager) and `googlePlayGames` under it, and the
+    // canvas. Frames run until the requested scene is loaded or Launcher opens its error window; the log is printed
+    // as it goes. Without the 'tut' marker in persistent data the tutorial scene is requested first.
+    static int BootScene()
+    {
+        PlayerLoopHost.persistentDataPath = Path.Combine(Path.GetTempPath(), "game-client");
+        string marker = Path.Combine(PlayerLoopHost.persistentDataPath, "tut");
+        Console.WriteLine("persistent data: " + PlayerLoopHost.persistentDataPath + (File.Exists(marker) ? "" : " (no 'tut' marker: tutorial first)"));
+        var canvas = new GameObject("MainCanvas", typeof(Canvas), typeof(GameClient.UI.MainCanvas));
+        var root = new GameObject("Launcher");
+        root.SetActive(false);
+        var singletons = new GameObject("Singletons", typeof(GameClient.SingletonManager));
+        singletons.transform.SetParent(root.transform, false);
+        var googlePlayGames = new GameObject("GooglePlayGames");
+        googlePlayGames.SetActive(false);
+        googlePlayGames.transform.SetParent(root.transform, false);
+        var launcher = root.AddComponent<GameClient.Launcher>();
+        foreach (var field in new[] { ("singletons", singletons), ("googlePlayGames", googlePlayGames) })
+            typeof(GameClient.Launcher).GetField(field.Item1, BindingFlags.Instance | BindingFlags.NonPublic).SetValue(launcher, field.Item2);
+        root.SetActive(true);
+
+        Transform window = null;
+        int frames = PlayerLoopHost.RunUntil(() => (window = canvas.transform.Find("LaunchError(Clone)")) != null
+            || SceneManager.GetActiveScene().name != "" && !GameClient.Loaders.SceneLoader.Load, 900);
+        if (window != null)
+        {
+            Console.WriteLine($"error window after {frames} frames: {window.Find("Text*").GetComponent<Text>().text} [{window.Find("Button*/Text*").GetComponent<Text>().text}]");
+            return 1;
+        }
+        PlayerLoopHost.RunUntil(() => false, 5);
+        Console.WriteLine($"scene {SceneManager.GetActiveScene().name} loaded after {frames} frames");
+        return SceneManager.GetActiveScene().name == "" ? 1 : 0;
     }
 }

@@ -7,7 +7,7 @@ using Common.Game;
 
 namespace Common.Game
 {
-    public abstract class GameMatchBase
+    public abstract class GameMatchBase : IGameMatchWorker
     {
         #region Internals
 
@@ -115,6 +115,52 @@ namespace Common.Game
         protected Stopwatch timer = new Stopwatch();
 
         public abstract void Start();
+        public abstract void ProcessMatch();
+        public abstract bool gsTimeout { get; protected set; }
+        public abstract ulong matchId { get; protected set; }
+        public abstract object LockObject { get; protected set; }
+        public abstract bool forceStop { get; set; }
+        public abstract float cameraYOffset { get; set; }
+        public abstract float fallSpeed { get; set; }
+        public abstract bool hideLoadingScreen { get; set; }
+        ES.IdTables IGameMatchWorker.helperIdList { get { return helperIdList; } }
+        GameState IGameMatchWorker.gamestate { get { return gamestate; } }
+        GameMatchBase.LocalInput IGameMatchWorker.localInput { get { return localInput; } set { localInput = value; } }
+        int IGameMatchWorker.deathTime { get { return deathTime; } set { deathTime = value; } }
+        bool IGameMatchWorker.matchResultRecieved { get { return matchResultRecieved; } set { matchResultRecieved = value; } }
+        ulong IGameMatchWorker.localUserID { get { return localUserID; } }
+        ulong IGameMatchWorker.localClientID { get { return localClientID; } }
+        ulong IGameMatchWorker.localAvatarID { get { return localAvatarID; } }
+        bool IGameMatchWorker.replayMode { get { return replayMode; } }
+        int IGameMatchWorker.localTime { get { return localTime; } }
+        int IGameMatchWorker.lastReceivedTime { get { return lastReceivedTime; } }
+        int IGameMatchWorker.respawnCount { get { return respawnCount; } }
+        long IGameMatchWorker.GSCurrentTimeout { get { return GSCurrentTimeout; } }
+        long IGameMatchWorker.DataCurrentTimeout { get { return DataCurrentTimeout; } }
+        bool IGameMatchWorker.isPacketLoss { get { return isPacketLoss; } }
+        bool IGameMatchWorker.isHighPing { get { return isHighPing; } }
+        int IGameMatchWorker.podkrutka { get { return podkrutka; } }
+        int IGameMatchWorker.netLerpTime { get { return netLerpTime; } }
+        int IGameMatchWorker.netServerTime { get { return netServerTime; } }
+        int IGameMatchWorker.idleTickCount { get { return idleTickCount; } }
+        int IGameMatchWorker.extrapolatedTickCount { get { return extrapolatedTickCount; } }
+        int IGameMatchWorker.serverCommandLoss { get { return serverCommandLoss; } }
+        bool IGameMatchWorker.applyTimeout { get { return applyTimeout; } }
+        int IGameMatchWorker.applyLagMin { get { return applyLagMin; } }
+        int IGameMatchWorker.applyLagMax { get { return applyLagMax; } }
+        int IGameMatchWorker.debugShowLead { get { return debugShowLead; } }
+        int IGameMatchWorker.debugShowTicksPerFrame { get { return debugShowTicksPerFrame; } }
+        int IGameMatchWorker.debugShowRawTicksPerFrame { get { return debugShowRawTicksPerFrame; } }
+        float IGameMatchWorker.packetsSentLost { get { return packetsSentLost; } }
+        float IGameMatchWorker.packetsRecvLost { get { return packetsRecvLost; } }
+        int IGameMatchWorker.totalIncomingBytesPerSecGamestate { get { return totalIncomingBytesPerSecGamestate; } }
+        int IGameMatchWorker.totalIncomingBytesPerSecMatchstate { get { return totalIncomingBytesPerSecMatchstate; } }
+        int IGameMatchWorker.totalIncomingBytesPerSecAchievements { get { return totalIncomingBytesPerSecAchievements; } }
+        int IGameMatchWorker.totalOutgoingBytesPerSecCmd { get { return totalOutgoingBytesPerSecCmd; } }
+        int IGameMatchWorker.totalOutgoingCountCommand { get { return totalOutgoingCountCommand; } }
+        int IGameMatchWorker.totalOutgoingCountCommandSelf { get { return totalOutgoingCountCommandSelf; } }
+        int IGameMatchWorker.totalCommandSize { get { return totalCommandSize; } }
+        ES.Table<PossessionHealth> IGameMatchWorker.possessionHealthUpdate { get { return possessionHealthUpdate; } }
         
         #endregion
 
@@ -1370,6 +1416,7 @@ namespace Common.Game
             public bool respawn;
             public ulong hitMannequinID;
             public Common.Game.Physics.HitBoxType hitBoxType;
+            public ulong localAvatarId;
         }
 
         protected class Counters

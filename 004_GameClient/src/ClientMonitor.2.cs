@@ -4,7 +4,6 @@ using ES;
 using ES.Constraints;
 using ES.Events;
 using UnityEngine;
-using GameClient.Utils;
 
 namespace GameClient
 {

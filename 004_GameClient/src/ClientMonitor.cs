@@ -17,7 +17,7 @@ namespace GameClient
     /// </summary>
     internal class Monitor : IInitializator, IUpdater, IDestructor
     {
-        private AutoServerProxy proxy;
+        private AutoServer.AutoServerProxy proxy;
         private AutoServer.Server www;
 
         public Monitor()

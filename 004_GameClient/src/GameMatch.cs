@@ -176,7 +176,7 @@ namespace GameClient
             }
             // Built fresh on every Start; Sync then overwrites its tables from the worker's copy
             // each frame.
-            gamestate = new GameState(monitor, comparer, new PhyDescTables(), new UserTables(), new ItemTables(), new CardTables(), new MatchStateTables(), new InputActionTables(), new NavAgentTables(), new AchievementTables());
+            gamestate = new GameState(monitor, comparer, new PhyDescTables(), new UserTables(), new ItemTables(), new CardTables(), new MatchStateTables(), new InputActionTables(), new NavAgentTables(), new AchievementTables(), null);
 
             // Для исключения повторения id объекта клиента и объекта сервера
             gamestate.tables.gameEntity.nextID += 1000 * 10000;
@@ -436,7 +436,7 @@ namespace GameClient
 
                 // Tables are copied before the result and replay checks, so those checks work on
                 // this frame's state.
-                gamestate.CopyTables(worker.gamestate, worker.localAvatarID);
+                gamestate.CopyTables(worker.gamestate);
                 // The result is latched once; after that, possession health is merged from the
                 // worker only on this first transition.
                 if (!matchResultRecieved && worker.matchResultRecieved)

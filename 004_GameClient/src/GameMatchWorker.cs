@@ -12,17 +12,12 @@ using ES;
 using Common;
 using Common.Debug;
 using Common.Game;
-using Common.Game.Weapons;
 using Common.Game.Physics;
 using Common.Game.Input;
 using static Common.Game.Commands;
 
-using GameClient.Input;
 using GameClient.Network;
-using GameClient.Animation;
 using GameClient.UI;
-using GameClient.Sound;
-using GameClient.Texts;
 using GameClient.Analytics;
 
 
@@ -226,7 +221,7 @@ namespace GameClient
                 {
                     gamestate.StartTick();
                     monitor.time = gamestate.Time;
-                    gamestate.RunProcessors(processors.actions, s => { }, () => { });
+                    gamestate.RunProcessors(processors.actions);
                     return gamestate.Time.ToString();
                 });
 
@@ -341,22 +336,19 @@ namespace GameClient
         [ProcessorMaker((ProcessorName)6)]
         public Action<GameState> MakeProducerInputActions(QueryExecutor queryExecutor)
         {
-            Action<GameState, Command, Command, bool> produceInput = Common.Game.GameState.MakeProducerInputActions(queryExecutor);
+            Action<GameState, Command, Buttons> produceInput = Common.Game.GameState.MakeProducerInputActions(queryExecutor);
             Action<GameState> clearInput = Common.Game.GameState.MakeProcessorClearActions(queryExecutor);
 
             return (GameState gs) =>
             {
                 clearInput(gs);
                 
-                // Replays every command not yet applied, passing the previous slot as the prior
-                // command. If more than MaxCommandsCount commands queue up between runs, older
-                // slots have already been overwritten by newer ones.
-                for (int seq = lastAppliedCommand + 1; seq < cmdSequence; seq++)
+                // Applies the command made for this tick (also when a received state is replayed),
+                // with the buttons of the tick before, so that presses can be told from holds.
+                for (int seq = gs.Time; seq == gs.Time; seq++)
                 {
-                    // Each command is paired with its predecessor in the ring, so the first one
-                    // after lastAppliedCommand reads the slot of the last command already applied.
                     int s = seq;
-                    produceInput(gs, commands[s & MaxCommandsMask], commands[(s - 1) & MaxCommandsMask], true);
+                    produceInput(gs, commands[s & MaxCommandsMask], commands[(s - 1) & MaxCommandsMask].buttons);
                     lastAppliedCommand = seq;
                 }
             };
@@ -470,12 +462,12 @@ namespace GameClient
             {
                 if (lastInputTime < localTime)
                 {
-                    // A new command is made at most once per localTime step, and the sequence is
-                    // bumped before use, so the first command gets sequence 1 and slot 1.
-                    int seq = ++cmdSequence;
+                    // A new command is made at most once per localTime step, stamped with that
+                    // tick and kept in its slot of the ring.
+                    int seq = localTime;
                     int i = seq & MaxCommandsMask;
 
-                    commands[i].sequence = seq;
+                    commands[i].time = seq;
                     commands[i].client = localClientID;
 
                     if (localAvatarID != 0 && !replayMode)
@@ -497,41 +489,31 @@ namespace GameClient
                                 commands[i].alive = false;
                                 commands[i].yaw = tr.rotationAngle;
                             }
-                            commands[i].moveVector = Vector2.Zero;
+                            commands[i].buttons &= ~(Buttons.Forward | Buttons.Backward | Buttons.Left | Buttons.Right);
                         }
                         else
                         {
                             commands[i].pitch = localInput.pitch;
                             commands[i].yaw = localInput.yaw;
-                            commands[i].moveVector = localInput.moveVector;
                             var tr = new Transformation();
                             gamestate.tables.transformation.TryGetCopy(localAvatarID, ref tr);
-                            commands[i].position = tr.position;
                             var bv = new BodyVelocity();
                             gamestate.tables.bodyVelocity.TryGetCopy(localAvatarID, ref bv);
-                            commands[i].velocity = bv.linearVelocity;
                             var cs = new CharacterState();
                             gamestate.tables.characterState.TryGetCopy(localAvatarID, ref cs);
-                            commands[i].characterState = cs;
                             var cw = new CurrentWeapon();
                             gamestate.tables.currentWeapon.TryGetCopy(localAvatarID, ref cw);
-                            commands[i].currentWeapon = cw.weapon;
                             var rl = new Reloading();
-                            // Reload and weapon-change state is looked up by the current weapon's
-                            // id, not the avatar's. If no weapon is found, the defaults from the
-                            // new structs are sent.
                             gamestate.tables.reloading.TryGetCopy(cw.weapon, ref rl);
-                            commands[i].reloading = rl.state;
                             var cg = new ChangingWeapon();
                             gamestate.tables.changingWeapon.TryGetCopy(cw.weapon, ref cg);
-                            commands[i].changingWeapon = cg.state;
                         }
 
                         commands[i].hitBoxType = localInput.hitBoxType;
                         commands[i].hitMannequinID = localInput.hitMannequinID;
 
                         // Adds one for each shot action this tick, so firedBullets is a running
-                        // total sent with every command rather than a per-tick count.
+                        // total over the match rather than a per-tick count.
                         for (int k = 0; k < gamestate.inputActions.shotAction.count; k++)
                             firedBullets++;
 
@@ -552,7 +534,6 @@ namespace GameClient
                         commands[i].buttons |= Buttons.RESPAWN;
                     }
                     localInput.respawn = false;
-                    commands[i].firedBullets = firedBullets;
                     lastInputTime = localTime;
                 }
             };

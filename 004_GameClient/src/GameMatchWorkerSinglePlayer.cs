@@ -2,14 +2,10 @@ using System;
 using System.Threading;
 using System.Diagnostics;
 using System.Linq;
-using Network;
-using Network.MessageInfo;
 
 using Common;
 using Common.Debug;
-using Common.Weapons;
 using Common.Lobby;
-using Common.Matchmaker;
 
 using Common.Game;
 using Common.Game.Physics;
@@ -262,7 +258,8 @@ namespace GameClient
 
 		void Tick()
 		{
-            int serverTime = gamestate.StartTick();
+            gamestate.StartTick();
+            int serverTime = gamestate.Time;
             monitor.UpdateTime(serverTime);
 
             // localAvatarID stays 0 until the avatar made from createAvatar shows up in the avatar
@@ -303,13 +300,7 @@ namespace GameClient
             localInput.respawn = false;
 			if (!gameMode.IsFrozen(gamestate.matchState))
             {
-                gamestate.RunProcessors(processors.actions,
-                    s => 
-                    {
-                    },
-                    () => 
-                    {
-                    });
+                gamestate.RunProcessors(processors.actions);
             }
 
             var oldId = localAvatarID;
@@ -386,10 +377,9 @@ namespace GameClient
                        // edges. Command must be a value type here, or both fields would name the
                        // same object.
                        prevCommand = command;
-                       command.sequence = ++cmdSequence;
+                       command.time = gs.Time;
                        command.client = localClientID;
 
-                       command.firedBullets = 0;
                        // Until the player is ready the view is held at the spawn rotation,
                        // whatever the mouse did.
                        if (!TutorialController.PlayerReady)
@@ -403,27 +393,21 @@ namespace GameClient
                        {
                            Transformation trans;
                            gamestate.tables.transformation.TryGetCopy(localAvatarID, out trans);
-                           command.position = trans.position;
 
                            BodyVelocity vel;
                            gamestate.tables.bodyVelocity.TryGetCopy(localAvatarID, out vel);
-                           command.velocity = vel.linearVelocity;
 
                            CharacterState charState;
                            gamestate.tables.characterState.TryGetCopy(localAvatarID, out charState);
-                           command.characterState = charState;
 
                            CurrentWeapon curWep;
                            gamestate.tables.currentWeapon.TryGetCopy(localAvatarID, out curWep);
-                           command.currentWeapon = curWep.weapon;
 
                            Reloading reload;
                            gamestate.tables.reloading.TryGetCopy(localAvatarID, out reload);
-                           command.reloading = reload.state;
 
                            ChangingWeapon change;
                            gamestate.tables.changingWeapon.TryGetCopy(localAvatarID, out change);
-                           command.changingWeapon = change.state;
 
                            // firedBullets counts up over the whole match and is never reset; only
                            // this avatar's bullet shots add to it, not melee or other damage
@@ -441,7 +425,6 @@ namespace GameClient
                            command.buttons = localInput.buttons;
                            command.pitch = localInput.pitch;
                            command.yaw = localInput.yaw;
-                           command.moveVector = localInput.moveVector;
                            command.hitBoxType = localInput.hitBoxType;
                            command.hitMannequinID = localInput.hitMannequinID;
                        }
@@ -453,7 +436,6 @@ namespace GameClient
                            command.yaw = 0.0f;
                        }
 
-                       command.firedBullets = firedBullets;
                    };
         }
 
@@ -474,14 +456,14 @@ namespace GameClient
             return gs => 
                    {
                        clearInput(gs);
-                       produceInput(gs, command, prevCommand, true);
+                       produceInput(gs, command, prevCommand.buttons);
                        if (localAvatarID == 0)
                            return;
                        
                        var prevPos = gs.tables.transformation.GetCopy(localAvatarID).position;
 
                        var cmd = new Command();
-                       cmd.sequence = cmdSequence;
+                       cmd.time = gs.Time;
                        cmd.alive = true;
                        // Row 0 is taken to be the local player's avatar. Every other avatar aims
                        // at the player's position from before this tick and walks in the direction
@@ -496,8 +478,8 @@ namespace GameClient
                            cmd.yaw = euler.Y;
                            // Throws if this avatar has no route yet, so every non-local avatar
                            // must have gone through SpawnBot first.
-                           cmd.moveVector = tutorialNavigation.wishDirection.GetCopy(gs.tables.avatar.ids[i]).direction;
-                           produceInput(gs, cmd, cmd, false);
+                           cmd.buttons = MoveButtons(tutorialNavigation.wishDirection.GetCopy(gs.tables.avatar.ids[i]).direction);
+                           produceInput(gs, cmd, cmd.buttons);
                        }
                    };
 		}
@@ -689,6 +671,16 @@ namespace GameClient
 
                 botMovement(gamestate);
             };
+        }
+
+        /// <summary>
+        /// The move buttons for a wish direction in the bot's own frame (x to the left, y forward).
+        /// </summary>
+        private static Buttons MoveButtons(BEPUutilities.Vector2 direction)
+        {
+            const float deadZone = 0.1f;
+            return (direction.Y > deadZone ? Buttons.Forward : Buttons.Zero) | (direction.Y < -deadZone ? Buttons.Backward : Buttons.Zero)
+                | (direction.X > deadZone ? Buttons.Left : Buttons.Zero) | (direction.X < -deadZone ? Buttons.Right : Buttons.Zero);
         }
 
         private Action<GameState> MakeProcessorBotMovement()

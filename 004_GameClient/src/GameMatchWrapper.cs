@@ -1,5 +1,5 @@
 using UnityEngine;
-using Common.Utility;
+using static Common.Utility;
 using Common.Game;
 using Common.Game.Physics;
 using Common.Debug;

@@ -28,7 +28,7 @@ namespace GameClient {
         /// <summary>
         /// Converts an Unity Vector3 to a Bepu Vector3.
         /// </summary>
-        public static Vector3 ToBepu(UnityEngine.Vector3 v) {
+        public static Vector3 ToBepu(this UnityEngine.Vector3 v) {
             return new Vector3(v.x, v.y, v.z);
         }
         
@@ -61,7 +61,7 @@ namespace GameClient {
         /// <summary>
         /// Converts an Unity Quaternion to a Bepu Quaternion.
         /// </summary>
-        public static Quaternion ToBepu(UnityEngine.Quaternion q) {
+        public static Quaternion ToBepu(this UnityEngine.Quaternion q) {
             return new Quaternion(q.x, q.y, q.z, q.w);
         }
         
@@ -128,7 +128,7 @@ namespace GameClient {
         /// <summary>
         /// Converts an Bepu Vector3 to a UnityEngine Vector3.
         /// </summary>
-        public static UnityEngine.Vector3 ToUnity(Vector3 v) {
+        public static UnityEngine.Vector3 ToUnity(this Vector3 v) {
             return new UnityEngine.Vector3(v.X, v.Y, v.Z);
         }
 
@@ -161,7 +161,7 @@ namespace GameClient {
         /// <summary>
         /// Converts an Bepu Quaternion to a UnityEngine Quaternion.
         /// </summary>
-        public static UnityEngine.Quaternion ToUnity(Quaternion q) {
+        public static UnityEngine.Quaternion ToUnity(this Quaternion q) {
             return new UnityEngine.Quaternion(q.X, q.Y, q.Z, q.W);
         }
 

@@ -179,7 +179,7 @@ namespace GameClient {
 
 			//SceneLoader.
 			new SceneLoader();
-			new ResourceLoader();
+			new Resources.ResourceLoader();
 		}
 
 		private void LoadVersion() {

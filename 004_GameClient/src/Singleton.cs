@@ -4,10 +4,9 @@ using UnityEngine;
 using UnityEngine.Advertisements;
 
 using Common.Debug;
-using Common.Utility;
+using static Common.Utility;
 using Common.Lobby.Protocol;
-using Common.Game.Protocol;
-using Common.Database;
+using static Common.Game.Protocol;
 
 using GameClient.UI;
 using GameClient.Managers;

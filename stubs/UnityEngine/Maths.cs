@@ -116,6 +116,9 @@ namespace UnityEngine
             set { this = Euler(value); }
         }
         static float Wrap(float a) => a < 0 ? a + 360 : a;
+        // The engine's older call: the Euler angles in radians, each within (-pi, pi].
+        public Vector3 ToEuler() { Vector3 e = eulerAngles; return new Vector3(Signed(e.x), Signed(e.y), Signed(e.z)) * Mathf.Deg2Rad; }
+        static float Signed(float a) => a > 180 ? a - 360 : a;
         public static float Angle(Quaternion a, Quaternion b)
         {
             float d = MathF.Min(MathF.Abs(Dot(a, b)), 1);

@@ -195,7 +195,7 @@ namespace GameClient.Network {
         bool lobbyClientInactive = true;
         bool firstLogin = true;
 
-        public IEnumerator SendLoginData(Authorization auth, Action<ulong> onSuccess, Action onError) {
+        public IEnumerator SendLoginData(C2L.Authorization auth, Action<ulong> onSuccess, Action onError) {
             RestoreConnectionAuthFailed = false;
             UncompletedCurrentMatchInfoRequest = false;
             Connecting = true;

@@ -3,7 +3,6 @@ using Common.Game;
 using Common.Game.Input;
 using GameClient.Audio;
 using GameClient.Inventory.Loaders;
-using GameClient.Localization;
 using GameClient.Managers.Game;
 using System;
 using UnityEngine;

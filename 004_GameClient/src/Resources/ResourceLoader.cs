@@ -135,6 +135,24 @@ namespace GameClient.Resources {
             Load();
         }
 
+        /// <summary>
+        /// The instance Launcher creates with the other services holds no url; loads go through LoadAsync and
+        /// ResourceManager.
+        /// </summary>
+        public ResourceLoader() {
+        }
+
+        /// <summary>
+        /// Loads an asset shipped with the client by its resource path and hands it to the callback (null when there
+        /// is none).
+        /// </summary>
+        public static void LoadAsync(string path, Action<Object> callback = null) {
+            var asset = UnityEngine.Resources.Load(path);
+            if (callback != null) {
+                callback(asset);
+            }
+        }
+
         private void Load() {
             switch (resourceType) {
                 case Type.Bytes:

@@ -1,5 +1,4 @@
 using Common.Game;
-using Common.Game.Logic;
 using GameClient.Inventory.Loaders;
 using GameClient.Managers;
 using GameClient.Managers.Game;

@@ -54,7 +54,7 @@ namespace GameClient.Inventory.Loaders
             // Created hidden; other code decides when it is shown.
             ItemInstance.SetActive(false);
 
-            ActionAudioClip = AudioClipStore.Add(name, ResourceType.HandsItem, (byte)AudioId.Fire, isLooped: false);
+            ActionAudioClip = AudioClipStore.Add(name, ResourceType.HandsItem, (byte)AudioId.Fire, false);
             // With a skeleton loader this is a first-person item and plays through the
             // first-person shooting group; without one the sound is placed 3D on the instance.
             if (SkeletonLoader != null)

@@ -1,7 +1,6 @@
 using System;
 using System.Collections;
 using UnityEngine;
-using GameClient.Animations;
 using GameClient.Player;
 using GameClient.Inventory.Items;
 using GameClient.Resources;

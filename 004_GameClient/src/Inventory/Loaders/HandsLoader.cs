@@ -1,5 +1,4 @@
 using System;
-using GameClient.Animations;
 using GameClient.Resources;
 using GameClient.Loaders;
 using Debug = UnityEngine.Debug;

@@ -5,13 +5,7 @@ using GameClient.Resources;
 using GameClient.Inventory.Weapons;
 using Common;
 using GameClient.Network;
-using GameClient.Network.Packages;
 using GameClient.Managers;
-using GameClient.Network.TCP;
-using GameClient.Network.UDP;
-using GameClient.Network.GameServerModel;
-using GameClient.Network.ServerModelsWrappers;
-using CommonGame;
 using GameClient.IK;
 using GameClient.Audio;
 

@@ -9,13 +9,11 @@ using GameClient.Inventory.Controllers;
 using GameClient.Inventory.Items;
 using GameClient.Inventory.Loaders;
 using GameClient.Pools;
-using GameClient.Inventory.Loaders.Skeletons.ThirdPerson;
 using GameClient.Player;
 using GameClient.Player.HUD;
 using GameClient.UI.HUD;
 using UnityEngine;
 using Object = UnityEngine.Object;
-using GameClient.Inventory.Skeletons;
 
 namespace GameClient.Managers.Game
 {
@@ -147,7 +145,7 @@ namespace GameClient.Managers.Game
 
 				GameState gs = gameMatch.gamestate;
 				query.Exec(gs, gs.tables, gs.items,
-					(GameState gs, ulong weaponModId, ref WeaponMod weaponMod, ulong weaponModifierId, ref WeaponModifier weaponModifier, ref Item item) =>
+					(GameState gameState, ulong weaponModId, ref WeaponMod weaponMod, ulong weaponModifierId, ref WeaponModifier weaponModifier, ref Item item) =>
 					{
 						EquippedItem equippedItem = gs.tables.equippedItem.GetCopy(weaponMod.weapon);
 
@@ -294,7 +292,7 @@ namespace GameClient.Managers.Game
 				queryAdd.Exec(avatarManager, gameMatch.gamestate.comparer.tables, tables,
 					(AvatarManager avatarManager_, ulong addId, ref CompareComponent add, ulong avatarId, ref AvatarLoadout avatarLoadout) =>
 					{
-						var gameMatch = GameMatch.instance;
+						gameMatch = GameMatch.instance;
 
 						if (avatarId == gameMatch.localAvatarID)
 						{
@@ -343,7 +341,7 @@ namespace GameClient.Managers.Game
 							}
 						}
 
-						var gameMatch = GameMatch.instance;
+						gameMatch = GameMatch.instance;
 
 						if (avatarId == gameMatch.localAvatarID)
 						{
@@ -423,7 +421,7 @@ namespace GameClient.Managers.Game
 
 				foreach (KeyValuePair<ulong, ItemInfo> kvp in avatarManager.itemInfoForPool)
 				{
-					avatarManager.loadoutAvatarPools.Add(kvp.Value.loadout, new AvatarPool(1, kvp.Value.clothes.ToArray(), kvp.Value.hat, kvp.Value.weapons.ToArray(), renderingEnabled: false, addEvents: false));
+					avatarManager.loadoutAvatarPools.Add(kvp.Value.loadout, new AvatarPool(1, kvp.Value.clothes.ToArray(), kvp.Value.hat, kvp.Value.weapons.ToArray(), false, false));
 				}
 				avatarManager.itemInfoForPool.Clear();
 			};
@@ -463,7 +461,7 @@ namespace GameClient.Managers.Game
 					               ref Avatar avatar,
 					               ref Transformation transformation) =>
 					              {
-						              var gameMatch = GameMatch.instance;
+						              gameMatch = GameMatch.instance;
 
 									  GameObject gameObject;
 									  AvatarDescription avatarDescription;
@@ -634,7 +632,7 @@ namespace GameClient.Managers.Game
 					{
 						DeferredDeleter deleter2 = handles.GetDeferredDeleter(handles.corpseTable);
 						queryDel.Exec(deleter2, gameMatch.gamestate.comparer.tables, handles,
-									 (DeferredDeleter deleter2,
+									 (DeferredDeleter deleter,
 									  ulong delId, ref CompareComponent del,
 									  ulong corpseId, ref CorpseHandle handle) =>
 									 {
@@ -735,7 +733,7 @@ namespace GameClient.Managers.Game
 				{
 					QteController qteController = avatarDescription.gameObject.GetComponent<QteController>();
 
-					if (qteController != null && qteController.CurrentQteState != QteStateType.None)
+					if (qteController != null && qteController.CurrentQteState != QteController.QteState.Inactive)
 					{
 						firstPersonPlayerSoundController.PlayDeathSound();
 

@@ -2,7 +2,7 @@ using ES;
 using UnityEngine;
 
 using Tables = Common.Game.GameStateTables;
-using Table = ES.Table<GameClient.Managers.AvatarManager.AvatarDescriptionHandle>;
+using Table = ES.Table<GameClient.Managers.Game.AvatarManager.AvatarDescriptionHandle>;
 using GameClient.Inventory.Controllers;
 
 namespace GameClient.Managers.Game

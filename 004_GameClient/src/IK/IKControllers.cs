@@ -1,0 +1,23 @@
+using GameClient.Inventory.Loaders;
+using UnityEngine;
+
+namespace GameClient.IK
+{
+    /// <summary>
+    /// Hand IK targets of a character (presentation only: the engine stand-in solves no IK).
+    /// </summary>
+    public class HandsIKController : MonoBehaviour
+    {
+        public Transform leftHand;
+        public Transform rightHand;
+    }
+
+    /// <summary>
+    /// Links a character's hand IK to the weapon it holds.
+    /// </summary>
+    public class WeaponIKController : MonoBehaviour
+    {
+        public WeaponLoader weaponLoader;
+        public HandsIKController handsIkController;
+    }
+}

@@ -1,0 +1,64 @@
+using GameClient.Inventory.Items;
+using GameClient.Inventory.Loaders;
+using GameClient.Player;
+using UnityEngine;
+
+namespace GameClient.Inventory.Controllers
+{
+    /// <summary>
+    /// Animates another player's character from its avatar state; the character animation manager
+    /// calls UpdateCharacter every other frame (presentation only: no state machine runs here).
+    /// </summary>
+    public class CharacterAnimationController : MonoBehaviour
+    {
+        public void UpdateCharacter()
+        {
+        }
+    }
+
+    /// <summary>
+    /// Plays the local player's knife and grenade in the first-person hands: when the knife strike
+    /// or the grenade swing starts, its clip and model are put on the skeleton and played.
+    /// </summary>
+    public class FirstPersonHandsItemAnimationController : MonoBehaviour
+    {
+        private static readonly int ActionHash = Animator.StringToHash("Action");
+
+        private HandsItemSkeletonLoader skeletonLoader;
+        private bool knifeActive;
+        private bool grenadeActive;
+
+        public void SetSkeletonLoader(HandsItemSkeletonLoader loader)
+        {
+            skeletonLoader = loader;
+        }
+
+        private void Update()
+        {
+            var avatar = GameMatch.instance == null ? null : GameMatch.instance.GetAvatarManager().LocalAvatarDescription;
+            if (avatar == null || skeletonLoader == null || !skeletonLoader.AnimationsLoaded)
+            {
+                return;
+            }
+
+            bool knife = avatar.knifeState == Common.Game.KnifeState.State.Active;
+            bool grenade = avatar.grenadeState == Common.Game.GrenadeState.State.Swing;
+            if (knife && !knifeActive)
+            {
+                Play(ItemAnimationClipType.Knife);
+            }
+            else if (grenade && !grenadeActive)
+            {
+                Play(ItemAnimationClipType.Grenade);
+            }
+            knifeActive = knife;
+            grenadeActive = grenade;
+        }
+
+        private void Play(ItemAnimationClipType type)
+        {
+            skeletonLoader.SetAnimationClip(type);
+            skeletonLoader.Animator.Play(ActionHash, 0);
+        }
+    }
+}

@@ -1,0 +1,68 @@
+using Common.Debug;
+using GameClient.Audio;
+using GameClient.Managers;
+using GameClient.UI;
+using UnityEngine.SceneManagement;
+
+namespace GameClient.Loaders
+{
+	/// <summary>
+	/// Loads scenes by name behind the loading screen. When the engine reports the scene loaded, Load turns true and
+	/// SingletonManager calls OnSceneLoaded on its next update, which tells the managers the new scene's type.
+	/// </summary>
+	public class SceneLoader
+	{
+		public enum SceneType
+		{
+			MainMenu,
+			Game,
+			Tutorial
+		}
+
+		private static SceneLoader instance;
+		private static string sceneName;
+		private static SceneType sceneType;
+
+		public static bool Load { get; private set; }
+
+		/// <summary>
+		/// The physics description of the match scene being entered; the match worker reads it once and clears it.
+		/// </summary>
+		public static byte[] ScenePhysics { get; set; }
+
+		public SceneLoader()
+		{
+			if (instance != null) {
+				SceneManager.sceneLoaded -= instance.SceneWasLoaded;
+			}
+			instance = this;
+			SceneManager.sceneLoaded += SceneWasLoaded;
+		}
+
+		public static void LoadScene(string name, SceneType type)
+		{
+			ClientMonitor.logger.Log(LogTag.PROGRAM_FLOW, "Loading scene " + name + " (" + type + ")");
+			sceneName = name;
+			sceneType = type;
+			Load = false;
+			MainCanvas.ShowLoadingScreen();
+			SceneManager.LoadSceneAsync(name);
+		}
+
+		public static void OnSceneLoaded()
+		{
+			Load = false;
+			ClientMonitor.logger.Log(LogTag.PROGRAM_FLOW, "Scene loaded: " + sceneName);
+			GuiManager.Instance.SceneWasLoaded(sceneType);
+			AudioManager.Instance.SceneWasLoaded(sceneType);
+		}
+
+		private void SceneWasLoaded(Scene scene, LoadSceneMode mode)
+		{
+			// Only the scene asked for last counts; an earlier request still finishing is ignored.
+			if (scene.name == sceneName) {
+				Load = true;
+			}
+		}
+	}
+}
