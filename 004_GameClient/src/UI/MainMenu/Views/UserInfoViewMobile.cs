@@ -1,9 +1,7 @@
 using System;
 using System.Collections.Generic;
 using GameClient.UI.MainMenu.Models;
-using Lobby.ClientControlCommon;
 using UnityEngine;
-using Lobby.ClientControlCommon.InfoClasses;
 using Launcher;
 using Common;
 using Common.Debug;
@@ -16,7 +14,6 @@ using GameClient.UI.Core;
 using GameClient.UI.MainMenu.Controllers;
 using UnityEngine.Networking;
 using UnityEngine.UI;
-using MiscUtil.Conversion;
 
 namespace GameClient.UI.MainMenu.Views
 {

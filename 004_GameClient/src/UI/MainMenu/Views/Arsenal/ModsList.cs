@@ -4,7 +4,6 @@ using GameClient.Inventory.Loaders;
 using GameClient.Network;
 using GameClient.Resources;
 using Common;
-using MabsterMp.Implementation;
 using UnityEngine;
 using UnityEngine.UI;
 using Object = UnityEngine.Object;

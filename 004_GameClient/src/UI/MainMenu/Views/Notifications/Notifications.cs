@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using Common;
 using Common.Marketplace;
-using ExitGames.Client.Photon;
 using UnityEngine;
 using GameClient.Configs;
 using GameClient.Network;
