@@ -150,7 +150,7 @@ namespace Common
 				case ColumnKind.UInt32: if (hasBase) PackUInt32(FieldColumn.ToUInt32(b), FieldColumn.ToUInt32(v)); else PackUInt32(FieldColumn.ToUInt32(v)); break;
 				case ColumnKind.UInt64: if (hasBase) PackUInt64(FieldColumn.ToUInt64(b), FieldColumn.ToUInt64(v)); else PackUInt64(FieldColumn.ToUInt64(v)); break;
 				case ColumnKind.ID: if (hasBase) PackID((ulong)b, (ulong)v); else PackID((ulong)v); break;
-				case ColumnKind.SInt64: if (!hasBase || Changed(FieldColumn.ToInt64(b) != FieldColumn.ToInt64(v))) packer.PackSInt64(FieldColumn.ToInt64(v), Bits(64)); break;
+				case ColumnKind.SInt64: if (!hasBase || Changed(FieldColumn.ToInt64(b) != FieldColumn.ToInt64(v))) packer.PackSInt64(FieldColumn.ToInt64(v), v is DateTime ? 64 : Bits(64)); break;
 				case ColumnKind.Single: if (hasBase) PackSingle((float)b, (float)v); else PackSingle((float)v); break;
 				case ColumnKind.SingleBits: if (!hasBase || Changed(TopBits((float)b) != TopBits((float)v))) packer.PackUInt32(TopBits((float)v), TopCount); break;
 				case ColumnKind.SingleFull: if (hasBase) PackSingleFull((float)b, (float)v); else PackSingleFull((float)v); break;
@@ -173,7 +173,7 @@ namespace Common
 				case ColumnKind.UInt32: return FieldColumn.FromUInt64(t, hasBase ? UnpackUInt32(FieldColumn.ToUInt32(b)) : UnpackUInt32());
 				case ColumnKind.UInt64: return FieldColumn.FromUInt64(t, hasBase ? UnpackUInt64(FieldColumn.ToUInt64(b)) : UnpackUInt64());
 				case ColumnKind.ID: return hasBase ? UnpackID((ulong)b) : UnpackID();
-				case ColumnKind.SInt64: return hasBase && !ReadChanged() ? b : FieldColumn.FromInt64(t, packer.UnpackSInt64(Bits(64)));
+				case ColumnKind.SInt64: return hasBase && !ReadChanged() ? b : FieldColumn.FromInt64(t, packer.UnpackSInt64(t == typeof(DateTime) ? 64 : Bits(64)));
 				case ColumnKind.Single: return hasBase ? UnpackSingle((float)b) : UnpackSingle();
 				case ColumnKind.SingleBits: return hasBase && !ReadChanged() ? b : BitConverter.Int32BitsToSingle((int)(packer.UnpackUInt32(TopCount) << (32 - TopCount)));
 				case ColumnKind.SingleFull: return hasBase ? UnpackSingleFull((float)b) : UnpackSingleFull();
