@@ -1,7 +1,4 @@
 using Common.Game;
-using GameClient.Input;
-using GameClient.Texts;
-using GameClient.Sound;
 
 
 namespace GameClient

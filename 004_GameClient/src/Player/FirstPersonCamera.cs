@@ -63,6 +63,8 @@ namespace GameClient.Player
         public GameObject WeaponSwayObject { get; private set; }
         public WeaponSway WeaponSway { get; private set; }
         public CameraSway CameraSway { get; private set; }
+        public Animator CameraAnimator { get; private set; }
+        public Animator CameraWithWeaponAnimator { get; private set; }
 
         protected override void Awake()
         {
@@ -73,6 +75,9 @@ namespace GameClient.Player
             WeaponSwayObject.transform.SetParent(WeaponMainRootObject.transform, false);
             WeaponSway = WeaponSwayObject.AddComponent<WeaponSway>();
             CameraSway = CameraRootObject.AddComponent<CameraSway>();
+            // The camera clips move the world camera; the weapon clips move the weapon with it.
+            CameraAnimator = WorldCameraRoot.gameObject.AddComponent<Animator>();
+            CameraWithWeaponAnimator = WeaponMainRootObject.AddComponent<Animator>();
         }
 
         private void LateUpdate()

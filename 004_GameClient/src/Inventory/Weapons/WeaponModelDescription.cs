@@ -52,6 +52,9 @@ namespace GameClient.Inventory.Weapons
         public WeaponShotEffect firstPersonShell2 = new WeaponShotEffect();
         public WeaponShotEffect thirdPersonShell = new WeaponShotEffect();
         public WeaponShotEffect thirdPersonShell2 = new WeaponShotEffect();
+        public string firstPersonInAimShotEffect;
+        public string weaponShowSoundEffect;
+        public string weaponHideSoundEffect;
 
         public SwaySettings walkSway = new SwaySettings();
         public SwaySettings strafeSway = new SwaySettings();
@@ -84,6 +87,14 @@ namespace GameClient.Inventory.Weapons
         public static string GetWeaponModelDescriptionName(string weaponName)
         {
             return weaponName;
+        }
+
+        /// <summary>
+        /// The arsenal display position of a weapon is stored under the item's name with this suffix.
+        /// </summary>
+        public static string GetWeaponArsenalPositionFileNameExtension(string weaponName)
+        {
+            return weaponName + "_arsenal_position";
         }
     }
 }

@@ -1,6 +1,5 @@
 using Common;
 using Common.Game;
-using Common.Misc;
 using ES;
 using GameClient.Resources;
 using UnityEngine;

@@ -37,7 +37,7 @@ namespace GameClient.UI.HUD
 				return;
 			}
 
-		    if (avatarManager.LocalQteController == null || avatarManager.LocalQteController.CurrentQteState == Common.QuickTimeEventState.None)
+		    if (avatarManager.LocalQteController == null || avatarManager.LocalQteController.CurrentQteState == GameClient.Player.QteController.QteState.Inactive)
 		    {
 		        // Resetting the timer and size state means each new event starts its pulse from
 		        // the same phase.
