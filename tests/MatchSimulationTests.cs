@@ -12,8 +12,9 @@ using P = Common.Game.ProcessorName;
 
 public class MatchSimulationTests
 {
-	// A TDM match on a floor, one client (team 1) with a rifle, one zombie 6 m ahead. Its makers are
-	// what the worker supplies: the client's command, its input actions, the shot raycasts.
+	// A TDM match on a floor with a wall 3 m behind the spawn and a pillar off to the right, one client
+	// (team 1) with a rifle and a pistol, one zombie 6 m ahead. Its makers are what the worker supplies:
+	// the client's command, its input actions, the shot raycasts.
 	class Sim
 	{
 		public GameState gs;
@@ -23,6 +24,7 @@ public class MatchSimulationTests
 		public Processors<GameState> processors;
 		public ulong aimAt;
 		public int restarts;
+		public Buttons hold;
 		Command cmd;
 		Buttons buttons;
 
@@ -31,18 +33,20 @@ public class MatchSimulationTests
 			var monitor = new MatchMonitor();
 			var boss = new PhyBoss(monitor);
 			boss.SetBackend(b => new PhyBepuBackend(b));
-			var floor = new[] { new PhyBepuDesc { type = BepuEntityType.Box, position = new Vector3(0, -0.5f, 0), orientation = Quaternion.Identity, width = 200, height = 1, length = 200 } };
+			Func<float, float, float, float, float, PhyBepuDesc> box = (x, z, w, h, l) => new PhyBepuDesc { type = BepuEntityType.Box, position = new Vector3(x, h / 2 - 1, z), orientation = Quaternion.Identity, width = w, height = h, length = l };
+			var floor = new[] { box(0, 0, 200, 1, 200), box(0, -3.5f, 10, 5, 1), box(0.95f, 3.5f, 0.5f, 5, 0.4f) };
 			scene = boss.backend.CreateScene(floor);
 			scene.GeneratePhysicsProcessors(qe);
 			gs = new GameState(monitor, new TableComparer(), boss.tables, new UserTables(), new ItemTables(), new CardTables(), new MatchStateTables(),
-				new InputActionTables(), new NavAgentTables(), new AchievementTables(), new AchievementTables());
+				new InputActionTables(), new NavAgentTables(), new AchievementTables(), null);
+			gs.tables.gameEntity.nextID += 10000000;
 			gs.MakeProcessorProduceCardsActions(qe);
 			mode = new GameModeTDM(gs, qe, () => restarts++);
 			mode.InitMatchState(gs.matchState);
 			var ms = gs.matchState.matchState.GetCopy(1); ms.matchMode = matchMode; gs.matchState.matchState.AddReplace(1, ref ms);
 
 			var pd = gs.phyDescTables;
-			pd.characterController.Add(5000000001, new Common.Game.Physics.CharacterControllerDesc { standHeight = 1.8f, radius = 0.4f, gravity = 20 });
+			pd.characterController.Add(5000000001, new Common.Game.Physics.CharacterControllerDesc { standHeight = 1.8f, radius = 0.4f, gravity = 20, acceleration = 10, friction = 6, stopSpeed = 1 });
 			var stand = MannequinDesc.GetID(MannequinType.HumanoidStand);
 			pd.mannequinDesc.Add(stand, new MannequinDesc { type = MannequinType.HumanoidStand, rotation = Quaternion.Identity });
 			pd.hitBoxDesc.Add(5500000001, new HitBoxDesc { mannequinDesc = stand, hitBoxType = HitBoxType.Head, position = new Vector3(0, 1.6f, 0), rotation = Quaternion.Identity, size = new Vector3(0.3f, 0.3f, 0.3f) });
@@ -53,20 +57,24 @@ public class MatchSimulationTests
 				health = 100, avatarHeight = 1.6f, avatarHeightChangeSpeed = 100, enableToShootChangeSpeed = 10, weaponFireRate = 300, bulletsPerShot = 1,
 				weaponAmmoInClip = 5, weaponAmmoInInventory = 20, weaponReloadDuration = 1, weaponReloadFullDuration = 1.5f, weaponReloadBeginDuration = 0.3f,
 				weaponReloadEndDuration = 0.3f, weaponReloadActualPercent = 0.8f, weaponMinDistance = 10, weaponMaxDistance = 50,
-				weaponDamageOnMinDistance = 30, weaponDamageOnMaxDistance = 10, weaponDamageHead = 2 });
+				weaponDamageOnMinDistance = 30, weaponDamageOnMaxDistance = 10, weaponDamageHead = 2,
+				weaponHideDuration = 0.3f, weaponShowDuration = 0.5f, speedLimitForward = 4, speedLimitBackward = 3 });
 			ulong id = 200;
 			Func<ulong> card = () => { c.card.Add(++id, new Card { name = "weapon_" + id }); return id; };
 			foreach (var s in new[] { CharacterState.Body.Normal, CharacterState.Body.Crouch }) c.cardBodyState.Add(card(), new CardBodyState { state = s });
 			foreach (var s in new[] { CharacterState.Move.Idle, CharacterState.Move.Walk, CharacterState.Move.Run }) c.cardMoveState.Add(card(), new CardMoveState { state = s });
 			foreach (var s in new[] { CharacterState.Aim.Idle, CharacterState.Aim.Aim }) c.cardAimState.Add(card(), new CardAimState { state = s });
 			foreach (var n in new[] { "brandnew", "worn", "broken" }) c.card.Add(++id, new Card { name = "weapon_" + n });
-			gs.items.item.Add(10, new Item { name = "rifle", slotMask = EquipmentSlot.RightHand });
-			c.card.Add(10, new Card { name = "rifle" });
 			gs.profiles.account.Add(1, new Account());
 			gs.profiles.loadout.Add(1, new Loadout { account = 1 });
-			gs.profiles.possession.Add(50, new Possession { account = 1, item = 10, amount = 1 });
-			gs.profiles.possessionUpgrade.Add(50, new PossessionUpgrade { level = 1 });
-			gs.profiles.equipped.Add(60, new Equipped { loadout = 1, possession = 50, slot = EquipmentSlot.RightHand });
+			foreach (var w in new[] { (10UL, "rifle", EquipmentSlot.RightHand), (11UL, "pistol", EquipmentSlot.LeftHand) })
+			{
+				gs.items.item.Add(w.Item1, new Item { name = w.Item2, slotMask = w.Item3 });
+				c.card.Add(w.Item1, new Card { name = w.Item2 });
+				gs.profiles.possession.Add(w.Item1 + 40, new Possession { account = 1, item = w.Item1, amount = 1 });
+				gs.profiles.possessionUpgrade.Add(w.Item1 + 40, new PossessionUpgrade { level = 1 });
+				Common.Lobby.Functions.EquipPossession(gs.profiles, w.Item1 + 50, 1, w.Item1 + 40, w.Item3);
+			}
 			gs.ProduceCardsActions();
 
 			T.spawnZone.Add(1001, new SpawnZone { team = 1, radius = 3, deathTime = -1000 });
@@ -85,10 +93,13 @@ public class MatchSimulationTests
 		public ulong Weapon => T.currentWeapon.GetCopy(Avatar).weapon;
 		public Reloading.State Reload => T.reloading.GetCopy(Weapon).state;
 		public WeaponAmmo Ammo { get => T.weaponAmmo.GetCopy(Weapon); set => T.weaponAmmo.AddReplace(Weapon, ref value); }
+		public Vector3 Pos(ulong id) => T.transformation.GetCopy(id).position;
+		public int Hp(ulong id) => T.health.GetCopy(id).hp;
+		public string[] Log(int n, Func<string> state) => Enumerable.Range(0, n).Select(i => { Tick(); return state(); }).ToArray();
 
 		public void Tick(int n = 1, Buttons b = 0)
 		{
-			for (int i = 0; i < n; i++) { buttons = i == 0 ? b : 0; gs.StartTick(); gs.RunProcessors(processors.actions); }
+			for (int i = 0; i < n; i++) { buttons = (i == 0 ? b : 0) | hold; gs.StartTick(); gs.RunProcessors(processors.actions); }
 		}
 
 		public void Wait(int n) { for (int i = 0; i < n; i++) gs.StartTick(); }
@@ -152,6 +163,74 @@ public class MatchSimulationTests
 	}
 
 	[Fact]
+	public void Movement_MoveButtonsWalkTheAvatar_TheWallBehindStopsIt()
+	{
+		var m = new Sim();
+		m.Spawn();
+		var a = m.Avatar;
+		m.hold = Buttons.Forward;
+		m.Tick(30);
+		var p = m.Pos(a);
+		Assert.Equal(CharacterState.Move.Walk, m.T.characterState.GetCopy(a).move);
+		Assert.InRange(p.Z, 3f, 4f); // toward the zombie at up to 4 m/s
+		Assert.InRange(p.X, -0.01f, 0.01f);
+		m.hold = 0;
+		m.Tick(15);
+		Assert.Equal(CharacterState.Move.Idle, m.T.characterState.GetCopy(a).move);
+		p = m.Pos(a);
+		m.Tick(5);
+		Assert.Equal(p, m.Pos(a));
+		m.hold = Buttons.Backward;
+		m.Tick(90);
+		Assert.InRange(m.Pos(a).Z, -2.65f, -2.55f); // the wall's face at -3 less the radius
+	}
+
+	[Fact]
+	public void WeaponChange_HidesThenShowsTheOther_AimPressedMeanwhileStartsWhenReady()
+	{
+		var m = new Sim();
+		m.Spawn();
+		var rifle = m.Weapon;
+		Func<CharacterState.Aim> aim = () => m.T.characterState.GetCopy(m.Avatar).aim;
+		m.Tick(1, Buttons.Aim);
+		Assert.Equal(CharacterState.Aim.Aim, aim()); // at once when no change runs
+		m.Tick(1, Buttons.ChangeWeapon);
+		Assert.Equal((CharacterState.Aim.Idle, ChangingWeapon.State.Hide), (aim(), m.T.changingWeapon.GetCopy(rifle).state));
+		m.Tick(1, Buttons.Aim);
+		Assert.Equal(1, m.T.startDeferredAiming.count);
+		var log = m.Log(30, () => (m.Weapon == rifle ? "rifle " : "pistol ") + m.T.changingWeapon.GetCopy(m.Weapon).state + " " + aim());
+		Assert.Equal(new[] { "rifle Hide Idle", "pistol Show Idle", "pistol Inactive Aim" }, log.Distinct());
+		// hidden 0.3 s after the press (two ticks before the log), then shown in 0.5 s
+		Assert.Equal((7, 22), (Array.IndexOf(log, "pistol Show Idle"), Array.IndexOf(log, "pistol Inactive Aim")));
+		Assert.Equal(0, m.T.startDeferredAiming.count);
+	}
+
+	[Fact]
+	public void Grenade_ExplodesAtItsTime_HurtsWhoIsInRange_NotWhoIsBehindThePillar()
+	{
+		var m = new Sim();
+		m.Spawn();
+		ulong a = m.Avatar, zombie = m.T.zombie.First();
+		Func<float, int, ulong> grenade = (x, fuse) =>
+		{
+			var g = m.T.gameEntity.Next();
+			m.T.grenade.Add(g, new Common.Game.Grenade { owner = a, ownerClient = 1, minDamage = 10, maxDamage = 40, minDamageDistance = 5, maxDamageDistance = 1, explosionTime = m.gs.Time + fuse });
+			m.T.transformation.Add(g, new Transformation { position = m.Pos(a) + new Vector3(x, 0, 2), rotation = Quaternion.Identity });
+			return g;
+		};
+		// 2.5 m from the avatar, 4.3 m from the zombie; the pillar stands between the right one and the zombie
+		ulong right = grenade(1.5f, 10), left = grenade(-1.5f, 20);
+		m.Tick(9);
+		Assert.Equal((true, 100, 100), (m.T.grenade.Exists(right), m.Hp(a), m.Hp(zombie)));
+		m.Tick();
+		Assert.Equal((false, true, 72, 100), (m.T.grenade.Exists(right), m.T.explosionEffect.count == 1, m.Hp(a), m.Hp(zombie)));
+		m.Tick(9);
+		Assert.True(m.T.grenade.Exists(left));
+		m.Tick();
+		Assert.Equal((44, 85), (m.Hp(a), m.Hp(zombie)));
+	}
+
+	[Fact]
 	public void Processors_TakeOneMakerPerNameOfTheActiveFlags()
 	{
 		var m = new Sim();
@@ -174,7 +253,7 @@ public class MatchSimulationTests
 	{
 		var m = new Sim();
 		m.Spawn();
-		Func<int, string[]> run = n => Enumerable.Range(0, n).Select(i => { m.Tick(); return m.Reload + " " + m.Ammo.ammoInClip; }).ToArray();
+		Func<int, string[]> run = n => m.Log(n, () => m.Reload + " " + m.Ammo.ammoInClip);
 		m.Ammo = new WeaponAmmo { ammoInClip = 0, ammoInInventory = 20 };
 		var log = run(46); // an empty clip starts it; counted at 0.8 of the 1 s reload, done after 1.5 s
 		Assert.Equal(new[] { "Full 0", "Full 0", "Full 5", "Full 5", "Inactive 5" }, new[] { 0, 23, 24, 44, 45 }.Select(i => log[i]));
