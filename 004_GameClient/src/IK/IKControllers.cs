@@ -10,6 +10,9 @@ namespace GameClient.IK
     {
         public Transform leftHand;
         public Transform rightHand;
+        public bool isIkActive;
+        /// <summary>Seconds the IK takes to blend in.</summary>
+        public float ikTimer;
     }
 
     /// <summary>

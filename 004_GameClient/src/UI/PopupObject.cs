@@ -101,7 +101,7 @@ namespace GameClient.UI
 
 			mainConcealer.Hide();
 		}
-		public void SetObjectAlignment(TextAnchor alignment, bool inner)
+		public void SetObjectAlignment(TextAnchor alignment, bool inner = true)
 		{
 			switch (alignment)
 			{

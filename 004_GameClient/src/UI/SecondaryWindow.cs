@@ -103,7 +103,7 @@ namespace GameClient.UI
 			{
 				animationPlayer.Play(transform);
 				label.text = text;
-				textConcealer.Show();
+				this.textConcealer.Show();
 			});
 			mainConcealer.OnHiddenDown.AddListener(() =>
 			{
@@ -119,7 +119,7 @@ namespace GameClient.UI
 			label = transform.FindChildComponent<Text>("Text");
 			label.text = string.Empty;
 
-			var textConcealer = new AlphaScaleConcealer(label.gameObject, inactiveState: false);
+			var textConcealer = new AlphaScaleConcealer(label.gameObject, isVisible: false);
 			textConcealer.SetUpdater(updater);
 			this.textConcealer = textConcealer;
 

@@ -27,6 +27,8 @@ namespace GameClient.Inventory.Loaders
         public GameObject modInstance;
         public WeaponModLoader AdvancedModForScope;
         public bool Loaded { get; private set; }
+        /// <summary>The name of the mod loaded (the weapon's name when the weapon itself carries the slots).</summary>
+        public string ModName { get; private set; }
         private bool ownsInstance;
 
         public bool isSight
@@ -44,6 +46,7 @@ namespace GameClient.Inventory.Loaders
 
         public void Load(string modName)
         {
+            ModName = modName;
             description = LoadDescription(modName);
             if (description == null)
             {
@@ -77,6 +80,21 @@ namespace GameClient.Inventory.Loaders
         public void LoadByCurrentWeapon(WeaponLoader weaponLoader)
         {
             StartCoroutine(LoadWeapon(weaponLoader));
+        }
+
+        /// <summary>Uses a weapon model already built, such as the arsenal's, as the carrier of the slots.</summary>
+        public void LoadByCurrentWeapon(GameObject weapon, string weaponName)
+        {
+            description = LoadDescription(weaponName);
+            if (description == null)
+            {
+                return;
+            }
+
+            ModName = weaponName;
+            modInstance = weapon;
+            CreateSlots(true);
+            Loaded = true;
         }
 
         private IEnumerator LoadWeapon(WeaponLoader weaponLoader)

@@ -96,5 +96,23 @@ namespace GameClient.Inventory.Weapons
         {
             return weaponName + "_arsenal_position";
         }
+
+        /// <summary>
+        /// Where the arsenal shows a weapon's mod slots is stored under the item's name with this suffix.
+        /// </summary>
+        public static string GetWeaponArsenalModsDescriptionFileNameExtension(string weaponName)
+        {
+            return weaponName + "_arsenal_mods";
+        }
+
+        /// <summary>
+        /// A weapon model shown on its own (not in hands) gets an animator that keeps animating off screen, since it
+        /// is drawn into a texture.
+        /// </summary>
+        public static void InitializeWeaponAnimator(GameObject weaponModel)
+        {
+            var animator = weaponModel.GetComponent<Animator>() ?? weaponModel.AddComponent<Animator>();
+            animator.cullingMode = AnimatorCullingMode.AlwaysAnimate;
+        }
     }
 }

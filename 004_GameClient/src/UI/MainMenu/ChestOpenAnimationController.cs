@@ -7,13 +7,9 @@ using Common;
 using Common.Lobby;
 using static Common.Lobby.Protocol.L2C;
 using static Common.Lobby.Protocol.L2C.Item;
-using Common.Extensions;
 
 using GameClient.Network;
-using GameClient.UI.MainMenu.Animations.Common;
-using GameClient.UI.MainMenu.Animations.Controllers;
 using GameClient.UI.MainMenu.Views;
-using GameClient.UI.MainMenu.Views.Selectables;
 
 using System;
 

@@ -1,61 +1,52 @@
+using System.Collections.Generic;
+using GameClient.UI.MainMenu.Views;
 using UnityEngine;
 
 namespace GameClient.UI.MainMenu
 {
 	/// <summary>
-	/// Root of the main-menu scene, reachable through Instance while that scene is open. View, Model and Controller
-	/// hold the panels that the lobby's replies update; the panels put themselves there when the main menu builds them.
+	/// Root of the main-menu scene, reachable through Instance while that scene is open. It sits on the object that holds
+	/// the menu's view, creates the models, controllers and common functions before the view builds its panels, and
+	/// updates the panels that register with it each frame.
 	/// </summary>
-	public class MainMenuApplication : MonoBehaviour
+	public class MainMenuApplication : ObservableMonoBehaviour<IUpdatable>
 	{
-		/// <summary>A panel that shows the profile and redraws it from LobbyNet's tables.</summary>
-		public interface IUserInfoPanel
-		{
-			void RefreshUserInfo();
-		}
-
-		/// <summary>The match-searching screen, told when the lobby refuses the match.</summary>
-		public interface IMatchSearchingPanel
-		{
-			void ShowSceneConfirmingError();
-		}
-
-		public class ViewPanels
-		{
-			public IMatchSearchingPanel MatchSearchingView;
-			public IUserInfoPanel ArsenalNewView;
-			public IUserInfoPanel EquipmentPreviewView;
-		}
-
-		public class ArsenalPanelModels
-		{
-			public IUserInfoPanel WeaponsListModel;
-		}
-
-		public class ModelPanels
-		{
-			public readonly ArsenalPanelModels ArsenalPanelModel = new ArsenalPanelModels();
-		}
-
-		public class ArsenalControllers
-		{
-			public IUserInfoPanel ConsumableItemsController;
-		}
-
-		public class ControllerPanels
-		{
-			public readonly ArsenalControllers ArsenalController = new ArsenalControllers();
-		}
-
 		public static MainMenuApplication Instance { get; private set; }
 
-		public readonly ViewPanels View = new ViewPanels();
-		public readonly ModelPanels Model = new ModelPanels();
-		public readonly ControllerPanels Controller = new ControllerPanels();
+		public MainMenuView View { get; private set; }
+		public MainMenuModel Model { get; private set; }
+		public MainMenuController Controller { get; private set; }
+		public CommonFunctions CommonFunctions { get; private set; }
 
 		private void Awake()
 		{
 			Instance = this;
+			Model = new MainMenuModel();
+			Controller = new MainMenuController();
+			CommonFunctions = new CommonFunctions();
+			View = GetComponent<MainMenuView>();
+		}
+
+		/// <summary>Once every panel exists, the controllers and panels look up what they use.</summary>
+		private void Start()
+		{
+			Controller.ArsenalController.InitReferences();
+			foreach (var referencing in GetComponentsInChildren<IReferencingObject>(true)) {
+				referencing.InitReferences();
+			}
+		}
+
+		private void Update()
+		{
+			Notify();
+		}
+
+		/// <summary>Updates a copy of the list, since panels register and leave while they update.</summary>
+		protected override void Notify()
+		{
+			foreach (var observer in new List<IUpdatable>(observers)) {
+				observer.Update();
+			}
 		}
 
 		private void OnDestroy()

@@ -1,8 +1,6 @@
 using GameClient.UI.MainMenu.Views;
 using Common;
-using GameClient.Utils;
 using GameClient.Network;
-using GameClient.UI.MainMenu.Managers;
 using GameClient.UI.MainMenu.Models;
 using UnityEngine;
 using UnityEngine.Events;

@@ -1,15 +1,12 @@
 using System;
 using System.Collections.Generic;
-using GameClient.UI.MainMenu.Constants;
 using GameClient.UI.MainMenu.Controllers;
-using GameClient.UI.MainMenu.Managers;
 using GameClient.UI.MainMenu.Models;
 using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.UI;
 using GameClient.Audio;
 using GameClient.Resources;
-using GameClient.UI.MainMenu.Constants.Sounds;
 
 namespace GameClient.UI.MainMenu.Views
 {

@@ -2,7 +2,7 @@ using System;
 using UnityEngine;
 using UnityEngine.UI;
 using GameClient.Network;
-using RewardsScreen = GameClient.Network.RewardsScreen;
+using RewardsScreen = GameClient.UI.RewardsScreen;
 
 namespace GameClient.UI.MainMenu.Views {
     /// <summary>

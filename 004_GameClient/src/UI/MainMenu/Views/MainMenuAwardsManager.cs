@@ -4,15 +4,15 @@ using UnityEngine.UI;
 using GameClient.UI.MainMenu;
 using GameClient.UI.MainMenu.Models;
 using GameClient.UI.MainMenu.Views;
-using RewardsScreen = GameClient.Network.RewardsScreen;
+using RewardsScreen = GameClient.UI.RewardsScreen;
 
 namespace GameClient.UI.MainMenu.Views {
     /// <summary>
     /// Shows the rewards popup when a MainMenuInfo brings received items, and tells the mediator
     /// when the popup opens and when it starts hiding.
     /// </summary>
-    public class MainMenuAwardsManager : GameClient.IUpdatable, GameClient.IColleague<MainMenuInfo> {
-        private GameClient.IMediator<MainMenuInfo> mediator;
+    public class MainMenuAwardsManager : GameClient.UI.IUpdatable, GameClient.UI.MainMenu.IColleague<MainMenuInfo> {
+        private GameClient.UI.MainMenu.IMediator<MainMenuInfo> mediator;
 
         private MainMenuInfo exchangeInfo;
 
@@ -22,7 +22,7 @@ namespace GameClient.UI.MainMenu.Views {
         private bool showStarted;
 
 
-        public MainMenuAwardsManager(GameClient.IMediator<MainMenuInfo> mediator) {
+        public MainMenuAwardsManager(GameClient.UI.MainMenu.IMediator<MainMenuInfo> mediator) {
             this.mediator = mediator;
 
             rewardsScreen = new RewardsScreen();
@@ -45,7 +45,7 @@ namespace GameClient.UI.MainMenu.Views {
             rewardsScreen.SetTitleText(info.receivedAwardInfo.awardNameHeader);
             rewardsScreen.Init(info.receivedAwardInfo.receivedItems);
             rewardsScreen.Show();
-            SendActivityChanged(GameClient.ActivityState.Active);
+            SendActivityChanged(GameClient.UI.ActivityState.Active);
             showStarted = true;
         }
 
@@ -54,15 +54,15 @@ namespace GameClient.UI.MainMenu.Views {
             // while the popup is hiding.
             if(showStarted && rewardsScreen.Hiding) {
                 showStarted = false;
-                SendActivityChanged(GameClient.ActivityState.NotActive);
+                SendActivityChanged(GameClient.UI.ActivityState.NotActive);
             }
         }
 
-        public void SetUpdater(GameClient.IObservable<GameClient.IUpdatable> updater) {
+        public void SetUpdater(GameClient.UI.IObservable<GameClient.UI.IUpdatable> updater) {
             updater.AddObserver(this);
         }
 
-        private void SendActivityChanged(GameClient.ActivityState state) {
+        private void SendActivityChanged(GameClient.UI.ActivityState state) {
             if(mediator == null) {
                 Debug.LogWarning("Mediator == null, so info can not be sent");
                 return;

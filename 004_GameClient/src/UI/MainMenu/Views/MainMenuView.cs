@@ -5,10 +5,8 @@ using GameClient.UI.MainMenu.Views.MatchSearching;
 using GameClient.Network;
 using GameClient.Analytics;
 using Animator = UnityEngine.Animator;
-using GameClient.UI.MainMenu.Utils;
 using GameClient.UI.MainMenu.Views.Notifications;
 using GameClient.UI.MainMenu.Models;
-using GameClient.UI.Utils;
 
 namespace GameClient.UI.MainMenu.Views
 {

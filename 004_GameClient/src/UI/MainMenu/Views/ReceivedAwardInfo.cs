@@ -1,6 +1,6 @@
 using System;
 using GameClient.Network;
-using RewardsScreen = GameClient.Network.RewardsScreen;
+using RewardsScreen = GameClient.UI.RewardsScreen;
 using GameClient.Resources;
 using UnityEngine;
 

@@ -1,6 +1,5 @@
 using UnityEngine;
 using UnityEngine.UI;
-using GameClient.UI.Utils;
 
 namespace GameClient.UI.MainMenu.Views
 {

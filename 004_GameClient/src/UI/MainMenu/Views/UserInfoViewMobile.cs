@@ -2,22 +2,19 @@ using System;
 using System.Collections.Generic;
 using GameClient.UI.MainMenu.Models;
 using UnityEngine;
-using Launcher;
+using static GameClient.Launcher;
 using Common;
 using Common.Debug;
 using static Common.Lobby.Protocol.C2L;
-using Common.Tech;
-using GameClient.Effects;
 using GameClient.Managers;
 using GameClient.Network;
-using GameClient.UI.Core;
 using GameClient.UI.MainMenu.Controllers;
 using UnityEngine.Networking;
 using UnityEngine.UI;
 
 namespace GameClient.UI.MainMenu.Views
 {
-    using LeagueAwardState       = UserInfoView.LeagueAwardState;
+    using LeagueAwardState       = GameClient.UI.MainMenu.LeagueAwardState;
     using RewardDescription      = RewardsScreen.RewardDescription;
     using WarningMessageCategory = Common.Lobby.Protocol.C2L.WarningMessageCategory;
     
@@ -469,7 +466,7 @@ namespace GameClient.UI.MainMenu.Views
                                                             UpdateView();
                                                             return;
                                                         }
-                                                        LoginManager.instance.LinkGoogle(LinkType.PreferOriginal);
+                                                        LoginManager.instance.LinkGoogle(LinkType.Default);
                                                     });
             }
 
@@ -545,7 +542,7 @@ namespace GameClient.UI.MainMenu.Views
                                                             UpdateView();
                                                             return;
                                                         }
-                                                        LoginManager.instance.LinkVk(LinkType.PreferOriginal);
+                                                        LoginManager.instance.LinkVk(LinkType.Default);
                                                     });
 
                 Button applicationGroupButton = buttonsTransform.FindChildComponent<Button>("ApplicationGroupButton*");
@@ -553,7 +550,7 @@ namespace GameClient.UI.MainMenu.Views
                     {
                         if (! VkApi.IsLoggedIn())
                         {
-                            LoginManager.instance.LinkVk(LinkType.PreferOriginal);
+                            LoginManager.instance.LinkVk(LinkType.Default);
                             return;
                         }
 
@@ -574,7 +571,7 @@ namespace GameClient.UI.MainMenu.Views
                     {
                         if (! VkApi.IsLoggedIn())
                         {
-                            LoginManager.instance.LinkVk(LinkType.PreferOriginal);
+                            LoginManager.instance.LinkVk(LinkType.Default);
                             return;
                         }
 
@@ -771,14 +768,14 @@ namespace GameClient.UI.MainMenu.Views
                 takeMineButton.onClick.RemoveAllListeners();
                 takeMineButton.onClick.AddListener(() =>
                                                        {
-                                                           LoginManager.instance.Link(LinkType.Continue);
+                                                           LoginManager.instance.Link(LinkType.TakeMine);
                                                            Close();
                                                        });
 
                 takeTheirsButton.onClick.RemoveAllListeners();
                 takeTheirsButton.onClick.AddListener(() =>
                                                          {
-                                                             LoginManager.instance.Link(LinkType.UseOld);
+                                                             LoginManager.instance.Link(LinkType.TakeTheirs);
                                                              Close();
                                                          });
             }

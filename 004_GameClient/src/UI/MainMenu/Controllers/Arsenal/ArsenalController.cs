@@ -9,7 +9,6 @@ using GameClient.Network;
 using GameClient.UI.MainMenu.Models;
 using GameClient.UI.MainMenu.Models.ArsenalWindow;
 using GameClient.UI.MainMenu.Views;
-using GameClient.UI.MainMenu.Views.ArsenalWindow;
 using Debug = UnityEngine.Debug;
 
 #endregion
@@ -185,7 +184,7 @@ namespace GameClient.UI.MainMenu.Controllers.Arsenal
         {
             if (item.IsMaxLevel)
             {
-                ClientMonitor.logger.Warning(LogTag.UI, "Item " + item.Name + " + has max level, so the upgrade can not be done");
+                ClientMonitor.logger.Warning(Common.Debug.LogTag.UI, "Item " + item.Name + " + has max level, so the upgrade can not be done");
                 return;
             }
 
@@ -215,7 +214,7 @@ namespace GameClient.UI.MainMenu.Controllers.Arsenal
         {
             if (item == null)
             {
-                ClientMonitor.logger.Warning(LogTag.UI, "Item == null, it can not be equipped");
+                ClientMonitor.logger.Warning(Common.Debug.LogTag.UI, "Item == null, it can not be equipped");
                 return;
             }
 
@@ -284,7 +283,7 @@ namespace GameClient.UI.MainMenu.Controllers.Arsenal
                 {
                     // On failure only an error is logged, and the lock view enabled above is not
                     // released here.
-                    ClientMonitor.logger.Error(LogTag.UI, "Arsenal group unlock failed");
+                    ClientMonitor.logger.Error(Common.Debug.LogTag.UI, "Arsenal group unlock failed");
                 });
                 return true;
             }

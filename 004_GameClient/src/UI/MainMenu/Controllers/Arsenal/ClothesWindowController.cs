@@ -84,7 +84,7 @@ namespace GameClient.UI.MainMenu.Controllers.Arsenal
             if (itemInfo != null)
             {
                 Debug.LogError(string.Format("Error! Try buy item {0}, id = {1}, priceId = {2}", itemInfo.Name, itemInfo.Id, itemInfo.CraftRecipe.PriceId));
-                ClientMonitor.logger.Error(LogTag.UI, string.Format("Error! Try buy item {0}, id = {1}, priceId = {2}", itemInfo.Name, itemInfo.Id, itemInfo.CraftRecipe.PriceId));
+                ClientMonitor.logger.Error(Common.Debug.LogTag.UI, string.Format("Error! Try buy item {0}, id = {1}, priceId = {2}", itemInfo.Name, itemInfo.Id, itemInfo.CraftRecipe.PriceId));
             }
             MainMenuApplication.Instance.View.LockView.Disable();
 			var header = LocalizationManager.instance.GetLocalizedValue("ErrorMessageClothesBuyFailedHeader");

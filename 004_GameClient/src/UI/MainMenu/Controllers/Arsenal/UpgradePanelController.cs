@@ -36,7 +36,7 @@ namespace GameClient.UI.MainMenu.Controllers.Arsenal
             }
             if (MainMenuApplication.Instance.Model.UserInfoModel.HardCurrency < res)
             {
-                MainMenuApplication.Instance.View.BankView.Open(BankView.ProductCategory.HardCurrency);
+                MainMenuApplication.Instance.View.BankView.Open(Views.BankView.ProductCategory.HardCurrency);
                 return;
             }
             RequestPurchaiseMaterials(missingMaterialsCost, possession, onCompleted);
@@ -114,7 +114,7 @@ namespace GameClient.UI.MainMenu.Controllers.Arsenal
             if (recipe.PriceId != 0)
             {
                 Debug.LogError(string.Format("Can't buy some item in {0}. Error was occurred, when try buy price {1}", recipe.ToString(), id.ToString()));
-                ClientMonitor.logger.Error(LogTag.UI, string.Format("Can't buy some item in {0}. Error was occurred, when try buy price {1}", recipe.ToString(), id.ToString()));
+                ClientMonitor.logger.Error(Common.Debug.LogTag.UI, string.Format("Can't buy some item in {0}. Error was occurred, when try buy price {1}", recipe.ToString(), id.ToString()));
             }
             MainMenuApplication.Instance.View.LockView.Disable();
             var header = LocalizationManager.instance.GetLocalizedValue("ErrorMessageEquipUpgradeFailedHeader");

@@ -1,14 +1,11 @@
 using Common;
 using Common.Debug;
-using GameClient.Common.Extension.System;
-using GameClient.Extension.System;
 using GameClient.Network;
 using GameClient.Resources;
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Timers;
-using Common.Extension;
 
 namespace GameClient.UI.MainMenu.Models.ArsenalWindow
 {
@@ -101,7 +98,7 @@ namespace GameClient.UI.MainMenu.Models.ArsenalWindow
 			foreach (BundleContent bundle in ItemsManager.Instance.GetBundleContentByItemId(ItemsManager.Instance.ArsenalGroupId))
 			{
 				List<PriceContent> prices = ItemsManager.Instance.GetPriceContentByBundleId(bundle.bundle);
-				BundleRequirement[] requirement = ItemsManager.Instance.GetBundleRequirementsByBundle(bundle.bundle);
+				BundleRequirement[] requirement = ItemsManager.Instance.GetBundleRequirementsByBundle(bundle.bundle).ToArray();
 
 				int id = 0;
 				int upgradePoints = 0;

@@ -86,11 +86,11 @@ namespace GameClient.UI.MainMenu.Models.ArsenalWindow
 			equippedItems.Clear();
 			possesed.Clear();
 
-			foreach (var item in LobbyNet.instance.CurrentProfile.EquipItemPossessions)
+			foreach (var item in Network.LobbyNet.instance.CurrentProfile.EquipItemPossessions)
 			{
 				// Ownership is filtered by resource type, while the catalogue is filtered by the
 				// Armor category. An item matching only one appears in only one list.
-				if (item.ResourceType == ResourceType.Clothes)
+				if (item.ResourceType == Resources.ResourceType.Clothes)
 				{
 					possesed.Add(item);
 				}
@@ -99,7 +99,7 @@ namespace GameClient.UI.MainMenu.Models.ArsenalWindow
 
 				// Only loadout 0 counts as equipped. Any possession in it is recorded under its
 				// slot.
-				if (LobbyNet.instance.CurrentProfile.Loadouts[0].IsContainsItem(item))
+				if (Network.LobbyNet.instance.CurrentProfile.Loadouts[0].IsContainsItem(item))
 				{
 					equippedItems[item.Slot] = item;
 				}

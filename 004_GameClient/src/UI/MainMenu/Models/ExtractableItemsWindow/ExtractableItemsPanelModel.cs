@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic; 
 using GameClient.Network;
 using Common;
-using GameClient.UI.MainMenu.Views.ExtractableItemsWindow;
 using Common;
 
 namespace GameClient.UI.MainMenu.Models.ExtractableItemsWindow {

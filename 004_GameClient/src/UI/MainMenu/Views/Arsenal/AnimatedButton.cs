@@ -1,4 +1,3 @@
-using GameClient.UI.MainMenu.Managers;
 using UnityEngine;
 using UnityEngine.UI;
 

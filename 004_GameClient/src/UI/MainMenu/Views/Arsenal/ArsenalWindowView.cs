@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using Common;
 using System.Collections;
-using GameClient.UI.MainMenu.Managers;
 using GameClient.UI.MainMenu.Models.ArsenalWindow;
 using UnityEngine;
 using UnityEngine.UI;

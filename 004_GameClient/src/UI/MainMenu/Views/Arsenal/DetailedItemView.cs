@@ -6,7 +6,7 @@ using Common.Debug;
 using GameClient.Inventory.Weapons;
 using GameClient.Network;
 using GameClient.Resources;
-using GameClient.Utility;
+using static GameClient.Utility;
 using Transform = UnityEngine.Transform;
 using UnityObject = UnityEngine.Object;
 using ResourceUtility = GameClient.Resources.ResourceUtility;

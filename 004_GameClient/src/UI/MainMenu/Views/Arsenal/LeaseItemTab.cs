@@ -1,5 +1,4 @@
 using Common;
-using GameClient.UI.MainMenu.Managers;
 using UnityEngine;
 using UnityEngine.UI;
 

@@ -2,16 +2,11 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Common;
-using Common.Marketplace;
 using UnityEngine;
-using GameClient.Configs;
 using GameClient.Network;
-using GameClient.MatchMaking;
-using GameClient.MatchMaking.Commands.Room;
 using GameClient.Storage;
 using GameClient.UI.MainMenu.Models;
 using GameClient.UI.MainMenu.Models.ArsenalWindow;
-using Utility;
 using Object = UnityEngine.Object;
 
 namespace GameClient.UI.MainMenu.Views.Notifications
