@@ -50,6 +50,7 @@ namespace GameClient.Managers
         public GameObject sprintButton;
         public GameObject crouchButton;
         public GameObject reloadButton;
+        public GameObject pickupButton;
         public GameObject buttonsOverlay;
         public GameObject settingsButton;
         public Joystick joystick;
@@ -355,6 +356,7 @@ namespace GameClient.Managers
                 sprintButton = null;
                 crouchButton = null;
                 reloadButton = null;
+                pickupButton = null;
                 buttonsOverlay = null;
                 joystick = null;
                 guiCanvas = null;
@@ -394,6 +396,7 @@ namespace GameClient.Managers
                     sprintButton = guiCanvas.FindChildRecursively("SprintButton").gameObject;
                     crouchButton = guiCanvas.FindChildRecursively("CrouchButton").gameObject;
                     reloadButton = guiCanvas.FindChildRecursively("WeaponReloadButton").gameObject;
+                    pickupButton = guiCanvas.FindChildRecursively("PickupButton").gameObject;
                     joystick = guiCanvas.FindChildRecursively("JoystickArea").GetComponent<Joystick>();
                     // These buttons start hidden; only aim, crouch and reload stay visible when
                     // the HUD is built.
@@ -401,6 +404,7 @@ namespace GameClient.Managers
                     knifeButton.SetActive(false);
                     shootButton.SetActive(false);
                     sprintButton.SetActive(false);
+                    pickupButton.SetActive(false);
                     buttonsOverlay = guiCanvas.gameObject.transform.FindChildRecursively("MobileControlPad").gameObject;
 
                     // Button positions must be applied after the button references are assigned
@@ -444,6 +448,7 @@ namespace GameClient.Managers
                 sprintButton.GetComponent<RectTransform>().anchoredPosition = PlayerPreferences.StrafeButtonCoord;
                 crouchButton.GetComponent<RectTransform>().anchoredPosition = PlayerPreferences.CrouchButtonCoord;
                 reloadButton.GetComponent<RectTransform>().anchoredPosition = PlayerPreferences.ReloadButtonCoord;
+                pickupButton.GetComponent<RectTransform>().anchoredPosition = PlayerPreferences.PickupButtonCoord;
             }
         }
 

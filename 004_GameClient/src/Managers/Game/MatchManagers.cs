@@ -282,7 +282,7 @@ namespace GameClient.Managers.Game
     }
 
     /// <summary>
-    /// Objects for the health and ammo drops of the match.
+    /// Objects for the health and ammo drops of the match; prepares the pickup indicator's query.
     /// </summary>
     public class PickupManager : RowObjectManager
     {
@@ -290,6 +290,7 @@ namespace GameClient.Managers.Game
             : base(gameMatch)
         {
             name = "PickupManager";
+            PickupIndicator.Init(queryExecutor);
         }
 
         public override void FrameUpdate()

@@ -194,6 +194,8 @@ namespace GameClient.UI.MainMenu
 		public readonly ulong PriceId;
 		public readonly int HardCurrency;
 		public readonly int UpgradePoints;
+		/// <summary>The arsenal group an item's craft recipe requires (0 for other recipes).</summary>
+		public int ArsenalCategory;
 
 		public Recipe(CraftMaterial[] materialRequirements, int softCurrency, ulong priceId, int hardCurrency, int upgradePoints)
 		{
@@ -202,6 +204,7 @@ namespace GameClient.UI.MainMenu
 			PriceId = priceId;
 			HardCurrency = hardCurrency;
 			UpgradePoints = upgradePoints;
+			ArsenalCategory = 0;
 		}
 
 		public override string ToString()

@@ -344,6 +344,7 @@ namespace GameClient.UI.MainMenu
 						}
 					}
 				}
+				craft.ArsenalCategory = group;
 				info.SetRequirements(level, group, craft, UpgradeRecipesOf(id));
 				for (int j = 0; j < items.itemDisplayStats.count; j++) {
 					var stats = items.itemDisplayStats.data[j];

@@ -37,6 +37,12 @@ namespace GameClient.UI.MainMenu.Views
 				set;
 			}
 
+			public Text LevelLabel
+			{
+				private get;
+				set;
+			}
+
 			public ShortRepairInfoView RepairInfo
 			{
 				get;
@@ -121,6 +127,16 @@ namespace GameClient.UI.MainMenu.Views
 				SetName();
 				SetRepairInfo();
 				SetAmountLabel();
+			}
+
+			public void SetLevel(int level)
+			{
+				if (LevelLabel == null)
+				{
+					return;
+				}
+
+				LevelLabel.text = level.ToRomanString();
 			}
 
 			public void SetMainButtonCallback(System.Action callback)
@@ -357,6 +373,28 @@ namespace GameClient.UI.MainMenu.Views
 			LoadCurrentItems();
 		}
 
+		/// <summary>Shows the level of the weapon in the weapon slot, e.g. after an upgrade.</summary>
+		public void SetWeaponLevel(int level)
+		{
+			if (transform == null)
+			{
+				return;
+			}
+
+			views[EquipmentSlot.Weapon].SetLevel(level);
+		}
+
+		/// <summary>Clears the icon of a slot whose item was taken off.</summary>
+		public void HideIcon(EquipmentSlot slot)
+		{
+			if (transform == null || !views.ContainsKey(slot) || views[slot].IconLoader == null)
+			{
+				return;
+			}
+
+			views[slot].IconLoader.HideIcon();
+		}
+
 		private void BindGameObjects()
 		{
 			arsenalButton = transform.FindChildComponent <Button>("ArmoryButton");
@@ -399,6 +437,7 @@ namespace GameClient.UI.MainMenu.Views
 			EquipmentSlotView view = new EquipmentSlotView();
 			view.IconLoader = rootTransform.FindChildComponent <DownloadableIcon>("IconFillZone/Icon");
 			view.NameLabel = rootTransform.FindChildComponent <Text>("NameText");
+			view.LevelLabel = rootTransform.FindChildComponent <Text>("LevelText");
 			view.MainButton = rootTransform.GetComponent <Button>();
 			Transform buttonTransform = rootTransform.Find("Button");
 			if (buttonTransform != null)
@@ -451,7 +490,7 @@ namespace GameClient.UI.MainMenu.Views
 			}
 		}
 
-		private void UpdateSlotPreview(EquipItemPossession item)
+		public void UpdateSlotPreview(EquipItemPossession item)
 		{
 			// Only the five slots bound in BindGameObjects are supported; any other slot throws.
 			if (!views.ContainsKey(item.Slot))

@@ -30,6 +30,7 @@ namespace GameClient.UI.MainMenu.Views
         protected MatchResultsView matchResultsView;
         private MatchSearchingScreen matchSearchingView;
         private ArsenalNew arsenalNewView;
+        private ArsenalWindowView arsenalView;
         protected ToBattleButtonView toBattleButtonView;
         protected QuestPreview questPreiew;
         protected QuestView questView;
@@ -78,6 +79,8 @@ namespace GameClient.UI.MainMenu.Views
         public MatchSearchingScreen MatchSearchingView { get { return matchSearchingView; } }
 
         public ArsenalNew ArsenalNewView { get { return arsenalNewView; } }
+
+        public ArsenalWindowView ArsenalView { get { return arsenalView; } }
         
         private string secondsLocalizedText;
 
@@ -312,6 +315,8 @@ namespace GameClient.UI.MainMenu.Views
             chestView = new ChestView(this);
             rewardsScreen = new MainMenuAwardsManager(this);
             PlayerModel3DView = GetComponent<PlayerModel3DView>();
+            // The arsenal window with its item lists, when the scene has one.
+            arsenalView = GetComponentInChildren<ArsenalWindowView>(true);
             animator = GetComponent<Animator>();
             // The GameObject constructor adds the component, and the object is parented with
             // worldPositionStays false.

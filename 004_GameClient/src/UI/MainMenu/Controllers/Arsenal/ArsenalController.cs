@@ -25,6 +25,7 @@ namespace GameClient.UI.MainMenu.Controllers.Arsenal
         public UpgradePanelController   UpgradePanelController   = new UpgradePanelController();
         public LeaseItemsController     LeaseItemsController     = new LeaseItemsController();
         public ConsumableItemsController ConsumableItemsController = new ConsumableItemsController();
+        public WeaponsWindowController  WeaponsWindowController  = new WeaponsWindowController();
 
         /// <summary>
         /// Currency balances captured just before a purchase or upgrade; the spend analytics

@@ -52,6 +52,12 @@ namespace GameClient.UI.MainMenu.Controllers.Arsenal
             
 	    }
 
+        /// <summary>A clothes button of the arsenal window was switched on or off.</summary>
+        public void OnClothesSelect(bool isOn, EquipItemInfo itemInfo)
+        {
+            MainMenuApplication.Instance.View.ArsenalView.ShowClothesSelection(isOn, itemInfo);
+        }
+
         public void RefreshUserInfo()
         {
             MainMenuApplication.Instance.Model.ArsenalPanelModel.ClothesPanelModel.OnUserInfoRefresh();

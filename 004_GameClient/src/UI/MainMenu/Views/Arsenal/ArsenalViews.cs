@@ -1,4 +1,8 @@
+using System;
 using System.Collections.Generic;
+using Common;
+using GameClient.Network;
+using GameClient.UI.MainMenu.Models.ArsenalWindow;
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -15,6 +19,14 @@ namespace GameClient.UI.MainMenu.Views.Arsenal
 	{
 		Default,
 		Selected,
+	}
+
+	/// <summary>A list of the arsenal's items in which one item is selected at a time.</summary>
+	public interface IItemsListView
+	{
+		PossessionKind SelectFirst();
+		void SelectItem(BaseItemInfo itemInfo);
+		void UnselectItem();
 	}
 
 	/// <summary>
@@ -247,6 +259,168 @@ namespace GameClient.UI.MainMenu.Views.Arsenal
 		public void Clear()
 		{
 			Item = null;
+		}
+	}
+
+	/// <summary>The store's panel of chests; the arsenal window fades it in and out through its CanvasGroup.</summary>
+	public sealed class ChestsPanelView : MonoBehaviour
+	{
+	}
+
+	/// <summary>
+	/// One arsenal group (tier) of the weapons list: the buttons of its weapons and, while the group is locked, an overlay
+	/// with what opens it; pressing the overlay shows the locked group panel.
+	/// </summary>
+	public sealed class ArsenalGroupView : MonoBehaviour, IPrefabButton
+	{
+		/// <summary>The group every account starts with; owned weapons are listed before it.</summary>
+		public const int BASIC_ARSENAL_GROUP = 1;
+
+		private Transform grid;
+		private GameObject lockedObject;
+		private Text upgradePointsLabel;
+		private Text costLabel;
+
+		public Transform Transform { get { return transform; } }
+
+		private void Awake()
+		{
+			grid = transform.FindChildComponent<Transform>("Grid*");
+			lockedObject = transform.FindChildObject("LockedObject*");
+			upgradePointsLabel = transform.FindChildComponent<Text>("LockedObject*/UpgradePointsText*");
+			costLabel = transform.FindChildComponent<Text>("LockedObject*/CostText*");
+		}
+
+		public void AddGameObjectPrefab(Transform weaponButton)
+		{
+			weaponButton.SetParent(grid, false);
+		}
+
+		/// <summary>Buttons taken back by their pool leave the grid, so only the weapons shown now are counted.</summary>
+		public int GetWeaponsAmount()
+		{
+			return grid.childCount;
+		}
+
+		public void EnableLockedObject(int upgradePoints, int currencyAmount)
+		{
+			lockedObject.SetActive(true);
+			upgradePointsLabel.text = upgradePoints.ToString();
+			costLabel.text = currencyAmount.ToString();
+		}
+
+		public void DisableLockedObject()
+		{
+			lockedObject.SetActive(false);
+		}
+
+		public void SetLockedObjectButton(Action callback)
+		{
+			var button = lockedObject.GetComponent<Button>();
+			button.onClick.RemoveAllListeners();
+			button.onClick.AddListener(() => callback());
+		}
+
+		public void OnPrefabHide()
+		{
+		}
+	}
+
+	/// <summary>
+	/// The arsenal's panel of the selected item: its name, the level an owned item has and the recipe of its next level,
+	/// which upgrades it. The panel is open while the menu animator's "ArsenalInfoWindow" is set.
+	/// </summary>
+	public sealed class UpgradeItemPanelView : MonoBehaviour
+	{
+		private ArsenalPanelModel model;
+		private Animator animator;
+		private Text nameLabel;
+		private Text levelLabel;
+		private UpgradeRecipeView recipeView;
+
+		public void InitReferences()
+		{
+			model = MainMenuApplication.Instance.Model.ArsenalPanelModel;
+			animator = MainMenuApplication.Instance.GetComponent<Animator>();
+		}
+
+		private void Awake()
+		{
+			nameLabel = transform.FindChildComponent<Text>("NameText*");
+			levelLabel = transform.FindChildComponent<Text>("LevelText*");
+			recipeView = transform.FindChildComponent<UpgradeRecipeView>("UpgradeRecipe*");
+		}
+
+		public void Show(EquipItemInfo item)
+		{
+			FillInfo(item);
+			animator.SetBool("ArsenalInfoWindow", true);
+		}
+
+		public void Hide()
+		{
+			animator.SetBool("ArsenalInfoWindow", false);
+		}
+
+		/// <summary>A catalogue item the account owns is shown as its possession.</summary>
+		public void FillInfo(EquipItemInfo item)
+		{
+			var possession = item as EquipItemPossession ?? model.TryGetPossession(item);
+			model.UpgradesWindowModel.CurrentItem = possession;
+			nameLabel.text = LocalizationManager.instance.GetLocalizedValue(item.Name);
+			levelLabel.text = possession == null ? string.Empty : possession.Level.ToRomanString();
+			if (possession == null || possession.IsMaxLevel) {
+				recipeView.DisableRecipe(false);
+				return;
+			}
+			recipeView.ShowRecipe(possession, null, () => {
+				if (possession.Slot == EquipmentSlot.Weapon) {
+					MainMenuApplication.Instance.View.ArsenalView.ShowWeaponUpgraded(possession);
+				}
+				FillInfo(model.TryGetPossession(possession));
+			});
+		}
+	}
+
+	/// <summary>
+	/// The store of upgrade materials: a MaterialChain for every chain of materials, worst material first. Choosing a
+	/// material makes it the store's target.
+	/// </summary>
+	public sealed class StorePanelView : MonoBehaviour
+	{
+		private readonly MaterialsUpgrader upgrader = new MaterialsUpgrader();
+		private PrefabButtonsManager<MaterialChain> chains;
+		private Transform grid;
+
+		private void Awake()
+		{
+			grid = transform.FindChildComponent<Transform>("Grid*");
+			var pool = transform.FindChildComponent<Transform>("PrefabsPool*");
+			var prefab = pool.GetChild(0);
+			chains = new PrefabButtonsManager<MaterialChain>(pool, () => Instantiate(prefab).GetComponent<MaterialChain>());
+		}
+
+		public void Open()
+		{
+			UpdateGrid(MainMenuApplication.Instance.Model.ArsenalPanelModel.StorePanelModel.TargetItem);
+		}
+
+		/// <summary>Lays the chains out again with the amounts owned now; the given material, if any, is chosen.</summary>
+		public void UpdateGrid(CraftMaterial materialToSelect)
+		{
+			var model = MainMenuApplication.Instance.Model.ArsenalPanelModel.StorePanelModel;
+			model.RefreshUserInfo();
+			chains.HideAll();
+			var items = LobbyNet.instance.Items.item;
+			for (int i = 0; i < items.count; i++) {
+				ulong id = items.ids[i];
+				if (ItemsManager.Instance.IsMaterial(id) && ItemsManager.Instance.GetMaterialSource(id) == 0) {
+					var chain = chains.Take();
+					chain.Transform.SetParent(grid, false);
+					chain.Init(upgrader, model, grid.GetComponent<ToggleGroup>());
+					chain.Load(new CraftMaterial(id, 1), materialToSelect == null ? 0 : materialToSelect.Id);
+				}
+			}
 		}
 	}
 }

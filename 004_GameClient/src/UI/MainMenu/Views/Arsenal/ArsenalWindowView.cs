@@ -350,7 +350,7 @@ namespace GameClient.UI.MainMenu.Views.Arsenal {
 		{
 			StorePanelView storePanelView = MainMenuApplication.Instance.View.ArsenalView.StorePanelView;
 			StorePanelModel storeModel = MainMenuApplication.Instance.Model.ArsenalPanelModel.StorePanelModel;
-			chestOpenAnimator.ShowChestSpawn(receivedItems, chest.Name, true);
+			chestOpenAnimator.ShowChestSpawn(receivedItems, chest.Name);
 			storePanelView.UpdateGrid(storeModel.TargetItem);
 		}
 
@@ -363,7 +363,7 @@ namespace GameClient.UI.MainMenu.Views.Arsenal {
 		private void ShowGroup(ItemCategory category) {
 			// Throws before any fades start, so an unknown category changes nothing except the
 			// disabled panels.
-			MainMenuApplication.Instance.View.DisableAllPanels();
+			MainMenuApplication.Instance.View.SetAllPanelsDisabled();
 			if (!canvasGroups.ContainsKey(category)) 
 			{
 				throw new NotImplementedException("ShowGroup function doesn't implemented for category: " + category);

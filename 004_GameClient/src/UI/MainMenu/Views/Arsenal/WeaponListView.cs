@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using Common.Debug;
 
 using GameClient.UI.MainMenu.Models.ArsenalWindow;
+using PossessionKind = Common.PossessionKind;
 
 using UnityEngine;
 using UnityEngine.UI;
