@@ -9,7 +9,7 @@ using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using EditorCameraAnimator;
 
-static class Program
+public static class Program
 {
     static int Main(string[] args)
     {
@@ -61,6 +61,22 @@ static class Program
         PlayerLoopHost.persistentDataPath = Path.Combine(Path.GetTempPath(), "game-client");
         string marker = Path.Combine(PlayerLoopHost.persistentDataPath, "tut");
         Console.WriteLine("persistent data: " + PlayerLoopHost.persistentDataPath + (File.Exists(marker) ? "" : " (no 'tut' marker: tutorial first)"));
+        Transform canvas = CreateBootScene();
+        int frames;
+        Transform window = RunToSceneOrWindow(canvas, 900, out frames);
+        if (window != null)
+        {
+            Console.WriteLine($"error window after {frames} frames: {window.Find("Text*").GetComponent<Text>().text} [{window.Find("Button*/Text*").GetComponent<Text>().text}]");
+            return 1;
+        }
+        PlayerLoopHost.RunUntil(() => false, 5);
+        Console.WriteLine($"scene {SceneManager.GetActiveScene().name} loaded after {frames} frames");
+        return SceneManager.GetActiveScene().name == "" ? 1 : 0;
+    }
+
+    // Creates the boot scene's objects, sets Launcher's serialized fields and activates it; returns the canvas.
+    public static Transform CreateBootScene()
+    {
         var canvas = new GameObject("MainCanvas", typeof(Canvas), typeof(GameClient.UI.MainCanvas));
         var root = new GameObject("Launcher");
         root.SetActive(false);
@@ -73,17 +89,15 @@ static class Program
         foreach (var field in new[] { ("singletons", singletons), ("googlePlayGames", googlePlayGames) })
             typeof(GameClient.Launcher).GetField(field.Item1, BindingFlags.Instance | BindingFlags.NonPublic).SetValue(launcher, field.Item2);
         root.SetActive(true);
+        return canvas.transform;
+    }
 
+    // Runs frames until Launcher opens its error window (returned) or the requested scene is loaded (null).
+    public static Transform RunToSceneOrWindow(Transform canvas, int maxFrames, out int frames)
+    {
         Transform window = null;
-        int frames = PlayerLoopHost.RunUntil(() => (window = canvas.transform.Find("LaunchError(Clone)")) != null
-            || SceneManager.GetActiveScene().name != "" && !GameClient.Loaders.SceneLoader.Load, 900);
-        if (window != null)
-        {
-            Console.WriteLine($"error window after {frames} frames: {window.Find("Text*").GetComponent<Text>().text} [{window.Find("Button*/Text*").GetComponent<Text>().text}]");
-            return 1;
-        }
-        PlayerLoopHost.RunUntil(() => false, 5);
-        Console.WriteLine($"scene {SceneManager.GetActiveScene().name} loaded after {frames} frames");
-        return SceneManager.GetActiveScene().name == "" ? 1 : 0;
+        frames = PlayerLoopHost.RunUntil(() => (window = canvas.Find("LaunchError(Clone)")) != null
+            || SceneManager.GetActiveScene().name != "" && !GameClient.Loaders.SceneLoader.Load, maxFrames);
+        return window;
     }
 }

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
-using System.Reflection;
 using System.Text;
 using UnityEngine;
 using UnityEngine.SceneManagement;
@@ -72,28 +71,11 @@ public class LauncherTests : IDisposable
     // Returns the error window if Launcher opens one, else null once a scene is loaded.
     Transform Boot()
     {
-        canvas = new GameObject("MainCanvas", typeof(Canvas), typeof(GameClient.UI.MainCanvas)).transform;
-        var root = new GameObject("Launcher");
-        root.SetActive(false);
-        var singletons = new GameObject("Singletons", typeof(GameClient.SingletonManager));
-        singletons.transform.SetParent(root.transform, false);
-        var googlePlayGames = new GameObject("GooglePlayGames");
-        googlePlayGames.SetActive(false);
-        googlePlayGames.transform.SetParent(root.transform, false);
-        var launcher = root.AddComponent<GameClient.Launcher>();
-        typeof(GameClient.Launcher).GetField("singletons", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(launcher, singletons);
-        typeof(GameClient.Launcher).GetField("googlePlayGames", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(launcher, googlePlayGames);
-        root.SetActive(true);
+        canvas = Program.CreateBootScene();
         return RunToSceneOrWindow();
     }
 
-    Transform RunToSceneOrWindow()
-    {
-        Transform window = null;
-        PlayerLoopHost.RunUntil(() => (window = canvas.Find("LaunchError(Clone)")) != null
-            || SceneManager.GetActiveScene().name != "" && !GameClient.Loaders.SceneLoader.Load, 300);
-        return window;
-    }
+    Transform RunToSceneOrWindow() => Program.RunToSceneOrWindow(canvas, 300, out _);
 
     static string Texts(Transform window) => window.Find("Text*").GetComponent<Text>().text + " [" + window.Find("Button*/Text*").GetComponent<Text>().text + "]";
 
