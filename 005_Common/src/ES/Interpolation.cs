@@ -40,14 +40,8 @@ namespace ES
 
 		static class Dispatch<T> where T : TableSet<T>, new()
 		{
-			public static readonly Action<TableSet<T>, TableSet<T>, float> doInterpolate = Find();
-
-			static Action<TableSet<T>, TableSet<T>, float> Find()
-			{
-				var gen = Type.GetType("ILGenerated.ILGenerated, CommonGameGeneratedAssembly");
-				var m = gen == null ? null : gen.GetMethod("DoInterpolate", BindingFlags.Public | BindingFlags.Static, null, new[] { typeof(TableSet<T>), typeof(TableSet<T>), typeof(float) }, null);
-				return m == null ? null : (Action<TableSet<T>, TableSet<T>, float>)Delegate.CreateDelegate(typeof(Action<TableSet<T>, TableSet<T>, float>), m);
-			}
+			public static readonly Action<TableSet<T>, TableSet<T>, float> doInterpolate =
+				Generated.Find<Action<TableSet<T>, TableSet<T>, float>>("DoInterpolate", typeof(TableSet<T>), typeof(TableSet<T>), typeof(float));
 		}
 
 		internal delegate void RowBlend<C>(ref C a, ref C b, float f);

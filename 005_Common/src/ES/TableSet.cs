@@ -51,19 +51,10 @@ namespace ES
 			var fields = typeof(T).GetFields(BindingFlags.Public | BindingFlags.Instance).OrderBy(f => f.Name, StringComparer.Ordinal).ToArray();
 			tableFields = fields.Where(f => f.FieldType.IsGenericType && f.FieldType.GetGenericTypeDefinition() == typeof(Table<>)).ToArray();
 			rangeFields = fields.Where(f => f.FieldType == typeof(EIDRange)).ToArray();
-			var gen = Type.GetType("ILGenerated.ILGenerated, CommonGameGeneratedAssembly");
-			fastCopy = Find<Action<T, T>>(gen, "DoCopyTableSet", typeof(T), typeof(T));
-			fastMerge = Find<Action<T, T>>(gen, "DoMergeTableSet", typeof(T), typeof(T));
-			fastClear = Find<Action<T>>(gen, "DoClearTableSet", typeof(T));
-			fastReset = Find<Action<T>>(gen, "DoResetTableSet", typeof(T));
-		}
-
-		static D Find<D>(Type gen, string name, params Type[] args) where D : class
-		{
-			if (gen == null) return null;
-			var m = gen.GetMethods(BindingFlags.Public | BindingFlags.Static)
-				.FirstOrDefault(x => x.Name == name && x.GetParameters().Select(p => p.ParameterType).SequenceEqual(args));
-			return m == null ? null : (D)(object)Delegate.CreateDelegate(typeof(D), m);
+			fastCopy = Generated.Find<Action<T, T>>("DoCopyTableSet", typeof(T), typeof(T));
+			fastMerge = Generated.Find<Action<T, T>>("DoMergeTableSet", typeof(T), typeof(T));
+			fastClear = Generated.Find<Action<T>>("DoClearTableSet", typeof(T));
+			fastReset = Generated.Find<Action<T>>("DoResetTableSet", typeof(T));
 		}
 
 		/// <summary>The table fields of T, ordered by name.</summary>

@@ -39,7 +39,7 @@ shapes = [parse(s) for s in SHAPES.replace("\n", "|").split("|") if s.strip()]
 tree = {}
 for s in shapes:
     node = tree
-    for i, e in enumerate(s):
+    for e in s:
         node = node.setdefault(e, {})
     node[None] = True
 
@@ -52,7 +52,7 @@ def cname(n, j):
     return "C%d%d" % (n, j)
 
 def cparams(path):
-    return ["C%d%d" % (n + 1, j + 1) for n, e in enumerate(path) for j in range(len(e[2]))]
+    return [cname(n + 1, j + 1) for n, e in enumerate(path) for j in range(len(e[2]))]
 
 def constraints(n, letters):
     return " ".join("where %s : IComponent, new()" % cname(n, j + 1) for j in range(len(letters)))
@@ -96,8 +96,10 @@ def gen_comps(depth, path, children):
     w(depth, "{")
     w(depth + 1, "readonly Plan plan;")
     w(depth + 1, "internal %s(Plan plan) { this.plan = plan; }" % name)
-    kids = sorted((e for e in children if e is not None), key=lambda e: (e[0], e[1]))
-    for e in {(m, k): 1 for m, k, _ in kids}:
+    groups = {}
+    for m, k, l in sorted((e for e in children if e is not None), key=lambda e: (e[0], e[1])):
+        groups.setdefault((m, k), {})[l] = children[(m, k, l)]
+    for e in groups:
         m, k = e
         child = "%s<T%d>" % (ent_class(n + 1, e), n + 1)
         if k == "ID":
@@ -118,13 +120,8 @@ def gen_comps(depth, path, children):
     if None in children:
         w(depth + 1, "public Prepared Prepare(QueryExecutor qe) { return new Prepared(plan); }")
         gen_prepared(depth + 1, path)
-    seen = set()
-    for e in kids:
-        if (e[0], e[1]) in seen:
-            continue
-        seen.add((e[0], e[1]))
-        sub = {l: children[(m, k, l)] for (m, k, l) in kids if (m, k) == (e[0], e[1])}
-        gen_entity(depth + 1, path, (e[0], e[1]), sub)
+    for e, sub in groups.items():
+        gen_entity(depth + 1, path, e, sub)
     w(depth, "}")
 
 def gen_prepared(depth, path):

@@ -48,9 +48,9 @@ namespace Common.Debug
 				if (!saved.TryGetValue(f.Name, out json))
 					continue;
 				object value = json.Deserialize(f.FieldType, options);
-				object current = f.GetValue(tableSet);
-				if (current != null && f.FieldType.IsGenericType && f.FieldType.GetGenericTypeDefinition() == typeof(ES.Table<>))
-					f.FieldType.GetMethod("Merge").Invoke(current, new[] { value });
+				var table = f.GetValue(tableSet) as ES.IAnyTable;
+				if (table != null)
+					table.MergeFrom(value);
 				else
 					f.SetValue(tableSet, value);
 			}

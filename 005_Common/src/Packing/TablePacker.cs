@@ -184,17 +184,12 @@ namespace ES
 	/// <summary>The pregenerated functions of ILGenerated.ILGenerated, found by name and exact parameter types.</summary>
 	internal static class Generated
 	{
-		static readonly MethodInfo[] methods = typeof(Generated).Assembly.GetType("ILGenerated.ILGenerated") == null ? new MethodInfo[0]
-			: typeof(Generated).Assembly.GetType("ILGenerated.ILGenerated").GetMethods(BindingFlags.Public | BindingFlags.Static);
-
-		public static MethodInfo Method(string name, params Type[] args)
-		{
-			return methods.FirstOrDefault(m => m.Name == name && m.GetParameters().Select(x => x.ParameterType).SequenceEqual(args));
-		}
+		static readonly Type type = typeof(Generated).Assembly.GetType("ILGenerated.ILGenerated");
+		static readonly MethodInfo[] methods = type == null ? new MethodInfo[0] : type.GetMethods(BindingFlags.Public | BindingFlags.Static);
 
 		public static D Find<D>(string name, params Type[] args) where D : class
 		{
-			var m = Method(name, args);
+			var m = methods.FirstOrDefault(x => x.Name == name && x.GetParameters().Select(p => p.ParameterType).SequenceEqual(args));
 			return m == null ? null : (D)(object)Delegate.CreateDelegate(typeof(D), m);
 		}
 	}

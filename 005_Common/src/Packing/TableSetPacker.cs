@@ -107,18 +107,20 @@ namespace ES
 				var columns = TableColumnsPatcher<C>.columns;
 				var patches = isApply ? TableColumnsPatcher<C>.apply : TableColumnsPatcher<C>.diff;
 				var cp = tp.columnPatcher;
+				Table<C> a = Of(from), b = Of(to);
 				for (int c = 0; c < columns.Length; c++)
 				{
 					columns[c].SetSize(cp);
 					if (columns[c].kind == ColumnKind.ID) Refer(cp, columns[c].refer, to);
-					tp.ProcessPatch(index, Of(from), Of(to), patches[c]);
+					tp.ProcessPatch(index, a, b, patches[c]);
 				}
 			}
 
 			/// <summary>Points the patcher at the referred table's ids: in the target set, or in the patcher's users/items/cards set it names.</summary>
 			static void Refer(ColumnPatcher cp, Constraints.ReferAttribute refer, TableSet<T> to)
 			{
-				object set = refer.tableSet == null ? to : typeof(ColumnPatcher).GetField(refer.tableSet) != null ? typeof(ColumnPatcher).GetField(refer.tableSet).GetValue(cp) : null;
+				FieldInfo named = refer.tableSet == null ? null : typeof(ColumnPatcher).GetField(refer.tableSet);
+				object set = refer.tableSet == null ? to : named != null ? named.GetValue(cp) : null;
 				FieldInfo f = set == null ? null : set.GetType().GetField(refer.table);
 				object table = f == null ? null : f.GetValue(set);
 				cp.referredIDs = table == null ? null : (ulong[])table.GetType().GetField("ids").GetValue(table);
