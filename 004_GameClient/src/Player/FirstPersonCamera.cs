@@ -94,19 +94,12 @@ namespace GameClient.Player
     }
 
     /// <summary>
-    /// Sway and recoil of the held weapon (presentation only: the settings are kept, nothing moves).
+    /// Sway and recoil of the held weapon (presentation only: nothing moves).
     /// </summary>
     public class WeaponSway : MonoBehaviour
     {
-        private WeaponModelDescription.SwaySettings settings;
-        private Vector3 aimPositionOffset;
-        private Vector3 aimRotationOffset;
-
         public void SetSwaySettings(WeaponModelDescription.SwaySettings settings, Vector3 aimPositionOffset, Vector3 aimRotationOffset)
         {
-            this.settings = settings;
-            this.aimPositionOffset = aimPositionOffset;
-            this.aimRotationOffset = aimRotationOffset;
         }
 
         public void ApplyRecoil()
@@ -119,16 +112,12 @@ namespace GameClient.Player
     /// </summary>
     public class CameraSway : MonoBehaviour
     {
-        private bool strafe;
-
         public void SetWalkSettings()
         {
-            strafe = false;
         }
 
         public void SetStrafeSettings()
         {
-            strafe = true;
         }
     }
 
@@ -179,23 +168,16 @@ namespace GameClient.Player
             Zombie
         }
 
-        private CharacterType characterType;
-        private bool particleEnabled;
-        private bool particleDeadEnabled;
-
         public void Init(CharacterType type)
         {
-            characterType = type;
         }
 
         public void SetParticleEnabled(bool enabled)
         {
-            particleEnabled = enabled;
         }
 
         public void SetParticleDeadEnabled(bool enabled)
         {
-            particleDeadEnabled = enabled;
         }
     }
 }

@@ -78,23 +78,26 @@ namespace GameClient.Inventory.Loaders
         /// </summary>
         public void SetShotEffectState(bool triggerState)
         {
-            foreach (var particles in new[] { shotParticles1, shotParticles2 })
-            {
-                if (particles == null)
-                {
-                    continue;
-                }
+            SetShotEffectState(shotParticles1, triggerState);
+            SetShotEffectState(shotParticles2, triggerState);
+        }
 
-                foreach (var particle in particles)
+        private static void SetShotEffectState(ParticleSystem[] particles, bool triggerState)
+        {
+            if (particles == null)
+            {
+                return;
+            }
+
+            foreach (var particle in particles)
+            {
+                if (triggerState && !particle.isPlaying)
                 {
-                    if (triggerState && !particle.isPlaying)
-                    {
-                        particle.Play();
-                    }
-                    else if (!triggerState && particle.isPlaying)
-                    {
-                        particle.Stop();
-                    }
+                    particle.Play();
+                }
+                else if (!triggerState && particle.isPlaying)
+                {
+                    particle.Stop();
                 }
             }
         }

@@ -104,15 +104,7 @@ namespace GameClient.Inventory.Loaders
                 yield return new WaitForEndOfFrame();
             }
 
-            description = LoadDescription(weaponLoader.ItemName);
-            if (description == null)
-            {
-                yield break;
-            }
-
-            modInstance = weaponLoader.Weapon;
-            CreateSlots(true);
-            Loaded = true;
+            LoadByCurrentWeapon(weaponLoader.Weapon, weaponLoader.ItemName);
         }
 
         private WeaponModDescription LoadDescription(string name)
