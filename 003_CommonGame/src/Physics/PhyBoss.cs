@@ -28,25 +28,10 @@ namespace Common.Game.Physics
 		[Range(5500000000UL, 6000000000UL)]
 		public EIDRange hitBoxDescEntity;
 
-		/// <summary>
-		/// Reads the tables from the lines of a file Common.Debug.Editor.Save wrote: rows are merged
-		/// into the tables, id counters are taken as saved.
-		/// </summary>
+		/// <summary>Reads the tables from the lines of a file Common.Debug.Editor.Save wrote (as Editor.Load).</summary>
 		public void UnpackJSON(string[] lines)
 		{
-			var options = new System.Text.Json.JsonSerializerOptions { IncludeFields = true };
-			var saved = System.Text.Json.JsonSerializer.Deserialize<System.Collections.Generic.Dictionary<string, System.Text.Json.JsonElement>>(string.Join("\n", lines), options);
-			foreach (var f in GetType().GetFields())
-			{
-				System.Text.Json.JsonElement json;
-				if (!saved.TryGetValue(f.Name, out json))
-					continue;
-				object value = System.Text.Json.JsonSerializer.Deserialize(json, f.FieldType, options);
-				if (f.FieldType.IsGenericType && f.FieldType.GetGenericTypeDefinition() == typeof(Table<>))
-					f.FieldType.GetMethod("Merge").Invoke(f.GetValue(this), new[] { value });
-				else
-					f.SetValue(this, value);
-			}
+			Common.Debug.Editor.LoadJson(this, string.Join("\n", lines));
 		}
 	}
 

@@ -41,7 +41,12 @@ namespace Common.Debug
 		/// <summary>Merges the saved rows into the tables and takes the saved id counters.</summary>
 		public static void Load(ES.ITableSet tableSet, string path)
 		{
-			var saved = JsonSerializer.Deserialize<Dictionary<string, JsonElement>>(File.ReadAllText(path), options);
+			LoadJson(tableSet, File.ReadAllText(path));
+		}
+
+		public static void LoadJson(ES.ITableSet tableSet, string text)
+		{
+			var saved = JsonSerializer.Deserialize<Dictionary<string, JsonElement>>(text, options);
 			foreach (FieldInfo f in tableSet.GetType().GetFields(BindingFlags.Public | BindingFlags.Instance))
 			{
 				JsonElement json;
