@@ -127,7 +127,7 @@ public class GameStateModelTests
 
 	static void AssertSame(GameStateTables want, GameStateTables got)
 	{
-		foreach (var f in TableSet<GameStateTables>.TableFields.Where(f => !f.IsDefined(typeof(DontPackAttribute), true)))
+		foreach (var f in TableSetPackerFunctions<GameStateTables>.GetTableFields())
 		{
 			dynamic w = f.GetValue(want), g = f.GetValue(got);
 			Assert.Equal(((ulong[])w.ids).Take((int)w.count), ((ulong[])g.ids).Take((int)g.count));
