@@ -11,7 +11,7 @@ using UnityEngine;
 
 namespace BestHTTP
 {
-    public enum HTTPMethods { Get, Head, Post, Put, Delete, Patch }
+    public enum HTTPMethods { Get, Post }
     public enum HTTPRequestStates { Initial, Processing, Finished, Error, Aborted }
     public delegate void OnRequestFinishedDelegate(HTTPRequest originalRequest, HTTPResponse response);
     public delegate void OnDownloadProgressDelegate(HTTPRequest originalRequest, int downloaded, int downloadLength);

@@ -20,9 +20,8 @@ namespace UnityEngine
             foreach (var pair in map)
                 if (pair.Key is Component c) Fields(c, (Component)pair.Value, map);
             Transform t = copy.transform;
-            if (position.HasValue) { t.position = position.Value; t.rotation = rotation.Value; }
             if (parent != null) t.SetParent(parent, worldStays);
-            if (position.HasValue && parent != null) { t.position = position.Value; t.rotation = rotation.Value; }
+            if (position.HasValue) { t.position = position.Value; t.rotation = rotation.Value; }
             copy.SetActive(src.activeSelf);
             return map[original];
         }

@@ -23,7 +23,7 @@ namespace UnityEngine
         public static void Quit() => PlayerLoopHost.Quit();
     }
 
-    public enum SystemLanguage { English = 10, Russian = 30, Unknown = 42 }
+    public enum SystemLanguage { English = 10, Russian = 30 }
 
     public class UnityException : Exception
     {

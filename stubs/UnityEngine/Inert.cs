@@ -25,8 +25,7 @@ namespace UnityEngine
     public class Material : Object
     {
         internal Material() { }
-        public Material(Shader shader) { this.shader = shader; }
-        public Shader shader { get; set; }
+        public Material(Shader shader) { }
         public bool SetPass(int pass) => true;
         public void SetVector(string name, Vector4 value) { }
     }
@@ -46,7 +45,7 @@ namespace UnityEngine
     public class Graphics { public static void DrawMeshNow(Mesh mesh, Matrix4x4 matrix) { } }
     public struct Bounds { public Vector3 center { get; set; } public Vector3 extents { get; set; } }
 
-    public enum CameraClearFlags { Skybox = 1, SolidColor = 2, Depth = 3, Nothing = 4 }
+    public enum CameraClearFlags { SolidColor = 2 }
     public sealed class Camera : Behaviour
     {
         public CameraClearFlags clearFlags { get; set; }

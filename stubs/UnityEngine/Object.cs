@@ -16,7 +16,6 @@ namespace UnityEngine
         string objName;
         public virtual string name { get => objName; set => objName = value; }
         public HideFlags hideFlags { get; set; }
-        public int GetInstanceID() => id;
         internal static bool Dead(Object o) => o is null || o.destroyed;
         public static bool operator ==(Object a, Object b) => Dead(a) || Dead(b) ? Dead(a) && Dead(b) : ReferenceEquals(a, b);
         public static bool operator !=(Object a, Object b) => !(a == b);
@@ -51,7 +50,6 @@ namespace UnityEngine
     {
         internal readonly List<Component> components = new List<Component>();
         internal bool active = true, keepOnLoad, asset;
-        public GameObject() : this("New Game Object") { }
         public GameObject(string name)
         {
             this.name = name;
@@ -77,7 +75,7 @@ namespace UnityEngine
         public static GameObject Find(string name)
         {
             string[] parts = name.Split(new[] { '/' }, 2);
-            foreach (GameObject g in PlayerLoopHost.objects.ToArray())
+            foreach (GameObject g in PlayerLoopHost.objects)
             {
                 if (g.destroyed || !g.activeInHierarchy || g.name != parts[0]) continue;
                 if (parts.Length == 1) return g;
@@ -148,7 +146,6 @@ namespace UnityEngine
         public override string name { get => go.name; set => go.name = value; }
         public string tag { get => go.tag; set => go.tag = value; }
         public T GetComponent<T>() => go.GetComponent<T>();
-        public Component GetComponent(Type type) => go.GetComponent(type);
         public T[] GetComponents<T>() => go.GetComponents<T>();
         public T GetComponentInChildren<T>() => go.GetComponentInChildren<T>();
         public T GetComponentInChildren<T>(bool includeInactive) => go.GetComponentInChildren<T>(includeInactive);
@@ -185,8 +182,6 @@ namespace UnityEngine
         public void StopAllCoroutines() => PlayerLoopHost.StopAll(this);
         public void Invoke(string methodName, float time) => PlayerLoopHost.invokes.Add(new PlayerLoopHost.Pending(this, methodName, Time.time + time));
         public void CancelInvoke(string methodName) => PlayerLoopHost.invokes.RemoveAll(p => p.owner == this && p.method == methodName);
-        public void CancelInvoke() => PlayerLoopHost.invokes.RemoveAll(p => p.owner == this);
-        public bool IsInvoking(string methodName) => PlayerLoopHost.invokes.Exists(p => p.owner == this && p.method == methodName);
         public static void print(object message) => Debug.Log(message);
     }
 
@@ -202,7 +197,6 @@ namespace UnityEngine
         public Vector3 localPosition { get => lp; set => lp = value; }
         public Quaternion localRotation { get => lr; set => lr = value; }
         public Vector3 localScale { get => ls; set => ls = value; }
-        public Vector3 localEulerAngles { get => lr.eulerAngles; set => lr = Quaternion.Euler(value); }
         public Vector3 position
         {
             get => parentT is null ? lp : parentT.TransformPoint(lp);
@@ -213,11 +207,9 @@ namespace UnityEngine
             get => parentT is null ? lr : parentT.rotation * lr;
             set => lr = parentT is null ? value : Quaternion.Inverse(parentT.rotation) * value;
         }
-        public Vector3 eulerAngles { get => rotation.eulerAngles; set => rotation = Quaternion.Euler(value); }
         public Vector3 lossyScale => parentT is null ? ls : Vector3.Scale(parentT.lossyScale, ls);
         public Vector3 forward => rotation * Vector3.forward;
         public Vector3 right => rotation * Vector3.right;
-        public Vector3 up => rotation * Vector3.up;
         public void SetPositionAndRotation(Vector3 position, Quaternion rotation) { this.position = position; this.rotation = rotation; }
 
         public Vector3 TransformPoint(Vector3 p)
@@ -232,10 +224,8 @@ namespace UnityEngine
             Vector3 q = Quaternion.Inverse(lr) * (p - lp);
             return new Vector3(q.x / ls.x, q.y / ls.y, q.z / ls.z);
         }
-        public Vector3 TransformDirection(Vector3 d) => rotation * d;
         public void Rotate(Vector3 axis, float angle) => lr = lr * Quaternion.AngleAxis(angle, axis);
         public void Rotate(float x, float y, float z) => lr = lr * Quaternion.Euler(x, y, z);
-        public void Translate(Vector3 d) => position += TransformDirection(d);
         public void LookAt(Vector3 target) => rotation = Quaternion.LookRotation(target - position);
 
         public Transform parent { get => parentT; set => SetParent(value, true); }
@@ -270,7 +260,6 @@ namespace UnityEngine
             l.Insert(Math.Max(0, Math.Min(index, l.Count)), this);
         }
         public void SetAsLastSibling() => SetSiblingIndex(int.MaxValue);
-        public void SetAsFirstSibling() => SetSiblingIndex(0);
         // Exact names, one level per '/'; inactive children are found too.
         public Transform Find(string path)
         {

@@ -18,7 +18,7 @@ namespace UnityEngine
         internal static readonly List<Pending> invokes = new List<Pending>();
         static readonly List<KeyValuePair<Object, float>> destroys = new List<KeyValuePair<Object, float>>();
         internal static readonly List<Action> nextFrame = new List<Action>();
-        static readonly Dictionary<string, MethodInfo> messages = new Dictionary<string, MethodInfo>();
+        static readonly Dictionary<(Type, string), MethodInfo> messages = new Dictionary<(Type, string), MethodInfo>();
         static readonly Stopwatch clock = Stopwatch.StartNew();
         static double lastFrameStart;
         static string data, persistent, resources;
@@ -30,8 +30,6 @@ namespace UnityEngine
         }
 
         public static int frameCount { get; private set; }
-        /// <summary>Seconds each frame advances Time by; 0 (default) follows the real clock.</summary>
-        public static float frameTime { get; set; }
         public static string dataPath { get => Folder(ref data, "Data"); set => data = value; }
         public static string persistentDataPath { get => Folder(ref persistent, "PersistentData"); set => persistent = value; }
         /// <summary>The client's Resources folder; default: the nearest 004_GameClient/Resources above the current or program directory.</summary>
@@ -58,30 +56,30 @@ namespace UnityEngine
 
         public static void RunFrame()
         {
-            if (Application.targetFrameRate > 0 && frameTime == 0)
+            if (Application.targetFrameRate > 0)
             {
                 double wait = lastFrameStart + 1.0 / Application.targetFrameRate - clock.Elapsed.TotalSeconds;
                 if (wait > 0) System.Threading.Thread.Sleep(TimeSpan.FromSeconds(wait));
             }
             double now = clock.Elapsed.TotalSeconds;
-            float dt = frameTime > 0 ? frameTime : frameCount == 0 ? 0.02f : (float)Math.Min(now - lastFrameStart, 0.3333);
+            float dt = frameCount == 0 ? 0.02f : (float)Math.Min(now - lastFrameStart, 0.3333);
             lastFrameStart = now;
             frameCount++;
-            Time.unscaledDeltaTime = dt;
-            Time.deltaTime = dt * Time.timeScale;
-            Time.unscaledTime += dt;
-            Time.time += Time.deltaTime;
+            Time.unscaledDeltaTime = Time.deltaTime = dt;
+            Time.time += dt;
 
             foreach (Action a in Take(nextFrame)) Guard(a);
-            foreach (MonoBehaviour b in behaviours.ToArray())
+            // One snapshot serves the frame: a behaviour added later in it has not started, so Update and the rest skip it anyway.
+            MonoBehaviour[] live = behaviours.ToArray();
+            foreach (MonoBehaviour b in live)
                 if (b.onEnabled && !b.started && !b.destroyed) { b.started = true; Send(b, "Start"); }
-            Each("Update");
+            Each(live, "Update");
             foreach (Pending p in invokes.ToArray())
                 if (p.time <= Time.time && invokes.Remove(p) && !Object.Dead(p.owner)) Send(p.owner, p.method);
             foreach (Coroutine c in coroutines.ToArray())
                 if (!c.endOfFrame && c.stepped != frameCount && (c.wait == null || c.wait())) Step(c);
-            Each("LateUpdate");
-            Each("OnGUI");
+            Each(live, "LateUpdate");
+            Each(live, "OnGUI");
             foreach (Coroutine c in coroutines.ToArray())
                 if (c.endOfFrame) { c.endOfFrame = false; Step(c); }
             coroutines.RemoveAll(c => c.done);
@@ -101,8 +99,7 @@ namespace UnityEngine
             foreach (GameObject g in objects.ToArray()) if (!g.destroyed && g.transform.parentT is null) DestroyNow(g);
             objects.Clear(); behaviours.Clear(); coroutines.Clear(); invokes.Clear(); destroys.Clear(); nextFrame.Clear();
             frameCount = 0;
-            Time.time = Time.unscaledTime = Time.deltaTime = Time.unscaledDeltaTime = 0;
-            Time.timeScale = 1;
+            Time.time = Time.deltaTime = Time.unscaledDeltaTime = 0;
             Application.targetFrameRate = -1;
             quitRequested = false;
             Resources.Clear();
@@ -116,9 +113,9 @@ namespace UnityEngine
         }
 
         static List<T> Take<T>(List<T> l) { var r = l.ToList(); l.Clear(); return r; }
-        static void Each(string message)
+        static void Each(MonoBehaviour[] live, string message)
         {
-            foreach (MonoBehaviour b in behaviours.ToArray())
+            foreach (MonoBehaviour b in live)
                 if (b.onEnabled && b.started && !b.destroyed) Send(b, message);
         }
         static void Guard(Action a)
@@ -130,7 +127,7 @@ namespace UnityEngine
         internal static void Send(MonoBehaviour b, string message)
         {
             Type type = b.GetType();
-            string key = type.AssemblyQualifiedName + ":" + message;
+            var key = (type, message);
             if (!messages.TryGetValue(key, out MethodInfo m))
             {
                 for (Type t = type; m == null && t != null && t != typeof(MonoBehaviour); t = t.BaseType)
@@ -251,13 +248,10 @@ namespace UnityEngine
     public static class Time
     {
         public static float time { get; internal set; }
-        public static float unscaledTime { get; internal set; }
         public static float deltaTime { get; internal set; }
         public static float unscaledDeltaTime { get; internal set; }
-        public static float timeScale { get; set; } = 1;
         public static float fixedDeltaTime { get; set; } = 0.02f;
         public static float realtimeSinceStartup => PlayerLoopHost.realtime;
-        public static int frameCount => PlayerLoopHost.frameCount;
     }
 
     public class YieldInstruction { }

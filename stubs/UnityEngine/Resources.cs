@@ -133,7 +133,6 @@ namespace UnityEngine
         static void Set(string key, string kind, string value) { Prefs[key] = new[] { kind, value }; Save(); }
         static string Get(string key, string kind) => Prefs.TryGetValue(key, out string[] v) && v[0] == kind ? v[1] : null;
         public static bool HasKey(string key) => Prefs.ContainsKey(key);
-        public static void DeleteKey(string key) { Prefs.Remove(key); Save(); }
         public static void Save() => File.WriteAllText(File_, JsonSerializer.Serialize(Prefs));
         public static void SetFloat(string key, float value) => Set(key, "f", value.ToString("R", System.Globalization.CultureInfo.InvariantCulture));
         public static void SetInt(string key, int value) => Set(key, "i", value.ToString(System.Globalization.CultureInfo.InvariantCulture));

@@ -22,7 +22,6 @@ namespace UnityEngine.Events
     {
         readonly List<UnityAction<T0>> listeners = new List<UnityAction<T0>>();
         public void AddListener(UnityAction<T0> call) => listeners.Add(call);
-        public void RemoveListener(UnityAction<T0> call) => listeners.Remove(call);
         public void RemoveAllListeners() => listeners.Clear();
         public void Invoke(T0 arg0) { foreach (UnityAction<T0> a in listeners.ToArray()) a(arg0); }
     }

@@ -126,12 +126,7 @@ namespace UnityEngine.UI
     public class Scrollbar : Selectable { public float size { get; set; } }
     public class Dropdown : Selectable
     {
-        public class OptionData
-        {
-            public string text { get; set; }
-            public Sprite image { get; set; }
-            public OptionData(string text, Sprite image) { this.text = text; this.image = image; }
-        }
+        public class OptionData { public OptionData(string text, Sprite image) { } }
     }
     public class ScrollRect : UIBehaviour { }
     public class ContentSizeFitter : UIBehaviour
