@@ -1,11 +1,8 @@
 using BEPUphysics;
 using BEPUphysics.BroadPhaseEntries;
-using BEPUphysics.CollisionRuleManagement;
-using BEPUphysics.NarrowPhaseSystems.Pairs;
 using BEPUutilities;
 using static Common.Game.Commands;
 using Common.Game.Input;
-using BEPUphysics.UpdateableSystems;
 using BEPUphysics.Entities;
 
 namespace Common.Game {

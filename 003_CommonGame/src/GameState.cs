@@ -3,8 +3,6 @@ namespace Common.Game
     using BEPUphysics;
     using BEPUutilities;
     using BEPUphysics.CollisionShapes.ConvexShapes;
-    using BEPUphysics.CollisionRuleManagement;
-    using BEPUphysics.PositionUpdating;
     using ES;
     using Common.Game.Physics;
     using System.Runtime.CompilerServices;

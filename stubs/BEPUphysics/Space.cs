@@ -107,8 +107,3 @@ namespace BEPUphysics
     }
 }
 
-// Namespaces the project imports without using anything from them.
-namespace BEPUphysics.CollisionRuleManagement { internal static class Imported { } }
-namespace BEPUphysics.PositionUpdating { internal static class Imported { } }
-namespace BEPUphysics.NarrowPhaseSystems.Pairs { internal static class Imported { } }
-namespace BEPUphysics.UpdateableSystems { internal static class Imported { } }
