@@ -47,15 +47,12 @@ namespace GameClient.UI
 	public interface IPopupObject
 	{
 		bool IsVisible { get; }
-		void Show();
-		void Hide();
 	}
 
 	/// <summary>A badge shown on a menu object, known by the id of what it marks.</summary>
 	public interface IMarker
 	{
 		ulong Id { get; set; }
-		string Name { get; set; }
 		void Hide();
 	}
 

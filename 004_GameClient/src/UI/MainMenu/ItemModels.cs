@@ -176,7 +176,7 @@ namespace GameClient.UI.MainMenu
 
 		public EquipItemPossession Possession { get { return this; } }
 
-		public TimeSpan TimeLeft { get { return expireTime.Subtract(DateTime.Now.Subtract(MainMenuModel.ClientServerTimeDiff)); } }
+		public TimeSpan TimeLeft { get { return expireTime.Subtract(MainMenuModel.ServerTime); } }
 	}
 
 	public class LeaseRecipe
@@ -295,8 +295,6 @@ namespace GameClient.UI.MainMenu
 
 	public class RandomItemPossession
 	{
-		public ulong Id;
-		public int Amount;
 	}
 
 	public class ChestItemInfo : EquipItemInfo
@@ -337,10 +335,7 @@ namespace GameClient.UI.MainMenu
 		public int softCurrencyAmount;
 		public ulong priceId;
 	}
-}
 
-namespace GameClient.UI.MainMenu
-{
 	/// <summary>The "new" and "action" badges' state, kept between sessions: ids and how many sessions each has been seen.</summary>
 	[Serializable]
 	public struct NotificationsInfo

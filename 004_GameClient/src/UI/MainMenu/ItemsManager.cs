@@ -116,7 +116,7 @@ namespace GameClient.UI.MainMenu
 		/// <summary>The leagues, indexed by league id.</summary>
 		public League[] LeaguesInfo
 		{
-			get { return ById(items.league, l => l); }
+			get { return ById(items.league, (ulong id, League l) => l); }
 		}
 
 		/// <summary>Indexed by league id: what the promotion to that league gives and the price that takes it.</summary>
@@ -186,11 +186,7 @@ namespace GameClient.UI.MainMenu
 					}
 					ulong bundle = items.bundleContent.data[i].bundle;
 					int level = -1, experience = -1;
-					for (int j = 0; j < items.bundleRequirement.count; j++) {
-						var requirement = items.bundleRequirement.data[j];
-						if (requirement.bundle != bundle) {
-							continue;
-						}
+					foreach (var requirement in GetBundleRequirementsByBundle(bundle)) {
 						if (requirement.item == levelId) {
 							level = requirement.amount + 1;
 						} else if (requirement.item == experienceId) {
@@ -420,11 +416,6 @@ namespace GameClient.UI.MainMenu
 				result[table.ids[i]] = make(table.ids[i], table.data[i]);
 			}
 			return result;
-		}
-
-		private static R[] ById<T, R>(ES.Table<T> table, Func<T, R> make) where T : ES.IComponent, new()
-		{
-			return ById(table, (ulong id, T row) => make(row));
 		}
 	}
 

@@ -48,8 +48,6 @@ namespace GameClient.UI.MainMenu
 	/// <summary>The panel that offers an advert for a reward; this build has no advert provider, so it stays hidden.</summary>
 	public class AdsPanelView : MonoBehaviour, IColleague<MainMenuInfo>
 	{
-		private IMediator<MainMenuInfo> mediator;
-
 		private void Awake()
 		{
 			gameObject.SetActive(false);
@@ -57,7 +55,6 @@ namespace GameClient.UI.MainMenu
 
 		public void SetMediator(IMediator<MainMenuInfo> mediator)
 		{
-			this.mediator = mediator;
 		}
 
 		public void Notify(MainMenuInfo info)

@@ -24,9 +24,6 @@ namespace GameClient.UI.MainMenu.Views.Arsenal
 	/// <summary>A list of the arsenal's items in which one item is selected at a time.</summary>
 	public interface IItemsListView
 	{
-		PossessionKind SelectFirst();
-		void SelectItem(BaseItemInfo itemInfo);
-		void UnselectItem();
 	}
 
 	/// <summary>

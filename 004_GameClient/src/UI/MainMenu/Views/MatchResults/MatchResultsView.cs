@@ -14,8 +14,6 @@ namespace GameClient.UI.MainMenu.Views.MatchResults
 		/// </summary>
 		public static Common.Rating LastFixedRating { get; private set; }
 
-		private IMediator<MainMenuInfo> mediator;
-
 		public static void UpdateLastFixedRating()
 		{
 			var rating = LobbyNet.instance.Users.rating;
@@ -26,7 +24,6 @@ namespace GameClient.UI.MainMenu.Views.MatchResults
 
 		public void SetMediator(IMediator<MainMenuInfo> mediator)
 		{
-			this.mediator = mediator;
 		}
 
 		public void Notify(MainMenuInfo info)
