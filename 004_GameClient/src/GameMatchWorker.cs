@@ -81,6 +81,8 @@ namespace GameClient
 
         public volatile bool forceRestart;
 
+        private Int32 lastAppliedCommand;
+
         public override float cameraYOffset
         {
             get;
@@ -98,6 +100,8 @@ namespace GameClient
             get;
             set;
         }
+
+        protected int firedBullets;
 
 
         public GameMatchWorker(Net net, MatchMonitor monitor): base(net, monitor)
@@ -341,7 +345,12 @@ namespace GameClient
                 
                 // Applies the command made for this tick (also when a received state is replayed),
                 // with the buttons of the tick before, so that presses can be told from holds.
-                produceInput(gs, commands[gs.Time & MaxCommandsMask], commands[(gs.Time - 1) & MaxCommandsMask].buttons);
+                for (int seq = gs.Time; seq == gs.Time; seq++)
+                {
+                    int s = seq;
+                    produceInput(gs, commands[s & MaxCommandsMask], commands[(s - 1) & MaxCommandsMask].buttons);
+                    lastAppliedCommand = seq;
+                }
             };
         }
 
@@ -486,10 +495,27 @@ namespace GameClient
                         {
                             commands[i].pitch = localInput.pitch;
                             commands[i].yaw = localInput.yaw;
+                            var tr = new Transformation();
+                            gamestate.tables.transformation.TryGetCopy(localAvatarID, ref tr);
+                            var bv = new BodyVelocity();
+                            gamestate.tables.bodyVelocity.TryGetCopy(localAvatarID, ref bv);
+                            var cs = new CharacterState();
+                            gamestate.tables.characterState.TryGetCopy(localAvatarID, ref cs);
+                            var cw = new CurrentWeapon();
+                            gamestate.tables.currentWeapon.TryGetCopy(localAvatarID, ref cw);
+                            var rl = new Reloading();
+                            gamestate.tables.reloading.TryGetCopy(cw.weapon, ref rl);
+                            var cg = new ChangingWeapon();
+                            gamestate.tables.changingWeapon.TryGetCopy(cw.weapon, ref cg);
                         }
 
                         commands[i].hitBoxType = localInput.hitBoxType;
                         commands[i].hitMannequinID = localInput.hitMannequinID;
+
+                        // Adds one for each shot action this tick, so firedBullets is a running
+                        // total over the match rather than a per-tick count.
+                        for (int k = 0; k < gamestate.inputActions.shotAction.count; k++)
+                            firedBullets++;
 
                         prevButtons = localInput.buttons;
                     }

@@ -91,6 +91,8 @@ namespace GameClient
 
         private Command command;
         private Command prevCommand;
+        protected int cmdSequence = 0;
+        protected int firedBullets = 0;
         
         private PCapsule doorCollider;
         private PCapsule obstacleCollider;
@@ -389,6 +391,36 @@ namespace GameClient
 
                        if (localAvatarID != 0)
                        {
+                           Transformation trans;
+                           gamestate.tables.transformation.TryGetCopy(localAvatarID, out trans);
+
+                           BodyVelocity vel;
+                           gamestate.tables.bodyVelocity.TryGetCopy(localAvatarID, out vel);
+
+                           CharacterState charState;
+                           gamestate.tables.characterState.TryGetCopy(localAvatarID, out charState);
+
+                           CurrentWeapon curWep;
+                           gamestate.tables.currentWeapon.TryGetCopy(localAvatarID, out curWep);
+
+                           Reloading reload;
+                           gamestate.tables.reloading.TryGetCopy(localAvatarID, out reload);
+
+                           ChangingWeapon change;
+                           gamestate.tables.changingWeapon.TryGetCopy(localAvatarID, out change);
+
+                           // firedBullets counts up over the whole match and is never reset; only
+                           // this avatar's bullet shots add to it, not melee or other damage
+                           // types.
+                           for (int i = 0; i < gamestate.tables.shot.count; i++)
+                           {
+                               if (gamestate.tables.shot.data[i].shooter == localAvatarID)
+                               {
+                                   if (gamestate.tables.shot.data[i].damageType == Damage.DamageType.Bullet)
+                                       firedBullets++;
+                               }
+                           }
+
                            command.alive = true;
                            command.buttons = localInput.buttons;
                            command.pitch = localInput.pitch;
