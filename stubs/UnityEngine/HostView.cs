@@ -1,0 +1,53 @@
+// Stand-in for a user's screen and finger: Click presses an object found by its path, Screen prints what the
+// canvases show (active objects, indented, with their Text and whether buttons can be pressed).
+using System.Linq;
+using System.Text;
+using UnityEngine.EventSystems;
+using UnityEngine.UI;
+
+namespace UnityEngine
+{
+    public static partial class PlayerLoopHost
+    {
+        /// <summary>The active object whose path from its root ends with the given path ("Root/Child", "Child").</summary>
+        public static GameObject FindByPath(string path)
+        {
+            return objects.FirstOrDefault(g => !g.destroyed && g.activeInHierarchy && ("/" + PathOf(g.transform)).EndsWith("/" + path));
+        }
+
+        /// <summary>Presses the object at the path: its pointer-down, then its click handlers. False when nothing is there.</summary>
+        public static bool Click(string path)
+        {
+            GameObject target = FindByPath(path);
+            if (target == null) return false;
+            var data = new PointerEventData(null);
+            foreach (IPointerDownHandler h in target.GetComponents<IPointerDownHandler>()) h.OnPointerDown(data);
+            foreach (IPointerClickHandler h in target.GetComponents<IPointerClickHandler>()) h.OnPointerClick(data);
+            return true;
+        }
+
+        /// <summary>The active objects under every canvas, one line each.</summary>
+        public static string Screen()
+        {
+            var text = new StringBuilder();
+            foreach (GameObject g in objects.ToArray())
+                if (!g.destroyed && g.activeInHierarchy && g.GetComponent<Canvas>() != null && (g.transform.parentT is null || g.transform.parentT.GetComponentInParent<Canvas>() == null))
+                    Print(g.transform, 0, text);
+            return text.ToString();
+        }
+
+        static void Print(Transform t, int depth, StringBuilder text)
+        {
+            text.Append(' ', depth * 2).Append(t.name);
+            Text label = t.GetComponent<Text>();
+            if (label != null && label.enabled && !string.IsNullOrEmpty(label.text)) text.Append(" \"").Append(label.text.Replace("\n", "\\n")).Append('"');
+            Selectable button = t.GetComponent<Selectable>();
+            if (button != null) text.Append(button.interactable ? " [button]" : " [button, off]");
+            text.AppendLine();
+            foreach (Transform c in t.children.ToArray())
+                if (!c.gameObject.destroyed && c.gameObject.activeSelf) Print(c, depth + 1, text);
+        }
+
+        static string PathOf(Transform t) => t.parentT is null ? t.name : PathOf(t.parentT) + "/" + t.name;
+    }
+}
