@@ -9,7 +9,7 @@ using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using EditorCameraAnimator;
 
-public static class Program
+public static partial class Program
 {
     static int Main(string[] args)
     {

@@ -8,6 +8,12 @@
 //   '!' on the path leaves that object inactive; lines starting with '#' are comments. Component types are
 //   looked up by full name, else by simple name (engine types first) among the loaded assemblies.
 //   The root is named after the file. Load<GameObject> gives the root, Load<SomeComponent> that component of it.
+//   A component's serialized fields are set by writing them after its type:
+//       Path: SomeType(field=Other/Path, count=3, label=Some text, targets=A;B/C)
+//   A value for a field of an engine object type is a path in the view ("" the root): the object there, or its
+//   component of the field's type; failing that, a resource of that path. Arrays and lists take values separated
+//   by ';'. Other values are parsed as the field's type (numbers, booleans, enums by name, strings as written).
+//   Fields are set once every object of the view exists, so a value may name a later line.
 // - Load<TextAsset> gives any other file's bytes and text.
 // - Art (sprites, textures, materials, audio, mixers, animator controllers) is a blank placeholder object of
 //   the asked type, given when a file of that path exists (an empty file will do).
@@ -74,11 +80,12 @@ namespace UnityEngine
         static GameObject BuildView(string file, string name)
         {
             var root = new GameObject(name) { asset = true };
+            var fields = new List<(Component, string)>();
             foreach (string raw in File.ReadAllLines(file))
             {
                 string line = raw.Trim();
                 if (line.Length == 0 || line.StartsWith("#")) continue;
-                int colon = line.LastIndexOf(':');
+                int colon = line.IndexOf(':');
                 string path = colon < 0 ? line : line.Substring(0, colon).Trim();
                 GameObject g = root;
                 foreach (string part in path.Split(new[] { '/' }, StringSplitOptions.RemoveEmptyEntries))
@@ -91,14 +98,79 @@ namespace UnityEngine
                     if (off) g.active = false;
                 }
                 if (colon < 0) continue;
-                foreach (string c in line.Substring(colon + 1).Split(',').Select(s => s.Trim()).Where(s => s.Length > 0))
-                    if (g.GetComponent(FindType(c)) == null) g.AddComponent(FindType(c));
+                foreach (string c in SplitTop(line.Substring(colon + 1), ','))
+                {
+                    int open = c.IndexOf('(');
+                    Type type = FindType(open < 0 ? c : c.Substring(0, open).Trim());
+                    Component component = g.GetComponent(type) ?? g.AddComponent(type);
+                    if (open >= 0) fields.Add((component, c.Substring(open + 1, c.LastIndexOf(')') - open - 1)));
+                }
             }
+            foreach (var (component, list) in fields)
+                foreach (string assignment in SplitTop(list, ','))
+                {
+                    int eq = assignment.IndexOf('=');
+                    FieldInfo f = FindField(component.GetType(), assignment.Substring(0, eq).Trim());
+                    f.SetValue(component, Value(root, f.FieldType, assignment.Substring(eq + 1).Trim()));
+                }
             var all = new List<Transform>();
             void Walk(Transform t) { all.Add(t); foreach (Transform c in t.children) Walk(c); }
             Walk(root.transform);
             foreach (Transform t in all) PlayerLoopHost.objects.Remove(t.gameObject);
             return root;
+        }
+
+        static IEnumerable<string> SplitTop(string text, char separator)
+        {
+            int depth = 0, start = 0;
+            for (int i = 0; i <= text.Length; i++)
+            {
+                if (i == text.Length || text[i] == separator && depth == 0)
+                {
+                    string part = text.Substring(start, i - start).Trim();
+                    if (part.Length > 0) yield return part;
+                    start = i + 1;
+                }
+                else if (text[i] == '(') depth++;
+                else if (text[i] == ')') depth--;
+            }
+        }
+
+        static FieldInfo FindField(Type type, string name)
+        {
+            for (Type t = type; t != null; t = t.BaseType)
+            {
+                FieldInfo f = t.GetField(name, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly)
+                    ?? t.GetField("<" + name + ">k__BackingField", BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.DeclaredOnly);
+                if (f != null) return f;
+            }
+            throw new ArgumentException("Prefab view names an unknown field: " + type.Name + "." + name);
+        }
+
+        static object Value(GameObject root, Type type, string text)
+        {
+            Type element = type.IsArray ? type.GetElementType() : type.IsGenericType && typeof(System.Collections.IList).IsAssignableFrom(type) ? type.GetGenericArguments()[0] : null;
+            if (element != null)
+            {
+                object[] items = text.Split(';').Select(v => Value(root, element, v.Trim())).ToArray();
+                if (type.IsArray)
+                {
+                    Array array = Array.CreateInstance(element, items.Length);
+                    for (int i = 0; i < items.Length; i++) array.SetValue(items[i], i);
+                    return array;
+                }
+                var list = (System.Collections.IList)Activator.CreateInstance(type);
+                foreach (object item in items) list.Add(item);
+                return list;
+            }
+            if (typeof(Object).IsAssignableFrom(type))
+            {
+                Transform t = text.Length == 0 ? root.transform : root.transform.Find(text);
+                if (t == null) return Load(text, type);
+                return type == typeof(GameObject) || type == typeof(Object) ? (object)t.gameObject : t.gameObject.GetComponent(type);
+            }
+            if (type.IsEnum) return Enum.Parse(type, text);
+            return Convert.ChangeType(text, type, System.Globalization.CultureInfo.InvariantCulture);
         }
 
         static readonly Dictionary<string, Type> types = new Dictionary<string, Type>();
