@@ -9,13 +9,14 @@ using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Xunit;
 
-// The boot scene as example/ builds it, run on the stand-in's frame loop against a small content server on a free
-// port; the client's Config (in a test copy of its Resources folder) points at it.
+// The boot scene as example/ builds it, run on the stand-in's frame loop against a small content and analytics server
+// on a free port; the client's Config (in a test copy of its Resources folder) points at it.
 public class LauncherTests : IDisposable
 {
     readonly string dir = Path.Combine(Path.GetTempPath(), "launcher-tests-" + Guid.NewGuid().ToString("N"));
     readonly int port;
     readonly List<string> requests = new List<string>();
+    readonly List<string> analyticsPosts = new List<string>();
     HttpListener server;
     Transform canvas;
 
@@ -59,8 +60,13 @@ public class LauncherTests : IDisposable
             try { c = server.EndGetContext(r); server.BeginGetContext(Answer, server); } catch (Exception) { return; }
             string path = c.Request.Url.AbsolutePath;
             lock (requests) requests.Add(path);
+            if (path == "/track/")
+            {
+                lock (requests) analyticsPosts.Add(new StreamReader(c.Request.InputStream).ReadToEnd());
+            }
             string body = path == "/content_android/Version.txt" ? version
-                : path == "/logger_control.config" ? "<LoggerConfig><LoggingMode>LogAll</LoggingMode><MinLevel>Info</MinLevel></LoggerConfig>" : null;
+                : path == "/logger_control.config" ? "<LoggerConfig><LoggingMode>LogAll</LoggingMode><MinLevel>Info</MinLevel></LoggerConfig>"
+                : path == "/track/" ? "1" : null;
             c.Response.StatusCode = body == null ? 404 : 200;
             byte[] data = Encoding.UTF8.GetBytes(body ?? "");
             c.Response.OutputStream.Write(data, 0, data.Length);
@@ -119,5 +125,32 @@ public class LauncherTests : IDisposable
         Assert.Null(RunToSceneOrWindow());
         Assert.Equal("MainMenu", SceneManager.GetActiveScene().name);
         Assert.Equal(new[] { "/content_android/Version.txt" }, requests);
+    }
+
+    [Fact]
+    public void EventsQueuedAfterLoginReachTheAnalyticsServerAsOneBatch()
+    {
+        Serve("ANDROID 1.0.0");
+        Assert.Null(Boot());
+        var analytics = GameClient.Analytics.ClientAnalytics.instance;
+        var mixpanel = new GameClient.Analytics.MixpanelAnalytics(GameClient.ClientMonitor.logger);
+        mixpanel.Init("17");
+        analytics.AddClientAnalytics(mixpanel);
+        analytics.Start();
+        analytics.SendEvent(new GameClient.Analytics.GameEvent("newPlayer"));
+        analytics.SendEvent(new GameClient.Analytics.GameEvent("login"));
+
+        PlayerLoopHost.RunUntil(() => { lock (requests) return analyticsPosts.Count > 0; }, 100);
+        string post = Assert.Single(analyticsPosts);
+        Assert.StartsWith("data=", post);
+        using var batch = System.Text.Json.JsonDocument.Parse(Convert.FromBase64String(post.Substring(5)));
+        var events = new List<string>();
+        foreach (var e in batch.RootElement.EnumerateArray())
+        {
+            var properties = e.GetProperty("properties");
+            events.Add(e.GetProperty("event").GetString() + " " + properties.GetProperty("distinct_id").GetString() + " " + properties.GetProperty("token").GetString());
+        }
+        string token = GameClient.Launcher.ConfigStorage.MixpanelToken;
+        Assert.Equal(new[] { "newPlayer 17 " + token, "login 17 " + token }, events);
     }
 }

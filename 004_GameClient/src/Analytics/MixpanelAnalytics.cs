@@ -14,7 +14,7 @@ namespace GameClient.Analytics
     {
         #region https://mixpanel.com/help/reference/http
 
-        private const string apiURL = "http://api.mixpanel.com/track/";
+        internal const string apiURL = "http://api.mixpanel.com/track/";
 
         #endregion
 
@@ -46,7 +46,7 @@ namespace GameClient.Analytics
             }
 
             var req = this.CreateRequest(
-                apiURL,
+                Launcher.ConfigStorage.MixpanelUrl,
                 Json.Serialize(jsonList),
                 this.OnRequestFinished);
 

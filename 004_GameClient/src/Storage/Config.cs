@@ -10,6 +10,7 @@ namespace GameClient.Storage
         public string resourceUrl = "http://localhost:8080/content_android/";
 
         public string MixpanelToken = "YOUR_MIXPANEL_TOKEN";
+        public string MixpanelUrl = Analytics.MixpanelAnalytics.apiURL;
 
         public string DevToDevAppId = "YOUR_DEVTODEV_APP_ID";
         public string DevToDevSecretKey = "YOUR_DEVTODEV_SECRET_KEY";
