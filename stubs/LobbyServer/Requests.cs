@@ -289,7 +289,11 @@ namespace LobbyServer
             return key;
         }
 
-        /// <summary>Links a service account to the signed-in one; TakeTheirs switches to the account the service id already has.</summary>
+        /// <summary>
+        /// Links a service account to the signed-in one. When the service id already has another profile, a default
+        /// link only names it; TakeMine moves the id to the signed-in profile, TakeTheirs switches the session to the
+        /// other profile.
+        /// </summary>
         L2C.LinkResult Link(Connection c, C2L.Link r)
         {
             var result = new L2C.LinkResult { messageId = r.messageId, result = L2C.TransactionResult.Result.Failure };
@@ -302,13 +306,11 @@ namespace LobbyServer
                 logins[key] = c.account.id;
                 linked = c.account.id;
             }
-            else if (linked != c.account.id && r.linkType != C2L.LinkType.TakeTheirs)
+            else if (linked != c.account.id && r.linkType == C2L.LinkType.TakeTheirs)
             {
-                // The service id belongs to another account: the player chooses which to keep.
-                return result;
+                accounts[linked].restoreSessionKey = c.account.restoreSessionKey;
+                c.account = accounts[linked];
             }
-            c.account = accounts[linked];
-            c.account.restoreSessionKey = NewSessionKey();
             result.result = L2C.TransactionResult.Result.Success;
             result.newUserId = linked;
             return result;
