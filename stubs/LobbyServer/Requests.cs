@@ -586,7 +586,7 @@ namespace LobbyServer
 
         /// <summary>
         /// A store purchase: the receipt's product names a store bundle, whose contents the account gets once per
-        /// receipt (the stand-in of the store signs nothing, so the receipt is taken as the store wrote it).
+        /// receipt (its purchase token, order or transaction id).
         /// </summary>
         bool PurchaseGoogle(Account account, string receipt)
         {
