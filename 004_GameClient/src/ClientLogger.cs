@@ -36,14 +36,17 @@ namespace GameClient
 		{
 			new HTTPRequest(new Uri(url), (request, response) => {
 				LoggerConfig config = null;
-				if (response != null && response.StatusCode == 200) {
+				if (response != null && response.StatusCode == 200)
+				{
 					config = Common.Utility.DeserializeCustomObject<LoggerConfig>(Encoding.UTF8.GetBytes(response.DataAsText), new[] { typeof(LoggerConfig) });
 				}
 				Instance = new ClientLogger(config ?? new LoggerConfig { LoggingMode = LoggingMode.LogAll, MinLevel = LogLevel.Info });
-				if (config != null) {
+				if (config != null)
+				{
 					Instance.Log(LogTag.CLIENT, "Logger initialised from " + url + " (" + config.LoggingMode + ", " + config.MinLevel + " and above)");
 				}
-				else {
+				else
+				{
 					Instance.Warning(LogTag.CLIENT, "Logger control config not loaded from " + url + " (status " + (response == null ? 0 : response.StatusCode) + "); logging all from Info");
 				}
 				onInitialized();
@@ -52,8 +55,10 @@ namespace GameClient
 
 		public void Add(LogLevel level, LogTag tag, string message, ulong userId = 0)
 		{
-			if (Passes(level, userId)) {
-				switch (level) {
+			if (Passes(level, userId))
+			{
+				switch (level)
+				{
 					case LogLevel.Trace: output.Trace(tag, message, userId); break;
 					case LogLevel.Info: output.Log(tag, message, userId); break;
 					case LogLevel.WARNING: output.Warning(tag, message, userId); break;
@@ -61,17 +66,20 @@ namespace GameClient
 					default: output.Fatal(tag, message, userId); break;
 				}
 			}
-			if (level == LogLevel.Fatal && OnFatalError != null) {
+			if (level == LogLevel.Fatal && OnFatalError != null)
+			{
 				OnFatalError();
 			}
 		}
 
 		private bool Passes(LogLevel level, ulong userId)
 		{
-			if (level < config.MinLevel) {
+			if (level < config.MinLevel)
+			{
 				return false;
 			}
-			switch (config.LoggingMode) {
+			switch (config.LoggingMode)
+			{
 				case LoggingMode.LogAll:
 					return true;
 				case LoggingMode.LogByIdList:

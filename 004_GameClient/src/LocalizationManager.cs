@@ -22,19 +22,24 @@ namespace GameClient
 
 			int column = Application.systemLanguage == SystemLanguage.Russian ? 2 : 1;
 			TextAsset asset = UnityEngine.Resources.Load<TextAsset>("Localization");
-			if (asset == null) {
+			if (asset == null)
+			{
 				Debug.LogError("Localization resource not found!");
 				return;
 			}
-			foreach (string line in asset.text.Split('\n')) {
+			foreach (string line in asset.text.Split('\n'))
+			{
 				string[] parts = line.TrimEnd('\r').Split('\t');
-				if (parts.Length <= column || parts[0].StartsWith("#")) {
+				if (parts.Length <= column || parts[0].StartsWith("#"))
+				{
 					continue;
 				}
-				if (parts[0] == "LoadingScreenAdvice") {
+				if (parts[0] == "LoadingScreenAdvice")
+				{
 					loadingScreenAdvicesTexsts.AddLast(parts[column]);
 				}
-				else {
+				else
+				{
 					values[parts[0]] = parts[column];
 				}
 			}

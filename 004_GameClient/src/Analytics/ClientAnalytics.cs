@@ -46,10 +46,12 @@ namespace GameClient.Analytics
 
 		public void Update()
 		{
-			if (!started || events.Count == 0) {
+			if (!started || events.Count == 0)
+			{
 				return;
 			}
-			foreach (IClientAnalyticsImpl backEnd in backEnds) {
+			foreach (IClientAnalyticsImpl backEnd in backEnds)
+			{
 				backEnd.SendBatchEvents(events);
 			}
 			events.Clear();

@@ -24,7 +24,8 @@ namespace GameClient.Analytics
 
 		public void SendBatchEvents(Queue<GameEvent> events)
 		{
-			foreach (GameEvent ev in events) {
+			foreach (GameEvent ev in events)
+			{
 				log.Trace(LogTag.GameAnalytics, "devtodev " + Launcher.ConfigStorage.DevToDevAppId + " user " + userId + ": " + ev.Name);
 			}
 		}

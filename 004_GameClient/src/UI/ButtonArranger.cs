@@ -94,7 +94,8 @@ namespace GameClient.UI
 			PlayerPreferences.CrouchButtonCoord = crouchButton.anchoredPosition;
 			PlayerPreferences.ReloadButtonCoord = reloadButton.anchoredPosition;
 			// Outside a match there is no HUD to move.
-			if (GuiManager.Instance != null) {
+			if (GuiManager.Instance != null)
+			{
 				GuiManager.Instance.SetupButtonCoords();
 			}
 			CloseWindow();

@@ -29,7 +29,8 @@ namespace GameClient.UI
 		public virtual void SetParent(Transform parent)
 		{
 			this.parent = parent;
-			if (transform != null) {
+			if (transform != null)
+			{
 				transform.SetParent(parent, false);
 			}
 		}
@@ -37,7 +38,8 @@ namespace GameClient.UI
 		/// <summary>Destroys the built piece; the object can build it again.</summary>
 		public void Destroy(float time = 0f)
 		{
-			if (transform != null) {
+			if (transform != null)
+			{
 				Object.Destroy(transform.gameObject, time);
 				transform = null;
 			}

@@ -39,7 +39,8 @@ namespace GameClient.UI
 			rectTransform.localRotation = SpawnDirection == MovementDirection.Up || SpawnDirection == MovementDirection.Down
 				? Quaternion.Euler(angle, 0, 0) : Quaternion.Euler(0, angle, 0);
 			animationCompleted = Mathf.Abs(alpha - (IsShowing ? 1 : 0)) < 0.01f;
-			if (animationCompleted) {
+			if (animationCompleted)
+			{
 				rectTransform.localRotation = Quaternion.identity;
 			}
 			return finalScale;
@@ -73,7 +74,8 @@ namespace GameClient.UI
 		{
 			time += Time.deltaTime;
 			GetComponent<Text>().text = Mathf.RoundToInt(Mathf.Lerp(from, to, time / duration)).ToString();
-			if (time >= duration) {
+			if (time >= duration)
+			{
 				enabled = false;
 			}
 		}
@@ -174,7 +176,8 @@ namespace GameClient.UI
 		public override void AddObserver(IMovable observer)
 		{
 			float x = -workingSpace / 2;
-			foreach (var movable in observers) {
+			foreach (var movable in observers)
+			{
 				x = Mathf.Max(x, movable.GetPosition(false).x + movable.GetSize().x + minSpacing);
 			}
 			base.AddObserver(observer);
@@ -186,14 +189,18 @@ namespace GameClient.UI
 		{
 			float distance = Speed * Time.deltaTime;
 			float sign = MovementDirection == MovementDirection.Left ? -1 : 1;
-			foreach (var movable in observers) {
+			foreach (var movable in observers)
+			{
 				movable.Move(MovementDirection, distance);
 			}
-			foreach (var movable in observers) {
+			foreach (var movable in observers)
+			{
 				float x = movable.GetPosition(false).x;
-				if (sign * x > workingSpace / 2 + movable.GetSize().x) {
+				if (sign * x > workingSpace / 2 + movable.GetSize().x)
+				{
 					float end = -sign * workingSpace / 2;
-					foreach (var other in observers) {
+					foreach (var other in observers)
+					{
 						end = sign < 0 ? Mathf.Max(end, other.GetPosition(false).x + other.GetSize().x + minSpacing)
 							: Mathf.Min(end, other.GetPosition(false).x - other.GetSize().x - minSpacing);
 					}
@@ -234,14 +241,16 @@ namespace GameClient.UI
 
 		public void OnBeginDrag(PointerEventData eventData)
 		{
-			if (OnDragStartCallback != null) {
+			if (OnDragStartCallback != null)
+			{
 				OnDragStartCallback();
 			}
 		}
 
 		public void OnDrag(PointerEventData eventData)
 		{
-			if (OnDragCallback != null) {
+			if (OnDragCallback != null)
+			{
 				OnDragCallback();
 			}
 		}
@@ -267,10 +276,12 @@ namespace GameClient.UI
 
 		public void OnPointerDown(PointerEventData eventData)
 		{
-			if (OnPointerPressedCallback != null) {
+			if (OnPointerPressedCallback != null)
+			{
 				OnPointerPressedCallback();
 			}
-			if (OnPointerDownCallback != null) {
+			if (OnPointerDownCallback != null)
+			{
 				OnPointerDownCallback();
 			}
 		}
@@ -287,8 +298,10 @@ namespace GameClient.UI
 
 		public virtual void Hide()
 		{
-			foreach (var created in createdObjects) {
-				if (created != null) {
+			foreach (var created in createdObjects)
+			{
+				if (created != null)
+				{
 					created.SetActive(false);
 				}
 			}
@@ -296,8 +309,10 @@ namespace GameClient.UI
 
 		public void ClearCreatedObjects()
 		{
-			foreach (var created in createdObjects) {
-				if (created != null) {
+			foreach (var created in createdObjects)
+			{
+				if (created != null)
+				{
 					UnityEngine.Object.Destroy(created);
 				}
 			}
@@ -329,7 +344,8 @@ namespace GameClient.UI
 		public override void Play(Transform window)
 		{
 			var prefab = UnityEngine.Resources.Load<GameObject>("Prefabs/UI/LevelUpBadge");
-			if (prefab == null) {
+			if (prefab == null)
+			{
 				return;
 			}
 			var badge = UnityEngine.Object.Instantiate(prefab, parent ?? window, false);
@@ -347,8 +363,10 @@ namespace GameClient.UI
 		public static string ToRomanString(this int number)
 		{
 			var result = new System.Text.StringBuilder();
-			for (int i = 0; i < values.Length; i++) {
-				for (; number >= values[i]; number -= values[i]) {
+			for (int i = 0; i < values.Length; i++)
+			{
+				for (; number >= values[i]; number -= values[i])
+				{
 					result.Append(numerals[i]);
 				}
 			}

@@ -21,7 +21,8 @@ namespace GameClient.UI.MainMenu
 		public void PlayOpenAnimation()
 		{
 			playing = true;
-			if (chestAnimation != null) {
+			if (chestAnimation != null)
+			{
 				chestAnimation.Play(OPEN_ANIMATION);
 			}
 		}
@@ -33,7 +34,8 @@ namespace GameClient.UI.MainMenu
 
 		public void SkipAnimation()
 		{
-			if (chestAnimation != null) {
+			if (chestAnimation != null)
+			{
 				chestAnimation.Stop();
 			}
 			Complete();
@@ -41,7 +43,8 @@ namespace GameClient.UI.MainMenu
 
 		public void SetChestMaterial(Material material)
 		{
-			foreach (var meshRenderer in GetComponentsInChildren<Renderer>()) {
+			foreach (var meshRenderer in GetComponentsInChildren<Renderer>())
+			{
 				meshRenderer.material = material;
 			}
 		}
@@ -49,14 +52,16 @@ namespace GameClient.UI.MainMenu
 		public void SetDefaultState()
 		{
 			playing = false;
-			if (chestAnimation != null) {
+			if (chestAnimation != null)
+			{
 				chestAnimation.Stop();
 			}
 		}
 
 		private void Update()
 		{
-			if (playing && (chestAnimation == null || !chestAnimation.isPlaying)) {
+			if (playing && (chestAnimation == null || !chestAnimation.isPlaying))
+			{
 				Complete();
 			}
 		}
@@ -64,7 +69,8 @@ namespace GameClient.UI.MainMenu
 		private void Complete()
 		{
 			playing = false;
-			if (OnAnimationComplete != null) {
+			if (OnAnimationComplete != null)
+			{
 				OnAnimationComplete();
 			}
 		}

@@ -277,7 +277,8 @@ namespace GameClient.UI.MainMenu
 		public EquipItemStats(float[] characteristics, int power)
 		{
 			stats = new EquipItemDisplayStat[characteristics.Length];
-			for (int i = 0; i < stats.Length; i++) {
+			for (int i = 0; i < stats.Length; i++)
+			{
 				stats[i] = new EquipItemDisplayStat { stat = characteristics[i] };
 			}
 			this.power = power;

@@ -31,7 +31,8 @@ namespace GameClient.UI.MainMenu
 		private void Start()
 		{
 			Controller.ArsenalController.InitReferences();
-			foreach (var referencing in GetComponentsInChildren<IReferencingObject>(true)) {
+			foreach (var referencing in GetComponentsInChildren<IReferencingObject>(true))
+			{
 				referencing.InitReferences();
 			}
 		}
@@ -44,14 +45,16 @@ namespace GameClient.UI.MainMenu
 		/// <summary>Updates a copy of the list, since panels register and leave while they update.</summary>
 		protected override void Notify()
 		{
-			foreach (var observer in new List<IUpdatable>(observers)) {
+			foreach (var observer in new List<IUpdatable>(observers))
+			{
 				observer.Update();
 			}
 		}
 
 		private void OnDestroy()
 		{
-			if (Instance == this) {
+			if (Instance == this)
+			{
 				Instance = null;
 			}
 		}

@@ -45,7 +45,8 @@ namespace GameClient.UI.MainMenu
 		{
 			var application = MainMenuApplication.Instance;
 			bool voucher = application.Model.BankPanelModel.GetItemPossessionAmount(priceInfo.AlternativeCurrencyId) > 0;
-			if (!voucher && application.Model.UserInfoModel.HardCurrency < priceInfo.HardCurrencyCost) {
+			if (!voucher && application.Model.UserInfoModel.HardCurrency < priceInfo.HardCurrencyCost)
+			{
 				application.View.BankView.Open(BankView.ProductCategory.HardCurrency);
 				return;
 			}

@@ -61,7 +61,8 @@ namespace GameClient.UI.MainMenu
 		public TimeSpan GetPremiumTimeLeft()
 		{
 			CurrentSubscriptionStatus status;
-			if (!LobbyNet.instance.Users.currentSubscriptionStatus.TryGetCopy(LobbyNet.instance.CurrentProfile.UserId, out status)) {
+			if (!LobbyNet.instance.Users.currentSubscriptionStatus.TryGetCopy(LobbyNet.instance.CurrentProfile.UserId, out status))
+			{
 				return TimeSpan.Zero;
 			}
 			return status.endTime.Subtract(MainMenuModel.ServerTime);
@@ -85,15 +86,20 @@ namespace GameClient.UI.MainMenu
 				var items = LobbyNet.instance.Items;
 				var result = new List<PremiumProductPriceInfo>();
 				ulong hardId = ItemsManager.Instance.HardCurrencyId;
-				for (int i = 0; i < items.bundleSubscriptionStatusContent.count; i++) {
+				for (int i = 0; i < items.bundleSubscriptionStatusContent.count; i++)
+				{
 					ulong bundle = items.bundleSubscriptionStatusContent.ids[i];
 					var info = new PremiumProductPriceInfo { BundleName = items.bundle.GetCopy(bundle).name };
 					info.ProductName = LocalizationManager.instance.GetLocalizedValue(info.BundleName);
-					foreach (var content in ItemsManager.Instance.GetPriceContentByBundleId(bundle)) {
-						if (content.currency == hardId) {
+					foreach (var content in ItemsManager.Instance.GetPriceContentByBundleId(bundle))
+					{
+						if (content.currency == hardId)
+						{
 							info.HardCurrencyCost = content.amount;
 							info.HardCurrencyPriceId = content.price;
-						} else {
+						}
+						else
+						{
 							info.AlternativeCurrencyId = content.currency;
 							info.AlternativeCurrencyPriceId = content.price;
 						}
@@ -114,10 +120,12 @@ namespace GameClient.UI.MainMenu
 		{
 			var items = LobbyNet.instance.Items;
 			var result = new List<CurrencyProductPriceInfo>();
-			for (int i = 0; i < items.productGoogle.count; i++) {
+			for (int i = 0; i < items.productGoogle.count; i++)
+			{
 				ulong bundle = items.productGoogle.ids[i];
 				BundleContent content;
-				if (!items.bundleContent.TryCopyFirst(c => c.bundle == bundle && c.item == currency, out content)) {
+				if (!items.bundleContent.TryCopyFirst(c => c.bundle == bundle && c.item == currency, out content))
+				{
 					continue;
 				}
 				string name = items.bundle.GetCopy(bundle).name;

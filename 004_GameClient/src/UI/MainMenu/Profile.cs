@@ -34,13 +34,16 @@ namespace GameClient.UI.MainMenu
 			{
 				var possession = LobbyNet.instance.Users.possession;
 				var result = new List<EquipItemPossession>();
-				for (int i = 0; i < possession.count; i++) {
+				for (int i = 0; i < possession.count; i++)
+				{
 					var row = possession.data[i];
-					if (row.account != UserId) {
+					if (row.account != UserId)
+					{
 						continue;
 					}
 					var info = ItemsManager.Instance.GetItemInfoById(row.item);
-					if (info == null || info.Slot == EquipmentSlot.None) {
+					if (info == null || info.Slot == EquipmentSlot.None)
+					{
 						continue;
 					}
 					result.Add(info is LeaseEquipItemInfo ? new LeaseEquipItemPossession((LeaseEquipItemInfo)info)
@@ -58,8 +61,10 @@ namespace GameClient.UI.MainMenu
 				var loadout = LobbyNet.instance.Users.loadout;
 				var result = new List<LoadoutInfo>();
 				var possessions = EquipItemPossessions;
-				for (int i = 0; i < loadout.count; i++) {
-					if (loadout.data[i].account == UserId) {
+				for (int i = 0; i < loadout.count; i++)
+				{
+					if (loadout.data[i].account == UserId)
+					{
 						result.Add(new LoadoutInfo(loadout.ids[i], possessions));
 					}
 				}
@@ -84,8 +89,10 @@ namespace GameClient.UI.MainMenu
 			{
 				var extractor = LobbyNet.instance.Items.extractor;
 				var result = new List<int>();
-				for (int i = 0; i < extractor.count; i++) {
-					if (QueryPossessionId(extractor.ids[i]) != 0) {
+				for (int i = 0; i < extractor.count; i++)
+				{
+					if (QueryPossessionId(extractor.ids[i]) != 0)
+					{
 						result.Add(extractor.data[i].slot);
 					}
 				}
@@ -100,8 +107,10 @@ namespace GameClient.UI.MainMenu
 			{
 				var active = LobbyNet.instance.Users.activeExtractor;
 				var result = new List<ActiveExtractor>();
-				for (int i = 0; i < active.count; i++) {
-					if (active.data[i].account == UserId) {
+				for (int i = 0; i < active.count; i++)
+				{
+					if (active.data[i].account == UserId)
+					{
 						result.Add(active.data[i]);
 					}
 				}
@@ -113,8 +122,10 @@ namespace GameClient.UI.MainMenu
 		public ActiveExtractorInfo QueryExtractor(int slot)
 		{
 			var active = LobbyNet.instance.Users.activeExtractor;
-			for (int i = 0; i < active.count; i++) {
-				if (active.data[i].account == UserId && active.data[i].slot == slot) {
+			for (int i = 0; i < active.count; i++)
+			{
+				if (active.data[i].account == UserId && active.data[i].slot == slot)
+				{
 					return new ActiveExtractorInfo { Id = active.ids[i], Extractor = active.data[i] };
 				}
 			}
@@ -143,8 +154,10 @@ namespace GameClient.UI.MainMenu
 		{
 			var possession = LobbyNet.instance.Users.possession;
 			int amount = 0;
-			for (int i = 0; i < possession.count; i++) {
-				if (possession.data[i].account == UserId && possession.data[i].item == item) {
+			for (int i = 0; i < possession.count; i++)
+			{
+				if (possession.data[i].account == UserId && possession.data[i].item == item)
+				{
 					amount += possession.data[i].amount;
 				}
 			}
@@ -163,9 +176,11 @@ namespace GameClient.UI.MainMenu
 			Id = id;
 			Content = new Dictionary<EquipmentSlot, EquipItemPossession>();
 			var equipped = LobbyNet.instance.Users.equipped;
-			for (int i = 0; i < equipped.count; i++) {
+			for (int i = 0; i < equipped.count; i++)
+			{
 				var row = equipped.data[i];
-				if (row.loadout == id) {
+				if (row.loadout == id)
+				{
 					Content[row.slot] = possessions.Find(p => p.PossessionId == row.possession);
 				}
 			}
@@ -173,8 +188,10 @@ namespace GameClient.UI.MainMenu
 
 		public bool IsContainsItem(EquipItemPossession item)
 		{
-			foreach (var possession in Content.Values) {
-				if (possession != null && possession.PossessionId == item.PossessionId) {
+			foreach (var possession in Content.Values)
+			{
+				if (possession != null && possession.PossessionId == item.PossessionId)
+				{
 					return true;
 				}
 			}

@@ -21,9 +21,11 @@ namespace GameClient.UI.MainMenu.Models.ArsenalWindow
 			MaterialPossessions.Clear();
 			ulong account = LobbyNet.instance.CurrentProfile.UserId;
 			var possession = LobbyNet.instance.Users.possession;
-			for (int i = 0; i < possession.count; i++) {
+			for (int i = 0; i < possession.count; i++)
+			{
 				var row = possession.data[i];
-				if (row.account == account && ItemsManager.Instance.IsMaterial(row.item)) {
+				if (row.account == account && ItemsManager.Instance.IsMaterial(row.item))
+				{
 					MaterialPossessions.Add(new MaterialPossession { Id = row.item, PossessionId = possession.ids[i], Amount = row.amount });
 				}
 			}

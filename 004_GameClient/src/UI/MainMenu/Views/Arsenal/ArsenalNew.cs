@@ -38,10 +38,12 @@ namespace GameClient.UI.MainMenu.Views.Arsenal
 
 			var filtersParent = transform.Find("Filters*");
 			var navigationLabel = transform.FindChildComponent<Text>("NavigationLabel*");
-			foreach (var category in mainCategories) {
+			foreach (var category in mainCategories)
+			{
 				var filter = new CategoryFiltersController(filtersParent);
 				filter.SetMainCategory(category);
-				if (category == ItemCategory.PrimaryWeapon) {
+				if (category == ItemCategory.PrimaryWeapon)
+				{
 					filter.AddSubCategories(ItemCategory.CapturedWeapon, ItemCategory.Legendary);
 				}
 				filter.SetNavigationLabel(navigationLabel);
@@ -64,24 +66,29 @@ namespace GameClient.UI.MainMenu.Views.Arsenal
 		/// <summary>Driven by the main menu each frame: updates the registered parts.</summary>
 		public void Update()
 		{
-			foreach (var observer in new List<IUpdatable>(observers)) {
+			foreach (var observer in new List<IUpdatable>(observers))
+			{
 				observer.Update();
 			}
 		}
 
 		public void Notify(MainMenuInfo info)
 		{
-			if (info.toBattleButtonClicked || IsActivated(info.activityInfo) || IsActivated(info.questsInfo.activityInfo)) {
+			if (info.toBattleButtonClicked || IsActivated(info.activityInfo) || IsActivated(info.questsInfo.activityInfo))
+			{
 				Hide();
 				return;
 			}
 			var preview = info.equipmentPreviewInfo;
-			if (preview.itemSelected != null) {
+			if (preview.itemSelected != null)
+			{
 				var item = ItemsManager.Instance.GetItemInfoById(preview.itemSelected.Id);
 				itemsList.Mode = ItemsListMode.SelectCustom;
 				itemsList.CustomItemToChoose = item;
 				Show(MainCategoryOf(item));
-			} else if (preview.arsenalButtonClicked) {
+			}
+			else if (preview.arsenalButtonClicked)
+			{
 				itemsList.Mode = ItemsListMode.SelectEquipped;
 				Show(ItemCategory.EquippedItems);
 			}
@@ -93,14 +100,18 @@ namespace GameClient.UI.MainMenu.Views.Arsenal
 		/// </summary>
 		public void Send(ArsenalInfo info, IColleague<ArsenalInfo> sender)
 		{
-			if (info.categorySelected != ItemCategory.None) {
-				foreach (var filter in filters.Values) {
-					if (filter != sender) {
+			if (info.categorySelected != ItemCategory.None)
+			{
+				foreach (var filter in filters.Values)
+				{
+					if (filter != sender)
+					{
 						filter.SelectCategory(info.categorySelected);
 					}
 				}
 			}
-			if (info.itemBought || info.itemUpgraded || info.itemEquipped) {
+			if (info.itemBought || info.itemUpgraded || info.itemEquipped)
+			{
 				RefreshUserInfo(info.itemSelected);
 			}
 			exchangeInfo.arsenalInfo = info;
@@ -165,17 +176,20 @@ namespace GameClient.UI.MainMenu.Views.Arsenal
 			transform.gameObject.SetActive(true);
 			filters[category].SelectCategory(category);
 			itemsList.Mode = ItemsListMode.SelectFirst;
-			if (!wasVisible) {
+			if (!wasVisible)
+			{
 				SendActivityChanged(ActivityState.Active);
 			}
 		}
 
 		private void Hide()
 		{
-			if (!IsVisible) {
+			if (!IsVisible)
+			{
 				return;
 			}
-			if (modsList.Enabled) {
+			if (modsList.Enabled)
+			{
 				HideModMenu();
 			}
 			transform.gameObject.SetActive(false);
@@ -195,8 +209,10 @@ namespace GameClient.UI.MainMenu.Views.Arsenal
 
 		private static ItemCategory MainCategoryOf(EquipItemInfo item)
 		{
-			foreach (var category in mainCategories) {
-				if (category != ItemCategory.EquippedItems && (item.Category & category) == category) {
+			foreach (var category in mainCategories)
+			{
+				if (category != ItemCategory.EquippedItems && (item.Category & category) == category)
+				{
 					return category;
 				}
 			}

@@ -52,7 +52,8 @@ namespace GameClient.UI.MainMenu.Views.Arsenal
 			selectedMark = transform.FindChildObject("IconActive*");
 			equippedMark = transform.FindChildObject("EquippedMark*");
 			transform.FindChildComponent<Button>("Button*").onClick.AddListener(() => {
-				foreach (var observer in new List<IArsenalItemObjectObserver>(observers)) {
+				foreach (var observer in new List<IArsenalItemObjectObserver>(observers))
+				{
 					observer.SelectItem(CurrentItem);
 				}
 			});
@@ -77,9 +78,12 @@ namespace GameClient.UI.MainMenu.Views.Arsenal
 		/// <summary>Selecting marks the row; an equipped row stays equipped whether it is selected or not.</summary>
 		public void SetState(ArsenalItemViewState state)
 		{
-			if (state == ArsenalItemViewState.Equipped) {
+			if (state == ArsenalItemViewState.Equipped)
+			{
 				equipped = true;
-			} else {
+			}
+			else
+			{
 				selected = state == ArsenalItemViewState.Selected;
 			}
 			equippedMark.SetActive(equipped);
@@ -111,7 +115,8 @@ namespace GameClient.UI.MainMenu.Views.Arsenal
 			transform.name = category.ToString();
 			icon = transform.FindChildComponent<Image>("Icon*");
 			transform.GetComponent<Button>().onClick.AddListener(() => {
-				foreach (var observer in new List<ICategoryFilterObserver>(observers)) {
+				foreach (var observer in new List<ICategoryFilterObserver>(observers))
+				{
 					observer.SelectCategory(this.category);
 				}
 			});
@@ -173,7 +178,8 @@ namespace GameClient.UI.MainMenu.Views.Arsenal
 		public void Show()
 		{
 			gameObject.SetActive(true);
-			if (lockedLabelConcealer != null) {
+			if (lockedLabelConcealer != null)
+			{
 				lockedLabelConcealer.Show();
 			}
 		}
@@ -181,7 +187,8 @@ namespace GameClient.UI.MainMenu.Views.Arsenal
 		public void Hide()
 		{
 			gameObject.SetActive(false);
-			if (lockedLabelConcealer != null) {
+			if (lockedLabelConcealer != null)
+			{
 				lockedLabelConcealer.Hide();
 			}
 		}
@@ -193,7 +200,8 @@ namespace GameClient.UI.MainMenu.Views.Arsenal
 		public RepairInfoView(Transform rootTransform) : base(rootTransform)
 		{
 			rootTransform.FindChildComponent<Button>("RepairButton*").onClick.AddListener(() => {
-				if (currentItem != null) {
+				if (currentItem != null)
+				{
 					MainMenuApplication.Instance.CommonFunctions.OfferToRepairItem(currentItem);
 				}
 			});
@@ -212,7 +220,8 @@ namespace GameClient.UI.MainMenu.Views.Arsenal
 		public override void Show(EquipItemInfo item)
 		{
 			possession = item == null ? null : MainMenuApplication.Instance.Model.ArsenalPanelModel.TryGetPossession(item);
-			if (possession == null || possession.IsMaxLevel) {
+			if (possession == null || possession.IsMaxLevel)
+			{
 				Hide();
 				return;
 			}
@@ -229,13 +238,15 @@ namespace GameClient.UI.MainMenu.Views.Arsenal
 		{
 			button.onClick.AddListener(() => {
 				var application = MainMenuApplication.Instance;
-				if (application.Model.UserInfoModel.SoftCurrency < possession.Recipe.SoftCurrency) {
+				if (application.Model.UserInfoModel.SoftCurrency < possession.Recipe.SoftCurrency)
+				{
 					application.View.BankView.Open(BankView.ProductCategory.SoftCurrency);
 					return;
 				}
 				var upgraded = possession;
 				application.Controller.ArsenalController.RequestUpgrade(upgraded, () => {
-					if (mediator != null) {
+					if (mediator != null)
+					{
 						mediator.Send(new ArsenalInfo { itemSelected = upgraded, itemUpgraded = true }, this);
 					}
 				});
@@ -366,12 +377,14 @@ namespace GameClient.UI.MainMenu.Views.Arsenal
 			model.UpgradesWindowModel.CurrentItem = possession;
 			nameLabel.text = LocalizationManager.instance.GetLocalizedValue(item.Name);
 			levelLabel.text = possession == null ? string.Empty : possession.Level.ToRomanString();
-			if (possession == null || possession.IsMaxLevel) {
+			if (possession == null || possession.IsMaxLevel)
+			{
 				recipeView.DisableRecipe(false);
 				return;
 			}
 			recipeView.ShowRecipe(possession, null, () => {
-				if (possession.Slot == EquipmentSlot.Weapon) {
+				if (possession.Slot == EquipmentSlot.Weapon)
+				{
 					MainMenuApplication.Instance.View.ArsenalView.ShowWeaponUpgraded(possession);
 				}
 				FillInfo(model.TryGetPossession(possession));
@@ -409,9 +422,11 @@ namespace GameClient.UI.MainMenu.Views.Arsenal
 			model.RefreshUserInfo();
 			chains.HideAll();
 			var items = LobbyNet.instance.Items.item;
-			for (int i = 0; i < items.count; i++) {
+			for (int i = 0; i < items.count; i++)
+			{
 				ulong id = items.ids[i];
-				if (ItemsManager.Instance.IsMaterial(id) && ItemsManager.Instance.GetMaterialSource(id) == 0) {
+				if (ItemsManager.Instance.IsMaterial(id) && ItemsManager.Instance.GetMaterialSource(id) == 0)
+				{
 					var chain = chains.Take();
 					chain.Transform.SetParent(grid, false);
 					chain.Init(upgrader, model, grid.GetComponent<ToggleGroup>());

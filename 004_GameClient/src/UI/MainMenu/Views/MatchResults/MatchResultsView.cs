@@ -17,7 +17,8 @@ namespace GameClient.UI.MainMenu.Views.MatchResults
 		public static void UpdateLastFixedRating()
 		{
 			var rating = LobbyNet.instance.Users.rating;
-			if (rating.count > 0) {
+			if (rating.count > 0)
+			{
 				LastFixedRating = rating.data[0];
 			}
 		}
