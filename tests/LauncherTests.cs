@@ -9,8 +9,8 @@ using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Xunit;
 
-// The boot scene as example/ builds it, run on the stand-in's frame loop against a small content server on a free
-// port; the client's Config (in a test copy of its Resources folder) points at it.
+// The boot scene as Program.CreateBootScene builds it, run on PlayerLoopHost's frame loop against a small content
+// server on a free port; the client's Config (in a test copy of its Resources folder) points at it.
 public class LauncherTests : IDisposable
 {
     readonly string dir = Path.Combine(Path.GetTempPath(), "launcher-tests-" + Guid.NewGuid().ToString("N"));

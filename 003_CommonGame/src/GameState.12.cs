@@ -138,7 +138,7 @@ namespace Common.Game
                 {
                     charState.body = change.state;
                     // Only the stand and crouch bodies swap the mannequin description. Other body
-                    // states keep the current one. First throws if no description of that type
+                    // states keep the current one. First returns 0 (no description row) if none of that type
                     // exists.
                     switch (change.state)
                     {

@@ -4,7 +4,7 @@ using UnityEngine;
 namespace GameClient.IK
 {
     /// <summary>
-    /// Hand IK targets of a character (presentation only: the engine stand-in solves no IK).
+    /// Hand IK targets of a character and whether the IK is on; nothing here solves the IK.
     /// </summary>
     public class HandsIKController : MonoBehaviour
     {

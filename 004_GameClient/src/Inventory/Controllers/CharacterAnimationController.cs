@@ -7,7 +7,7 @@ namespace GameClient.Inventory.Controllers
 {
     /// <summary>
     /// Animates another player's character from its avatar state; the character animation manager
-    /// calls UpdateCharacter every other frame (presentation only: no state machine runs here).
+    /// calls UpdateCharacter every other frame, which sets no animator state: no state machine runs here.
     /// </summary>
     public class CharacterAnimationController : MonoBehaviour
     {

@@ -30,8 +30,8 @@ namespace GameClient.UI.MainMenu
 	}
 
 	/// <summary>
-	/// Purchases in the bank. Currency packs are sold by the platform's store, which this build has none of: such a
-	/// purchase answers unpaid. Premium is bought through the lobby, with a premium voucher when the player owns one,
+	/// Purchases in the bank. Currency packs are sold by the platform's store, which nothing here calls: such a
+	/// purchase fails. Premium is bought through the lobby, with a premium voucher when the player owns one,
 	/// else with hard currency.
 	/// </summary>
 	public class BankController

@@ -906,7 +906,8 @@ namespace GameClient.UI.MainMenu
 
     private void TryTakeTutorialAward()
     {
-      // First returns 0 if no bundle category has this name, so the catalog must contain it.
+      // First returns 0 (no row) if no bundle category has this name; no membership is in category 0, so the
+      // lookup below then only warns.
       ulong tutorAwardCatId =
         LobbyNet.instance.Items.bundleCategory.First(
           entry => entry.name == "menu_tutor_award");

@@ -281,7 +281,7 @@ namespace GameClient.UI.MainMenu
                     else if (bundleReq.item == ItemsManager.Instance.UpgradePointsId) // если требуются очки прокачки, то дальнейшие расчеты для нахождения стоимости арсенал группы
                     {
                         upgradePointsPrice = bundleReq.amount;
-						// Throws if no price in the lobby item list refers to this bundle.
+						// 0 if no price in the lobby item list refers to this bundle.
 						priceID = LobbyNet.instance.Items.price.First(price => price.bundle == bundle.bundle);
                     }
                 }
