@@ -40,6 +40,24 @@ public class ESTests
 		cards.Merge(new CardTables());
 		Assert.Equal(1UL, cards.megaCardEntity.nextID);
 
+		// Every table follows (generated DoCopyTableSet/DoMergeTableSet), the ones only the game code
+		// uses (character, endurance, marker, sniperSway) too; a copy drops the rows it replaces.
+		var d = new GameStateTables();
+		var e = new GameStateTables();
+		foreach (var f in TableSet<GameStateTables>.TableFields)
+		{
+			((dynamic)f.GetValue(d)).Add(8UL);
+			((dynamic)f.GetValue(e)).Add(7UL);
+		}
+		var de = new GameStateTables();
+		de.Copy(d);
+		de.Merge(e);
+		foreach (var f in TableSet<GameStateTables>.TableFields)
+			Assert.True(((ulong[])((dynamic)f.GetValue(de)).ids).SequenceEqual(new ulong[] { 7, 8 }), f.Name);
+		de.Copy(e);
+		foreach (var f in TableSet<GameStateTables>.TableFields)
+			Assert.True(((ulong[])((dynamic)f.GetValue(de)).ids).SequenceEqual(new ulong[] { 7 }), f.Name);
+
 		b.Clear();
 		Assert.Equal(0, b.health.count);
 		Assert.Equal(2000002UL, b.gameEntity.nextID);

@@ -3,6 +3,7 @@ using BEPUutilities;
 using Common;
 using Common.Debug;
 using Common.Game;
+using Common.Lobby;
 using ES;
 using Xunit;
 using Mine = Common.Game.Mine;
@@ -32,26 +33,22 @@ public class GameStateModelTests
 	// The server sends each state as a diff against one the client has (HistoryTableSet,
 	// through the generated DoDiff/DoApply); the client rebuilds it row for row. Columns go in
 	// field-name order, so a model whose names sort unlike the generated columns (Mine) breaks it.
+	// References go as positions in the referred tables; the profiles' ones in the item catalogue.
 	[Fact]
 	public void HistoryDiffRebuildsTheStateOnTheClient()
 	{
 		var users = new UserTables();
 		users.loadout.Add(5, new Loadout { account = 77, name = "l" });
 		var items = new ItemTables();
-		items.item.Add(40, new Item { name = "rifle" });
+		foreach (ulong id in new ulong[] { 40, 100, 101, 102 }) items.item.Add(id, new Item { name = "i" + id });
+		items.league.Add(300, new League { increaseRating = 10 });
 		var server = new HistoryTableSet<GameStateTables>(8, new Logger(10), new TablePacker { columnPatcher = { users = users, items = items } });
 		var client = new HistoryTableSet<GameStateTables>(8, new Logger(10), new TablePacker { columnPatcher = { users = users, items = items } });
 		var buffer = new byte[1 << 16];
 
 		var v2 = Match();
 		v2.Version = 2;
-		server.PushRecordCopy(v2);
-		server.PackDiff(0, 2, new BitPacker(buffer));
-		var got2 = new GameStateTables();
-		Assert.True(client.ApplyDiff(0, new BitPacker(buffer), got2));
-		AssertSame(v2, got2);
-		got2.Version = 2;
-		client.PushRecordCopy(got2);
+		Send(server, client, 0, v2, buffer);
 
 		var v3 = Match();
 		v3.Version = 3;
@@ -60,74 +57,38 @@ public class GameStateModelTests
 		v3.weaponAmmo.Delete(30);
 		v3.client.Add(11, new Client { team = 1, user = 78 });
 		v3.avatar.Add(21, new Avatar { client = 11, spawnTime = 304, team = 1 });
-		server.PushRecordCopy(v3);
-		server.PackDiff(2, 3, new BitPacker(buffer));
-		var got3 = new GameStateTables();
-		Assert.True(client.ApplyDiff(2, new BitPacker(buffer), got3));
-		AssertSame(v3, got3);
+		Send(server, client, 2, v3, buffer);
 
 		// A diff against a version the client no longer holds is refused, not misread.
 		Assert.False(client.ApplyDiff(1234, new BitPacker(buffer), new GameStateTables()));
+
+		// In a match the profiles travel the same way: here an equip change and a repaired possession.
+		var profiles = new HistoryTableSet<UserTables>(4, new Logger(10), new TablePacker { columnPatcher = { items = items } });
+		var clientProfiles = new HistoryTableSet<UserTables>(4, new Logger(10), new TablePacker { columnPatcher = { items = items } });
+		var p2 = ProfileModelTests.Profile();
+		p2.Version = 2;
+		Send(profiles, clientProfiles, 0, p2, buffer);
+		var p3 = ProfileModelTests.Profile();
+		p3.Version = 3;
+		Functions.EquipPossession(p3, 21, 2, 12, EquipmentSlot.RightHand);
+		p3.possessionHealth.AddReplace(10, new PossessionHealth { health = 35 });
+		Send(profiles, clientProfiles, 2, p3, buffer);
 	}
 
-	// Prediction and rollback copy whole states (GameState.Copy, ApplyFullState) and merge them
-	// through the generated DoCopyTableSet/DoMergeTableSet: every table must follow, the ones
-	// only the game code uses (character, endurance, marker, sniperSway) too.
-	[Fact]
-	public void CopyAndMergeReachEveryTable()
+	static void Send<T>(HistoryTableSet<T> server, HistoryTableSet<T> client, int from, T sent, byte[] buffer) where T : TableSet<T>, new()
 	{
-		var a = new GameStateTables();
-		var b = new GameStateTables();
-		foreach (var f in TableSet<GameStateTables>.TableFields)
-		{
-			((dynamic)f.GetValue(a)).Add(8UL);
-			((dynamic)f.GetValue(b)).Add(7UL);
-		}
-		var c = new GameStateTables();
-		c.Copy(a);
-		c.Merge(b);
-		foreach (var f in TableSet<GameStateTables>.TableFields)
-			Assert.True(((ulong[])((dynamic)f.GetValue(c)).ids).SequenceEqual(new ulong[] { 7, 8 }), f.Name);
-		c.Copy(b);
-		foreach (var f in TableSet<GameStateTables>.TableFields)
-			Assert.True(((ulong[])((dynamic)f.GetValue(c)).ids).SequenceEqual(new ulong[] { 7 }), f.Name);
+		server.PushRecordCopy(sent);
+		server.PackDiff(from, sent.Version, new BitPacker(buffer));
+		var got = new T();
+		Assert.True(client.ApplyDiff(from, new BitPacker(buffer), got));
+		AssertSame(sent, got);
+		got.Version = sent.Version;
+		client.PushRecordCopy(got);
 	}
 
-	// The match result is the match state packed whole (generated DoPackFull/DoUnpackFull), then
-	// the possessions' health (GameMatchBase reads both from one stream). The three score tables
-	// share a row type, so only their order keeps them apart.
-	[Fact]
-	public void MatchResultStreamKeepsEachTable()
+	internal static void AssertSame<T>(T want, T got) where T : TableSet<T>, new()
 	{
-		var sent = new MatchStateTables();
-		sent.liveScore.Add(10, new ClientScore { kills = 3, runDistance = 12.5f });
-		sent.totalScore.Add(10, new ClientScore { kills = 40, score = 900 });
-		sent.bestScore.Add(10, new ClientScore { kills = 7, headshots = 2 });
-		sent.matchState.Add(1, new MatchState { matchMode = MatchMode.Finished, matchModeSwitchTime = 9000 });
-		sent.clientMetaData.Add(10, new ClientMetaData { killSequence = 2 });
-		var health = new Table<PossessionHealth>();
-		health.Add(55, new PossessionHealth { health = 97 });
-		var buffer = new byte[4096];
-		var w = new BitPacker(buffer);
-		TableSetPacker.PackFull(sent, w);
-		TablePacker.PackFull(health, w);
-
-		var got = new MatchStateTables();
-		var gotHealth = new Table<PossessionHealth>();
-		var r = new BitPacker(buffer);
-		TableSetPacker.UnpackFull(got, r);
-		TablePacker.UnpackFull(gotHealth, r);
-		Assert.Equal(sent.liveScore.data, got.liveScore.data);
-		Assert.Equal(sent.totalScore.data, got.totalScore.data);
-		Assert.Equal(sent.bestScore.data, got.bestScore.data);
-		Assert.Equal(sent.matchState.data, got.matchState.data);
-		Assert.Equal(0, got.clientMetaData.count);
-		Assert.Equal(97, gotHealth.GetCopy(55).health);
-	}
-
-	static void AssertSame(GameStateTables want, GameStateTables got)
-	{
-		foreach (var f in TableSetPackerFunctions<GameStateTables>.GetTableFields())
+		foreach (var f in TableSetPackerFunctions<T>.GetTableFields())
 		{
 			dynamic w = f.GetValue(want), g = f.GetValue(got);
 			Assert.Equal(((ulong[])w.ids).Take((int)w.count), ((ulong[])g.ids).Take((int)g.count));

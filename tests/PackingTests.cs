@@ -114,8 +114,11 @@ public class PackingTests
 		Assert.Equal(Common.Utility.CalcUsedBits(now.avatar.count), changed.BitLength - same.BitLength);
 	}
 
+	// Table sets travel whole (generated DoPackFull/DoUnpackFull): the lobby's item catalogue, and the match
+	// result, which is the match state then the possessions' health in one stream (GameMatchBase reads both).
+	// The three score tables share a row type, so only their order keeps them apart.
 	[Fact]
-	public void ItemTablesFullPackRoundTrip()
+	public void FullPackRoundTripKeepsEachTable()
 	{
 		var items = new ItemTables();
 		items.item.Add(5, new Item { name = "нож", possessionLimit = -1, slotMask = EquipmentSlot.RightHand | EquipmentSlot.Beacon });
@@ -123,15 +126,38 @@ public class PackingTests
 		items.category.Add(2, new Category { name = "melee" });
 		items.categoryMembership.Add(11, new CategoryMembership { item = 5, category = 2 });
 		items.itemDisplayStats.Add(5, new ItemDisplayStats { item = 5, level = 2, characteristic3 = -0.1f });
+		var sent = new MatchStateTables();
+		sent.liveScore.Add(10, new ClientScore { kills = 3, runDistance = 12.5f });
+		sent.totalScore.Add(10, new ClientScore { kills = 40, score = 900 });
+		sent.bestScore.Add(10, new ClientScore { kills = 7, headshots = 2 });
+		sent.matchState.Add(1, new MatchState { matchMode = MatchMode.Finished, matchModeSwitchTime = 9000 });
+		sent.clientMetaData.Add(10, new ClientMetaData { killSequence = 2 });
+		var health = new Table<PossessionHealth>();
+		health.Add(55, new PossessionHealth { health = 97 });
 		var buf = new byte[8192];
-		TableSetPacker.PackFull(items, new BitPacker(buf));
+		var w = new BitPacker(buf);
+		TableSetPacker.PackFull(items, w);
+		TableSetPacker.PackFull(sent, w);
+		TablePacker.PackFull(health, w);
+
 		var got = new ItemTables();
-		TableSetPacker.UnpackFull(got, new BitPacker(buf));
+		var gotMatch = new MatchStateTables();
+		var gotHealth = new Table<PossessionHealth>();
+		var r = new BitPacker(buf);
+		TableSetPacker.UnpackFull(got, r);
+		TableSetPacker.UnpackFull(gotMatch, r);
+		TablePacker.UnpackFull(gotHealth, r);
 		Same(items.item, got.item);
 		Same(items.category, got.category);
 		Same(items.categoryMembership, got.categoryMembership);
 		Same(items.itemDisplayStats, got.itemDisplayStats);
 		Assert.Equal(0, got.weapon.count);
+		Same(sent.liveScore, gotMatch.liveScore);
+		Same(sent.totalScore, gotMatch.totalScore);
+		Same(sent.bestScore, gotMatch.bestScore);
+		Same(sent.matchState, gotMatch.matchState);
+		Assert.Equal(0, gotMatch.clientMetaData.count);
+		Assert.Equal(97, gotHealth.GetCopy(55).health);
 	}
 
 	[Fact]
@@ -184,11 +210,17 @@ public class PackingTests
 		var a = (L2C.AuthorizationResult)RoundTrip(auth, (k, p) => L2C.unpackers[k](p));
 		Assert.Equal(new object[] { 8UL, auth.result, true, 99UL, auth.singupDate, -1, long.MinValue },
 			new object[] { a.messageId, a.result, a.isNewUser, a.userId, a.singupDate, a.sessionNum, a.restoreSessionKey });
+
+		// The whole profile arrives in GetProfileResult as the same tables (LobbyNet copies them into Users).
+		var profile = new L2C.GetProfileResult { messageId = 3, result = L2C.TransactionResult.Result.Success, userTables = ProfileModelTests.Profile() };
+		var g = (L2C.GetProfileResult)RoundTrip(profile, (k, p) => L2C.unpackers[k](p));
+		Assert.Equal(profile.result, g.result);
+		GameStateModelTests.AssertSame(profile.userTables, g.userTables);
 	}
 
 	static LobbyMessage RoundTrip<T>(T msg, Func<byte, BitPacker, LobbyMessage> unpacker) where T : LobbyMessage
 	{
-		var buf = new byte[256];
+		var buf = new byte[8192];
 		var p = new BitPacker(buf, 4, buf.Length - 4);
 		ProtocolUtility.Pack(msg, p);
 		ProtocolUtility.PackHeader(msg.Kind, (uint)p.Length, buf, 0);

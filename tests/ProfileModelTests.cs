@@ -10,7 +10,7 @@ using Xunit;
 
 public class ProfileModelTests
 {
-	static UserTables Profile()
+	internal static UserTables Profile()
 	{
 		var u = new UserTables();
 		u.account.Add(1, new Account { login = "Игрок", avatarUrl = "http://a/b.png", sessionNum = 4, freeNameChangesCount = 1 });
@@ -24,33 +24,6 @@ public class ProfileModelTests
 		u.matchesCount.Add(1, new MatchesCount { startedMatchesCount = 9, wins = 5, losses = 3 });
 		Functions.EquipPossession(u, 20, 2, 10, EquipmentSlot.RightHand);
 		return u;
-	}
-
-	// The lobby sends the whole profile in GetProfileResult; the client's parser hands it on as the
-	// same tables (LobbyNet copies them into Users).
-	[Fact]
-	public void ProfileFromTheLobbyArrivesWhole()
-	{
-		L2C.Init(false);
-		var sent = Profile();
-		var buf = new byte[8192];
-		var p = new BitPacker(buf, 4, buf.Length - 4);
-		var msg = new L2C.GetProfileResult { messageId = 3, result = L2C.TransactionResult.Result.Success, userTables = sent };
-		Common.Lobby.Protocol.Utility.Pack(msg, p);
-		Common.Lobby.Protocol.Utility.PackHeader(msg.Kind, (uint)p.Length, buf, 0);
-		L2C.GetProfileResult got = null;
-		var parser = new LobbyMessageParser((k, b) => L2C.unpackers[k](b), m => got = (L2C.GetProfileResult)m.message, 64);
-		int available = p.Length + 4;
-		parser.Parse(buf, 0, buf.Length, ref available, null);
-
-		Assert.Equal(L2C.TransactionResult.Result.Success, got.result);
-		foreach (var f in TableSet<UserTables>.TableFields)
-		{
-			dynamic a = f.GetValue(sent), b = f.GetValue(got.userTables);
-			Assert.Equal((ulong[])a.ids, (ulong[])b.ids);
-			for (int i = 0; i < a.count; i++)
-				Assert.True(Equals(a.data[i], b.data[i]), f.Name);
-		}
 	}
 
 	// Equipping fills one slot of one loadout; a modifier sits on one weapon per loadout.
@@ -87,43 +60,5 @@ public class ProfileModelTests
 		u.possession.Add(15, new Possession { account = 9, item = 500, amount = 40 });
 		Assert.Equal(TimeSpan.FromMinutes(8), Functions.GetExtractFreeTime(u, 1, 500));
 		Assert.Equal(TimeSpan.Zero, Functions.GetExtractFreeTime(u, 2, 500));
-	}
-
-	// In a match the profiles travel as diffs (generated DoDiff/DoApply), references as positions
-	// in the referred tables, some of them in the item catalogue.
-	[Fact]
-	public void MatchProfileDiffCarriesAnEquipChange()
-	{
-		var items = new ItemTables();
-		foreach (ulong id in new ulong[] { 100, 101, 102 }) items.item.Add(id, new Item { name = "i" + id });
-		items.league.Add(300, new League { increaseRating = 10 });
-		var server = new HistoryTableSet<UserTables>(4, new Logger(10), new TablePacker { columnPatcher = { items = items } });
-		var client = new HistoryTableSet<UserTables>(4, new Logger(10), new TablePacker { columnPatcher = { items = items } });
-		var buf = new byte[8192];
-
-		var v2 = Profile();
-		v2.Version = 2;
-		server.PushRecordCopy(v2);
-		server.PackDiff(0, 2, new BitPacker(buf));
-		var got = new UserTables();
-		Assert.True(client.ApplyDiff(0, new BitPacker(buf), got));
-		got.Version = 2;
-		client.PushRecordCopy(got);
-
-		var v3 = Profile();
-		v3.Version = 3;
-		Functions.EquipPossession(v3, 21, 2, 12, EquipmentSlot.RightHand);
-		v3.possessionHealth.AddReplace(10, new PossessionHealth { health = 35 });
-		server.PushRecordCopy(v3);
-		server.PackDiff(2, 3, new BitPacker(buf));
-		got = new UserTables();
-		Assert.True(client.ApplyDiff(2, new BitPacker(buf), got));
-
-		Assert.Equal(v3.equipped.data, got.equipped.data);
-		Assert.Equal(new ulong[] { 21 }, got.equipped.ids);
-		Assert.Equal(35, got.possessionHealth.GetCopy(10).health);
-		Assert.Equal(v3.rating.data, got.rating.data);
-		Assert.Equal(v3.loadout.data, got.loadout.data);
-		Assert.Equal(new ulong[] { 100, 101, 102 }, got.possession.data.Select(x => x.item));
 	}
 }
