@@ -85,13 +85,12 @@ namespace BestHTTP
             return new HTTPResponse((int)answer.StatusCode, await answer.Content.ReadAsByteArrayAsync(token).ConfigureAwait(false), UseStreaming);
         }
 
-        // Checked once a frame until the answer is in; a request sent again or aborted meanwhile drops this one.
+        // A request sent again or aborted before the answer is in drops this one.
         void Deliver(Task<HTTPResponse> task, CancellationTokenSource sent)
         {
-            PlayerLoopHost.nextFrame.Add(() =>
+            PlayerLoopHost.WhenDone(task, () =>
             {
                 if (cancel != sent || State != HTTPRequestStates.Processing) return;
-                if (!task.IsCompleted) { Deliver(task, sent); return; }
                 HTTPResponse response = task.Status == TaskStatus.RanToCompletion ? task.Result : null;
                 State = response != null ? HTTPRequestStates.Finished : HTTPRequestStates.Error;
                 if (response != null) OnProgress?.Invoke(this, response.data.Length, response.data.Length);

@@ -1,22 +1,64 @@
-// Stand-in for UnityEngine.Networking (web requests answer with an error: no network in the stand-in),
+// Stand-in for UnityEngine.Networking (a web request hands on to System.Net.Http; its answer arrives on the frame loop),
 // UnityEngine.Advertisements (no ad is ever ready), UnityEngine.Purchasing (nothing the code names) and
 // UnityStandardAssets.CrossPlatformInput (no button is ever down).
 using System;
+using System.Net.Http;
+using System.Threading;
+using System.Threading.Tasks;
 
 namespace UnityEngine.Networking
 {
-    public abstract class DownloadHandler : IDisposable { public void Dispose() { } }
-    public sealed class DownloadHandlerTexture : DownloadHandler { public Texture2D texture => null; }
+    public abstract class DownloadHandler : IDisposable
+    {
+        internal abstract void Received(byte[] data);
+        public void Dispose() { }
+    }
+    public sealed class DownloadHandlerTexture : DownloadHandler
+    {
+        /// <summary>The image received, null until one loads.</summary>
+        public Texture2D texture { get; private set; }
+        internal override void Received(byte[] data)
+        {
+            var image = new Texture2D(2, 2);
+            texture = image.LoadImage(data) ? image : null;
+        }
+    }
     public class UnityWebRequest : IDisposable
     {
+        static readonly HttpClient client = new HttpClient { Timeout = TimeSpan.FromSeconds(60) };
+        readonly string uri;
+        readonly CancellationTokenSource cancel = new CancellationTokenSource();
         AsyncOperation operation;
-        public static UnityWebRequest GetTexture(string uri) => new UnityWebRequest { downloadHandler = new DownloadHandlerTexture() };
+
+        UnityWebRequest(string uri, DownloadHandler handler) { this.uri = uri; downloadHandler = handler; }
+        public static UnityWebRequest GetTexture(string uri) => new UnityWebRequest(uri, new DownloadHandlerTexture());
         public DownloadHandler downloadHandler { get; private set; }
-        public AsyncOperation Send() => operation = new AsyncOperation { done = true };
-        public bool isDone => operation != null;
-        public bool isError => isDone;
-        public string error => isDone ? "Cannot connect to destination host" : null;
-        public void Dispose() { }
+        public bool isDone => operation != null && operation.done;
+        /// <summary>True once done without a successful answer (none came, or its status is not a success).</summary>
+        public bool isError => error != null;
+        public string error { get; private set; }
+
+        public AsyncOperation Send()
+        {
+            operation = new AsyncOperation();
+            Task<(int status, string reason, byte[] data)> task = Fetch();
+            PlayerLoopHost.WhenDone(task, () =>
+            {
+                if (task.Status != TaskStatus.RanToCompletion) error = "Cannot connect to destination host";
+                else if (task.Result.status / 100 != 2) error = task.Result.status + " " + task.Result.reason;
+                else downloadHandler.Received(task.Result.data);
+                operation.done = true;
+            });
+            return operation;
+        }
+
+        async Task<(int, string, byte[])> Fetch()
+        {
+            using HttpResponseMessage answer = await client.GetAsync(uri, cancel.Token).ConfigureAwait(false);
+            return ((int)answer.StatusCode, answer.ReasonPhrase, await answer.Content.ReadAsByteArrayAsync(cancel.Token).ConfigureAwait(false));
+        }
+
+        public void Dispose() => cancel.Cancel();
     }
 }
 

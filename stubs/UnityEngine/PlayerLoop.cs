@@ -54,6 +54,16 @@ namespace UnityEngine
         }
         internal static float realtime => (float)clock.Elapsed.TotalSeconds;
 
+        /// <summary>Calls done on the frame loop once the task has ended (checked once a frame), as an answer from another thread is delivered.</summary>
+        internal static void WhenDone(System.Threading.Tasks.Task task, Action done)
+        {
+            nextFrame.Add(() =>
+            {
+                if (task.IsCompleted) done();
+                else WhenDone(task, done);
+            });
+        }
+
         public static void RunFrame()
         {
             if (Application.targetFrameRate > 0)
