@@ -3,6 +3,7 @@
 using System;
 using Common;
 using Common.Lobby;
+using Common.Debug;
 using static Common.Lobby.Protocol.L2C;
 using GameClient.Analytics;
 using GameClient.Network;
@@ -185,7 +186,7 @@ namespace GameClient.UI.MainMenu.Controllers.Arsenal
         {
             if (item.IsMaxLevel)
             {
-                ClientMonitor.logger.Warning(Common.Debug.LogTag.UI, "Item " + item.Name + " + has max level, so the upgrade can not be done");
+                ClientMonitor.logger.Warning(LogTag.UI, "Item " + item.Name + " + has max level, so the upgrade can not be done");
                 return;
             }
 
@@ -215,7 +216,7 @@ namespace GameClient.UI.MainMenu.Controllers.Arsenal
         {
             if (item == null)
             {
-                ClientMonitor.logger.Warning(Common.Debug.LogTag.UI, "Item == null, it can not be equipped");
+                ClientMonitor.logger.Warning(LogTag.UI, "Item == null, it can not be equipped");
                 return;
             }
 
@@ -284,7 +285,7 @@ namespace GameClient.UI.MainMenu.Controllers.Arsenal
                 {
                     // On failure only an error is logged, and the lock view enabled above is not
                     // released here.
-                    ClientMonitor.logger.Error(Common.Debug.LogTag.UI, "Arsenal group unlock failed");
+                    ClientMonitor.logger.Error(LogTag.UI, "Arsenal group unlock failed");
                 });
                 return true;
             }

@@ -2,6 +2,7 @@
 
 using System;
 using Common;
+using Common.Debug;
 using static Common.Lobby.Protocol.L2C;
 using GameClient.Analytics;
 using UnityEngine;
@@ -90,7 +91,7 @@ namespace GameClient.UI.MainMenu.Controllers.Arsenal
             if (itemInfo != null)
             {
                 Debug.LogError(string.Format("Error! Try buy item {0}, id = {1}, priceId = {2}", itemInfo.Name, itemInfo.Id, itemInfo.CraftRecipe.PriceId));
-                ClientMonitor.logger.Error(Common.Debug.LogTag.UI, string.Format("Error! Try buy item {0}, id = {1}, priceId = {2}", itemInfo.Name, itemInfo.Id, itemInfo.CraftRecipe.PriceId));
+                ClientMonitor.logger.Error(LogTag.UI, string.Format("Error! Try buy item {0}, id = {1}, priceId = {2}", itemInfo.Name, itemInfo.Id, itemInfo.CraftRecipe.PriceId));
             }
             MainMenuApplication.Instance.View.LockView.Disable();
 			var header = LocalizationManager.instance.GetLocalizedValue("ErrorMessageClothesBuyFailedHeader");

@@ -2,10 +2,12 @@
 
 using System;
 using System.Collections.Generic;
+using Common.Debug;
 using static Common.Lobby.Protocol.L2C;
 using GameClient.Analytics;
 using GameClient.Network;
 using GameClient.UI.MainMenu.Models.ArsenalWindow;
+using GameClient.UI.MainMenu.Views;
 using UnityEngine;
 
 #endregion
@@ -36,7 +38,7 @@ namespace GameClient.UI.MainMenu.Controllers.Arsenal
             }
             if (MainMenuApplication.Instance.Model.UserInfoModel.HardCurrency < res)
             {
-                MainMenuApplication.Instance.View.BankView.Open(Views.BankView.ProductCategory.HardCurrency);
+                MainMenuApplication.Instance.View.BankView.Open(BankView.ProductCategory.HardCurrency);
                 return;
             }
             RequestPurchaiseMaterials(missingMaterialsCost, possession, onCompleted);
@@ -114,7 +116,7 @@ namespace GameClient.UI.MainMenu.Controllers.Arsenal
             if (recipe.PriceId != 0)
             {
                 Debug.LogError(string.Format("Can't buy some item in {0}. Error was occurred, when try buy price {1}", recipe.ToString(), id.ToString()));
-                ClientMonitor.logger.Error(Common.Debug.LogTag.UI, string.Format("Can't buy some item in {0}. Error was occurred, when try buy price {1}", recipe.ToString(), id.ToString()));
+                ClientMonitor.logger.Error(LogTag.UI, string.Format("Can't buy some item in {0}. Error was occurred, when try buy price {1}", recipe.ToString(), id.ToString()));
             }
             MainMenuApplication.Instance.View.LockView.Disable();
             var header = LocalizationManager.instance.GetLocalizedValue("ErrorMessageEquipUpgradeFailedHeader");
