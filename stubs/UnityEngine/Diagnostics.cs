@@ -1,4 +1,4 @@
-// Stand-in for the engine's Debug (to the console), Application, UnityException, and the immediate-mode Gizmos/GUI (inert).
+// Stand-in for the engine's Debug (to the console), Application, SystemInfo (this machine's id), UnityException, and the immediate-mode Gizmos/GUI (inert).
 using System;
 
 namespace UnityEngine
@@ -21,6 +21,13 @@ namespace UnityEngine
             System.Globalization.CultureInfo.CurrentUICulture.TwoLetterISOLanguageName == "ru" ? SystemLanguage.Russian : SystemLanguage.English;
         public static void OpenURL(string url) => Debug.Log("OpenURL: " + url);
         public static void Quit() => PlayerLoopHost.Quit();
+    }
+
+    public static class SystemInfo
+    {
+        /// <summary>The same on every start on this machine: a hash of the machine's and the user's names.</summary>
+        public static string deviceUniqueIdentifier => Convert.ToHexString(System.Security.Cryptography.SHA1.HashData(
+            System.Text.Encoding.UTF8.GetBytes(Environment.MachineName + "/" + Environment.UserName))).ToLowerInvariant();
     }
 
     public enum SystemLanguage { English = 10, Russian = 30 }

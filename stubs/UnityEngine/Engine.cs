@@ -1,6 +1,6 @@
 // Stand-in for the engine's services the client calls besides the object model: Input (no key is ever down),
-// Random, Screen, QualitySettings, LayerMask, Physics (nothing to hit), asset bundles (empty), Android bridge (inert),
-// script attributes and enums.
+// Random, Screen, QualitySettings, LayerMask, Physics (nothing to hit), asset bundles (empty), Android bridge (inert
+// but for the Java VK wrapper, handed on to stubs/VK), script attributes and enums.
 using System;
 using System.Collections.Generic;
 
@@ -90,12 +90,20 @@ namespace UnityEngine
 
     public class AndroidJavaObject : IDisposable
     {
+        // The static calls of the Java class where it has a stand-in; null: every call is inert.
+        internal Func<string, object[], object> java;
         public FieldType GetStatic<FieldType>(string fieldName) => default(FieldType);
-        public ReturnType CallStatic<ReturnType>(string methodName, params object[] args) => default(ReturnType);
-        public void CallStatic(string methodName, params object[] args) { }
+        public ReturnType CallStatic<ReturnType>(string methodName, params object[] args) => java?.Invoke(methodName, args) is ReturnType r ? r : default(ReturnType);
+        public void CallStatic(string methodName, params object[] args) => java?.Invoke(methodName, args);
         public void Dispose() { }
     }
-    public class AndroidJavaClass : AndroidJavaObject { public AndroidJavaClass(string className) { } }
+    public class AndroidJavaClass : AndroidJavaObject
+    {
+        public AndroidJavaClass(string className)
+        {
+            if (className.Substring(className.LastIndexOf('.') + 1) == VK.VkWrapper.ClassName) java = VK.VkWrapper.CallStatic;
+        }
+    }
 
     public class PropertyAttribute : Attribute { }
     [AttributeUsage(AttributeTargets.Field)]

@@ -274,5 +274,7 @@ namespace UnityEngine
         internal bool done;
         public bool isDone => done;
         public float progress => done ? 1 : 0;
+        /// <summary>While false, a loaded scene waits to replace the active one.</summary>
+        public bool allowSceneActivation { get; set; } = true;
     }
 }
