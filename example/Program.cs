@@ -84,6 +84,7 @@ public static partial class Program
         singletons.transform.SetParent(root.transform, false);
         var googlePlayGames = new GameObject("GooglePlayGames");
         googlePlayGames.SetActive(false);
+        googlePlayGames.AddComponent<GooglePlayGames.GooglePlayGamesLogin>();
         googlePlayGames.transform.SetParent(root.transform, false);
         var launcher = root.AddComponent<GameClient.Launcher>();
         foreach (var field in new[] { ("singletons", singletons), ("googlePlayGames", googlePlayGames) })
