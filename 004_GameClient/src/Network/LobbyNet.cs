@@ -467,6 +467,7 @@ namespace GameClient.Network {
             // copied.
             lobbyClient.Send(new GetItems(), (GetItemsResult itemsResult) => {
                 Items.Copy(itemsResult.itemTables);
+                Items.Version++;
                 ClientMonitor.logger.Log(LogTag.PROGRAM_FLOW,
                     "...finished fetching items version=" + itemsResult.itemTables.Version, CurrentProfile.UserId);
 

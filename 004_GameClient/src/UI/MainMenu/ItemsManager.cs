@@ -69,8 +69,10 @@ namespace GameClient.UI.MainMenu
 		/// <summary>The item with the id in the collection, or null.</summary>
 		public T SearchItemInCollection<T>(ulong id, IList<T> collection) where T : BaseItemInfo
 		{
-			for (int i = 0; i < collection.Count; i++) {
-				if (collection[i] != null && collection[i].Id == id) {
+			for (int i = 0; i < collection.Count; i++)
+			{
+				if (collection[i] != null && collection[i].Id == id)
+				{
 					return collection[i];
 				}
 			}
@@ -91,8 +93,10 @@ namespace GameClient.UI.MainMenu
 		public List<PriceContent> GetPriceContentByBundleId(ulong bundle)
 		{
 			var result = new List<PriceContent>();
-			for (int i = 0; i < items.price.count; i++) {
-				if (items.price.data[i].bundle == bundle) {
+			for (int i = 0; i < items.price.count; i++)
+			{
+				if (items.price.data[i].bundle == bundle)
+				{
 					ulong price = items.price.ids[i];
 					result.AddRange(Rows(items.priceContent, c => c.price == price));
 				}
@@ -106,7 +110,8 @@ namespace GameClient.UI.MainMenu
 			get
 			{
 				var result = new List<ExtractorInfo>();
-				for (int i = 0; i < items.extractor.count; i++) {
+				for (int i = 0; i < items.extractor.count; i++)
+				{
 					result.Add(new ExtractorInfo { id = items.extractor.ids[i], slot = items.extractor.data[i].slot });
 				}
 				return result;
@@ -126,12 +131,18 @@ namespace GameClient.UI.MainMenu
 			{
 				return ById(items.leagueIncreaseAward, (ulong league, Common.LeagueIncreaseAward row) => {
 					var award = new LeagueIncreaseAward { league = league, priceId = items.price.First(p => p.bundle == row.bundle) };
-					foreach (var content in Rows(items.bundleContent, c => c.bundle == row.bundle)) {
-						if (content.item == HardCurrencyId) {
+					foreach (var content in Rows(items.bundleContent, c => c.bundle == row.bundle))
+					{
+						if (content.item == HardCurrencyId)
+						{
 							award.hardCurrencyAmount = content.amount;
-						} else if (content.item == SoftCurrencyId) {
+						}
+						else if (content.item == SoftCurrencyId)
+						{
 							award.softCurrencyAmount = content.amount;
-						} else {
+						}
+						else
+						{
 							award.item = GetItemInfoById(content.item);
 						}
 					}
@@ -144,7 +155,8 @@ namespace GameClient.UI.MainMenu
 		public LeagueAwardState GetLeagueAwardState(ulong league)
 		{
 			var profile = LobbyNet.instance.CurrentProfile;
-			if (profile.Rating.league < league) {
+			if (profile.Rating.league < league)
+			{
 				return LeagueAwardState.NotAvailable;
 			}
 			var awards = LeagueIncreaseAwardInfo;
@@ -160,7 +172,8 @@ namespace GameClient.UI.MainMenu
 			{
 				var maps = LobbyNet.instance.Maps;
 				var result = new MapInfo[maps.map.count];
-				for (int i = 0; i < result.Length; i++) {
+				for (int i = 0; i < result.Length; i++)
+				{
 					MapRequiredPlayerLevel level;
 					maps.mapRequiredPlayerLevel.TryGetCopy(maps.map.ids[i], out level);
 					result[i] = new MapInfo { name = maps.map.data[i].name, levelRequirement = level.level };
@@ -180,23 +193,31 @@ namespace GameClient.UI.MainMenu
 			{
 				ulong levelId = LevelId, experienceId = ExperienceId;
 				var requirements = new LevelUpRequirementInfo[1];
-				for (int i = 0; i < items.bundleContent.count; i++) {
-					if (items.bundleContent.data[i].item != levelId) {
+				for (int i = 0; i < items.bundleContent.count; i++)
+				{
+					if (items.bundleContent.data[i].item != levelId)
+					{
 						continue;
 					}
 					ulong bundle = items.bundleContent.data[i].bundle;
 					int level = -1, experience = -1;
-					foreach (var requirement in GetBundleRequirementsByBundle(bundle)) {
-						if (requirement.item == levelId) {
+					foreach (var requirement in GetBundleRequirementsByBundle(bundle))
+					{
+						if (requirement.item == levelId)
+						{
 							level = requirement.amount + 1;
-						} else if (requirement.item == experienceId) {
+						}
+						else if (requirement.item == experienceId)
+						{
 							experience = requirement.amount;
 						}
 					}
-					if (level <= 0 || experience < 0) {
+					if (level <= 0 || experience < 0)
+					{
 						continue;
 					}
-					if (level >= requirements.Length) {
+					if (level >= requirements.Length)
+					{
 						Array.Resize(ref requirements, level + 1);
 					}
 					requirements[level] = new LevelUpRequirementInfo {
@@ -212,9 +233,12 @@ namespace GameClient.UI.MainMenu
 		public CraftMaterial.Cost GetMaterialCost(ulong material)
 		{
 			var cost = new CraftMaterial.Cost();
-			foreach (var content in GetBundleContentByItemId(material)) {
-				foreach (var price in GetPriceContentByBundleId(content.bundle)) {
-					if (price.currency == HardCurrencyId) {
+			foreach (var content in GetBundleContentByItemId(material))
+			{
+				foreach (var price in GetPriceContentByBundleId(content.bundle))
+				{
+					if (price.currency == HardCurrencyId)
+					{
 						cost.HardCurrency = price.amount;
 						cost.PriceId = price.price;
 						return cost;
@@ -227,13 +251,17 @@ namespace GameClient.UI.MainMenu
 		/// <summary>The material whose price is paid in this one (its better relative), or 0.</summary>
 		public ulong GetMaterialMadeFrom(ulong material)
 		{
-			for (int i = 0; i < items.priceContent.count; i++) {
-				if (items.priceContent.data[i].currency != material) {
+			for (int i = 0; i < items.priceContent.count; i++)
+			{
+				if (items.priceContent.data[i].currency != material)
+				{
 					continue;
 				}
 				ulong bundle = items.price.GetCopy(items.priceContent.data[i].price).bundle;
-				foreach (var content in Rows(items.bundleContent, c => c.bundle == bundle)) {
-					if (IsMaterial(content.item)) {
+				foreach (var content in Rows(items.bundleContent, c => c.bundle == bundle))
+				{
+					if (IsMaterial(content.item))
+					{
 						return content.item;
 					}
 				}
@@ -244,9 +272,12 @@ namespace GameClient.UI.MainMenu
 		/// <summary>The material this one is bought with (its worse relative), or 0.</summary>
 		public ulong GetMaterialSource(ulong material)
 		{
-			foreach (var content in GetBundleContentByItemId(material)) {
-				foreach (var price in GetPriceContentByBundleId(content.bundle)) {
-					if (IsMaterial(price.currency)) {
+			foreach (var content in GetBundleContentByItemId(material))
+			{
+				foreach (var price in GetPriceContentByBundleId(content.bundle))
+				{
+					if (IsMaterial(price.currency))
+					{
 						return price.currency;
 					}
 				}
@@ -258,10 +289,13 @@ namespace GameClient.UI.MainMenu
 		public bool IsMaterial(ulong item)
 		{
 			BuildItemInfos();
-			if (materials == null) {
+			if (materials == null)
+			{
 				materials = new HashSet<ulong>();
-				for (int i = 0; i < items.bundleUpgrade.count; i++) {
-					foreach (var price in GetPriceContentByBundleId(items.bundleUpgrade.data[i].bundle)) {
+				for (int i = 0; i < items.bundleUpgrade.count; i++)
+				{
+					foreach (var price in GetPriceContentByBundleId(items.bundleUpgrade.data[i].bundle))
+					{
 						materials.Add(price.currency);
 					}
 				}
@@ -276,14 +310,22 @@ namespace GameClient.UI.MainMenu
 			int soft = 0, hard = 0, upgradePoints = 0;
 			var materials = new List<CraftMaterial>();
 			ulong softId = SoftCurrencyId, hardId = HardCurrencyId, pointsId = UpgradePointsId;
-			foreach (var content in Rows(items.priceContent, c => c.price == priceId)) {
-				if (content.currency == softId) {
+			foreach (var content in Rows(items.priceContent, c => c.price == priceId))
+			{
+				if (content.currency == softId)
+				{
 					soft = content.amount;
-				} else if (content.currency == hardId) {
+				}
+				else if (content.currency == hardId)
+				{
 					hard = content.amount;
-				} else if (content.currency == pointsId) {
+				}
+				else if (content.currency == pointsId)
+				{
 					upgradePoints = content.amount;
-				} else {
+				}
+				else
+				{
 					materials.Add(new CraftMaterial(content.currency, content.amount));
 				}
 			}
@@ -298,7 +340,8 @@ namespace GameClient.UI.MainMenu
 		/// </summary>
 		private void BuildItemInfos()
 		{
-			if (itemInfos != null && builtVersion == items.Version) {
+			if (itemInfos != null && builtVersion == items.Version)
+			{
 				return;
 			}
 			builtVersion = items.Version;
@@ -306,7 +349,8 @@ namespace GameClient.UI.MainMenu
 			itemInfos = new Dictionary<ulong, EquipItemInfo>();
 			equipItems = new List<EquipItemInfo>();
 			ulong levelId = LevelId, groupId = ArsenalGroupId, softId = SoftCurrencyId, hardId = HardCurrencyId;
-			for (int i = 0; i < items.item.count; i++) {
+			for (int i = 0; i < items.item.count; i++)
+			{
 				ulong id = items.item.ids[i];
 				var row = items.item.data[i];
 				EquipmentSlot slot = (EquipmentSlot)((int)row.slotMask & -(int)row.slotMask);
@@ -314,47 +358,60 @@ namespace GameClient.UI.MainMenu
 				int level = 0, group = 0;
 				Recipe craft = default(Recipe);
 				var leases = new List<LeaseRecipe>();
-				foreach (var content in GetBundleContentByItemId(id)) {
-					if (items.bundleUpgrade.Any(u => u.bundle == content.bundle)) {
+				foreach (var content in GetBundleContentByItemId(id))
+				{
+					if (items.bundleUpgrade.Any(u => u.bundle == content.bundle))
+					{
 						continue;
 					}
 					ulong price = items.price.First(p => p.bundle == content.bundle);
-					if (price == 0 || craft.PriceId != 0) {
+					if (price == 0 || craft.PriceId != 0)
+					{
 						continue;
 					}
-					if (content.leaseDuration > 0) {
+					if (content.leaseDuration > 0)
+					{
 						var amount = Rows(items.priceContent, c => c.price == price).Find(c => c.currency == softId || c.currency == hardId);
 						leases.Add(new LeaseRecipe { PriceId = price, CurrencyAmount = amount.amount, Duration = TimeSpan.FromSeconds(content.leaseDuration) });
 						continue;
 					}
 					var recipe = GetRecipe(price);
-					if (recipe.SoftCurrency == 0 && recipe.HardCurrency == 0 && recipe.UpgradePoints == 0 && recipe.MaterialRequirements.Length == 0) {
+					if (recipe.SoftCurrency == 0 && recipe.HardCurrency == 0 && recipe.UpgradePoints == 0 && recipe.MaterialRequirements.Length == 0)
+					{
 						continue;
 					}
 					craft = recipe;
-					foreach (var requirement in GetBundleRequirementsByBundle(content.bundle)) {
-						if (requirement.item == levelId) {
+					foreach (var requirement in GetBundleRequirementsByBundle(content.bundle))
+					{
+						if (requirement.item == levelId)
+						{
 							level = requirement.amount;
-						} else if (requirement.item == groupId) {
+						}
+						else if (requirement.item == groupId)
+						{
 							group = requirement.amount;
 						}
 					}
 				}
 				craft.ArsenalCategory = group;
 				info.SetRequirements(level, group, craft, UpgradeRecipesOf(id));
-				for (int j = 0; j < items.itemDisplayStats.count; j++) {
+				for (int j = 0; j < items.itemDisplayStats.count; j++)
+				{
 					var stats = items.itemDisplayStats.data[j];
-					if (stats.item == id) {
+					if (stats.item == id)
+					{
 						info.Stats[stats.level] = new EquipItemStats(new[] { stats.characteristic0, stats.characteristic1, stats.characteristic2,
 							stats.characteristic3, stats.characteristic4, stats.characteristic5, stats.characteristic6, stats.characteristic7,
 							stats.characteristic8, stats.characteristic9 }, stats.power);
 					}
 				}
-				if (leases.Count > 0 && craft.PriceId == 0) {
+				if (leases.Count > 0 && craft.PriceId == 0)
+				{
 					info = new LeaseEquipItemInfo(info, leases.ToArray());
 				}
 				itemInfos[id] = info;
-				if (slot != EquipmentSlot.None) {
+				if (slot != EquipmentSlot.None)
+				{
 					equipItems.Add(info);
 				}
 			}
@@ -364,13 +421,16 @@ namespace GameClient.UI.MainMenu
 		private Recipe[] UpgradeRecipesOf(ulong id)
 		{
 			var recipes = new Recipe[0];
-			for (int i = 0; i < items.bundleUpgrade.count; i++) {
+			for (int i = 0; i < items.bundleUpgrade.count; i++)
+			{
 				var upgrade = items.bundleUpgrade.data[i];
 				ulong price = upgrade.item == id ? items.price.First(p => p.bundle == upgrade.bundle) : 0;
-				if (price == 0) {
+				if (price == 0)
+				{
 					continue;
 				}
-				if (upgrade.level >= recipes.Length) {
+				if (upgrade.level >= recipes.Length)
+				{
 					Array.Resize(ref recipes, upgrade.level + 1);
 				}
 				recipes[upgrade.level] = GetRecipe(price);
@@ -381,8 +441,10 @@ namespace GameClient.UI.MainMenu
 		private ItemCategory CategoryOf(ulong id)
 		{
 			ItemCategory result = ItemCategory.None, category;
-			foreach (var membership in Rows(items.categoryMembership, m => m.item == id)) {
-				if (Enum.TryParse(items.category.GetCopy(membership.category).name, out category)) {
+			foreach (var membership in Rows(items.categoryMembership, m => m.item == id))
+			{
+				if (Enum.TryParse(items.category.GetCopy(membership.category).name, out category))
+				{
 					result |= category;
 				}
 			}
@@ -397,8 +459,10 @@ namespace GameClient.UI.MainMenu
 		private static List<T> Rows<T>(ES.Table<T> table, Func<T, bool> predicate) where T : ES.IComponent, new()
 		{
 			var result = new List<T>();
-			for (int i = 0; i < table.count; i++) {
-				if (predicate(table.data[i])) {
+			for (int i = 0; i < table.count; i++)
+			{
+				if (predicate(table.data[i]))
+				{
 					result.Add(table.data[i]);
 				}
 			}
@@ -408,11 +472,13 @@ namespace GameClient.UI.MainMenu
 		private static R[] ById<T, R>(ES.Table<T> table, Func<ulong, T, R> make) where T : ES.IComponent, new()
 		{
 			ulong max = 0;
-			for (int i = 0; i < table.count; i++) {
+			for (int i = 0; i < table.count; i++)
+			{
 				max = Math.Max(max, table.ids[i]);
 			}
 			var result = new R[table.count == 0 ? 0 : (int)max + 1];
-			for (int i = 0; i < table.count; i++) {
+			for (int i = 0; i < table.count; i++)
+			{
 				result[table.ids[i]] = make(table.ids[i], table.data[i]);
 			}
 			return result;
