@@ -2,13 +2,15 @@ using Common.Debug;
 using GameClient.Audio;
 using GameClient.Managers;
 using GameClient.UI;
+using UnityEngine;
 using UnityEngine.SceneManagement;
 
 namespace GameClient.Loaders
 {
 	/// <summary>
 	/// Loads scenes by name behind the loading screen. When the engine reports the scene loaded, Load turns true and
-	/// SingletonManager calls OnSceneLoaded on its next update, which tells the managers the new scene's type.
+	/// SingletonManager calls OnSceneLoaded on its next update, which tells the managers the new scene's type. The main
+	/// menu's models read the profile as the scene starts, so the MainMenu scene waits for the sign-in to let it in.
 	/// </summary>
 	public class SceneLoader
 	{
@@ -22,6 +24,7 @@ namespace GameClient.Loaders
 		private static SceneLoader instance;
 		private static string sceneName;
 		private static SceneType sceneType;
+		private static AsyncOperation loading;
 
 		public static bool Load { get; private set; }
 
@@ -32,7 +35,8 @@ namespace GameClient.Loaders
 
 		public SceneLoader()
 		{
-			if (instance != null) {
+			if (instance != null)
+			{
 				SceneManager.sceneLoaded -= instance.SceneWasLoaded;
 			}
 			instance = this;
@@ -46,13 +50,20 @@ namespace GameClient.Loaders
 			sceneType = type;
 			Load = false;
 			MainCanvas.ShowLoadingScreen();
-			SceneManager.LoadSceneAsync(name);
+			loading = SceneManager.LoadSceneAsync(name);
+			loading.allowSceneActivation = type != SceneType.MainMenu || LoginManager.instance.SignedIn;
+		}
+
+		/// <summary>Lets the scene being loaded start once it is in.</summary>
+		public static void AllowSceneActivation()
+		{
+			loading.allowSceneActivation = true;
 		}
 
 		public static void OnSceneLoaded()
 		{
 			Load = false;
-			ClientMonitor.logger.Log(LogTag.PROGRAM_FLOW, "Scene loaded: " + sceneName);
+			ClientMonitor.logger.Log(LogTag.PROGRAM_FLOW, sceneName + " scene activated");
 			GuiManager.Instance.SceneWasLoaded(sceneType);
 			AudioManager.Instance.SceneWasLoaded(sceneType);
 		}
@@ -60,7 +71,8 @@ namespace GameClient.Loaders
 		private void SceneWasLoaded(Scene scene, LoadSceneMode mode)
 		{
 			// Only the scene asked for last counts; an earlier request still finishing is ignored.
-			if (scene.name == sceneName) {
+			if (scene.name == sceneName)
+			{
 				Load = true;
 			}
 		}

@@ -1,0 +1,93 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
+using UnityEngine;
+
+// The boot scene as example/ builds it, run on the engine stand-in's frame loop against a small content server and the
+// lobby server stand-in, each on a free loopback port; the client's Config (in a test copy of its Resources folder)
+// points at them.
+public sealed class ClientHost : IDisposable
+{
+    readonly string dir = Path.Combine(Path.GetTempPath(), "client-host-" + Guid.NewGuid().ToString("N"));
+    public readonly int contentPort = FreePort(), lobbyPort = FreePort();
+    public readonly List<string> requests = new List<string>();
+    HttpListener content;
+    public LobbyServer.Server Lobby { get; private set; }
+    public Transform Canvas { get; private set; }
+
+    public ClientHost()
+    {
+        PlayerLoopHost.Reset();
+        System.Globalization.CultureInfo.CurrentUICulture = System.Globalization.CultureInfo.InvariantCulture;
+        string resources = Path.Combine(dir, "Resources"), from = PlayerLoopHost.resourcesPath;
+        foreach (string f in Directory.GetFiles(from, "*", SearchOption.AllDirectories))
+        {
+            string to = Path.Combine(resources, Path.GetRelativePath(from, f));
+            Directory.CreateDirectory(Path.GetDirectoryName(to));
+            File.WriteAllText(to, File.ReadAllText(f).Replace("127.0.0.1:8080", "127.0.0.1:" + contentPort)
+                .Replace("<lobbyPort>4000</lobbyPort>", "<lobbyPort>" + lobbyPort + "</lobbyPort>"));
+        }
+        PlayerLoopHost.resourcesPath = resources;
+        PlayerLoopHost.persistentDataPath = Path.Combine(dir, "persistent");
+        File.WriteAllText(Path.Combine(PlayerLoopHost.persistentDataPath, "tut"), "");
+    }
+
+    public void Dispose()
+    {
+        PlayerLoopHost.Reset();
+        PlayerLoopHost.resourcesPath = null;
+        content?.Close();
+        Lobby?.Stop();
+        Directory.Delete(dir, true);
+    }
+
+    static int FreePort()
+    {
+        var probe = new TcpListener(IPAddress.Loopback, 0);
+        probe.Start();
+        int port = ((IPEndPoint)probe.LocalEndpoint).Port;
+        probe.Stop();
+        return port;
+    }
+
+    public void ServeContent(string version)
+    {
+        content = new HttpListener();
+        content.Prefixes.Add("http://127.0.0.1:" + contentPort + "/");
+        content.Start();
+        content.BeginGetContext(Answer, content);
+        void Answer(IAsyncResult r)
+        {
+            HttpListenerContext c;
+            try { c = content.EndGetContext(r); content.BeginGetContext(Answer, content); } catch (Exception) { return; }
+            string path = c.Request.Url.AbsolutePath;
+            lock (requests) requests.Add(path);
+            string body = path == "/content_android/Version.txt" ? version
+                : path == "/logger_control.config" ? "<LoggerConfig><LoggingMode>LogAll</LoggingMode><MinLevel>Info</MinLevel></LoggerConfig>" : null;
+            c.Response.StatusCode = body == null ? 404 : 200;
+            byte[] data = Encoding.UTF8.GetBytes(body ?? "");
+            c.Response.OutputStream.Write(data, 0, data.Length);
+            c.Response.Close();
+        }
+    }
+
+    public void StartLobby()
+    {
+        Lobby = new LobbyServer.Server(lobbyPort);
+        Lobby.Start();
+    }
+
+    /// <summary>Creates the boot scene and runs it: the error or reconnect window if one opens, else null once a scene is loaded.</summary>
+    public Transform Boot()
+    {
+        CreateBootScene();
+        return RunToSceneOrWindow();
+    }
+
+    public void CreateBootScene() => Canvas = Program.CreateBootScene();
+
+    public Transform RunToSceneOrWindow() => Program.RunToSceneOrWindow(Canvas, 300, out _);
+}
