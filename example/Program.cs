@@ -54,9 +54,9 @@ public static partial class Program
     }
 
     // The boot scene: Launcher with `singletons` (holding SingletonManager) and `googlePlayGames` (holding Google
-    // sign-in) under it, and the canvas. Frames run until the requested scene is loaded, Launcher opens its error window
-    // or the sign-in's reconnect window opens; the log is printed as it goes. Without the 'tut' marker in persistent
-    // data the tutorial scene is requested first.
+    // sign-in) under it, and the canvas. Frames run until the requested scene is loaded or a window opens (Launcher's
+    // error window, the sign-in's reconnect window or a fatal error's); the log is printed as it goes. Without the 'tut'
+    // marker in persistent data the tutorial scene is requested first.
     static int BootScene()
     {
         PlayerLoopHost.persistentDataPath = Path.Combine(Path.GetTempPath(), "game-client");
@@ -65,9 +65,9 @@ public static partial class Program
         Transform canvas = CreateBootScene();
         int frames;
         Transform window = RunToSceneOrWindow(canvas, 900, out frames);
-        if (window != null && window.name == "ReconnectMessage(Clone)")
+        if (window != null && window.name != "LaunchError(Clone)")
         {
-            Console.WriteLine($"reconnect window after {frames} frames: no sign-in to the lobby at {GameClient.Launcher.ConfigStorage.lobbyAddress}:{GameClient.Launcher.ConfigStorage.lobbyPort}");
+            Console.WriteLine($"{window.name} after {frames} frames, signing in to the lobby at {GameClient.Launcher.ConfigStorage.lobbyAddress}:{GameClient.Launcher.ConfigStorage.lobbyPort}");
             return 1;
         }
         if (window != null)
@@ -99,12 +99,13 @@ public static partial class Program
         return canvas.transform;
     }
 
-    // Runs frames until Launcher opens its error window or the lobby's reconnect window opens (returned) or the requested
-    // scene is loaded (null).
+    // Runs frames until Launcher opens its error window, the sign-in's reconnect window or a fatal error's window opens
+    // (returned) or the requested scene is loaded (null).
     public static Transform RunToSceneOrWindow(Transform canvas, int maxFrames, out int frames)
     {
         Transform window = null;
-        frames = PlayerLoopHost.RunUntil(() => (window = canvas.Find("LaunchError(Clone)") ?? canvas.Find("ReconnectMessage(Clone)")) != null
+        frames = PlayerLoopHost.RunUntil(() => (window = canvas.Find("LaunchError(Clone)") ?? canvas.Find("ReconnectMessage(Clone)")
+                ?? canvas.Find("FatalErrorMessage(Clone)")) != null
             || SceneManager.GetActiveScene().name != "" && !GameClient.Loaders.SceneLoader.Load, maxFrames);
         return window;
     }

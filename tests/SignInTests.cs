@@ -103,4 +103,30 @@ public class SignInTests : IDisposable
         Assert.NotEqual(sessionKey, lobbyNet.RestoreSessionKey);
         Assert.Null(Window("ReconnectMessage"));
     }
+
+    [Fact]
+    public void WhenTheRestoreTriesRunOutTheReconnectWindowOpens()
+    {
+        Assert.Null(host.Boot());
+        host.Lobby.Stop();
+        PlayerLoopHost.RunUntil(() => Window("ReconnectMessage") != null, 200);
+        Assert.NotNull(Window("ReconnectMessage"));
+        Assert.Equal(LoginManager.MaxRestoreTryCount, LobbyNet.instance.ConnectionRestoreTryCount);
+    }
+
+    [Fact]
+    public void ASignInWithoutALobbyOpensTheReconnectWindowWhoseButtonSignsInOnceItIsUp()
+    {
+        host.Lobby.Stop();
+        Transform window = host.Boot();
+        Assert.Equal("ReconnectMessage(Clone)", window?.name);
+        Assert.Equal("", SceneManager.GetActiveScene().name);
+
+        host.StartLobby();
+        Assert.True(PlayerLoopHost.Click("ReconnectMessage(Clone)"));
+        PlayerLoopHost.RunFrame();
+        Assert.Null(host.RunToSceneOrWindow());
+        Assert.Equal("MainMenu", SceneManager.GetActiveScene().name);
+        Assert.True(LoginManager.instance.SignedIn);
+    }
 }
