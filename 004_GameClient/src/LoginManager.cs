@@ -60,8 +60,8 @@ namespace GameClient
 		}
 
 		/// <summary>
-		/// A guest authorization, then server time, items and cards, maps, profile and current-match info, each asked
-		/// for once the one before is in. A failed authorization is LobbyNet's to report.
+		/// A guest authorization (LobbyNet asks for the server time with it), then items and cards, maps, profile and
+		/// current-match info, each asked for once the one before is in. A failed authorization is LobbyNet's to report.
 		/// </summary>
 		public void SignIn()
 		{
@@ -82,14 +82,14 @@ namespace GameClient
 			signIn = SingletonManager.Instance.StartCoroutine(lobbyNet.SendLoginData(auth, userId => {
 				PlayerPrefs.SetString(GuestKeyPrefsKey, auth.key);
 				PlayerPrefs.Save();
-				lobbyNet.GetServerTime(serverTime => {
-					ClientMonitor.logger.Log(LogTag.PROGRAM_FLOW, "Server time: " + serverTime.ToString("yyyy-MM-dd HH:mm:ss"), userId);
-					lobbyNet.RequestItemsAndCards(() => lobbyNet.RequestMaps(() => {
-						ClientMonitor.logger.Log(LogTag.PROGRAM_FLOW, "Catalogue received: " + lobbyNet.Items.item.count + " items, "
-							+ lobbyNet.Items.bundle.count + " bundles, " + lobbyNet.Cards.card.count + " cards, " + lobbyNet.Maps.map.count + " maps", userId);
-						lobbyNet.RequestProfile(() => ProfileReceived(userId));
-					}));
-				});
+				lobbyNet.RequestItemsAndCards(() => lobbyNet.RequestMaps(() => {
+					// The server time, asked for by LobbyNet on the authorization, came in before the items.
+					ClientMonitor.logger.Log(LogTag.PROGRAM_FLOW, "Server time: "
+						+ DateTime.Now.Subtract(lobbyNet.ClientServerTimeDiff).ToString("yyyy-MM-dd HH:mm:ss"), userId);
+					ClientMonitor.logger.Log(LogTag.PROGRAM_FLOW, "Catalogue received: " + lobbyNet.Items.item.count + " items, "
+						+ lobbyNet.Items.bundle.count + " bundles, " + lobbyNet.Cards.card.count + " cards, " + lobbyNet.Maps.map.count + " maps", userId);
+					lobbyNet.RequestProfile(() => ProfileReceived(userId));
+				}));
 			}, () => signIn = null));
 		}
 
