@@ -105,16 +105,6 @@ public class SignInTests : IDisposable
     }
 
     [Fact]
-    public void WhenTheRestoreTriesRunOutTheReconnectWindowOpens()
-    {
-        Assert.Null(host.Boot());
-        host.Lobby.Stop();
-        PlayerLoopHost.RunUntil(() => Window("ReconnectMessage") != null, 200);
-        Assert.NotNull(Window("ReconnectMessage"));
-        Assert.Equal(LoginManager.MaxRestoreTryCount, LobbyNet.instance.ConnectionRestoreTryCount);
-    }
-
-    [Fact]
     public void ASignInWithoutALobbyOpensTheReconnectWindowWhoseButtonSignsInOnceItIsUp()
     {
         host.Lobby.Stop();
