@@ -467,6 +467,7 @@ namespace GameClient.Network {
             // copied.
             lobbyClient.Send(new GetItems(), (GetItemsResult itemsResult) => {
                 Items.Copy(itemsResult.itemTables);
+                // The version does not travel; a new one tells ItemsManager to build its models again.
                 Items.Version++;
                 ClientMonitor.logger.Log(LogTag.PROGRAM_FLOW,
                     "...finished fetching items version=" + itemsResult.itemTables.Version, CurrentProfile.UserId);
