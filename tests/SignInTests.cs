@@ -27,7 +27,7 @@ public class SignInTests : IDisposable
     {
         LobbyNet before = LobbyNet.instance;
         host.CreateBootScene();
-        PlayerLoopHost.RunUntil(() => LobbyNet.instance != before && LobbyNet.instance.Connecting, 300);
+        PlayerLoopHost.RunUntil(() => LobbyNet.instance != before && LobbyNet.instance.LobbyClientCreated, 300);
         // Read before the items arrive: the models built from none are built again once they are in.
         Assert.Empty(ItemsManager.Instance.EquipItems);
 
