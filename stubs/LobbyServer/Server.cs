@@ -89,7 +89,6 @@ namespace LobbyServer
         public void Start()
         {
             listener = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
-            listener.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.ReuseAddress, true);
             listener.Bind(new IPEndPoint(IPAddress.Loopback, port));
             listener.Listen(16);
             new Thread(Accept) { IsBackground = true, Name = "lobby accept" }.Start();
