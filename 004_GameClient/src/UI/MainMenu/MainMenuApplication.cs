@@ -27,13 +27,14 @@ namespace GameClient.UI.MainMenu
 			View = GetComponent<MainMenuView>();
 		}
 
-		/// <summary>Once every panel exists, the controllers and panels look up what they use.</summary>
+		/// <summary>Once every panel exists, the controllers and panels look up what they use and the user info is drawn.</summary>
 		private void Start()
 		{
 			Controller.ArsenalController.InitReferences();
 			foreach (var referencing in GetComponentsInChildren<IReferencingObject>(true)) {
 				referencing.InitReferences();
 			}
+			Controller.UserInfoController.RefreshUserInfo();
 		}
 
 		private void Update()

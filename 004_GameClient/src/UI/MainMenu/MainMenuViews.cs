@@ -39,7 +39,8 @@ namespace GameClient.UI.MainMenu
 
 		private void Update()
 		{
-			if (delayLeft > 0 && (delayLeft -= Time.deltaTime) <= 0) {
+			if (delayLeft > 0 && (delayLeft -= Time.deltaTime) <= 0)
+			{
 				messageObject.SetActive(true);
 			}
 		}
@@ -73,9 +74,11 @@ namespace GameClient.UI.MainMenu
 		private void Awake()
 		{
 			int count = ItemsManager.Instance.LeagueIncreaseAwardInfo.Length;
-			for (int league = 0; league < count; league++) {
+			for (int league = 0; league < count; league++)
+			{
 				var awardTransform = transform.FindChildRecursively("LeagueAward" + league);
-				if (awardTransform == null) {
+				if (awardTransform == null)
+				{
 					continue;
 				}
 				var award = new LeagueAwardView(awardTransform);
@@ -86,7 +89,8 @@ namespace GameClient.UI.MainMenu
 
 		public void AddObserver(ILeagueAwardViewObserver observer)
 		{
-			foreach (var award in awards) {
+			foreach (var award in awards)
+			{
 				award.AddObserver(observer);
 			}
 		}
@@ -94,7 +98,8 @@ namespace GameClient.UI.MainMenu
 		/// <summary>Redraws the awards.</summary>
 		public void OnEnable()
 		{
-			foreach (var award in awards) {
+			foreach (var award in awards)
+			{
 				award.Update();
 			}
 		}
@@ -141,21 +146,25 @@ namespace GameClient.UI.MainMenu
 		public void Stop()
 		{
 			stopped = true;
-			if (effect != null) {
+			if (effect != null)
+			{
 				UnityEngine.Object.Destroy(effect);
 			}
 		}
 
 		internal bool Tick(float deltaTime)
 		{
-			if (stopped) {
+			if (stopped)
+			{
 				return true;
 			}
-			if ((timeLeft -= deltaTime) > 0) {
+			if ((timeLeft -= deltaTime) > 0)
+			{
 				return false;
 			}
 			Stop();
-			if (onComplete != null) {
+			if (onComplete != null)
+			{
 				onComplete();
 			}
 			return true;
@@ -170,7 +179,8 @@ namespace GameClient.UI.MainMenu
 		public void SetDirection(MovementDirection direction)
 		{
 			this.direction = direction;
-			if (transform != null) {
+			if (transform != null)
+			{
 				ApplyDirection();
 			}
 		}
@@ -216,9 +226,12 @@ namespace GameClient.UI.MainMenu
 			get { return toggle.isOn; }
 			set
 			{
-				if (value && toggle.isOn) {
+				if (value && toggle.isOn)
+				{
 					toggle.onValueChanged.Invoke(true);
-				} else {
+				}
+				else
+				{
 					toggle.isOn = value;
 				}
 			}
