@@ -18,6 +18,7 @@ public static partial class Program
         {
             case "camera-path": return CameraPath();
             case "launcher": return BootScene();
+            case "menu": return Menu(args.Skip(1).ToArray());
             default:
                 Console.Error.WriteLine("usage: dotnet run --project example -- camera-path|launcher");
                 return 2;

@@ -1,0 +1,102 @@
+// The MainMenu scene's part: on that scene's load, the menu's root with its behaviours and serialized fields, the
+// model turner and the spawn point; and the menu job, which clicks through the menu and prints what it shows.
+using System;
+using System.IO;
+using System.Reflection;
+using GameClient.UI.MainMenu;
+using GameClient.UI.MainMenu.Views;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+
+public static partial class Program
+{
+    // Signs in (the lobby stand-in must run), opens the menu, prints the screen, then clicks each path and prints the
+    // screen again once the menu has settled.
+    static int Menu(string[] clicks)
+    {
+        PlayerLoopHost.persistentDataPath = Path.Combine(Path.GetTempPath(), "game-client-menu");
+        File.WriteAllText(Path.Combine(PlayerLoopHost.persistentDataPath, "tut"), "");
+        AddMainMenuScene();
+        Transform canvas = CreateBootScene();
+        if (!RunToMenu(canvas, 3000))
+        {
+            Console.WriteLine("the main menu did not open");
+            return 1;
+        }
+        Console.WriteLine("=== main menu");
+        Console.Write(PlayerLoopHost.Screen());
+        foreach (string path in clicks)
+        {
+            bool found = PlayerLoopHost.Click(path);
+            Settle();
+            Console.WriteLine("=== " + path + (found ? "" : " (nothing there)"));
+            Console.Write(PlayerLoopHost.Screen());
+        }
+        return 0;
+    }
+
+    // From now on every load of the MainMenu scene creates its objects.
+    public static void AddMainMenuScene()
+    {
+        SceneManager.sceneLoaded += (scene, mode) =>
+        {
+            if (scene.name == "MainMenu") CreateMainMenuScene();
+        };
+    }
+
+    // Runs frames until the menu is open and its loading screen hidden; false if that does not happen in time.
+    public static bool RunToMenu(Transform canvas, int maxFrames)
+    {
+        PlayerLoopHost.RunUntil(() => MainMenuApplication.Instance != null && canvas.Find("LoadingScreen") == null, maxFrames);
+        if (MainMenuApplication.Instance == null || canvas.Find("LoadingScreen") != null) return false;
+        Settle();
+        return true;
+    }
+
+    // Runs frames until the screen's print stays the same for a while (fades and lobby answers done).
+    public static void Settle()
+    {
+        string last = null;
+        int same = 0;
+        for (int i = 0; i < 600 && same < 20; i++)
+        {
+            PlayerLoopHost.RunFrame();
+            string now = PlayerLoopHost.Screen();
+            same = now == last ? same + 1 : 0;
+            last = now;
+        }
+    }
+
+    // The scene's root holds the application, the mobile view with its prefabs container, the 3D preview and the
+    // menu's animator (the application wakes first); under it the model turner; the spawn point at the scene's root.
+    static void CreateMainMenuScene()
+    {
+        new GameObject("spawnPoint");
+        var root = new GameObject("MainMenu");
+        root.SetActive(false);
+        root.AddComponent<Canvas>();
+        root.AddComponent<MainMenuApplication>();
+        root.AddComponent<MainMenuViewMobile>();
+        var container = root.AddComponent<MainMenuPrefabsContainer>();
+        root.AddComponent<PlayerModel3DView>();
+        root.AddComponent<Animator>();
+        new GameObject("Rotator", typeof(Rotator)).transform.SetParent(root.transform, false);
+
+        string basePrefabs = (string)typeof(MainMenuView).GetField("BASE_PREFABS_PATH", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null);
+        foreach (FieldInfo field in typeof(MainMenuPrefabsContainer).GetFields())
+        {
+            object prefab = UnityEngine.Resources.Load(basePrefabs + PrefabNames[field.Name]);
+            field.SetValue(container, field.FieldType == typeof(GameObject) ? prefab : ((GameObject)prefab).GetComponent(field.FieldType));
+        }
+        root.SetActive(true);
+    }
+
+    static readonly System.Collections.Generic.Dictionary<string, string> PrefabNames = new System.Collections.Generic.Dictionary<string, string>
+    {
+        ["TopPanelView"] = "TopPanel", ["UserInfoView"] = "UserInfo", ["LockView"] = "LockWindow",
+        ["MessagesPanelView"] = "MessagesPanel", ["ChestOpenAnimationView"] = "ChestOpenAnimation",
+        ["PremiumPanelView"] = "PremiumPanel", ["AdsView"] = "AdsPanel", ["MatchResultsView"] = "MatchResults",
+        ["MatchSearchingView"] = "MatchSearching", ["PlayerModelPreloader"] = "3dPlayerModelPreloader",
+        ["VersionPanel"] = "VersionPanel", ["AdsPanelOpenButton"] = "AdsPanelOpenButton", ["arsenalNew"] = "ArsenalNew",
+    };
+}
