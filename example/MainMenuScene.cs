@@ -27,7 +27,10 @@ public static partial class Program
         Console.Write(PlayerLoopHost.Screen());
         foreach (string path in clicks)
         {
-            bool found = PlayerLoopHost.Click(path);
+            bool found = false;
+            // As the engine does, an exception in a click handler is logged and the frames go on.
+            try { found = PlayerLoopHost.Click(path); }
+            catch (Exception e) { Debug.LogException(e); found = true; }
             Settle();
             Console.WriteLine("=== " + path + (found ? "" : " (nothing there)"));
             Console.Write(PlayerLoopHost.Screen());

@@ -268,7 +268,7 @@ namespace GameClient.UI.MainMenu.Views
             {
                 return;
             }
-            if (info.activityInfo.state == ActivityState.Active)
+            if (info.activityInfo.state == ActivityState.NotActive)
             {
                 if (blockingObjectsAmount == 0)
                 {
@@ -284,7 +284,7 @@ namespace GameClient.UI.MainMenu.Views
         /// <summary>
         /// Counts the screens currently covering the panel. Each one that closes decrements the
         /// count, and the panel reappears when it reaches zero. The count is clamped at zero so
-        /// extra "active" events cannot push it negative.
+        /// extra "not active" events cannot push it negative.
         /// </summary>
         private void ProcessActivityInfo(ActivityInfo info)
         {
@@ -293,7 +293,7 @@ namespace GameClient.UI.MainMenu.Views
                 return;
             }
 
-            if (info.state == ActivityState.Active)
+            if (info.state == ActivityState.NotActive)
             {
                 if (--blockingObjectsAmount <= 0)
                 {

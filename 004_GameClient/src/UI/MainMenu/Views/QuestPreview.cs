@@ -77,7 +77,7 @@ namespace GameClient.UI.MainMenu.Views
 
         /// <summary>
         /// Same blocking counter as the chest panel. The counter is clamped at zero after an
-        /// "active" event.
+        /// "not active" event.
         /// </summary>
         private void ProcessActivityInfo(ActivityInfo info)
         {
@@ -86,7 +86,7 @@ namespace GameClient.UI.MainMenu.Views
                 return;
             }
 
-            if (info.state == ActivityState.Active)
+            if (info.state == ActivityState.NotActive)
             {
                 if (--blockingObjectsAmount <= 0)
                 {
@@ -107,7 +107,7 @@ namespace GameClient.UI.MainMenu.Views
             {
                 return;
             }
-            if (info.activityInfo.state == ActivityState.Active)
+            if (info.activityInfo.state == ActivityState.NotActive)
             {
                 if (blockingObjectsAmount == 0)
                 {
