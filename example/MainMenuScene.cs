@@ -56,16 +56,17 @@ public static partial class Program
         return true;
     }
 
-    // Runs frames until the screen's print stays the same for a while (fades and lobby answers done).
+    // Runs frames until the screen's print has stayed the same for two seconds of game time (fades, concealers and
+    // lobby answers done), at most twenty seconds.
     public static void Settle()
     {
         string last = null;
-        int same = 0;
-        for (int i = 0; i < 600 && same < 20; i++)
+        float since = Time.time, start = Time.time;
+        while (Time.time - since < 2f && Time.time - start < 20f)
         {
             PlayerLoopHost.RunFrame();
             string now = PlayerLoopHost.Screen();
-            same = now == last ? same + 1 : 0;
+            if (now != last) since = Time.time;
             last = now;
         }
     }

@@ -77,16 +77,16 @@ namespace GameClient.UI.MainMenu.Views
         }
 
         /// <summary>
-        /// NotActive hides the button and increments the count. Active decrements it. At zero or
-        /// below the button shows and the count resets to 0, so an extra Active cannot push it
-        /// negative. Example: two panels go NotActive (2), one returns (1, still hidden), the other
-        /// returns (0, shown).
+        /// Active hides the button and increments the count. NotActive decrements it. At zero or
+        /// below the button shows and the count resets to 0, so an extra NotActive cannot push it
+        /// negative. Example: two panels go Active (2), one closes (1, still hidden), the other
+        /// closes (0, shown).
         /// </summary>
         private void ProcessActivityInfo(ActivityInfo info)
         {
 			if (info.stateChanged)
 			{
-				if (info.state == ActivityState.NotActive)
+				if (info.state == ActivityState.Active)
 				{
                     Hide();
 					blockingObjectsAmount++;
@@ -116,7 +116,7 @@ namespace GameClient.UI.MainMenu.Views
 
             if (!info.activityInfo.stateChanged)
                 return;
-            // Inverted rule: the tutorial going NotActive shows the button. This bypasses
+            // The tutorial going NotActive shows the button. This bypasses
             // blockingObjectsAmount.
             if (info.activityInfo.state == ActivityState.NotActive)
             {
