@@ -16,13 +16,14 @@ public static partial class Program
     {
         PlayerLoopHost.persistentDataPath = Path.Combine(Path.GetTempPath(), "game-client-menu");
         File.WriteAllText(Path.Combine(PlayerLoopHost.persistentDataPath, "tut"), "");
-        AddMainMenuScene();
+        SceneManager.sceneLoaded += MainMenuSceneLoaded;
         Transform canvas = CreateBootScene();
         if (!RunToMenu(canvas, 3000))
         {
             Console.WriteLine("the main menu did not open");
             return 1;
         }
+        Settle();
         Console.WriteLine("=== main menu");
         Console.Write(PlayerLoopHost.Screen());
         foreach (string path in clicks)
@@ -38,22 +39,17 @@ public static partial class Program
         return 0;
     }
 
-    // From now on every load of the MainMenu scene creates its objects.
-    public static void AddMainMenuScene()
+    // The engine's scene-loaded callback: a load of the MainMenu scene creates its objects.
+    public static void MainMenuSceneLoaded(Scene scene, LoadSceneMode mode)
     {
-        SceneManager.sceneLoaded += (scene, mode) =>
-        {
-            if (scene.name == "MainMenu") CreateMainMenuScene();
-        };
+        if (scene.name == "MainMenu") CreateMainMenuScene();
     }
 
     // Runs frames until the menu is open and its loading screen hidden; false if that does not happen in time.
     public static bool RunToMenu(Transform canvas, int maxFrames)
     {
         PlayerLoopHost.RunUntil(() => MainMenuApplication.Instance != null && canvas.Find("LoadingScreen") == null, maxFrames);
-        if (MainMenuApplication.Instance == null || canvas.Find("LoadingScreen") != null) return false;
-        Settle();
-        return true;
+        return MainMenuApplication.Instance != null && canvas.Find("LoadingScreen") == null;
     }
 
     // Runs frames until the screen's print has stayed the same for two seconds of game time (fades, concealers and
