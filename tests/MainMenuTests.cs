@@ -36,5 +36,7 @@ public class MainMenuTests : IDisposable
         Assert.Equal(profile.OwnedAmount(ItemsManager.Instance.SoftCurrencyId).ToString(), Label("TopPanel*/SoftPanel*/Amount*"));
         Assert.Equal(profile.HardCurrency.ToString(), Label("TopPanel*/HardPanel*/Amount*"));
         Assert.Equal(profile.PlayerName, Label("TopPanel*/NameObject*/PlayerName*"));
+        // The home panels follow the match results' report that there is no award to show.
+        Assert.Equal(profile.CurrentLoadout.Content[Common.EquipmentSlot.Weapon].Name, Label("EquipmentPreview/Equipment/Weapon/NameText"));
     }
 }
