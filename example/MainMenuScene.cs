@@ -1,6 +1,7 @@
 // The MainMenu scene's part: on that scene's load, the menu's root with its behaviours and serialized fields, the
 // model turner and the spawn point; and the menu job, which clicks through the menu and prints what it shows.
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Reflection;
 using GameClient.UI.MainMenu;
@@ -91,7 +92,8 @@ public static partial class Program
         root.SetActive(true);
     }
 
-    static readonly System.Collections.Generic.Dictionary<string, string> PrefabNames = new System.Collections.Generic.Dictionary<string, string>
+    // The prefab view each of the container's fields points at, under MainMenuView.BASE_PREFABS_PATH.
+    static readonly Dictionary<string, string> PrefabNames = new Dictionary<string, string>
     {
         ["TopPanelView"] = "TopPanel", ["UserInfoView"] = "UserInfo", ["LockView"] = "LockWindow",
         ["MessagesPanelView"] = "MessagesPanel", ["ChestOpenAnimationView"] = "ChestOpenAnimation",
