@@ -11,11 +11,11 @@ using UnityEngine.SceneManagement;
 
 public static partial class Program
 {
-    // Signs in (the lobby stand-in must run), opens the menu, prints the screen, then clicks each path and prints the
-    // screen again once the menu has settled.
+    // Signs in as a new guest (the lobby stand-in must run), opens the menu, prints the screen, then clicks each path and
+    // prints the screen again once the menu has settled.
     static int Menu(string[] clicks)
     {
-        PlayerLoopHost.persistentDataPath = Path.Combine(Path.GetTempPath(), "game-client-menu");
+        PlayerLoopHost.persistentDataPath = Path.Combine(Path.GetTempPath(), "game-client-menu-" + Environment.ProcessId);
         File.WriteAllText(Path.Combine(PlayerLoopHost.persistentDataPath, "tut"), "");
         SceneManager.sceneLoaded += MainMenuSceneLoaded;
         Transform canvas = CreateBootScene();
