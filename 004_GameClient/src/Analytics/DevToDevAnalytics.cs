@@ -25,7 +25,8 @@ namespace GameClient.Analytics
 		public void SendBatchEvents(Queue<GameEvent> events)
 		{
 			log.Trace(LogTag.GameAnalytics, "devtodev batch of " + events.Count + " events");
-			foreach (GameEvent ev in events) {
+			foreach (GameEvent ev in events)
+			{
 				DevToDev.Analytics.CustomEvent(ev.Name, ev.Params);
 			}
 		}

@@ -27,13 +27,15 @@ namespace GameClient.UI.MainMenu
 			View = GetComponent<MainMenuView>();
 		}
 
-		/// <summary>Once every panel exists, the controllers and panels look up what they use.</summary>
+		/// <summary>Once every panel exists, the controllers and panels look up what they use and the user info is drawn.</summary>
 		private void Start()
 		{
 			Controller.ArsenalController.InitReferences();
-			foreach (var referencing in GetComponentsInChildren<IReferencingObject>(true)) {
+			foreach (var referencing in GetComponentsInChildren<IReferencingObject>(true))
+			{
 				referencing.InitReferences();
 			}
+			Controller.UserInfoController.RefreshUserInfo();
 		}
 
 		private void Update()
@@ -44,14 +46,16 @@ namespace GameClient.UI.MainMenu
 		/// <summary>Updates a copy of the list, since panels register and leave while they update.</summary>
 		protected override void Notify()
 		{
-			foreach (var observer in new List<IUpdatable>(observers)) {
+			foreach (var observer in new List<IUpdatable>(observers))
+			{
 				observer.Update();
 			}
 		}
 
 		private void OnDestroy()
 		{
-			if (Instance == this) {
+			if (Instance == this)
+			{
 				Instance = null;
 			}
 		}

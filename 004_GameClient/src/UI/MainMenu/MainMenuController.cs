@@ -30,8 +30,8 @@ namespace GameClient.UI.MainMenu
 	}
 
 	/// <summary>
-	/// Purchases in the bank. Currency packs are sold by the platform's store, which this build has none of: such a
-	/// purchase answers unpaid. Premium is bought through the lobby, with a premium voucher when the player owns one,
+	/// Purchases in the bank. Currency packs are sold by the platform's store, which nothing here calls: such a
+	/// purchase fails. Premium is bought through the lobby, with a premium voucher when the player owns one,
 	/// else with hard currency.
 	/// </summary>
 	public class BankController
@@ -45,7 +45,8 @@ namespace GameClient.UI.MainMenu
 		{
 			var application = MainMenuApplication.Instance;
 			bool voucher = application.Model.BankPanelModel.GetItemPossessionAmount(priceInfo.AlternativeCurrencyId) > 0;
-			if (!voucher && application.Model.UserInfoModel.HardCurrency < priceInfo.HardCurrencyCost) {
+			if (!voucher && application.Model.UserInfoModel.HardCurrency < priceInfo.HardCurrencyCost)
+			{
 				application.View.BankView.Open(BankView.ProductCategory.HardCurrency);
 				return;
 			}
