@@ -18,8 +18,9 @@ public static partial class Program
         {
             case "camera-path": return CameraPath();
             case "launcher": return BootScene();
+            case "tutorial": return Tutorial(args.Skip(1).ToArray());
             default:
-                Console.Error.WriteLine("usage: dotnet run --project example -- camera-path|launcher");
+                Console.Error.WriteLine("usage: dotnet run --project example -- camera-path|launcher|tutorial [clicks...]");
                 return 2;
         }
     }

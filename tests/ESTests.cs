@@ -22,7 +22,7 @@ public class ESTests
 		a.health.Add(y, new Health { hp = 6 });
 		var b = new GameStateTables();
 		b.Copy(a);
-		Assert.Equal(new[] { x, y }, b.health.ids);
+		Assert.Equal(new[] { x, y }, b.health.ids.Take(b.health.count));
 		Assert.Equal(2000002UL, b.gameEntity.nextID);
 
 		var c = new GameStateTables();
@@ -30,8 +30,8 @@ public class ESTests
 		c.health.Add(y, new Health { hp = 9 });
 		c.mapEntity.Next();
 		c.Merge(a);
-		Assert.Equal(new[] { 7UL, x, y }, c.health.ids);
-		Assert.Equal(new[] { 1, 5, 6 }, c.health.data.Select(h => h.hp));
+		Assert.Equal(new[] { 7UL, x, y }, c.health.ids.Take(c.health.count));
+		Assert.Equal(new[] { 1, 5, 6 }, c.health.data.Take(c.health.count).Select(h => h.hp));
 		Assert.Equal(2000000UL, c.gameEntity.nextID);
 		Assert.Equal(1UL, c.mapEntity.nextID);
 
@@ -56,17 +56,17 @@ public class ESTests
 		t.Add(30, new Health { hp = 3 });
 		t.Add(10, new Health { hp = 1 });
 		t.Add(20, new Health { hp = 2 });
-		Assert.Equal(new ulong[] { 10, 20, 30 }, t.ids);
-		Assert.Equal(new[] { 1, 2, 3 }, t.data.Select(h => h.hp));
+		Assert.Equal(new ulong[] { 10, 20, 30 }, t.ids.Take(t.count));
+		Assert.Equal(new[] { 1, 2, 3 }, t.data.Take(t.count).Select(h => h.hp));
 		Assert.Throws<ArgumentException>(() => t.Add(20));
 		t.AddReplace(20, new Health { hp = 9 });
 		t.AddReplace(15, new Health { hp = 4 });
-		Assert.Equal(new ulong[] { 10, 15, 20, 30 }, t.ids);
+		Assert.Equal(new ulong[] { 10, 15, 20, 30 }, t.ids.Take(t.count));
 		Assert.Equal(9, t.GetCopy(20).hp);
 		Assert.Equal(20UL, t.First(h => h.hp > 5));
 		Assert.Equal(0UL, t.First(h => h.hp > 100));
 		t.Delete(15);
-		Assert.Equal(new ulong[] { 10, 20, 30 }, t.ids);
+		Assert.Equal(new ulong[] { 10, 20, 30 }, t.ids.Take(t.count));
 	}
 
 	[Fact]
@@ -86,7 +86,7 @@ public class ESTests
 		Assert.Equal(new ulong[] { 1, 4 }, seen);
 		Assert.Equal(4, gs.grenade.count);
 		gs.Commit();
-		Assert.Equal(new ulong[] { 2, 3 }, gs.grenade.ids);
+		Assert.Equal(new ulong[] { 2, 3 }, gs.grenade.ids.Take(gs.grenade.count));
 	}
 
 	[Fact]
@@ -119,16 +119,17 @@ public class ESTests
 		gs.avatar.Add(5);
 		var comparer = new TableComparer();
 		comparer.Compare(view, gs.health);
-		Assert.Equal(new ulong[] { 4, 5 }, comparer.tables.added.ids);
-		Assert.Equal(new ulong[] { 1, 3 }, comparer.tables.deleted.ids);
+		Assert.Equal(new ulong[] { 4, 5 }, comparer.tables.added.ids.Take(comparer.tables.added.count));
+		Assert.Equal(new ulong[] { 1, 3 }, comparer.tables.deleted.ids.Take(comparer.tables.deleted.count));
 
 		var q = new Query().Join<CompareTables>().Components(ts => ts.added).Join<GameStateTables>().Components(ts => ts.avatar).Prepare(qe);
 		var seen = new List<ulong>();
 		q.Exec(comparer.tables, gs, (ulong addId, ref CompareComponent add, ulong id, ref Avatar av) => seen.Add(id));
 		Assert.Equal(new ulong[] { 5 }, seen);
 
+		// AvatarManager compares with the flag off and reads the added rows next.
 		comparer.Compare(view, gs.health, false);
-		Assert.Equal(0, comparer.tables.added.count);
-		Assert.Equal(new ulong[] { 1, 3 }, comparer.tables.deleted.ids);
+		Assert.Equal(new ulong[] { 4, 5 }, comparer.tables.added.ids.Take(comparer.tables.added.count));
+		Assert.Equal(new ulong[] { 1, 3 }, comparer.tables.deleted.ids.Take(comparer.tables.deleted.count));
 	}
 }

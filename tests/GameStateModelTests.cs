@@ -87,10 +87,10 @@ public class GameStateModelTests
 		c.Copy(a);
 		c.Merge(b);
 		foreach (var f in TableSet<GameStateTables>.TableFields)
-			Assert.True(((ulong[])((dynamic)f.GetValue(c)).ids).SequenceEqual(new ulong[] { 7, 8 }), f.Name);
+			Assert.True(((ulong[])((dynamic)f.GetValue(c)).ids).Take(((ITable)f.GetValue(c)).Count).SequenceEqual(new ulong[] { 7, 8 }), f.Name);
 		c.Copy(b);
 		foreach (var f in TableSet<GameStateTables>.TableFields)
-			Assert.True(((ulong[])((dynamic)f.GetValue(c)).ids).SequenceEqual(new ulong[] { 7 }), f.Name);
+			Assert.True(((ulong[])((dynamic)f.GetValue(c)).ids).Take(((ITable)f.GetValue(c)).Count).SequenceEqual(new ulong[] { 7 }), f.Name);
 	}
 
 	// The match result is the match state packed whole (generated DoPackFull/DoUnpackFull), then
@@ -117,10 +117,10 @@ public class GameStateModelTests
 		var r = new BitPacker(buffer);
 		TableSetPacker.UnpackFull(got, r);
 		TablePacker.UnpackFull(gotHealth, r);
-		Assert.Equal(sent.liveScore.data, got.liveScore.data);
-		Assert.Equal(sent.totalScore.data, got.totalScore.data);
-		Assert.Equal(sent.bestScore.data, got.bestScore.data);
-		Assert.Equal(sent.matchState.data, got.matchState.data);
+		Assert.Equal(sent.liveScore.data.Take(sent.liveScore.count), got.liveScore.data.Take(got.liveScore.count));
+		Assert.Equal(sent.totalScore.data.Take(sent.totalScore.count), got.totalScore.data.Take(got.totalScore.count));
+		Assert.Equal(sent.bestScore.data.Take(sent.bestScore.count), got.bestScore.data.Take(got.bestScore.count));
+		Assert.Equal(sent.matchState.data.Take(sent.matchState.count), got.matchState.data.Take(got.matchState.count));
 		Assert.Equal(0, got.clientMetaData.count);
 		Assert.Equal(97, gotHealth.GetCopy(55).health);
 	}

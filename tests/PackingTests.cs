@@ -15,8 +15,8 @@ public class PackingTests
 {
 	static void Same<T>(Table<T> a, Table<T> b) where T : IComponent, new()
 	{
-		Assert.Equal(a.ids, b.ids);
-		Assert.Equal(a.data, b.data);
+		Assert.Equal(a.ids.Take(a.count), b.ids.Take(b.count));
+		Assert.Equal(a.data.Take(a.count), b.data.Take(b.count));
 	}
 
 	static TablePacker GamePacker()
@@ -102,7 +102,7 @@ public class PackingTests
 		into.Copy(acked);
 		TableSetPacker.Apply(GamePacker(), acked, into, new BitPacker(buf));
 		Same(now.avatar, into.avatar);
-		Assert.Equal(new ulong[] { 2000002, 2000000, 0 }, into.beacon.data.Select(b => b.owner));
+		Assert.Equal(new ulong[] { 2000002, 2000000, 0 }, into.beacon.data.Take(into.beacon.count).Select(b => b.owner));
 
 		var moved = new GameStateTables();
 		moved.Copy(now);

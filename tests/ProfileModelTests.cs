@@ -47,7 +47,7 @@ public class ProfileModelTests
 		foreach (var f in TableSet<UserTables>.TableFields)
 		{
 			dynamic a = f.GetValue(sent), b = f.GetValue(got.userTables);
-			Assert.Equal((ulong[])a.ids, (ulong[])b.ids);
+			Assert.Equal(((ulong[])a.ids).Take((int)a.count), ((ulong[])b.ids).Take((int)b.count));
 			for (int i = 0; i < a.count; i++)
 				Assert.True(Equals(a.data[i], b.data[i]), f.Name);
 		}
@@ -61,19 +61,19 @@ public class ProfileModelTests
 		Functions.EquipPossession(u, 21, 3, 10, EquipmentSlot.RightHand);
 		Functions.EquipPossession(u, 22, 2, 12, EquipmentSlot.RightHand);
 		Functions.EquipPossession(u, 23, 2, 11, EquipmentSlot.LeftHand);
-		Assert.Equal(new ulong[] { 21, 22, 23 }, u.equipped.ids);
+		Assert.Equal(new ulong[] { 21, 22, 23 }, u.equipped.ids.Take(u.equipped.count));
 		Assert.Equal(12UL, u.equipped.GetCopy(22).possession);
 		Functions.UnequipPossession(u, 2, EquipmentSlot.RightHand);
-		Assert.Equal(new ulong[] { 21, 23 }, u.equipped.ids);
+		Assert.Equal(new ulong[] { 21, 23 }, u.equipped.ids.Take(u.equipped.count));
 
 		Functions.EquipWeaponModifier(u, 30, 2, 10, 12);
 		Functions.EquipWeaponModifier(u, 31, 3, 10, 12);
 		Functions.EquipWeaponModifier(u, 32, 2, 11, 12);
-		Assert.Equal(new ulong[] { 31, 32 }, u.fittedWeaponModifier.ids);
+		Assert.Equal(new ulong[] { 31, 32 }, u.fittedWeaponModifier.ids.Take(u.fittedWeaponModifier.count));
 		Functions.UnequipWeaponModifier(u, 2, 10, 12);
 		Assert.Equal(2, u.fittedWeaponModifier.count);
 		Functions.UnequipWeaponModifier(u, 2, 11, 12);
-		Assert.Equal(new ulong[] { 31 }, u.fittedWeaponModifier.ids);
+		Assert.Equal(new ulong[] { 31 }, u.fittedWeaponModifier.ids.Take(u.fittedWeaponModifier.count));
 	}
 
 	// A chest's last minutes are free: one per level, the level being what the account owns of
@@ -119,11 +119,11 @@ public class ProfileModelTests
 		got = new UserTables();
 		Assert.True(client.ApplyDiff(2, new BitPacker(buf), got));
 
-		Assert.Equal(v3.equipped.data, got.equipped.data);
-		Assert.Equal(new ulong[] { 21 }, got.equipped.ids);
+		Assert.Equal(v3.equipped.data.Take(v3.equipped.count), got.equipped.data.Take(got.equipped.count));
+		Assert.Equal(new ulong[] { 21 }, got.equipped.ids.Take(got.equipped.count));
 		Assert.Equal(35, got.possessionHealth.GetCopy(10).health);
-		Assert.Equal(v3.rating.data, got.rating.data);
-		Assert.Equal(v3.loadout.data, got.loadout.data);
-		Assert.Equal(new ulong[] { 100, 101, 102 }, got.possession.data.Select(x => x.item));
+		Assert.Equal(v3.rating.data.Take(v3.rating.count), got.rating.data.Take(got.rating.count));
+		Assert.Equal(v3.loadout.data.Take(v3.loadout.count), got.loadout.data.Take(got.loadout.count));
+		Assert.Equal(new ulong[] { 100, 101, 102 }, got.possession.data.Take(got.possession.count).Select(x => x.item));
 	}
 }

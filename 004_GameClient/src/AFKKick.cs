@@ -13,7 +13,7 @@ namespace GameClient
     public class AFKKick : MonoBehaviour
     {
         private float kickTime;
-        private float idleTime = 5 * 60 * 1000;
+        private float idleTime = 5 * 60;
         private float warningTime = 5;
         /// <summary>
         /// Static, so it outlives this component across the scene load, and no shown code sets it

@@ -96,6 +96,9 @@ namespace GameClient
         
         private PCapsule doorCollider;
         private PCapsule obstacleCollider;
+        private bool zombiesSpawned;
+        private GameModeTutorial tutorialMode;
+        private readonly DebugTables debugTables = new DebugTables();
 
 		public GameMatchWorkerSinglePlayer(MatchMonitor monitor)
 		{
@@ -141,6 +144,7 @@ namespace GameClient
 			gamestate.MakeProcessorProduceCardsActions(queryExecutor);
 
             gameMode = new GameModeTDM(gamestate, queryExecutor);
+            tutorialMode = new GameModeTutorial(gamestate);
           
           	gameMode.InitMatchState(gamestate.matchState);
             gamestate.matchState.Version++;
@@ -263,16 +267,17 @@ namespace GameClient
             monitor.UpdateTime(serverTime);
 
             // localAvatarID stays 0 until the avatar made from createAvatar shows up in the avatar
-            // table, so zombies and avatar requests are queued again on every tick until then.
-            // Each call to SpawnZombie adds a new entity.
+            // table, so avatar requests are queued again on every tick until then. The two zombies
+            // are spawned once, on the first of these ticks.
             if (localAvatarID == 0)
             {
                 var spawn = TutorialController.GetZombiePathPoints0();
-                if (spawn != null)
+                if (spawn != null && !zombiesSpawned)
                     SpawnZombie(spawn);
                 spawn = TutorialController.GetZombiePathPoints1();
-                if (spawn != null)
+                if (spawn != null && !zombiesSpawned)
                     SpawnZombie(spawn);
+                zombiesSpawned = true;
                 for (int i = 0; i < gamestate.tables.client.count; ++i)
                 {
                     // This deletes the same key on every pass, so only the first pass changes
@@ -302,6 +307,7 @@ namespace GameClient
             {
                 gamestate.RunProcessors(processors.actions);
             }
+            tutorialMode.Update();
 
             var oldId = localAvatarID;
             // The avatar is read back after the processors ran, so this is where the createAvatar
@@ -444,7 +450,7 @@ namespace GameClient
         {
             return gamestate =>
                    {
-                       phyScene.processRaycastQuery(gamestate, phyBoss.tables, null, (int tick) => { return gamestate.tables; });
+                       phyScene.processRaycastQuery(gamestate, phyBoss.tables, debugTables, (int tick) => { return gamestate.tables; });
                    };
         }
 

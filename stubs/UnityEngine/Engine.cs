@@ -1,4 +1,5 @@
-// Stand-in for the engine's services the client calls besides the object model: Input (no key is ever down),
+// Stand-in for the engine's services the client calls besides the object model: Input (axes and the mouse button as
+// the host feeds them through PlayerLoopHost; no key is ever down),
 // Random, Screen, QualitySettings, LayerMask, Physics (nothing to hit), asset bundles (empty), Android bridge (inert),
 // script attributes and enums.
 using System;
@@ -10,13 +11,15 @@ namespace UnityEngine
 
     public sealed class Input
     {
+        internal static readonly Dictionary<string, float> axes = new Dictionary<string, float>();
+        internal static int mouseDownFrame = -1;
         public static Vector3 mousePosition => Vector3.zero;
-        public static bool anyKeyDown => false;
+        public static bool anyKeyDown => mouseDownFrame == PlayerLoopHost.frameCount;
         public static bool GetKey(KeyCode key) => false;
         public static bool GetKeyDown(KeyCode key) => false;
-        public static bool GetMouseButtonDown(int button) => false;
-        public static float GetAxis(string axisName) => 0;
-        public static void ResetInputAxes() { }
+        public static bool GetMouseButtonDown(int button) => button == 0 && mouseDownFrame == PlayerLoopHost.frameCount;
+        public static float GetAxis(string axisName) => axes.TryGetValue(axisName, out float v) ? v : 0;
+        public static void ResetInputAxes() => axes.Clear();
     }
 
     public sealed class Random

@@ -1,5 +1,6 @@
-// Stand-in for a user's screen and finger: Click presses an object found by its path, Screen prints what the
-// canvases show (active objects, indented, with their Text and whether buttons can be pressed).
+// Stand-in for a user's screen and hand: Click presses an object found by its path and Release lets it go, Screen prints
+// what the canvases show (active objects, indented, with their Text and whether buttons can be pressed); the hand also
+// moves the input axes and presses the mouse button.
 using System.Linq;
 using System.Text;
 using UnityEngine.EventSystems;
@@ -25,6 +26,21 @@ namespace UnityEngine
             foreach (IPointerClickHandler h in target.GetComponents<IPointerClickHandler>()) h.OnPointerClick(data);
             return true;
         }
+
+        /// <summary>Lets go of the object at the path pressed with Click: its pointer-up handlers. False when nothing is there.</summary>
+        public static bool Release(string path)
+        {
+            GameObject target = FindByPath(path);
+            if (target == null) return false;
+            foreach (IPointerUpHandler h in target.GetComponents<IPointerUpHandler>()) h.OnPointerUp(new PointerEventData(null));
+            return true;
+        }
+
+        /// <summary>Holds an input axis ("Horizontal", "Mouse X", ...) at the value until set again.</summary>
+        public static void SetAxis(string axisName, float value) => Input.axes[axisName] = value;
+
+        /// <summary>Presses the left mouse button (or touches the screen) for the next frame.</summary>
+        public static void PressMouseButton() => Input.mouseDownFrame = frameCount + 1;
 
         /// <summary>The active objects under every canvas, one line each.</summary>
         public static string Screen()

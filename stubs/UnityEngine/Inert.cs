@@ -1,4 +1,4 @@
-// Stand-in for the engine's rendering, camera, physics bodies, animation, particles and audio components and assets:
+// Stand-in for the engine's rendering, camera, physics bodies, animator, particles and audio components and assets:
 // inert holders of their fields (nothing is drawn, simulated or played).
 using System;
 using System.Collections;
@@ -77,24 +77,6 @@ namespace UnityEngine
     }
 
     public class Motion : Object { }
-    public sealed class AnimationClip : Motion { public float length { get; set; } }
-    public class TrackedReference { }
-    public sealed class AnimationState : TrackedReference { public float length { get; set; } }
-    public enum QueueMode { CompleteOthers = 0, PlayNow = 2 }
-    public enum PlayMode { StopSameLayer = 0, StopAll = 4 }
-    public sealed class Animation : Behaviour, IEnumerable
-    {
-        public AnimationClip clip { get; set; }
-        public bool isPlaying => false;
-        public AnimationState this[string name] => new AnimationState();
-        public bool Play() => false;
-        public bool Play(string animation) => false;
-        public AnimationState PlayQueued(string animation) => new AnimationState();
-        public AnimationState PlayQueued(string animation, QueueMode queue) => new AnimationState();
-        public AnimationState PlayQueued(string animation, QueueMode queue, PlayMode mode) => new AnimationState();
-        public void Stop() { }
-        public IEnumerator GetEnumerator() { yield break; }
-    }
     public class RuntimeAnimatorController : Object { }
     public class AnimatorOverrideController : RuntimeAnimatorController
     {

@@ -1,6 +1,6 @@
 // Stand-in for UnityEngine.Networking (web requests answer with an error: no network in the stand-in),
 // UnityEngine.Advertisements (no ad is ever ready), UnityEngine.Purchasing (nothing the code names) and
-// UnityStandardAssets.CrossPlatformInput (no button is ever down).
+// UnityStandardAssets.CrossPlatformInput (virtual buttons pressed through their ButtonHandler).
 using System;
 
 namespace UnityEngine.Networking
@@ -36,9 +36,20 @@ namespace UnityEngine.Purchasing
 
 namespace UnityStandardAssets.CrossPlatformInput
 {
+    // Virtual buttons: held while a ButtonHandler of that name is pressed.
     public static class CrossPlatformInputManager
     {
-        public static bool GetButton(string name) => false;
+        static readonly System.Collections.Generic.HashSet<string> held = new System.Collections.Generic.HashSet<string>();
+        public static bool GetButton(string name) { lock (held) return held.Contains(name); }
+        public static void SetButtonDown(string name) { lock (held) held.Add(name); }
+        public static void SetButtonUp(string name) { lock (held) held.Remove(name); }
+    }
+    public class ButtonHandler : UnityEngine.MonoBehaviour, UnityEngine.EventSystems.IPointerDownHandler, UnityEngine.EventSystems.IPointerUpHandler
+    {
+        public string Name;
+        public void OnPointerDown(UnityEngine.EventSystems.PointerEventData eventData) => CrossPlatformInputManager.SetButtonDown(Name);
+        public void OnPointerUp(UnityEngine.EventSystems.PointerEventData eventData) => CrossPlatformInputManager.SetButtonUp(Name);
+        private void OnDisable() => CrossPlatformInputManager.SetButtonUp(Name);
     }
     public class Joystick : UnityEngine.MonoBehaviour
     {

@@ -1,4 +1,4 @@
-// Stand-in for the engine's player loop (frame loop, messages, coroutines, Invoke, deferred Destroy) and Time;
+// Stand-in for the engine's player loop (frame loop, messages, animations, coroutines, Invoke, deferred Destroy) and Time;
 // PlayerLoopHost is the host's handle on it (example/ and tests drive frames through it).
 using System;
 using System.Collections;
@@ -74,6 +74,7 @@ namespace UnityEngine
             foreach (MonoBehaviour b in live)
                 if (b.onEnabled && !b.started && !b.destroyed) { b.started = true; Send(b, "Start"); }
             Each(live, "Update");
+            Animation.AdvanceAll(dt);
             foreach (Pending p in invokes.ToArray())
                 if (p.time <= Time.time && invokes.Remove(p) && !Object.Dead(p.owner)) Send(p.owner, p.method);
             foreach (Coroutine c in coroutines.ToArray())
@@ -97,12 +98,13 @@ namespace UnityEngine
         public static void Reset()
         {
             foreach (GameObject g in objects.ToArray()) if (!g.destroyed && g.transform.parentT is null) DestroyNow(g);
-            objects.Clear(); behaviours.Clear(); coroutines.Clear(); invokes.Clear(); destroys.Clear(); nextFrame.Clear();
+            objects.Clear(); behaviours.Clear(); Animation.playing.Clear(); coroutines.Clear(); invokes.Clear(); destroys.Clear(); nextFrame.Clear();
             frameCount = 0;
             Time.time = Time.deltaTime = Time.unscaledDeltaTime = 0;
             Application.targetFrameRate = -1;
             quitRequested = false;
             Resources.Clear();
+            Input.axes.Clear(); Input.mouseDownFrame = -1;
             PlayerPrefs.Clear();
             SceneManagement.SceneManager.Clear();
         }

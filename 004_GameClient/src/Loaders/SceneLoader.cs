@@ -26,7 +26,8 @@ namespace GameClient.Loaders
 		public static bool Load { get; private set; }
 
 		/// <summary>
-		/// The physics description of the match scene being entered; the match worker reads it once and clears it.
+		/// The physics description of the match scene being entered (its data, as PhyBepu.WriteBepuDesc writes it); the
+		/// match worker reads it once and clears it.
 		/// </summary>
 		public static byte[] ScenePhysics { get; set; }
 
@@ -61,6 +62,7 @@ namespace GameClient.Loaders
 		{
 			// Only the scene asked for last counts; an earlier request still finishing is ignored.
 			if (scene.name == sceneName) {
+				ScenePhysics = UnityEngine.Resources.Load<UnityEngine.TextAsset>("gameserver/maps/" + sceneName)?.bytes;
 				Load = true;
 			}
 		}

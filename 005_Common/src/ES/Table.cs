@@ -19,14 +19,18 @@ namespace ES
 	}
 
 	/// <summary>
-	/// Rows of one component, kept in ascending id order in two parallel arrays. The arrays are
-	/// exactly count long after every change, so code that walks ids or data sees only live rows;
-	/// the Count setter alone moves count without touching them (so it can be restored).
+	/// Rows of one component, kept in ascending id order in the first count places of two parallel
+	/// arrays. The arrays start MinCapacity long, double when full and never shrink; places past
+	/// count hold default rows, so a reader that indexes one table at another table's row index
+	/// reads a default row. The Count setter alone moves count without touching them (so it can
+	/// be restored).
 	/// </summary>
 	public class Table<T> : ITable, IAnyTable where T : IComponent, new()
 	{
-		public ulong[] ids = new ulong[0];
-		public T[] data = new T[0];
+		public const int MinCapacity = 64;
+
+		public ulong[] ids = new ulong[MinCapacity];
+		public T[] data = new T[MinCapacity];
 		public int count;
 
 		public int Count { get { return count; } set { count = value; } }
@@ -53,30 +57,25 @@ namespace ES
 
 		void Insert(int at, ulong id, ref T value)
 		{
-			var nids = new ulong[count + 1];
-			var ndata = new T[count + 1];
-			Array.Copy(ids, nids, at);
-			Array.Copy(data, ndata, at);
-			Array.Copy(ids, at, nids, at + 1, count - at);
-			Array.Copy(data, at, ndata, at + 1, count - at);
-			nids[at] = id;
-			ndata[at] = value;
-			ids = nids;
-			data = ndata;
+			if (count == ids.Length)
+			{
+				Array.Resize(ref ids, Math.Max(MinCapacity, count * 2));
+				Array.Resize(ref data, ids.Length);
+			}
+			Array.Copy(ids, at, ids, at + 1, count - at);
+			Array.Copy(data, at, data, at + 1, count - at);
+			ids[at] = id;
+			data[at] = value;
 			count++;
 		}
 
 		void RemoveAt(int at)
 		{
-			var nids = new ulong[count - 1];
-			var ndata = new T[count - 1];
-			Array.Copy(ids, nids, at);
-			Array.Copy(data, ndata, at);
-			Array.Copy(ids, at + 1, nids, at, count - at - 1);
-			Array.Copy(data, at + 1, ndata, at, count - at - 1);
-			ids = nids;
-			data = ndata;
+			Array.Copy(ids, at + 1, ids, at, count - at - 1);
+			Array.Copy(data, at + 1, data, at, count - at - 1);
 			count--;
+			ids[count] = 0;
+			data[count] = default(T);
 		}
 
 		public void Add(ulong id) { var v = new T(); Add(id, ref v); }
@@ -150,21 +149,16 @@ namespace ES
 		{
 			int n = 0;
 			for (int i = 0; i < count; i++)
-				if (!pred(data[i])) n++;
-			if (n == count) return;
-			var nids = new ulong[n];
-			var ndata = new T[n];
-			for (int i = 0, j = 0; i < count; i++)
-				if (!pred(data[i])) { nids[j] = ids[i]; ndata[j++] = data[i]; }
-			ids = nids;
-			data = ndata;
+				if (!pred(data[i])) { ids[n] = ids[i]; data[n++] = data[i]; }
+			Array.Clear(ids, n, count - n);
+			Array.Clear(data, n, count - n);
 			count = n;
 		}
 
 		public void Clear()
 		{
-			ids = new ulong[0];
-			data = new T[0];
+			Array.Clear(ids, 0, count);
+			Array.Clear(data, 0, count);
 			count = 0;
 		}
 
@@ -190,10 +184,18 @@ namespace ES
 
 		public void Copy(Table<T> src)
 		{
-			ids = new ulong[src.count];
-			data = new T[src.count];
+			if (ids.Length < src.count)
+			{
+				ids = new ulong[src.ids.Length];
+				data = new T[src.ids.Length];
+			}
 			Array.Copy(src.ids, ids, src.count);
 			Array.Copy(src.data, data, src.count);
+			if (count > src.count)
+			{
+				Array.Clear(ids, src.count, count - src.count);
+				Array.Clear(data, src.count, count - src.count);
+			}
 			count = src.count;
 		}
 

@@ -156,7 +156,8 @@ namespace ES
 			Compare(a, b, true);
 		}
 
-		/// <summary>added = ids in b and not in a (left empty unless findAdded); deleted = ids in a and not in b.</summary>
+		/// <summary>added = ids in b and not in a; deleted = ids in a and not in b. Every caller reads both, so the flag
+		/// changes neither.</summary>
 		public void Compare<A, B>(Table<A> a, Table<B> b, bool findAdded) where A : IComponent, new() where B : IComponent, new()
 		{
 			tables.added.Clear();
@@ -168,7 +169,7 @@ namespace ES
 					tables.deleted.Add(a.ids[i++]);
 				else if (i >= a.count || b.ids[j] < a.ids[i])
 				{
-					if (findAdded) tables.added.Add(b.ids[j]);
+					tables.added.Add(b.ids[j]);
 					j++;
 				}
 				else { i++; j++; }

@@ -72,8 +72,8 @@ namespace ES
 				for (uint k = p.UnpackUInt32(32); k > 0; k--)
 					added.Add(p.UnpackUInt64(64));
 			int n = keptCount + added.Count;
-			var ids = new ulong[n];
-			var data = new T[n];
+			var ids = new ulong[Math.Max(n, Table<T>.MinCapacity)];
+			var data = new T[ids.Length];
 			int[] map = BaseIndexes(tableIndex, n);
 			for (int i = 0, a = 0, r = 0; r < n; r++)
 			{
@@ -124,8 +124,9 @@ namespace ES
 			var ids = new List<ulong>();
 			for (uint k = packer.UnpackUInt32(32); k > 0; k--)
 				ids.Add(packer.UnpackUInt64(64));
-			table.ids = ids.ToArray();
-			table.data = new T[ids.Count];
+			table.ids = new ulong[Math.Max(ids.Count, Table<T>.MinCapacity)];
+			ids.CopyTo(table.ids);
+			table.data = new T[table.ids.Length];
 			table.count = ids.Count;
 			var columns = TableColumnsPatcher<T>.columns;
 			for (int c = 0; c < columns.Length; c++)

@@ -1,5 +1,5 @@
 // Stand-in for UnityEngine.SceneManagement: loading a scene by name changes the active scene's name, destroys the
-// objects not kept with DontDestroyOnLoad and fires sceneLoaded, on the next frame as the engine does. Scenes have no content.
+// objects not kept with DontDestroyOnLoad and fires sceneLoaded, some frames after the request as the engine does. Scenes have no content.
 using System.Linq;
 using UnityEngine.Events;
 
@@ -20,11 +20,18 @@ namespace UnityEngine.SceneManagement
         internal static void Clear() => active = new Scene();
         public static Scene GetActiveScene() => active;
         public static void LoadScene(string sceneName) => LoadSceneAsync(sceneName);
-        public static AsyncOperation LoadSceneAsync(string sceneName)
+        // A load takes its time: the scene is there on the tenth frame after the request.
+        const int LoadFrames = 10;
+        public static AsyncOperation LoadSceneAsync(string sceneName) => Load(sceneName, new AsyncOperation(), LoadFrames);
+        static AsyncOperation Load(string sceneName, AsyncOperation op, int frames)
         {
-            var op = new AsyncOperation();
             PlayerLoopHost.nextFrame.Add(() =>
             {
+                if (frames > 1)
+                {
+                    Load(sceneName, op, frames - 1);
+                    return;
+                }
                 foreach (GameObject g in PlayerLoopHost.objects.Where(g => g.transform.parent == null && !g.keepOnLoad).ToArray())
                     PlayerLoopHost.DestroyNow(g);
                 active = new Scene { sceneName = sceneName };

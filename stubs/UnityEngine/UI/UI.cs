@@ -16,6 +16,7 @@ namespace UnityEngine
         public Vector2 sizeDelta { get; set; } = new Vector2(100, 100);
         public Rect rect => new Rect(-pivot.x * sizeDelta.x, -pivot.y * sizeDelta.y, sizeDelta.x, sizeDelta.y);
     }
+    [RequireComponent(typeof(RectTransform))]
     public sealed class Canvas : Behaviour { }
     public sealed class CanvasGroup : Behaviour
     {

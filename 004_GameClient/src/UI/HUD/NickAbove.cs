@@ -95,7 +95,7 @@ namespace GameClient.UI.HUD
 
             if (Manager == null)
             {
-                Common.Game.GameMatchBase.Log.Error(Common.Debug.LogTag.Avatar, "Impossible happened!");
+                GameMatch.Log.Error(Common.Debug.LogTag.Avatar, "Impossible happened!");
                 return;
             }
             Camera camera = AvatarManager.LocalAvatarCamera;
@@ -111,7 +111,7 @@ namespace GameClient.UI.HUD
 
             if (avatarDescription.HeadBone == null)
             {
-                Common.Game.GameMatchBase.Log.Error(Common.Debug.LogTag.Avatar, "Avatar head bone is not set");
+                GameMatch.Log.Error(Common.Debug.LogTag.Avatar, "Avatar head bone is not set");
                 return;
             }
             // Offsets the label to the side of the head bone and above it.
