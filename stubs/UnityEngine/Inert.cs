@@ -52,6 +52,7 @@ namespace UnityEngine
         public RenderTexture targetTexture { get; set; }
         public bool orthographic { get; set; }
         public float nearClipPlane { get; set; } = 0.3f;
+        public float fieldOfView { get; set; } = 60;
         public float orthographicSize { get; set; } = 5;
         public int cullingMask { get; set; } = -1;
         public Vector3 WorldToViewportPoint(Vector3 position) => Vector3.zero;

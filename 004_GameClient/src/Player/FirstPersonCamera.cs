@@ -94,39 +94,112 @@ namespace GameClient.Player
     }
 
     /// <summary>
-    /// Sway and recoil of the held weapon (presentation only: nothing moves).
+    /// Sway and recoil of the held weapon: the sway object bobs by the current sway settings while
+    /// the local player moves, sits at the sight's aim offsets, and each shot kicks it back.
     /// </summary>
     public class WeaponSway : MonoBehaviour
     {
+        private const float RecoilDistance = 0.03f;
+        private const float RecoilRecoverySpeed = 0.3f;
+
+        private WeaponModelDescription.SwaySettings settings = new WeaponModelDescription.SwaySettings();
+        private Vector3 positionOffset;
+        private Vector3 rotationOffset;
+        private float recoil;
+        private float phase;
+
         public void SetSwaySettings(WeaponModelDescription.SwaySettings settings, Vector3 aimPositionOffset, Vector3 aimRotationOffset)
         {
+            this.settings = settings;
+            positionOffset = aimPositionOffset;
+            rotationOffset = aimRotationOffset;
         }
 
         public void ApplyRecoil()
         {
+            recoil = RecoilDistance;
         }
+
+        private void LateUpdate()
+        {
+            var gameMatch = GameMatch.instance;
+            bool moving = gameMatch != null && gameMatch.localInput != null && (gameMatch.localInput.buttons & MoveButtons) != 0;
+            if (moving)
+            {
+                phase += Time.deltaTime * settings.frequency * 2f * Mathf.PI;
+            }
+            recoil = Mathf.Max(0, recoil - RecoilRecoverySpeed * Time.deltaTime);
+            float wave = moving ? Mathf.Sin(phase) : 0;
+            transform.localPosition = positionOffset + settings.positionAmplitude * wave + new Vector3(0, 0, -recoil);
+            var rotation = rotationOffset + settings.rotationAmplitude * wave;
+            transform.localRotation = Quaternion.Euler(rotation.x, rotation.y, rotation.z);
+        }
+
+        internal const global::Common.Game.Input.Buttons MoveButtons = global::Common.Game.Input.Buttons.Forward | global::Common.Game.Input.Buttons.Backward
+            | global::Common.Game.Input.Buttons.Left | global::Common.Game.Input.Buttons.Right;
     }
 
     /// <summary>
-    /// Head bob of the camera while walking or strafing (presentation only).
+    /// Head bob of the camera while walking (up and down) or strafing (side to side): it moves the
+    /// world camera root under the camera root while the local player moves.
     /// </summary>
     public class CameraSway : MonoBehaviour
     {
+        private const float Amplitude = 0.02f;
+        private const float Frequency = 2f;
+
+        private Vector3 axis = Vector3.up;
+        private float phase;
+
         public void SetWalkSettings()
         {
+            axis = Vector3.up;
         }
 
         public void SetStrafeSettings()
         {
+            axis = Vector3.right;
+        }
+
+        private void LateUpdate()
+        {
+            var gameMatch = GameMatch.instance;
+            var camera = GetComponentInParent<FirstPersonCamera>();
+            if (gameMatch == null || gameMatch.localInput == null || camera == null)
+            {
+                return;
+            }
+            bool moving = (gameMatch.localInput.buttons & WeaponSway.MoveButtons) != 0;
+            phase = moving ? phase + Time.deltaTime * Frequency * 2f * Mathf.PI : 0;
+            camera.WorldCameraRoot.localPosition = axis * (Amplitude * Mathf.Sin(phase));
         }
     }
 
     /// <summary>
-    /// Aim zoom of the local camera for the weapon in hand (presentation only).
+    /// Aim zoom of the local camera for the weapon in hand: the world camera's field of view goes
+    /// to the character sheet's aim value while the local avatar aims, back to the default when not.
     /// </summary>
     public class CameraAimController : MonoBehaviour
     {
         public WeaponLoader weaponLoader;
+
+        private void LateUpdate()
+        {
+            var gameMatch = GameMatch.instance;
+            var camera = GetComponent<FirstPersonCamera>();
+            if (gameMatch == null || camera == null || weaponLoader == null || gameMatch.localAvatarID == 0)
+            {
+                return;
+            }
+            global::Common.CharacterState state;
+            bool aiming = gameMatch.gamestate.tables.characterState.TryGetCopy(gameMatch.localAvatarID, out state) && state.aim == global::Common.CharacterState.Aim.Aim;
+            var sheet = gameMatch.localCharSheetParams;
+            float fov = aiming ? sheet.aimWorldCameraFov : sheet.defaultWorldCameraFov;
+            if (fov > 0)
+            {
+                camera.WorldCamera.fieldOfView = Mathf.MoveTowards(camera.WorldCamera.fieldOfView, fov, Mathf.Max(sheet.aimingSpeed, 1f) * 60f * Time.deltaTime);
+            }
+        }
     }
 
     /// <summary>
@@ -151,14 +224,24 @@ namespace GameClient.Player
     }
 
     /// <summary>
-    /// Frame timing probe of the graphics (debug only; measures nothing in this build).
+    /// Frame timing probe of the graphics (debug only): the last frame's time and the slowest
+    /// frame seen, in milliseconds.
     /// </summary>
     public class GraphicsDebugTimer : MonoBehaviour
     {
+        public static float lastFrameMs;
+        public static float slowestFrameMs;
+
+        private void Update()
+        {
+            lastFrameMs = Time.unscaledDeltaTime * 1000f;
+            slowestFrameMs = Mathf.Max(slowestFrameMs, lastFrameMs);
+        }
     }
 
     /// <summary>
-    /// Burning particles of an avatar or zombie, and the smoulder left on its corpse (presentation only).
+    /// Burning particles of an avatar or zombie, and the smoulder left on its corpse: two particle
+    /// objects under the character, played while enabled.
     /// </summary>
     public class BurningStateParticleController : MonoBehaviour
     {
@@ -168,16 +251,46 @@ namespace GameClient.Player
             Zombie
         }
 
+        private ParticleSystem burning;
+        private ParticleSystem smoulder;
+
         public void Init(CharacterType type)
         {
+            burning = AddParticles(type + " Burning");
+            smoulder = AddParticles(type + " Smoulder");
         }
 
         public void SetParticleEnabled(bool enabled)
         {
+            SetPlaying(burning, enabled);
         }
 
         public void SetParticleDeadEnabled(bool enabled)
         {
+            SetPlaying(smoulder, enabled);
+        }
+
+        private ParticleSystem AddParticles(string particlesName)
+        {
+            var particles = new GameObject(particlesName);
+            particles.transform.SetParent(transform, false);
+            return particles.AddComponent<ParticleSystem>();
+        }
+
+        private static void SetPlaying(ParticleSystem particles, bool enabled)
+        {
+            if (particles == null || particles.isPlaying == enabled)
+            {
+                return;
+            }
+            if (enabled)
+            {
+                particles.Play();
+            }
+            else
+            {
+                particles.Stop();
+            }
         }
     }
 }

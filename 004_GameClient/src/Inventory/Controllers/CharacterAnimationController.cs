@@ -7,12 +7,29 @@ namespace GameClient.Inventory.Controllers
 {
     /// <summary>
     /// Animates another player's character from its avatar state; the character animation manager
-    /// calls UpdateCharacter every other frame (presentation only: no state machine runs here).
+    /// calls UpdateCharacter every other frame. It hands the skin's animator the avatar's movement,
+    /// crouch, aim and life.
     /// </summary>
     public class CharacterAnimationController : MonoBehaviour
     {
+        private static readonly int MoveHash = Animator.StringToHash("Move");
+        private static readonly int CrouchHash = Animator.StringToHash("Crouch");
+        private static readonly int AimHash = Animator.StringToHash("Aim");
+        private static readonly int DeadHash = Animator.StringToHash("Dead");
+
         public void UpdateCharacter()
         {
+            var avatar = GetComponent<AvatarDescription>();
+            var skin = GetComponent<SkinAnimationLoader>();
+            if (avatar == null || skin == null || skin.Animator == null)
+            {
+                return;
+            }
+            var state = avatar.characterState;
+            skin.Animator.SetInteger(MoveHash, (int)state.move);
+            skin.Animator.SetBool(CrouchHash, state.body == Common.CharacterState.Body.Crouch);
+            skin.Animator.SetBool(AimHash, state.aim == Common.CharacterState.Aim.Aim);
+            skin.Animator.SetBool(DeadHash, !avatar.isAlive);
         }
     }
 

@@ -72,10 +72,14 @@ namespace GameClient.Inventory.Weapons
         }
 
         /// <summary>
-        /// How the held weapon sways (presentation only; its values are not read here).
+        /// How the held weapon sways while the player moves: bobs per second and the largest
+        /// offset of its position and rotation (degrees).
         /// </summary>
         public class SwaySettings
         {
+            public float frequency = 1f;
+            public Vector3 positionAmplitude = Vector3.zero;
+            public Vector3 rotationAmplitude = Vector3.zero;
         }
     }
 

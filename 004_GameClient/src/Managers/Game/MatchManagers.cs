@@ -56,14 +56,56 @@ namespace GameClient.Managers.Game
     }
 
     /// <summary>
-    /// Minimap markers of a networked match (presentation only).
+    /// Minimap markers of a networked match: one marker for each avatar shown (the local player's,
+    /// a friend's or an enemy's), removed with its avatar.
     /// </summary>
     public class MiniMapMarkerManager : Manager
     {
+        private readonly Dictionary<AvatarDescription, MiniMapMarker> markers = new Dictionary<AvatarDescription, MiniMapMarker>();
+        private readonly List<AvatarDescription> gone = new List<AvatarDescription>();
+
         public MiniMapMarkerManager(GameMatch gameMatch, QueryExecutor queryExecutor)
             : base(gameMatch)
         {
             name = "MiniMapMarkerManager";
+        }
+
+        public override void FrameUpdate()
+        {
+            var avatars = gameMatch.GetAvatarManager().handles.avatarTable;
+            for (int i = 0; i < avatars.count; i++)
+            {
+                var avatar = avatars.data[i].avatarDescription;
+                if (avatar == null || markers.ContainsKey(avatar))
+                {
+                    continue;
+                }
+                var type = avatar.isLocalAvatar ? MiniMapMarker.MarkerType.LocalPlayer
+                    : avatar.isEnemy ? MiniMapMarker.MarkerType.RemotePlayerEnemy : MiniMapMarker.MarkerType.RemotePlayerFriend;
+                markers.Add(avatar, MiniMapMarker.AddMiniMapMarker(avatar, type));
+            }
+
+            gone.Clear();
+            foreach (var pair in markers)
+            {
+                bool shown = false;
+                for (int i = 0; i < avatars.count && !shown; i++)
+                {
+                    shown = avatars.data[i].avatarDescription == pair.Key;
+                }
+                if (!shown)
+                {
+                    gone.Add(pair.Key);
+                }
+            }
+            foreach (var avatar in gone)
+            {
+                if (markers[avatar] != null)
+                {
+                    markers[avatar].DestroyMarker();
+                }
+                markers.Remove(avatar);
+            }
         }
     }
 
@@ -214,14 +256,28 @@ namespace GameClient.Managers.Game
     }
 
     /// <summary>
-    /// Match rewards shown during the match (presentation only).
+    /// Match rewards shown during the match: each new kill of the local client shows the kill
+    /// message with the kill count.
     /// </summary>
     public class RewardManager : Manager
     {
+        private int kills;
+
         public RewardManager(GameMatch gameMatch, QueryExecutor queryExecutor)
             : base(gameMatch)
         {
             name = "RewardManager";
+        }
+
+        public override void FrameUpdate()
+        {
+            ClientScore score;
+            if (gameMatch.localClientID == 0 || !gameMatch.gamestate.matchState.liveScore.TryGetCopy(gameMatch.localClientID, out score) || score.kills <= kills)
+            {
+                return;
+            }
+            kills = score.kills;
+            KillMessage.ShowKillMessage("+" + kills);
         }
     }
 
@@ -323,10 +379,32 @@ namespace GameClient.Managers.Game
     /// </summary>
     public class PickupsAnimationManager : Manager
     {
+        private const float DegreesPerSecond = 90f;
+        private const float BobHeight = 0.1f;
+
+        private float time;
+
         public PickupsAnimationManager(GameMatch gameMatch, QueryExecutor queryExecutor)
             : base(gameMatch)
         {
             name = "PickupsAnimationManager";
+        }
+
+        public override void FrameUpdate()
+        {
+            time += Time.deltaTime;
+            var drops = gameMatch.gamestate.tables.drop;
+            for (int i = 0; i < drops.count; i++)
+            {
+                var view = GameObject.Find("Drop " + drops.ids[i]);
+                Transformation transformation;
+                if (view == null || !gameMatch.gamestate.tables.transformation.TryGetCopy(drops.ids[i], out transformation))
+                {
+                    continue;
+                }
+                view.transform.position = transformation.position.ToUnity() + Vector3.up * (BobHeight * Mathf.Sin(time * 2f));
+                view.transform.rotation = Quaternion.Euler(0, time * DegreesPerSecond, 0);
+            }
         }
     }
 }

@@ -1,15 +1,35 @@
 using ES;
 using UnityEngine;
+using UnityEngine.UI;
 
 namespace GameClient.UI.HUD
 {
     /// <summary>
-    /// The end-of-match result screen (presentation only: it prepares no queries).
+    /// The end-of-match result screen: Init prepares the query of the match's final team scores,
+    /// Result reads them (winner first).
     /// </summary>
     public static class MatchResultScreen
     {
+        private static System.Func<Common.Game.GameState, int[]> readScores;
+
         public static void Init(QueryExecutor queryExecutor)
         {
+            var query = new Query()
+                .Join<Common.Game.MatchStateTables>()
+                .Components<Common.Game.TeamScore>(ts => ts.teamScore)
+                .Prepare(queryExecutor);
+            readScores = gs =>
+            {
+                var scores = new System.Collections.Generic.List<int>();
+                query.Exec(gs.matchState, (ulong team, ref Common.Game.TeamScore score) => scores.Add(score.score));
+                scores.Sort((a, b) => b.CompareTo(a));
+                return scores.ToArray();
+            };
+        }
+
+        public static int[] Result(Common.Game.GameState gamestate)
+        {
+            return readScores == null ? new int[0] : readScores(gamestate);
         }
     }
 
@@ -37,15 +57,34 @@ namespace GameClient.UI.HUD
     }
 
     /// <summary>
-    /// The match info panel of the HUD (score and time).
+    /// The match info panel of the HUD: the two teams' scores and the time left in the current
+    /// match mode.
     /// </summary>
     public class MatchInfo : MonoBehaviour
     {
         public static MatchInfo Instance;
 
+        private Text scoreText;
+        private Text timeText;
+
         private void Awake()
         {
             Instance = this;
+            scoreText = transform.Find("Score").GetComponent<Text>();
+            timeText = transform.Find("Time").GetComponent<Text>();
+        }
+
+        private void Update()
+        {
+            var gameMatch = GameMatch.instance;
+            if (gameMatch == null || gameMatch.gamestate == null)
+            {
+                return;
+            }
+            var matchState = gameMatch.gamestate.matchState;
+            scoreText.text = matchState.teamScore.GetCopyOrNew(1).score + " : " + matchState.teamScore.GetCopyOrNew(2).score;
+            int seconds = Mathf.Max(0, (matchState.matchState.GetCopyOrNew(1).matchModeSwitchTime - gameMatch.gamestate.Time) / 30);
+            timeText.text = (seconds / 60) + ":" + (seconds % 60).ToString("00");
         }
     }
 
@@ -61,6 +100,15 @@ namespace GameClient.UI.HUD
             instance = this;
         }
 
+        public static void ShowKillMessage(string text)
+        {
+            if (instance)
+            {
+                instance.GetComponent<Text>().text = text;
+                instance.gameObject.SetActive(true);
+            }
+        }
+
         public static void HideKillMessage()
         {
             if (instance)
@@ -71,9 +119,23 @@ namespace GameClient.UI.HUD
     }
 
     /// <summary>
-    /// The marker over a dead avatar, placed on the game overlay.
+    /// The marker over a dead avatar, placed on the game overlay: while shown it sits where the
+    /// local camera sees WorldPosition.
     /// </summary>
     public class DeathMarker : MonoBehaviour
     {
+        public Vector3 WorldPosition;
+
+        private void LateUpdate()
+        {
+            var camera = GameMatch.instance == null ? null : GameMatch.instance.GetAvatarManager().LocalAvatarCamera;
+            var canvas = MainCanvas.Canvas.transform as RectTransform;
+            if (camera == null || canvas == null)
+            {
+                return;
+            }
+            Vector2 viewport = camera.WorldToViewportPoint(WorldPosition);
+            GetComponent<RectTransform>().anchoredPosition = new Vector2((viewport.x - 0.5f) * canvas.sizeDelta.x, (viewport.y - 0.5f) * canvas.sizeDelta.y);
+        }
     }
 }
