@@ -19,8 +19,9 @@ public static partial class Program
             case "camera-path": return CameraPath();
             case "launcher": return BootScene();
             case "menu": return Menu(args.Skip(1).ToArray());
+            case "tutorial": return Tutorial(args.Skip(1).ToArray());
             default:
-                Console.Error.WriteLine("usage: dotnet run --project example -- camera-path|launcher");
+                Console.Error.WriteLine("usage: dotnet run --project example -- camera-path|launcher|menu|tutorial [clicks...]");
                 return 2;
         }
     }

@@ -34,19 +34,19 @@ public class ProfileModelTests
 		Functions.EquipPossession(u, 21, 3, 10, EquipmentSlot.RightHand);
 		Functions.EquipPossession(u, 22, 2, 12, EquipmentSlot.RightHand);
 		Functions.EquipPossession(u, 23, 2, 11, EquipmentSlot.LeftHand);
-		Assert.Equal(new ulong[] { 21, 22, 23 }, u.equipped.ids);
+		Assert.Equal(new ulong[] { 21, 22, 23 }, u.equipped.ids.Take(u.equipped.count));
 		Assert.Equal(12UL, u.equipped.GetCopy(22).possession);
 		Functions.UnequipPossession(u, 2, EquipmentSlot.RightHand);
-		Assert.Equal(new ulong[] { 21, 23 }, u.equipped.ids);
+		Assert.Equal(new ulong[] { 21, 23 }, u.equipped.ids.Take(u.equipped.count));
 
 		Functions.EquipWeaponModifier(u, 30, 2, 10, 12);
 		Functions.EquipWeaponModifier(u, 31, 3, 10, 12);
 		Functions.EquipWeaponModifier(u, 32, 2, 11, 12);
-		Assert.Equal(new ulong[] { 31, 32 }, u.fittedWeaponModifier.ids);
+		Assert.Equal(new ulong[] { 31, 32 }, u.fittedWeaponModifier.ids.Take(u.fittedWeaponModifier.count));
 		Functions.UnequipWeaponModifier(u, 2, 10, 12);
 		Assert.Equal(2, u.fittedWeaponModifier.count);
 		Functions.UnequipWeaponModifier(u, 2, 11, 12);
-		Assert.Equal(new ulong[] { 31 }, u.fittedWeaponModifier.ids);
+		Assert.Equal(new ulong[] { 31 }, u.fittedWeaponModifier.ids.Take(u.fittedWeaponModifier.count));
 	}
 
 	// A chest's last minutes are free: one per level, the level being what the account owns of

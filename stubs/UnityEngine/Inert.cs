@@ -1,4 +1,4 @@
-// Stand-in for the engine's rendering, camera, physics bodies, animation, particles and audio components and assets:
+// Stand-in for the engine's rendering, camera, physics bodies, animator, particles and audio components and assets:
 // inert holders of their fields (nothing is drawn, simulated or played).
 using System;
 using System.Collections;
@@ -52,6 +52,7 @@ namespace UnityEngine
         public RenderTexture targetTexture { get; set; }
         public bool orthographic { get; set; }
         public float nearClipPlane { get; set; } = 0.3f;
+        public float fieldOfView { get; set; } = 60;
         public float orthographicSize { get; set; } = 5;
         public int cullingMask { get; set; } = -1;
         public Vector3 WorldToViewportPoint(Vector3 position) => Vector3.zero;
@@ -77,24 +78,6 @@ namespace UnityEngine
     }
 
     public class Motion : Object { }
-    public sealed class AnimationClip : Motion { public float length { get; set; } }
-    public class TrackedReference { }
-    public sealed class AnimationState : TrackedReference { public float length { get; set; } }
-    public enum QueueMode { CompleteOthers = 0, PlayNow = 2 }
-    public enum PlayMode { StopSameLayer = 0, StopAll = 4 }
-    public sealed class Animation : Behaviour, IEnumerable
-    {
-        public AnimationClip clip { get; set; }
-        public bool isPlaying => false;
-        public AnimationState this[string name] => new AnimationState();
-        public bool Play() => false;
-        public bool Play(string animation) => false;
-        public AnimationState PlayQueued(string animation) => new AnimationState();
-        public AnimationState PlayQueued(string animation, QueueMode queue) => new AnimationState();
-        public AnimationState PlayQueued(string animation, QueueMode queue, PlayMode mode) => new AnimationState();
-        public void Stop() { }
-        public IEnumerator GetEnumerator() { yield break; }
-    }
     public class RuntimeAnimatorController : Object { }
     public class AnimatorOverrideController : RuntimeAnimatorController
     {

@@ -1,6 +1,6 @@
 // Stand-in for UnityEngine.SceneManagement: loading a scene by name changes the active scene's name, destroys the
-// objects not kept with DontDestroyOnLoad and fires sceneLoaded, on the next frame as the engine does, or on the first
-// frame after that on which the load's allowSceneActivation is true. Scenes have no content.
+// objects not kept with DontDestroyOnLoad and fires sceneLoaded, some frames after the request as the engine does, or on
+// the first frame after that on which the load's allowSceneActivation is true. Scenes have no content.
 using System.Linq;
 using UnityEngine.Events;
 
@@ -21,14 +21,16 @@ namespace UnityEngine.SceneManagement
         internal static void Clear() => active = new Scene();
         public static Scene GetActiveScene() => active;
         public static void LoadScene(string sceneName) => LoadSceneAsync(sceneName);
-        public static AsyncOperation LoadSceneAsync(string sceneName)
+        // A load takes its time: the scene is there on the tenth frame after the request.
+        const int LoadFrames = 10;
+        public static AsyncOperation LoadSceneAsync(string sceneName) => Load(sceneName, new AsyncOperation(), LoadFrames);
+        static AsyncOperation Load(string sceneName, AsyncOperation op, int frames)
         {
-            var op = new AsyncOperation();
-            void Activate()
+            PlayerLoopHost.nextFrame.Add(() =>
             {
-                if (!op.allowSceneActivation)
+                if (frames > 1 || !op.allowSceneActivation)
                 {
-                    PlayerLoopHost.nextFrame.Add(Activate);
+                    Load(sceneName, op, frames - 1);
                     return;
                 }
                 foreach (GameObject g in PlayerLoopHost.objects.Where(g => g.transform.parent == null && !g.keepOnLoad).ToArray())
@@ -36,8 +38,7 @@ namespace UnityEngine.SceneManagement
                 active = new Scene { sceneName = sceneName };
                 op.done = true;
                 sceneLoaded?.Invoke(active, LoadSceneMode.Single);
-            }
-            PlayerLoopHost.nextFrame.Add(Activate);
+            });
             return op;
         }
     }
