@@ -1,6 +1,5 @@
 // Stand-in for UnityEngine.Networking (web requests answer with an error: no network in the stand-in),
-// UnityEngine.Advertisements (no ad is ever ready), UnityEngine.Purchasing (nothing the code names) and
-// UnityStandardAssets.CrossPlatformInput (no button is ever down).
+// UnityEngine.Advertisements (no ad is ever ready) and UnityStandardAssets.CrossPlatformInput (no button is ever down).
 using System;
 
 namespace UnityEngine.Networking
@@ -26,12 +25,6 @@ namespace UnityEngine.Advertisements
     {
         public static void Initialize(string gameId, bool testMode) { }
     }
-}
-
-namespace UnityEngine.Purchasing
-{
-    // The client imports this namespace and names nothing from it.
-    static class Anchor { }
 }
 
 namespace UnityStandardAssets.CrossPlatformInput

@@ -1,6 +1,6 @@
 // Stand-in for UnityEngine.UI and the engine's UI components (Canvas, CanvasGroup, CanvasRenderer, RectTransform):
 // graphics and layout are inert holders of their fields; Button, Toggle (with its group) and Slider keep their values
-// and raise their events, so a host or test can press them.
+// and raise their events, so a host or test can press them; an InputField holds the text typed in it.
 using System.Collections.Generic;
 using UnityEngine.Events;
 using UnityEngine.EventSystems;
@@ -121,6 +121,16 @@ namespace UnityEngine.UI
         {
             get => current;
             set { float v = Mathf.Clamp(value, minValue, maxValue); if (v == current) return; current = v; onValueChanged.Invoke(v); }
+        }
+    }
+    public class InputField : Selectable
+    {
+        public Text textComponent;
+        string value = "";
+        public string text
+        {
+            get => value;
+            set { this.value = value ?? ""; if (textComponent != null) textComponent.text = this.value; }
         }
     }
     public class Scrollbar : Selectable { public float size { get; set; } }

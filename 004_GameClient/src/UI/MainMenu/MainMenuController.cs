@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using GameClient.Network;
 using GameClient.UI.MainMenu.Controllers.Arsenal;
 using GameClient.UI.MainMenu.Views;
+using UnityEngine.Purchasing;
 
 namespace GameClient.UI.MainMenu
 {
@@ -30,15 +31,17 @@ namespace GameClient.UI.MainMenu
 	}
 
 	/// <summary>
-	/// Purchases in the bank. Currency packs are sold by the platform's store, which this build has none of: such a
-	/// purchase answers unpaid. Premium is bought through the lobby, with a premium voucher when the player owns one,
-	/// else with hard currency.
+	/// Purchases in the bank. Currency packs are sold by the platform's store, named by their bundle; the receipt of a
+	/// paid one goes to the lobby, which credits the pack. Premium is bought through the lobby, with a premium voucher
+	/// when the player owns one, else with hard currency.
 	/// </summary>
 	public class BankController
 	{
 		public void OnCurrencyBuyButtonClick(ulong productId)
 		{
-			OnPurchaseFail();
+			MainMenuApplication.Instance.View.LockView.Enable(LocalizationManager.instance.GetLocalizedValue("WaitMessageOnPurchase"), 0.5f);
+			StoreController.InitiatePurchase(LobbyNet.instance.Items.bundle.GetCopy(productId).name,
+				receipt => LobbyNet.instance.BuyProductGoogle(receipt, OnPurchaseSuccess), OnPurchaseFail);
 		}
 
 		public void OnPremiumActivateClick(PremiumProductPriceInfo priceInfo)

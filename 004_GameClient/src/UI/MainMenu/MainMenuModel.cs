@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using Common;
 using GameClient.Network;
 using GameClient.UI.MainMenu.Models.ArsenalWindow;
+using UnityEngine.Purchasing;
 
 namespace GameClient.UI.MainMenu
 {
@@ -125,6 +126,7 @@ namespace GameClient.UI.MainMenu
 					ProductId = bundle,
 					BundleName = name,
 					ProductName = content.amount + " " + LocalizationManager.instance.GetLocalizedValue(items.item.GetCopy(currency).name),
+					Cost = StoreController.LocalizedPrice(name),
 					LocalizedCurrencyName = LocalizationManager.instance.GetLocalizedValue("StoreCurrency")
 				});
 			}
