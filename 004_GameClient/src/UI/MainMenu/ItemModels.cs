@@ -168,7 +168,7 @@ namespace GameClient.UI.MainMenu
 		{
 		}
 
-		private LeaseEquipItemPossession(LeaseEquipItemInfo item, ulong possessionId)
+		public LeaseEquipItemPossession(LeaseEquipItemInfo item, ulong possessionId)
 			: base(item, possessionId, LobbyNet.instance.Users.possession.GetCopy(possessionId).amount)
 		{
 			expireTime = LobbyNet.instance.Users.possession.GetCopy(possessionId).expireTime;

@@ -31,6 +31,7 @@ namespace GameClient.UI.MainMenu
 		private void Start()
 		{
 			Controller.ArsenalController.InitReferences();
+			Controller.ToBattleButtonController.InitReferences();
 			foreach (var referencing in GetComponentsInChildren<IReferencingObject>(true))
 			{
 				referencing.InitReferences();

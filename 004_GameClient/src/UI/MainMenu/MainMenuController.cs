@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using GameClient.Network;
+using GameClient.UI.MainMenu.Controllers;
 using GameClient.UI.MainMenu.Controllers.Arsenal;
 using GameClient.UI.MainMenu.Views;
 using UnityEngine.Purchasing;
@@ -13,6 +14,7 @@ namespace GameClient.UI.MainMenu
 		public readonly UserInfoController UserInfoController = new UserInfoController();
 		public readonly BankController BankController = new BankController();
 		public readonly RewardPanelController RewardPanelController = new RewardPanelController();
+		public readonly ToBattleButtonController ToBattleButtonController = new ToBattleButtonController();
 
 		/// <summary>The top panel's texts are the user info view's, so its controller is the user info controller.</summary>
 		public UserInfoController TopPanelController { get { return UserInfoController; } }

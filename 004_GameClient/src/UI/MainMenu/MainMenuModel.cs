@@ -2,7 +2,9 @@ using System;
 using System.Collections.Generic;
 using Common;
 using GameClient.Network;
+using GameClient.UI.MainMenu.Models;
 using GameClient.UI.MainMenu.Models.ArsenalWindow;
+using GameClient.UI.MainMenu.Models.ExtractableItemsWindow;
 using UnityEngine.Purchasing;
 
 namespace GameClient.UI.MainMenu
@@ -19,6 +21,8 @@ namespace GameClient.UI.MainMenu
 		public readonly ArsenalPanelModel ArsenalPanelModel = new ArsenalPanelModel();
 		public readonly BankPanelModel BankPanelModel = new BankPanelModel();
 		public readonly PremiumPanelModel PremiumPanelModel = new PremiumPanelModel();
+		public readonly RewardPanelModel RewardPanelModel = new RewardPanelModel();
+		public readonly ExtractableItemsPanelModel ExtractableItemsPanelModel = new ExtractableItemsPanelModel();
 	}
 
 	/// <summary>

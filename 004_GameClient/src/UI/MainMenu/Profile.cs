@@ -46,7 +46,7 @@ namespace GameClient.UI.MainMenu
 					{
 						continue;
 					}
-					result.Add(info is LeaseEquipItemInfo ? new LeaseEquipItemPossession((LeaseEquipItemInfo)info)
+					result.Add(info is LeaseEquipItemInfo ? new LeaseEquipItemPossession((LeaseEquipItemInfo)info, possession.ids[i])
 						: new EquipItemPossession(info, possession.ids[i], row.amount));
 				}
 				result.Sort();

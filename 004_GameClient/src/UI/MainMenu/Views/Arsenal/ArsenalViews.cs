@@ -67,6 +67,7 @@ namespace GameClient.UI.MainMenu.Views.Arsenal
 		public void Update(EquipItemInfo item)
 		{
 			CurrentItem = item;
+			transform.name = item.Id.ToString();
 			nameLabel.text = LocalizationManager.instance.GetLocalizedValue(item.Name);
 			var possession = MainMenuApplication.Instance.Model.ArsenalPanelModel.TryGetPossession(item);
 			levelLabel.text = possession == null ? string.Empty : possession.Level.ToRomanString();
@@ -331,6 +332,7 @@ namespace GameClient.UI.MainMenu.Views.Arsenal
 
 		public void OnPrefabHide()
 		{
+			lockedObject.GetComponent<Button>().onClick.RemoveAllListeners();
 		}
 	}
 
