@@ -24,6 +24,7 @@ namespace UnityEngine.Advertisements
     public static class Advertisement
     {
         public static void Initialize(string gameId, bool testMode) { }
+        public static bool IsReady() => false;
     }
 }
 

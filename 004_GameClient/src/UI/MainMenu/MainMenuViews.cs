@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using GameClient.UI.MainMenu.Views;
 using UnityEngine;
+using UnityEngine.Advertisements;
 using UnityEngine.UI;
 
 namespace GameClient.UI.MainMenu
@@ -46,20 +47,42 @@ namespace GameClient.UI.MainMenu
 		}
 	}
 
-	/// <summary>The panel that offers an advert for a reward; this build has no advert provider, so it stays hidden.</summary>
+	/// <summary>
+	/// The panel that offers an advert for a reward, opened by the menu's ads button. While it is open the home panels
+	/// hear it as active; its text says when no advert is ready.
+	/// </summary>
 	public class AdsPanelView : MonoBehaviour, IColleague<MainMenuInfo>
 	{
+		private IMediator<MainMenuInfo> mediator;
+		private MainMenuInfo exchangeInfo;
+		private Text messageLabel;
+
 		private void Awake()
 		{
+			messageLabel = transform.FindChildComponent<Text>("Text*");
+			transform.FindChildComponent<Button>("CloseButton*").onClick.AddListener(() => SetOpen(false));
 			gameObject.SetActive(false);
 		}
 
+		/// <summary>The ads button is the panel's sibling, placed by the menu before the panel.</summary>
 		public void SetMediator(IMediator<MainMenuInfo> mediator)
 		{
+			this.mediator = mediator;
+			transform.parent.FindChildComponent<Button>("AdsPanelOpenButton*").onClick.AddListener(() => SetOpen(true));
 		}
 
 		public void Notify(MainMenuInfo info)
 		{
+		}
+
+		private void SetOpen(bool open)
+		{
+			messageLabel.text = Advertisement.IsReady() ? string.Empty : LocalizationManager.instance.GetLocalizedValue("AdsNotReady");
+			gameObject.SetActive(open);
+			exchangeInfo.activityInfo.stateChanged = true;
+			exchangeInfo.activityInfo.state = open ? ActivityState.Active : ActivityState.NotActive;
+			mediator.Send(exchangeInfo, this);
+			exchangeInfo.activityInfo.stateChanged = false;
 		}
 	}
 
