@@ -775,6 +775,8 @@ namespace GameClient.Network {
             if (levelReqs.Length > userLevel + 1 && xp >= levelReqs[userLevel+1].experienceRequirement){
                 instance.RequestPurchase(levelReqs[userLevel+1].priceId, 
                     buyBundles => {
+                        AwardManager.Instance.NotShownLevelUpAward[userLevel + 1] = buyBundles.ItemAmountType
+                            .Select(item => new ItemPossession(ItemsManager.Instance.GetItemInfoById(item.item), item.amount, 0)).ToList();
                         var gameEvent = new Analytics.GameEvent("levelUp");
                         gameEvent.AddParam("level", (userLevel+1).ToString());
                         Analytics.ClientAnalytics.instance.SendEvent(gameEvent);

@@ -86,13 +86,16 @@ namespace GameClient.UI.MainMenu
 		}
 	}
 
-	/// <summary>The map of leagues, one promotion award per league; opening it can be asked to go to a chosen league.</summary>
+	/// <summary>
+	/// The map of leagues, one promotion award per league. Opened for a chosen league, it shows that league's award only;
+	/// else every award.
+	/// </summary>
 	public class LeaguesMapView : MonoBehaviour
 	{
 		public ulong CustomLeagueToOpen { get; set; }
 		public bool OpenCustomLeague { get; set; }
 
-		private readonly List<LeagueAwardView> awards = new List<LeagueAwardView>();
+		private readonly Dictionary<ulong, LeagueAwardView> awards = new Dictionary<ulong, LeagueAwardView>();
 
 		private void Awake()
 		{
@@ -106,13 +109,13 @@ namespace GameClient.UI.MainMenu
 				}
 				var award = new LeagueAwardView(awardTransform);
 				award.Init((ulong)league);
-				awards.Add(award);
+				awards.Add((ulong)league, award);
 			}
 		}
 
 		public void AddObserver(ILeagueAwardViewObserver observer)
 		{
-			foreach (var award in awards)
+			foreach (var award in awards.Values)
 			{
 				award.AddObserver(observer);
 			}
@@ -123,7 +126,15 @@ namespace GameClient.UI.MainMenu
 		{
 			foreach (var award in awards)
 			{
-				award.Update();
+				if (OpenCustomLeague && award.Key != CustomLeagueToOpen)
+				{
+					award.Value.Hide();
+				}
+				else
+				{
+					award.Value.Show();
+				}
+				award.Value.Update();
 			}
 		}
 	}
