@@ -7,7 +7,6 @@ namespace UnityEngine.Purchasing
     public static class StoreController
     {
         static bool paying;
-        static int orders;
 
         /// <summary>Makes the store take payments (true) or refuse them again (false).</summary>
         public static void Pay(bool pay) => paying = pay;
@@ -23,7 +22,7 @@ namespace UnityEngine.Purchasing
                 onFailed();
                 return;
             }
-            onPurchased("{\"productId\":\"" + productId + "\",\"orderId\":\"" + ++orders + "\"}");
+            onPurchased("{\"productId\":\"" + productId + "\",\"orderId\":\"" + Guid.NewGuid() + "\"}");
         }
     }
 }
