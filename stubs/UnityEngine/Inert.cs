@@ -1,5 +1,7 @@
 // Stand-in for the engine's rendering, camera, physics bodies, animation, particles and audio components and assets:
-// inert holders of their fields (nothing is drawn, simulated or played).
+// inert holders of their fields (nothing is drawn, simulated or played). An animator controller's file may list, per
+// trigger, the animation events its state calls ("Trigger: Function, Function"); they reach the animator's object's
+// behaviours the frame after the trigger is set.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -95,7 +97,19 @@ namespace UnityEngine
         public void Stop() { }
         public IEnumerator GetEnumerator() { yield break; }
     }
-    public class RuntimeAnimatorController : Object { }
+    public class RuntimeAnimatorController : Object
+    {
+        internal readonly Dictionary<string, string[]> events = new Dictionary<string, string[]>();
+        internal void Read(string[] lines)
+        {
+            foreach (string line in lines)
+            {
+                int colon = line.IndexOf(':');
+                if (colon > 0 && !line.StartsWith("#"))
+                    events[line.Substring(0, colon).Trim()] = Array.ConvertAll(line.Substring(colon + 1).Split(','), f => f.Trim());
+            }
+        }
+    }
     public class AnimatorOverrideController : RuntimeAnimatorController
     {
         readonly Dictionary<string, AnimationClip> clips = new Dictionary<string, AnimationClip>();
@@ -138,7 +152,16 @@ namespace UnityEngine
         public void SetFloat(string name, float value) => SetFloat(StringToHash(name), value);
         public void SetFloat(int id, float value) => values[id] = value;
         public void SetInteger(int id, int value) => values[id] = value;
-        public void SetTrigger(string name) => SetTrigger(StringToHash(name));
+        public void SetTrigger(string name)
+        {
+            SetTrigger(StringToHash(name));
+            if (runtimeAnimatorController != null && runtimeAnimatorController.events.TryGetValue(name, out string[] functions))
+                PlayerLoopHost.nextFrame.Add(() =>
+                {
+                    foreach (string function in functions)
+                        foreach (MonoBehaviour b in GetComponents<MonoBehaviour>()) PlayerLoopHost.Send(b, function);
+                });
+        }
         public void SetTrigger(int id) => values[id] = 1;
         public void ResetTrigger(string name) => values[StringToHash(name)] = 0;
         public int GetLayerIndex(string layerName) => -1;

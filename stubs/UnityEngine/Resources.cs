@@ -16,7 +16,8 @@
 //   Fields are set once every object of the view exists, so a value may name a later line.
 // - Load<TextAsset> gives any other file's bytes and text.
 // - Art (sprites, textures, materials, audio, mixers, animator controllers) is a blank placeholder object of
-//   the asked type, given when a file of that path exists (an empty file will do).
+//   the asked type, given when a file of that path exists (an empty file will do); an animator controller's file
+//   may list the animation events of its triggers (see Inert.cs).
 // - Nothing found gives null, as the engine does.
 using System;
 using System.Collections.Generic;
@@ -67,6 +68,7 @@ namespace UnityEngine
                 var o = (Object)(type.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) != null
                     ? Activator.CreateInstance(type, true) : RuntimeHelpers.GetUninitializedObject(type));
                 o.name = name;
+                if (o is RuntimeAnimatorController controller) controller.Read(File.ReadAllLines(file));
                 return o;
             });
         }
