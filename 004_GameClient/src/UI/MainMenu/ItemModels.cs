@@ -90,6 +90,18 @@ namespace GameClient.UI.MainMenu
 			UpgradeRecipes = upgradeRecipes;
 		}
 
+		/// <summary>Items are the same when their catalogue ids are: a possession equals the catalogue item it is of.</summary>
+		public override bool Equals(object obj)
+		{
+			var other = obj as EquipItemInfo;
+			return other != null && other.Id == Id;
+		}
+
+		public override int GetHashCode()
+		{
+			return Id.GetHashCode();
+		}
+
 		private static int DamageReduce(string cardName)
 		{
 			var cards = LobbyNet.instance.Cards;
@@ -179,7 +191,7 @@ namespace GameClient.UI.MainMenu
 		public TimeSpan TimeLeft { get { return expireTime.Subtract(MainMenuModel.ServerTime); } }
 	}
 
-	public class LeaseRecipe
+	public struct LeaseRecipe
 	{
 		public ulong PriceId;
 		public int CurrencyAmount;
