@@ -9,10 +9,16 @@ namespace UnityEngine
 {
     public static partial class PlayerLoopHost
     {
-        /// <summary>The active object whose path from its root ends with the given path ("Root/Child", "Child").</summary>
+        /// <summary>
+        /// The active object whose path from its root ends with the given path ("Root/Child", "Child"); "Child#2" is the
+        /// second of the objects on that path.
+        /// </summary>
         public static GameObject FindByPath(string path)
         {
-            return objects.FirstOrDefault(g => !g.destroyed && g.activeInHierarchy && ("/" + PathOf(g.transform)).EndsWith("/" + path));
+            int hash = path.LastIndexOf('#'), n;
+            if (hash < 0 || !int.TryParse(path.Substring(hash + 1), out n)) n = 1;
+            else path = path.Substring(0, hash);
+            return objects.Where(g => !g.destroyed && g.activeInHierarchy && ("/" + PathOf(g.transform)).EndsWith("/" + path)).Skip(n - 1).FirstOrDefault();
         }
 
         /// <summary>Presses the object at the path: its pointer-down, then its click handlers. False when nothing is there.</summary>
