@@ -38,9 +38,13 @@ public static partial class Program
         return 0;
     }
 
-    // From now on every load of the MainMenu scene creates its objects.
+    static bool mainMenuSceneAdded;
+
+    // From now on every load of the MainMenu scene creates its objects (asked again, it stays one handler).
     public static void AddMainMenuScene()
     {
+        if (mainMenuSceneAdded) return;
+        mainMenuSceneAdded = true;
         SceneManager.sceneLoaded += (scene, mode) =>
         {
             if (scene.name == "MainMenu") CreateMainMenuScene();
