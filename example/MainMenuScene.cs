@@ -1,6 +1,7 @@
 // The MainMenu scene's part: on that scene's load, the menu's root with its behaviours and serialized fields, the
 // model turner and the spawn point; and the menu job, which clicks through the menu and prints what it shows.
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Reflection;
 using GameClient.UI.MainMenu;
@@ -10,19 +11,20 @@ using UnityEngine.SceneManagement;
 
 public static partial class Program
 {
-    // Signs in (the lobby stand-in must run), opens the menu, prints the screen, then clicks each path and prints the
-    // screen again once the menu has settled.
+    // Signs in as a new guest (the lobby stand-in must run), opens the menu, prints the screen, then clicks each path and
+    // prints the screen again once the menu has settled.
     static int Menu(string[] clicks)
     {
-        PlayerLoopHost.persistentDataPath = Path.Combine(Path.GetTempPath(), "game-client-menu");
+        PlayerLoopHost.persistentDataPath = Path.Combine(Path.GetTempPath(), "game-client-menu-" + Environment.ProcessId);
         File.WriteAllText(Path.Combine(PlayerLoopHost.persistentDataPath, "tut"), "");
-        AddMainMenuScene();
+        SceneManager.sceneLoaded += MainMenuSceneLoaded;
         Transform canvas = CreateBootScene();
         if (!RunToMenu(canvas, 3000))
         {
             Console.WriteLine("the main menu did not open");
             return 1;
         }
+        Settle();
         Console.WriteLine("=== main menu");
         Console.Write(PlayerLoopHost.Screen());
         foreach (string path in clicks)
@@ -38,26 +40,17 @@ public static partial class Program
         return 0;
     }
 
-    static bool mainMenuSceneAdded;
-
-    // From now on every load of the MainMenu scene creates its objects (asked again, it stays one handler).
-    public static void AddMainMenuScene()
+    // The engine's scene-loaded callback: a load of the MainMenu scene creates its objects.
+    public static void MainMenuSceneLoaded(Scene scene, LoadSceneMode mode)
     {
-        if (mainMenuSceneAdded) return;
-        mainMenuSceneAdded = true;
-        SceneManager.sceneLoaded += (scene, mode) =>
-        {
-            if (scene.name == "MainMenu") CreateMainMenuScene();
-        };
+        if (scene.name == "MainMenu") CreateMainMenuScene();
     }
 
     // Runs frames until the menu is open and its loading screen hidden; false if that does not happen in time.
     public static bool RunToMenu(Transform canvas, int maxFrames)
     {
         PlayerLoopHost.RunUntil(() => MainMenuApplication.Instance != null && canvas.Find("LoadingScreen") == null, maxFrames);
-        if (MainMenuApplication.Instance == null || canvas.Find("LoadingScreen") != null) return false;
-        Settle();
-        return true;
+        return MainMenuApplication.Instance != null && canvas.Find("LoadingScreen") == null;
     }
 
     // Runs frames until the screen's print has stayed the same for two seconds of game time (fades, concealers and
@@ -99,7 +92,8 @@ public static partial class Program
         root.SetActive(true);
     }
 
-    static readonly System.Collections.Generic.Dictionary<string, string> PrefabNames = new System.Collections.Generic.Dictionary<string, string>
+    // The prefab view each of the container's fields points at, under MainMenuView.BASE_PREFABS_PATH.
+    static readonly Dictionary<string, string> PrefabNames = new Dictionary<string, string>
     {
         ["TopPanelView"] = "TopPanel", ["UserInfoView"] = "UserInfo", ["LockView"] = "LockWindow",
         ["MessagesPanelView"] = "MessagesPanel", ["ChestOpenAnimationView"] = "ChestOpenAnimation",

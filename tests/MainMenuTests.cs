@@ -1,29 +1,51 @@
 using System;
 using GameClient.Network;
+using GameClient.UI.MainMenu;
 using UnityEngine;
 using UnityEngine.Purchasing;
+using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Xunit;
 
-// The main menu's screens, opened as the example's menu job opens them (ClientHost against the lobby server
-// stand-in) and pressed by their paths.
-public class MainMenuScreensTests : IDisposable
+// The main menu: the boot scene (ClientHost) signs in to the lobby server stand-in, and the MainMenu scene's part as
+// example/ builds it opens the menu.
+public class MainMenuTests : IDisposable
 {
     readonly ClientHost host = new ClientHost();
 
-    public MainMenuScreensTests()
+    public MainMenuTests()
     {
         host.ServeContent("ANDROID 1.0.0");
         host.StartLobby();
-        Program.AddMainMenuScene();
-        host.CreateBootScene();
-        Assert.True(Program.RunToMenu(host.Canvas, 3000));
+        SceneManager.sceneLoaded += Program.MainMenuSceneLoaded;
     }
 
     public void Dispose()
     {
-        StoreController.Pay(false);
+        SceneManager.sceneLoaded -= Program.MainMenuSceneLoaded;
         host.Dispose();
+    }
+
+    static string Label(string path) => PlayerLoopHost.FindByPath(path).GetComponent<Text>().text;
+
+    [Fact]
+    public void TheMenuOpensAfterSignInAndShowsTheProfilesCurrencies()
+    {
+        host.CreateBootScene();
+        Assert.True(Program.RunToMenu(host.Canvas, 600));
+        Profile profile = LobbyNet.instance.CurrentProfile;
+        Assert.Equal(profile.OwnedAmount(ItemsManager.Instance.SoftCurrencyId).ToString(), Label("TopPanel*/SoftPanel*/Amount*"));
+        Assert.Equal(profile.HardCurrency.ToString(), Label("TopPanel*/HardPanel*/Amount*"));
+        Assert.Equal(profile.PlayerName, Label("TopPanel*/NameObject*/PlayerName*"));
+        // The home panels follow the match results' report that there is no award to show.
+        Assert.Equal(profile.CurrentLoadout.Content[Common.EquipmentSlot.Weapon].Name, Label("EquipmentPreview/Equipment/Weapon/NameText"));
+    }
+
+    // The screens below are pressed by their paths, as the example's menu job presses them.
+    void OpenMenu()
+    {
+        host.CreateBootScene();
+        Assert.True(Program.RunToMenu(host.Canvas, 600));
     }
 
     // Presses each path in turn, a frame after the one before.
@@ -40,16 +62,15 @@ public class MainMenuScreensTests : IDisposable
     static void WaitForText(string path, string expected)
     {
         PlayerLoopHost.RunUntil(() => PlayerLoopHost.FindByPath(path)?.GetComponent<Text>().text == expected, 300);
-        Assert.Equal(expected, TextAt(path));
+        Assert.Equal(expected, Label(path));
     }
-
-    static string TextAt(string path) => PlayerLoopHost.FindByPath(path).GetComponent<Text>().text;
 
     const string MessageHeader = "MessagesPanel*/MessageBackImage*/HeaderText*";
 
     [Fact]
     public void ArsenalBuysAWeaponAndEquipsItInThePreview()
     {
+        OpenMenu();
         Click("ArmoryButton", "PrimaryWeapon/PrimaryWeapon", "Content*/15/Button*", "BuyRecipe/Button");
         WaitForText("SoftPanel*/Amount*", "300");
         Assert.NotEqual(0ul, LobbyNet.instance.CurrentProfile.QueryPossessionId(15));
@@ -64,12 +85,13 @@ public class MainMenuScreensTests : IDisposable
     [Fact]
     public void NameChangeSetsAnOfferedNameAndAnEmptyOneShowsTheError()
     {
+        OpenMenu();
         Click("OpenProfileButton*", "ChangeNicknameButton*");
-        PlayerLoopHost.RunUntil(() => TextAt("RandomNames*/Name1/Text*") != "", 300);
+        PlayerLoopHost.RunUntil(() => Label("RandomNames*/Name1/Text*") != "", 300);
         Click("NameChange(Clone)/OkButton*");
         WaitForText(MessageHeader, "ErrorMessageGeneralHeader");
 
-        string offered = TextAt("RandomNames*/Name1/Text*");
+        string offered = Label("RandomNames*/Name1/Text*");
         Click("RandomNames*/Name1", "NameChange(Clone)/OkButton*");
         WaitForText("TopPanel*/NameObject*/PlayerName*", offered);
         Assert.Null(PlayerLoopHost.FindByPath("NameChange(Clone)"));
@@ -79,6 +101,7 @@ public class MainMenuScreensTests : IDisposable
     [Fact]
     public void AQuestIsActivatedIntoASlotAndDeactivatedAfterTheWarning()
     {
+        OpenMenu();
         Click("QuestPreview", "60/Quest/Button", "60/Info/Button");
         WaitForText("SlotList/60/Content/Progress", "progress: 0/5");
 
@@ -91,12 +114,20 @@ public class MainMenuScreensTests : IDisposable
     [Fact]
     public void TheStoreRefusesAnUnpaidPackAndAPaidOneIsCredited()
     {
+        OpenMenu();
         Click("HardPanel*/BankButton*", "BankView/BuyButton*");
         WaitForText(MessageHeader, "ErrorMessageGeneralHeader");
-        Assert.Equal("50", TextAt("HardPanel*/Amount*"));
+        Assert.Equal("50", Label("HardPanel*/Amount*"));
 
         StoreController.Pay(true);
-        Click("BankView/BuyButton*");
-        WaitForText("HardPanel*/Amount*", "150");
+        try
+        {
+            Click("BankView/BuyButton*");
+            WaitForText("HardPanel*/Amount*", "150");
+        }
+        finally
+        {
+            StoreController.Pay(false);
+        }
     }
 }
