@@ -130,4 +130,20 @@ public class MainMenuTests : IDisposable
             StoreController.Pay(false);
         }
     }
+
+    [Fact]
+    public void AChestOpenedEarlyForHardCurrencyGivesItsContent()
+    {
+        OpenMenu();
+        Profile profile = LobbyNet.instance.CurrentProfile;
+        int medkits = profile.OwnedAmount(30);
+        UnityEngine.Object.FindObjectOfType<ChestOpenAnimationController>().Notify(new GameClient.UI.MainMenu.Views.MainMenuInfo { activeExtractorInfo = profile.QueryExtractor(0) });
+        WaitForText("OpenOptionsButtons/OpenNowButton/PriceText", "1");
+
+        Click("OpenOptionsButtons/OpenNowButton");
+        WaitForText("HardPanel*/Amount*", "49");
+        Assert.Null(profile.QueryExtractor(0));
+        Assert.Equal(medkits + 1, profile.OwnedAmount(30));
+        WaitForText("RewardsScreen(Clone)/Target(Clone)/Text", "soft_currency x300");
+    }
 }
