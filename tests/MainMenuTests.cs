@@ -112,6 +112,29 @@ public class MainMenuTests : IDisposable
     }
 
     [Fact]
+    public void AFinishedQuestsRewardIsClaimed()
+    {
+        OpenMenu();
+        Click("QuestPreview", "60/Quest/Button", "60/Info/Button");
+        WaitForText("SlotList/60/Content/Progress", "progress: 0/5");
+
+        // The five kills the quest asks for, as the lobby records them in matches.
+        var accounts = (System.Collections.IDictionary)typeof(LobbyServer.Server)
+            .GetField("accounts", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(host.Lobby);
+        foreach (object account in accounts.Values)
+        {
+            var users = (Common.UserTables)account.GetType().GetField("users").GetValue(account);
+            users.grantedAchievement.Add(1000, new Common.GrantedAchievement { account = LobbyNet.instance.CurrentProfile.UserId, achievement = 1, amount = 5 });
+        }
+        // The menu opens again, as after a match, and reads the profile anew.
+        PlayerLoopHost.Reset();
+        OpenMenu();
+        Click("QuestPreview", "60/Content/CompleteButton");
+        WaitForText("SoftPanel*/Amount*", "1200");
+        WaitForText("RewardsScreen(Clone)/Target(Clone)/Text", "soft_currency x200");
+    }
+
+    [Fact]
     public void TheStoreRefusesAnUnpaidPackAndAPaidOneIsCredited()
     {
         OpenMenu();
