@@ -1,4 +1,5 @@
 using System;
+using GameClient;
 using GameClient.Network;
 using GameClient.UI.MainMenu;
 using UnityEngine;
@@ -89,7 +90,7 @@ public class MainMenuTests : IDisposable
         Click("OpenProfileButton*", "ChangeNicknameButton*");
         PlayerLoopHost.RunUntil(() => Label("RandomNames*/Name1/Text*") != "", 300);
         Click("NameChange(Clone)/OkButton*");
-        WaitForText(MessageHeader, "ErrorMessageGeneralHeader");
+        WaitForText(MessageHeader, LocalizationManager.instance.GetLocalizedValue("ErrorMessageGeneralHeader"));
 
         string offered = Label("RandomNames*/Name1/Text*");
         Click("RandomNames*/Name1", "NameChange(Clone)/OkButton*");
@@ -139,7 +140,7 @@ public class MainMenuTests : IDisposable
     {
         OpenMenu();
         Click("HardPanel*/BankButton*", "BankView/BuyButton*");
-        WaitForText(MessageHeader, "ErrorMessageGeneralHeader");
+        WaitForText(MessageHeader, LocalizationManager.instance.GetLocalizedValue("ErrorMessageGeneralHeader"));
         Assert.Equal("50", Label("HardPanel*/Amount*"));
 
         StoreController.Pay(true);
@@ -168,5 +169,31 @@ public class MainMenuTests : IDisposable
         Assert.Null(profile.QueryExtractor(0));
         Assert.Equal(medkits + 1, profile.OwnedAmount(30));
         WaitForText("RewardsScreen(Clone)/Target(Clone)/Text", "soft_currency x300");
+    }
+
+    [Fact]
+    public void TheProfileTabsShowTheLeagueTopAndTheLeaguesAward()
+    {
+        OpenMenu();
+        Click("OpenProfileButton*", "LeaderboardsButton*");
+        WaitForText("Content*/Item*(Clone)/Player*", LobbyNet.instance.CurrentProfile.PlayerName);
+        Assert.Equal("1", Label("Content*/Item*(Clone)/Index*"));
+
+        Click("LeaguesMapButton*");
+        Assert.Equal("20", Label("LeagueAward2/Currency/Hard/Text"));
+    }
+
+    [Fact]
+    public void TheAdsPanelSaysNoAdvertIsReadyAndCoversTheHomePanelsWhileOpen()
+    {
+        OpenMenu();
+        Click("AdsPanelOpenButton*");
+        Assert.Equal(LocalizationManager.instance.GetLocalizedValue("AdsNotReady"), Label("AdsPanel*/Text*"));
+        PlayerLoopHost.RunUntil(() => PlayerLoopHost.FindByPath("EquipmentPreview") == null, 300);
+        Assert.Null(PlayerLoopHost.FindByPath("EquipmentPreview"));
+
+        Click("AdsPanel*/CloseButton*");
+        PlayerLoopHost.RunUntil(() => PlayerLoopHost.FindByPath("EquipmentPreview") != null, 300);
+        Assert.NotNull(PlayerLoopHost.FindByPath("EquipmentPreview"));
     }
 }
