@@ -72,7 +72,7 @@ public class MainMenuTests : IDisposable
     public void ArsenalBuysAWeaponAndEquipsItInThePreview()
     {
         OpenMenu();
-        Click("ArmoryButton", "PrimaryWeapon/PrimaryWeapon", "Content*/15/Button*", "BuyRecipe/Button");
+        Click("ArmoryButton", "PrimaryWeapon/PrimaryWeapon", "Content*/15/Button", "BuyRecipe/Button");
         WaitForText("SoftPanel*/Amount*", "300");
         Assert.NotEqual(0ul, LobbyNet.instance.CurrentProfile.QueryPossessionId(15));
 
@@ -81,6 +81,17 @@ public class MainMenuTests : IDisposable
         PlayerLoopHost.RunUntil(() => LobbyNet.instance.Users.equipped.Any(e => e.possession == carbine), 300);
         Click("ArsenalNew*/CloseButton*");
         WaitForText("EquipmentPreview/Equipment/Weapon/NameText", "carbine");
+    }
+
+    [Fact]
+    public void AModFitsTheRiflesSightSlot()
+    {
+        OpenMenu();
+        Click("ArmoryButton", "PrimaryWeapon/PrimaryWeapon", "Content*/10/Button", "Buttons*/Slot*(Clone)", "ModsList*/Content/ArsenalItemObject(Clone)/Button",
+            "ModBuy*/EquipButton");
+        PlayerLoopHost.RunUntil(() => PlayerLoopHost.FindByPath("ModBuy*/UnequipButton") != null, 300);
+        ulong scope = LobbyNet.instance.CurrentProfile.QueryPossessionId(40);
+        Assert.True(LobbyNet.instance.Users.fittedWeaponModifier.Any(f => f.modifierPossession == scope));
     }
 
     [Fact]
