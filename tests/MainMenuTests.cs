@@ -207,4 +207,20 @@ public class MainMenuTests : IDisposable
         PlayerLoopHost.RunUntil(() => PlayerLoopHost.FindByPath("EquipmentPreview") != null, 300);
         Assert.NotNull(PlayerLoopHost.FindByPath("EquipmentPreview"));
     }
+
+    [Fact]
+    public void TheMenuTutorialOfANewProfileTalksOverTheRadioUntilPressed()
+    {
+        GameClient.Storage.PlayerPreferences.MainMenuTutorStep = 1;
+        OpenMenu();
+        Assert.Equal("TutorialRadioMsg1Step1", Label("RadioMessageBox/Text"));
+        Assert.Equal("ClickToContinue", Label("TextBox/Text"));
+
+        Click("MainMenu/ContinueButton");
+        WaitForText("RadioMessageBox/Text", "TutorialRadioMsg2Step1");
+        Click("MainMenu/ContinueButton");
+        PlayerLoopHost.RunUntil(() => PlayerLoopHost.FindByPath("RadioMessageBox") == null, 300);
+        Assert.Null(PlayerLoopHost.FindByPath("RadioMessageBox"));
+        Assert.Equal(2, GameClient.Storage.PlayerPreferences.MainMenuTutorStep);
+    }
 }
