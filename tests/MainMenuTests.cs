@@ -81,6 +81,7 @@ public class MainMenuTests : IDisposable
         PlayerLoopHost.RunUntil(() => LobbyNet.instance.Users.equipped.Any(e => e.possession == carbine), 300);
         Click("ArsenalNew*/CloseButton*");
         WaitForText("EquipmentPreview/Equipment/Weapon/NameText", "carbine");
+        Assert.Null(host.Canvas.Find("FatalErrorMessage(Clone)"));
     }
 
     [Fact]
@@ -92,6 +93,7 @@ public class MainMenuTests : IDisposable
         PlayerLoopHost.RunUntil(() => PlayerLoopHost.FindByPath("ModBuy*/UnequipButton") != null, 300);
         ulong scope = LobbyNet.instance.CurrentProfile.QueryPossessionId(40);
         Assert.True(LobbyNet.instance.Users.fittedWeaponModifier.Any(f => f.modifierPossession == scope));
+        Assert.Null(host.Canvas.Find("FatalErrorMessage(Clone)"));
     }
 
     [Fact]
