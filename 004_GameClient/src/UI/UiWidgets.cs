@@ -320,11 +320,16 @@ namespace GameClient.UI
 		}
 	}
 
-	/// <summary>Shows the badge of the level reached on the level-up window.</summary>
-	public class LevelUpAnimPlayer : AnimationPlayer
+	/// <summary>
+	/// Shows the badge of the level reached on the level-up window; the badge's frames (the children of its "Frames")
+	/// are shown one after another, FramesPerSecond of them a second, while the updater runs it.
+	/// </summary>
+	public class LevelUpAnimPlayer : AnimationPlayer, IUpdatable
 	{
 		private ulong level;
 		private Transform parent;
+		private Transform frames;
+		private float time;
 
 		public void Init(ulong level)
 		{
@@ -336,9 +341,9 @@ namespace GameClient.UI
 			this.parent = parent;
 		}
 
-		/// <summary>The badge is still, so it takes no updates.</summary>
 		public void SetUpdater(IObservable<IUpdatable> updater)
 		{
+			updater.AddObserver(this);
 		}
 
 		public override void Play(Transform window)
@@ -350,7 +355,23 @@ namespace GameClient.UI
 			}
 			var badge = UnityEngine.Object.Instantiate(prefab, parent ?? window, false);
 			badge.transform.FindChildComponent<Text>("Text*").text = level.ToString();
+			frames = badge.transform.Find("Frames");
+			time = 0;
 			createdObjects.Add(badge);
+		}
+
+		public void Update()
+		{
+			if (frames == null || frames.childCount == 0)
+			{
+				return;
+			}
+			time += Time.deltaTime;
+			int shown = (int)(time * FramesPerSecond) % frames.childCount;
+			for (int i = 0; i < frames.childCount; i++)
+			{
+				frames.GetChild(i).gameObject.SetActive(i == shown);
+			}
 		}
 	}
 
