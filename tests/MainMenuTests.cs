@@ -76,7 +76,10 @@ public class MainMenuTests : IDisposable
         WaitForText("SoftPanel*/Amount*", "300");
         Assert.NotEqual(0ul, LobbyNet.instance.CurrentProfile.QueryPossessionId(15));
 
-        Click("EquipInfoObject/Button");
+        // The shotgun's lease costs more than the player has: the bank opens instead.
+        Click("Content*/14/Button", "ToRentButton", "LeaseOptionButton(Clone)");
+        Assert.NotNull(PlayerLoopHost.FindByPath("BankView/BuyButton*"));
+        Click("BankView/CloseButton*", "Content*/15/Button", "EquipInfoObject/Button");
         ulong carbine = LobbyNet.instance.CurrentProfile.QueryPossessionId(15);
         PlayerLoopHost.RunUntil(() => LobbyNet.instance.Users.equipped.Any(e => e.possession == carbine), 300);
         Click("ArsenalNew*/CloseButton*");
