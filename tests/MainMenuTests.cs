@@ -152,7 +152,7 @@ public class MainMenuTests : IDisposable
     }
 
     [Fact]
-    public void TheStoreRefusesAnUnpaidPackAndAPaidOneIsCredited()
+    public void TheStoreRefusesAnUnpaidPackAPaidOneIsCreditedAndPremiumIsBoughtWithIt()
     {
         OpenMenu();
         Click("HardPanel*/BankButton*", "BankView/BuyButton*");
@@ -169,6 +169,12 @@ public class MainMenuTests : IDisposable
         {
             StoreController.Pay(false);
         }
+
+        // Premium is bought through the lobby, with hard currency.
+        MainMenuApplication.Instance.View.BankView.Open(GameClient.UI.MainMenu.Views.BankView.ProductCategory.Premium);
+        Click("BankView/BuyButton*");
+        WaitForText(MessageHeader, "PremiumActivatedHeader");
+        Assert.Equal("100", Label("HardPanel*/Amount*"));
     }
 
     [Fact]

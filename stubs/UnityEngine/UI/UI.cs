@@ -83,7 +83,7 @@ namespace UnityEngine.UI
         public ToggleGroup group
         {
             get => toggleGroup;
-            set { toggleGroup?.toggles.Remove(this); toggleGroup = value; value?.toggles.Add(this); if (on) SwitchOthersOff(); }
+            set { toggleGroup?.toggles.Remove(this); toggleGroup = value; value?.toggles.Add(this); if (on && value != null) SwitchOthersOff(); }
         }
         // In an active group that does not allow switching off, the last toggle on stays on.
         public bool isOn
