@@ -234,4 +234,19 @@ public class MainMenuTests : IDisposable
         Assert.Null(PlayerLoopHost.FindByPath("RadioMessageBox"));
         Assert.Equal(2, GameClient.Storage.PlayerPreferences.MainMenuTutorStep);
     }
+
+    [Fact]
+    public void SettingsKeepAnAcceptedChangeCancelTakesItBackAndTheButtonArrangerCloses()
+    {
+        OpenMenu();
+        const string inverse = "SettingsWindow(Clone)/Window/TabPanel/ControlsTab/Container/InverseToggle";
+        Click("OptionsButton*", inverse, "SettingsWindow(Clone)/Window/Bottom/CancelButton");
+        Assert.False(GameClient.Storage.PlayerPreferences.SettingsMouseInvert);
+
+        Click("OptionsButton*", inverse, "SettingsWindow(Clone)/Window/Bottom/AcceptButton");
+        Assert.True(GameClient.Storage.PlayerPreferences.SettingsMouseInvert);
+
+        Click("OptionsButton*", "ArrangeButton", "ButtonArranger(Clone)/Window/Bottom/AcceptButton");
+        Assert.Null(PlayerLoopHost.FindByPath("ButtonArranger(Clone)"));
+    }
 }
