@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using GameClient;
 using GameClient.Network;
 using GameClient.UI.MainMenu;
@@ -47,6 +48,22 @@ public class MainMenuTests : IDisposable
     {
         host.CreateBootScene();
         Assert.True(Program.RunToMenu(host.Canvas, 600));
+    }
+
+    // The lobby's own tables of the one profile signed in, where matches leave their results.
+    Common.UserTables LobbyProfile()
+    {
+        var accounts = (System.Collections.IDictionary)typeof(LobbyServer.Server)
+            .GetField("accounts", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(host.Lobby);
+        object account = accounts.Values.Cast<object>().Single();
+        return (Common.UserTables)account.GetType().GetField("users").GetValue(account);
+    }
+
+    // The menu opens again, as after a match, and reads the profile anew.
+    void ReopenMenu()
+    {
+        PlayerLoopHost.Reset();
+        OpenMenu();
     }
 
     // Presses each path in turn, a frame after the one before.
@@ -136,16 +153,8 @@ public class MainMenuTests : IDisposable
         WaitForText("SlotList/60/Content/Progress", "progress: 0/5");
 
         // The five kills the quest asks for, as the lobby records them in matches.
-        var accounts = (System.Collections.IDictionary)typeof(LobbyServer.Server)
-            .GetField("accounts", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(host.Lobby);
-        foreach (object account in accounts.Values)
-        {
-            var users = (Common.UserTables)account.GetType().GetField("users").GetValue(account);
-            users.grantedAchievement.Add(1000, new Common.GrantedAchievement { account = LobbyNet.instance.CurrentProfile.UserId, achievement = 1, amount = 5 });
-        }
-        // The menu opens again, as after a match, and reads the profile anew.
-        PlayerLoopHost.Reset();
-        OpenMenu();
+        LobbyProfile().grantedAchievement.Add(1000, new Common.GrantedAchievement { account = LobbyNet.instance.CurrentProfile.UserId, achievement = 1, amount = 5 });
+        ReopenMenu();
         Click("QuestPreview", "60/Content/CompleteButton");
         WaitForText("SoftPanel*/Amount*", "1200");
         WaitForText("RewardsScreen(Clone)/Target(Clone)/Text", "soft_currency x200");
@@ -248,5 +257,20 @@ public class MainMenuTests : IDisposable
 
         Click("OptionsButton*", "ArrangeButton", "ButtonArranger(Clone)/Window/Bottom/AcceptButton");
         Assert.Null(PlayerLoopHost.FindByPath("ButtonArranger(Clone)"));
+    }
+
+    [Fact]
+    public void TheAwardOfALeagueReachedIsTakenFromTheLeaguesMap()
+    {
+        OpenMenu();
+        var users = LobbyProfile();
+        var rating = users.rating.GetCopy(LobbyNet.instance.CurrentProfile.UserId);
+        rating.league = 2;
+        users.rating.AddReplace(LobbyNet.instance.CurrentProfile.UserId, rating);
+        ReopenMenu();
+
+        Click("OpenProfileButton*", "LeaguesMapButton*", "LeagueAward2/Button");
+        WaitForText("HardPanel*/Amount*", "70");
+        Assert.NotEqual(0ul, LobbyNet.instance.CurrentProfile.QueryPossessionId(70));
     }
 }
