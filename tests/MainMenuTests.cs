@@ -59,6 +59,16 @@ public class MainMenuTests : IDisposable
         return (Common.UserTables)account.GetType().GetField("users").GetValue(account);
     }
 
+    // Rated matches have put the profile in league two; the menu opens again.
+    void ReachLeagueTwo()
+    {
+        var users = LobbyProfile();
+        var rating = users.rating.GetCopy(LobbyNet.instance.CurrentProfile.UserId);
+        rating.league = 2;
+        users.rating.AddReplace(LobbyNet.instance.CurrentProfile.UserId, rating);
+        ReopenMenu();
+    }
+
     // The menu opens again, as after a match, and reads the profile anew.
     void ReopenMenu()
     {
@@ -190,9 +200,11 @@ public class MainMenuTests : IDisposable
     public void AChestOpenedEarlyForHardCurrencyGivesItsContent()
     {
         OpenMenu();
+        ReachLeagueTwo();
         Profile profile = LobbyNet.instance.CurrentProfile;
         int medkits = profile.OwnedAmount(30);
-        UnityEngine.Object.FindObjectOfType<ChestOpenAnimationController>().Notify(new GameClient.UI.MainMenu.Views.MainMenuInfo { activeExtractorInfo = profile.QueryExtractor(0) });
+        PlayerLoopHost.RunUntil(() => PlayerLoopHost.FindByPath("ChestView(Clone)/Extractor0/Time/Text") != null, 300);
+        Click("ChestView(Clone)/Extractor0");
         WaitForText("OpenOptionsButtons/OpenNowButton/PriceText", "1");
 
         Click("OpenOptionsButtons/OpenNowButton");
@@ -263,11 +275,7 @@ public class MainMenuTests : IDisposable
     public void TheAwardOfALeagueReachedIsTakenFromTheLeaguesMap()
     {
         OpenMenu();
-        var users = LobbyProfile();
-        var rating = users.rating.GetCopy(LobbyNet.instance.CurrentProfile.UserId);
-        rating.league = 2;
-        users.rating.AddReplace(LobbyNet.instance.CurrentProfile.UserId, rating);
-        ReopenMenu();
+        ReachLeagueTwo();
 
         Click("OpenProfileButton*", "LeaguesMapButton*", "LeagueAward2/Button");
         WaitForText("HardPanel*/Amount*", "70");
