@@ -197,9 +197,14 @@ public class MainMenuTests : IDisposable
     }
 
     [Fact]
-    public void AChestOpenedEarlyForHardCurrencyGivesItsContent()
+    public void AChestOpensEarlyForHardCurrencyOrFreeInItsLastMinuteAndGivesItsContent()
     {
         OpenMenu();
+        // A second chest, won in a match, has less than the level's free minute left.
+        LobbyProfile().activeExtractor.Add(1000, new Common.ActiveExtractor
+        {
+            account = LobbyNet.instance.CurrentProfile.UserId, extract = 50, slot = 1, endTime = DateTime.UtcNow.AddSeconds(30)
+        });
         ReachLeagueTwo();
         Profile profile = LobbyNet.instance.CurrentProfile;
         int medkits = profile.OwnedAmount(30);
@@ -212,6 +217,12 @@ public class MainMenuTests : IDisposable
         Assert.Null(profile.QueryExtractor(0));
         Assert.Equal(medkits + 1, profile.OwnedAmount(30));
         WaitForText("RewardsScreen(Clone)/Target(Clone)/Text", "soft_currency x300");
+
+        Click("RewardsScreen(Clone)", "ChestView(Clone)/Extractor1");
+        PlayerLoopHost.RunUntil(() => profile.QueryExtractor(1) == null, 300);
+        Assert.Null(profile.QueryExtractor(1));
+        Assert.Equal(medkits + 2, profile.OwnedAmount(30));
+        Assert.Equal("49", Label("HardPanel*/Amount*"));
     }
 
     [Fact]
