@@ -7,6 +7,7 @@ using System.Reflection;
 using GameClient.UI.MainMenu;
 using GameClient.UI.MainMenu.Views;
 using UnityEngine;
+using UnityEngine.UI;
 using UnityEngine.SceneManagement;
 
 public static partial class Program
@@ -69,7 +70,8 @@ public static partial class Program
     }
 
     // The scene's root holds the application, the mobile view with its prefabs container, the 3D preview and the
-    // menu's animator (the application wakes first); under it the model turner; the spawn point at the scene's root.
+    // menu's animator (the application wakes first); under it the model turner and the tooltips panel; the spawn point
+    // at the scene's root.
     static void CreateMainMenuScene()
     {
         new GameObject("spawnPoint");
@@ -82,6 +84,16 @@ public static partial class Program
         root.AddComponent<PlayerModel3DView>();
         root.AddComponent<Animator>();
         new GameObject("Rotator", typeof(Rotator)).transform.SetParent(root.transform, false);
+        var tooltips = new GameObject("TooltipsPanel");
+        tooltips.transform.SetParent(root.transform, false);
+        var statsTooltip = new GameObject("StatsTooltip*", typeof(RectTransform), typeof(CanvasGroup));
+        statsTooltip.transform.SetParent(tooltips.transform, false);
+        statsTooltip.SetActive(false);
+        var textTooltip = new GameObject("TextTooltipBack*", typeof(RectTransform), typeof(CanvasGroup));
+        textTooltip.transform.SetParent(tooltips.transform, false);
+        textTooltip.SetActive(false);
+        new GameObject("Text*", typeof(Text)).transform.SetParent(textTooltip.transform, false);
+        tooltips.AddComponent<TooltipsPanelView>();
 
         string basePrefabs = (string)typeof(MainMenuView).GetField("BASE_PREFABS_PATH", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null);
         foreach (FieldInfo field in typeof(MainMenuPrefabsContainer).GetFields())

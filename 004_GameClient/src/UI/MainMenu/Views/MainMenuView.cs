@@ -31,6 +31,7 @@ namespace GameClient.UI.MainMenu.Views
         private MatchSearchingScreen matchSearchingView;
         private ArsenalNew arsenalNewView;
         private ArsenalWindowView arsenalView;
+        private TooltipsPanelView tooltipsPanelView;
         protected ToBattleButtonView toBattleButtonView;
         protected QuestPreview questPreiew;
         protected QuestView questView;
@@ -81,6 +82,8 @@ namespace GameClient.UI.MainMenu.Views
         public ArsenalNew ArsenalNewView { get { return arsenalNewView; } }
 
         public ArsenalWindowView ArsenalView { get { return arsenalView; } }
+
+        public TooltipsPanelView TooltipsPanelView { get { return tooltipsPanelView; } }
         
         private string secondsLocalizedText;
 
@@ -317,6 +320,8 @@ namespace GameClient.UI.MainMenu.Views
             PlayerModel3DView = GetComponent<PlayerModel3DView>();
             // The arsenal window with its item lists, when the scene has one.
             arsenalView = GetComponentInChildren<ArsenalWindowView>(true);
+            // The tooltips panel the scene holds under the menu.
+            tooltipsPanelView = GetComponentInChildren<TooltipsPanelView>(true);
             animator = GetComponent<Animator>();
             // The GameObject constructor adds the component, and the object is parented with
             // worldPositionStays false.
