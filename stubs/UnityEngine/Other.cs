@@ -1,6 +1,6 @@
 // Stand-in for UnityEngine.Networking (a web request hands on to System.Net.Http; its answer arrives on the frame loop),
-// UnityEngine.Advertisements (no ad is ever ready), UnityEngine.Purchasing (nothing the code names) and
-// UnityStandardAssets.CrossPlatformInput (virtual buttons pressed through their ButtonHandler).
+// UnityEngine.Advertisements (no ad is ever ready) and UnityStandardAssets.CrossPlatformInput (virtual buttons pressed
+// through their ButtonHandler).
 using System;
 using System.Net.Http;
 using System.Threading;
@@ -67,13 +67,8 @@ namespace UnityEngine.Advertisements
     public static class Advertisement
     {
         public static void Initialize(string gameId, bool testMode) { }
+        public static bool IsReady() => false;
     }
-}
-
-namespace UnityEngine.Purchasing
-{
-    // The client imports this namespace and names nothing from it.
-    static class Anchor { }
 }
 
 namespace UnityStandardAssets.CrossPlatformInput

@@ -1,7 +1,9 @@
 using System.Collections.Generic;
 using GameClient.Network;
+using GameClient.UI.MainMenu.Controllers;
 using GameClient.UI.MainMenu.Controllers.Arsenal;
 using GameClient.UI.MainMenu.Views;
+using UnityEngine.Purchasing;
 
 namespace GameClient.UI.MainMenu
 {
@@ -12,6 +14,7 @@ namespace GameClient.UI.MainMenu
 		public readonly UserInfoController UserInfoController = new UserInfoController();
 		public readonly BankController BankController = new BankController();
 		public readonly RewardPanelController RewardPanelController = new RewardPanelController();
+		public readonly ToBattleButtonController ToBattleButtonController = new ToBattleButtonController();
 
 		/// <summary>The top panel's texts are the user info view's, so its controller is the user info controller.</summary>
 		public UserInfoController TopPanelController { get { return UserInfoController; } }
@@ -30,15 +33,17 @@ namespace GameClient.UI.MainMenu
 	}
 
 	/// <summary>
-	/// Purchases in the bank. Currency packs are sold by the platform's store, which nothing here calls: such a
-	/// purchase fails. Premium is bought through the lobby, with a premium voucher when the player owns one,
-	/// else with hard currency.
+	/// Purchases in the bank. Currency packs are sold by the platform's store, named by their bundle; the receipt of a
+	/// paid one goes to the lobby, which credits the pack. Premium is bought through the lobby, with a premium voucher
+	/// when the player owns one, else with hard currency.
 	/// </summary>
 	public class BankController
 	{
 		public void OnCurrencyBuyButtonClick(ulong productId)
 		{
-			OnPurchaseFail();
+			MainMenuApplication.Instance.View.LockView.Enable(LocalizationManager.instance.GetLocalizedValue("WaitMessageOnPurchase"), 0.5f);
+			StoreController.InitiatePurchase(LobbyNet.instance.Items.bundle.GetCopy(productId).name,
+				receipt => LobbyNet.instance.BuyProductGoogle(receipt, OnPurchaseSuccess), OnPurchaseFail);
 		}
 
 		public void OnPremiumActivateClick(PremiumProductPriceInfo priceInfo)

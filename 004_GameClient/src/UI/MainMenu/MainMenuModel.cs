@@ -2,7 +2,10 @@ using System;
 using System.Collections.Generic;
 using Common;
 using GameClient.Network;
+using GameClient.UI.MainMenu.Models;
 using GameClient.UI.MainMenu.Models.ArsenalWindow;
+using GameClient.UI.MainMenu.Models.ExtractableItemsWindow;
+using UnityEngine.Purchasing;
 
 namespace GameClient.UI.MainMenu
 {
@@ -18,6 +21,8 @@ namespace GameClient.UI.MainMenu
 		public readonly ArsenalPanelModel ArsenalPanelModel = new ArsenalPanelModel();
 		public readonly BankPanelModel BankPanelModel = new BankPanelModel();
 		public readonly PremiumPanelModel PremiumPanelModel = new PremiumPanelModel();
+		public readonly RewardPanelModel RewardPanelModel = new RewardPanelModel();
+		public readonly ExtractableItemsPanelModel ExtractableItemsPanelModel = new ExtractableItemsPanelModel();
 	}
 
 	/// <summary>
@@ -133,6 +138,7 @@ namespace GameClient.UI.MainMenu
 					ProductId = bundle,
 					BundleName = name,
 					ProductName = content.amount + " " + LocalizationManager.instance.GetLocalizedValue(items.item.GetCopy(currency).name),
+					Cost = StoreController.LocalizedPrice(name),
 					LocalizedCurrencyName = LocalizationManager.instance.GetLocalizedValue("StoreCurrency")
 				});
 			}

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using GameClient.UI.MainMenu.Views;
 using UnityEngine;
+using UnityEngine.Advertisements;
 using UnityEngine.UI;
 
 namespace GameClient.UI.MainMenu
@@ -46,30 +47,55 @@ namespace GameClient.UI.MainMenu
 		}
 	}
 
-	/// <summary>The panel that offers an advert for a reward; this build has no advert provider, so it stays hidden.</summary>
+	/// <summary>
+	/// The panel that offers an advert for a reward, opened by the menu's ads button. While it is open the home panels
+	/// hear it as active; its text says when no advert is ready.
+	/// </summary>
 	public class AdsPanelView : MonoBehaviour, IColleague<MainMenuInfo>
 	{
+		private IMediator<MainMenuInfo> mediator;
+		private MainMenuInfo exchangeInfo;
+		private Text messageLabel;
+
 		private void Awake()
 		{
+			messageLabel = transform.FindChildComponent<Text>("Text*");
+			transform.FindChildComponent<Button>("CloseButton*").onClick.AddListener(() => SetOpen(false));
 			gameObject.SetActive(false);
 		}
 
+		/// <summary>The ads button is the panel's sibling, placed by the menu before the panel.</summary>
 		public void SetMediator(IMediator<MainMenuInfo> mediator)
 		{
+			this.mediator = mediator;
+			transform.parent.FindChildComponent<Button>("AdsPanelOpenButton*").onClick.AddListener(() => SetOpen(true));
 		}
 
 		public void Notify(MainMenuInfo info)
 		{
 		}
+
+		private void SetOpen(bool open)
+		{
+			messageLabel.text = Advertisement.IsReady() ? string.Empty : LocalizationManager.instance.GetLocalizedValue("AdsNotReady");
+			gameObject.SetActive(open);
+			exchangeInfo.activityInfo.stateChanged = true;
+			exchangeInfo.activityInfo.state = open ? ActivityState.Active : ActivityState.NotActive;
+			mediator.Send(exchangeInfo, this);
+			exchangeInfo.activityInfo.stateChanged = false;
+		}
 	}
 
-	/// <summary>The map of leagues, one promotion award per league; opening it can be asked to go to a chosen league.</summary>
+	/// <summary>
+	/// The map of leagues, one promotion award per league. Opened for a chosen league, it shows that league's award only;
+	/// else every award.
+	/// </summary>
 	public class LeaguesMapView : MonoBehaviour
 	{
 		public ulong CustomLeagueToOpen { get; set; }
 		public bool OpenCustomLeague { get; set; }
 
-		private readonly List<LeagueAwardView> awards = new List<LeagueAwardView>();
+		private readonly Dictionary<ulong, LeagueAwardView> awards = new Dictionary<ulong, LeagueAwardView>();
 
 		private void Awake()
 		{
@@ -83,13 +109,13 @@ namespace GameClient.UI.MainMenu
 				}
 				var award = new LeagueAwardView(awardTransform);
 				award.Init((ulong)league);
-				awards.Add(award);
+				awards.Add((ulong)league, award);
 			}
 		}
 
 		public void AddObserver(ILeagueAwardViewObserver observer)
 		{
-			foreach (var award in awards)
+			foreach (var award in awards.Values)
 			{
 				award.AddObserver(observer);
 			}
@@ -100,7 +126,15 @@ namespace GameClient.UI.MainMenu
 		{
 			foreach (var award in awards)
 			{
-				award.Update();
+				if (OpenCustomLeague && award.Key != CustomLeagueToOpen)
+				{
+					award.Value.Hide();
+				}
+				else
+				{
+					award.Value.Show();
+				}
+				award.Value.Update();
 			}
 		}
 	}
