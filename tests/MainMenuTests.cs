@@ -292,4 +292,21 @@ public class MainMenuTests : IDisposable
         WaitForText("HardPanel*/Amount*", "70");
         Assert.NotEqual(0ul, LobbyNet.instance.CurrentProfile.QueryPossessionId(70));
     }
+
+    [Fact]
+    public void AnItemNewInTheProfileIsMarkedNewUntilItsRowIsViewed()
+    {
+        OpenMenu();
+        // A carbine has come into the profile while the menu was closed, as a match's award brings one.
+        LobbyProfile().possession.Add(1000, new Common.Possession { account = LobbyNet.instance.CurrentProfile.UserId, item = 15, amount = 1 });
+        ReopenMenu();
+        PlayerLoopHost.RunUntil(() => PlayerLoopHost.FindByPath("ArmoryButton/MarkerNew") != null, 300);
+        Assert.NotNull(PlayerLoopHost.FindByPath("ArmoryButton/MarkerNew"));
+
+        Click("ArmoryButton", "PrimaryWeapon/PrimaryWeapon");
+        Assert.NotNull(PlayerLoopHost.FindByPath("Content*/15/MarkerNew"));
+        Click("Content*/15/Button");
+        PlayerLoopHost.RunUntil(() => PlayerLoopHost.FindByPath("Content*/15/MarkerNew") == null, 300);
+        Assert.Null(PlayerLoopHost.FindByPath("Content*/15/MarkerNew"));
+    }
 }
