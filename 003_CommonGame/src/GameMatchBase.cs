@@ -302,6 +302,7 @@ namespace Common.Game
                 history[i].tables = new GameStateTables();
                 history[i].profiles = new UserTables();
             }
+            avatarStateHistory = new SavedAvatarState[MaxCommandsCount];
 
             historyMatchStateTables = new HistoryTableSet<MatchStateTables>(32, monitor.Log, tablePacker);
             historyItemTables = new HistoryTableSet<ItemTables>(8, monitor.Log, tablePacker);
@@ -677,6 +678,10 @@ namespace Common.Game
                 var gsuserprofiles = gamestate.profiles;
                 gamestate.tables = tables;
                 gamestate.profiles = profiles;
+                // the weapons' mega cards are forged before the sheets that use them are computed
+                processors.actions[(int)ProcessorName.UpdateLocalMegaCards](gamestate);
+                processors.actions[(int)ProcessorName.AllWeaponUpgrades](gamestate);
+                processors.actions[(int)ProcessorName.UpdateMegaCards](gamestate);
                 processors.actions[(int)ProcessorName.ComputeCharacterSheet](gamestate);
                 processors.actions[(int)ProcessorName.UpdateReloadingMaxAmmo](gamestate);
                 processors.actions[(int)ProcessorName.AllWeaponUpgrades](gamestate);

@@ -468,6 +468,7 @@ namespace GameClient
                     int i = seq & MaxCommandsMask;
 
                     commands[i].time = seq;
+                    commands[i].observeTime = observedTime;
                     commands[i].client = localClientID;
 
                     if (localAvatarID != 0 && !replayMode)
