@@ -33,8 +33,7 @@ public class MatchSimulationTests
 			var monitor = new MatchMonitor();
 			var boss = new PhyBoss(monitor);
 			boss.SetBackend(b => new PhyBepuBackend(b));
-			Func<float, float, float, float, float, PhyBepuDesc> box = (x, z, w, h, l) => new PhyBepuDesc { type = BepuEntityType.Box, position = new Vector3(x, h / 2 - 1, z), orientation = Quaternion.Identity, width = w, height = h, length = l };
-			var floor = new[] { box(0, 0, 200, 1, 200), box(0, -3.5f, 10, 5, 1), box(0.95f, 3.5f, 0.5f, 5, 0.4f) };
+			var floor = Floor();
 			scene = boss.backend.CreateScene(floor);
 			scene.GeneratePhysicsProcessors(qe);
 			gs = new GameState(monitor, new TableComparer(), boss.tables, new UserTables(), new ItemTables(), new CardTables(), new MatchStateTables(),
@@ -46,35 +45,10 @@ public class MatchSimulationTests
 			var ms = gs.matchState.matchState.GetCopy(1); ms.matchMode = matchMode; gs.matchState.matchState.AddReplace(1, ref ms);
 
 			var pd = gs.phyDescTables;
-			pd.characterController.Add(5000000001, new Common.Game.Physics.CharacterControllerDesc { standHeight = 1.8f, radius = 0.4f, gravity = 20, acceleration = 10, friction = 6, stopSpeed = 1 });
-			var stand = MannequinDesc.GetID(MannequinType.HumanoidStand);
-			pd.mannequinDesc.Add(stand, new MannequinDesc { type = MannequinType.HumanoidStand, rotation = Quaternion.Identity });
-			pd.hitBoxDesc.Add(5500000001, new HitBoxDesc { mannequinDesc = stand, hitBoxType = HitBoxType.Head, position = new Vector3(0, 1.6f, 0), rotation = Quaternion.Identity, size = new Vector3(0.3f, 0.3f, 0.3f) });
+			Describe(pd);
 			scene.CreateShootSpace(floor, pd, qe);
 
-			var c = gs.cards;
-			c.baseCharacterSheetParams.Add(100, new CharacterSheetParams {
-				health = 100, avatarHeight = 1.6f, avatarHeightChangeSpeed = 100, enableToShootChangeSpeed = 10, weaponFireRate = 300, bulletsPerShot = 1,
-				weaponAmmoInClip = 5, weaponAmmoInInventory = 20, weaponReloadDuration = 1, weaponReloadFullDuration = 1.5f, weaponReloadBeginDuration = 0.3f,
-				weaponReloadEndDuration = 0.3f, weaponReloadActualPercent = 0.8f, weaponMinDistance = 10, weaponMaxDistance = 50,
-				weaponDamageOnMinDistance = 30, weaponDamageOnMaxDistance = 10, weaponDamageHead = 2,
-				weaponHideDuration = 0.3f, weaponShowDuration = 0.5f, speedLimitForward = 4, speedLimitBackward = 3 });
-			ulong id = 200;
-			Func<ulong> card = () => { c.card.Add(++id, new Card { name = "weapon_" + id }); return id; };
-			foreach (var s in new[] { CharacterState.Body.Normal, CharacterState.Body.Crouch }) c.cardBodyState.Add(card(), new CardBodyState { state = s });
-			foreach (var s in new[] { CharacterState.Move.Idle, CharacterState.Move.Walk, CharacterState.Move.Run }) c.cardMoveState.Add(card(), new CardMoveState { state = s });
-			foreach (var s in new[] { CharacterState.Aim.Idle, CharacterState.Aim.Aim }) c.cardAimState.Add(card(), new CardAimState { state = s });
-			foreach (var n in new[] { "brandnew", "worn", "broken" }) c.card.Add(++id, new Card { name = "weapon_" + n });
-			gs.profiles.account.Add(1, new Account());
-			gs.profiles.loadout.Add(1, new Loadout { account = 1 });
-			foreach (var w in new[] { (10UL, "rifle", EquipmentSlot.RightHand), (11UL, "pistol", EquipmentSlot.LeftHand) })
-			{
-				gs.items.item.Add(w.Item1, new Item { name = w.Item2, slotMask = w.Item3 });
-				c.card.Add(w.Item1, new Card { name = w.Item2 });
-				gs.profiles.possession.Add(w.Item1 + 40, new Possession { account = 1, item = w.Item1, amount = 1 });
-				gs.profiles.possessionUpgrade.Add(w.Item1 + 40, new PossessionUpgrade { level = 1 });
-				Common.Lobby.Functions.EquipPossession(gs.profiles, w.Item1 + 50, 1, w.Item1 + 40, w.Item3);
-			}
+			Catalogue(gs.items, gs.cards, gs.profiles, 1);
 			gs.ProduceCardsActions();
 
 			T.spawnZone.Add(1001, new SpawnZone { team = 1, radius = 3, deathTime = -1000 });
@@ -313,5 +287,48 @@ public class MatchSimulationTests
 		Assert.Equal(MatchMode.Finished, ms.matchState.GetCopy(1).matchMode);
 		Assert.Equal(version + 1, ms.Version);
 		Assert.True(m.mode.IsFrozen(ms));
+	}
+
+	// A floor with a wall 3 m behind the spawn and a pillar off to the right.
+	internal static PhyBepuDesc[] Floor()
+	{
+		Func<float, float, float, float, float, PhyBepuDesc> box = (x, z, w, h, l) => new PhyBepuDesc { type = BepuEntityType.Box, position = new Vector3(x, h / 2 - 1, z), orientation = Quaternion.Identity, width = w, height = h, length = l };
+		return new[] { box(0, 0, 200, 1, 200), box(0, -3.5f, 10, 5, 1), box(0.95f, 3.5f, 0.5f, 5, 0.4f) };
+	}
+
+	// The character controller and one head hit box.
+	internal static void Describe(PhyDescTables pd)
+	{
+		pd.characterController.Add(5000000001, new Common.Game.Physics.CharacterControllerDesc { standHeight = 1.8f, radius = 0.4f, gravity = 20, acceleration = 10, friction = 6, stopSpeed = 1 });
+		var stand = MannequinDesc.GetID(MannequinType.HumanoidStand);
+		pd.mannequinDesc.Add(stand, new MannequinDesc { type = MannequinType.HumanoidStand, rotation = Quaternion.Identity });
+		pd.hitBoxDesc.Add(5500000001, new HitBoxDesc { mannequinDesc = stand, hitBoxType = HitBoxType.Head, position = new Vector3(0, 1.6f, 0), rotation = Quaternion.Identity, size = new Vector3(0.3f, 0.3f, 0.3f) });
+	}
+
+	// The state cards, a rifle and a pistol, and the account that has both equipped.
+	internal static void Catalogue(ItemTables items, CardTables c, UserTables profiles, ulong account)
+	{
+		c.baseCharacterSheetParams.Add(100, new CharacterSheetParams {
+			health = 100, avatarHeight = 1.6f, avatarHeightChangeSpeed = 100, enableToShootChangeSpeed = 10, weaponFireRate = 300, bulletsPerShot = 1,
+			weaponAmmoInClip = 5, weaponAmmoInInventory = 20, weaponReloadDuration = 1, weaponReloadFullDuration = 1.5f, weaponReloadBeginDuration = 0.3f,
+			weaponReloadEndDuration = 0.3f, weaponReloadActualPercent = 0.8f, weaponMinDistance = 10, weaponMaxDistance = 50,
+			weaponDamageOnMinDistance = 30, weaponDamageOnMaxDistance = 10, weaponDamageHead = 2,
+			weaponHideDuration = 0.3f, weaponShowDuration = 0.5f, speedLimitForward = 4, speedLimitBackward = 3 });
+		ulong id = 200;
+		Func<ulong> card = () => { c.card.Add(++id, new Card { name = "weapon_" + id }); return id; };
+		foreach (var s in new[] { CharacterState.Body.Normal, CharacterState.Body.Crouch }) c.cardBodyState.Add(card(), new CardBodyState { state = s });
+		foreach (var s in new[] { CharacterState.Move.Idle, CharacterState.Move.Walk, CharacterState.Move.Run }) c.cardMoveState.Add(card(), new CardMoveState { state = s });
+		foreach (var s in new[] { CharacterState.Aim.Idle, CharacterState.Aim.Aim }) c.cardAimState.Add(card(), new CardAimState { state = s });
+		foreach (var n in new[] { "brandnew", "worn", "broken" }) c.card.Add(++id, new Card { name = "weapon_" + n });
+		profiles.account.Add(account, new Account());
+		profiles.loadout.Add(account, new Loadout { account = account });
+		foreach (var w in new[] { (10UL, "rifle", EquipmentSlot.RightHand), (11UL, "pistol", EquipmentSlot.LeftHand) })
+		{
+			items.item.Add(w.Item1, new Item { name = w.Item2, slotMask = w.Item3 });
+			c.card.Add(w.Item1, new Card { name = w.Item2 });
+			profiles.possession.Add(w.Item1 + 40, new Possession { account = account, item = w.Item1, amount = 1 });
+			profiles.possessionUpgrade.Add(w.Item1 + 40, new PossessionUpgrade { level = 1 });
+			Common.Lobby.Functions.EquipPossession(profiles, w.Item1 + 50, account, w.Item1 + 40, w.Item3);
+		}
 	}
 }

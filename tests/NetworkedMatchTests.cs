@@ -1,0 +1,85 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using Common;
+using Common.Game;
+using Common.Game.Physics;
+using GameClient;
+using Xunit;
+
+// The client's GameMatchWorker and Net against the game server on loopback.
+public class NetworkedMatchTests : IDisposable
+{
+	const ulong User = 7, Key = 0x5EC0DE, MatchId = 31;
+	readonly GameServer.Server server;
+	readonly Net net = new Net { log = new Common.Debug.Logger(100) };
+	readonly ItemTables items = new ItemTables();
+	readonly CardTables cards = new CardTables();
+	GameServer.MatchResult result;
+
+	public NetworkedMatchTests()
+	{
+		var profile = new UserTables();
+		MatchSimulationTests.Catalogue(items, cards, profile, User);
+		var map = new GameServer.MapData { scene = MatchSimulationTests.Floor() };
+		MatchSimulationTests.Describe(map.physics);
+		map.points.spawnZone.Add(4000000001, new SpawnZone { team = 1, radius = 3, deathTime = -1000 });
+		map.points.spawnPoint.Add(4000000002, new SpawnPoint { position = new BEPUutilities.Vector3(0, 0.1f, 0), rotation = BEPUutilities.Quaternion.Identity, spawnZone = 4000000001 });
+		map.settings.matchSettings.Add(1, new MatchSettings { mimimumAvatarsToStart = 1, freezeDuration = 0.2f, matchDuration = 1.5f });
+		server = new GameServer.Server(0, map);
+		server.MatchFinished += r => result = r;
+		server.AddSession(MatchId, Key, User, profile, items, cards);
+
+		net.Start();
+		net.SetServer("127.0.0.1:" + server.Port, Key, User, MatchId);
+		new GameClient.Network.LobbyNet();
+		GameClient.Network.LobbyNet.instance.Items.Copy(items);
+		GameClient.Network.LobbyNet.instance.Cards.Copy(cards);
+		GameClient.Analytics.ClientAnalytics.instance = new GameClient.Analytics.ClientAnalytics(null);
+		string file = Path.GetTempFileName();
+		PhyBepu.WriteBepuDesc(file, MatchSimulationTests.Floor());
+		GameClient.Loaders.SceneLoader.ScenePhysics = File.ReadAllBytes(file);
+		File.Delete(file);
+	}
+
+	public void Dispose() { server.Dispose(); net.Kill(); }
+
+	[Fact]
+	public void TheWorkerJoinsTheServersMatch_ItsAvatarSpawnsAndWalks_TheResultEndsIt()
+	{
+		var worker = new GameMatchWorker(net, new MatchMonitor());
+		worker.Start();
+		var thread = new Thread(worker.ProcessMatch);
+		thread.Start();
+		Func<Func<bool>, bool> run = done => {
+			for (int i = 0; i < 600; i++)
+			{
+				net.Update();
+				lock (worker.LockObject)
+					if (done())
+						return true;
+				Thread.Sleep(10);
+			}
+			return false;
+		};
+		Assert.True(run(() => worker.hideLoadingScreen && worker.localClientID != 0));
+		Assert.Equal(User, worker.gamestate.tables.client.GetCopy(worker.localClientID).user);
+		Assert.True(run(() => worker.gamestate.matchState.teamScore.count == 2));
+
+		worker.localInput.respawn = true;
+		Assert.True(run(() => { worker.localInput.respawn |= worker.localAvatarID == 0; return worker.localAvatarID != 0; }));
+		int spawned = worker.lastReceivedTime;
+		worker.localInput.localAvatarId = worker.localAvatarID;
+		worker.localInput.buttons = Common.Game.Input.Buttons.Forward;
+		Assert.True(run(() => worker.lastReceivedTime > spawned + 20));
+		var seen = worker.gamestate.tables.transformation.GetCopy(worker.localAvatarID).position;
+		Assert.InRange(seen.Z, 0.5f, 10f); // the server walked it on the client's commands
+
+		Assert.True(run(() => worker.matchResultRecieved && result != null));
+		Assert.Equal(MatchMode.Finished, worker.gamestate.matchState.matchState.GetCopy(1).matchMode);
+		Assert.Equal((MatchId, 1UL), (result.matchId, result.users[User].team));
+		worker.forceStop = true;
+		thread.Join();
+	}
+}
