@@ -142,8 +142,12 @@ namespace Common
 		public int score;
 	}
 
-	/// <summary>A row of the match finish table the lobby sends after a match.</summary>
+	/// <summary>A row of the match finish table the lobby sends after a match, keyed by user id: the player's team and scores.</summary>
 	public struct MatchFinishUserInfo : ES.IComponent
 	{
+		public UInt64 team;
+		public int score;
+		public int kills;
+		public int deaths;
 	}
 }
