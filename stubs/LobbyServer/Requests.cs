@@ -69,6 +69,7 @@ namespace LobbyServer
                     break;
                 case C2L.MatchFinishInfoRequest r:
                     Reply(c, MatchFinishTable(r));
+                    SendMatchAward(c, account, r.matchId);
                     break;
                 case C2L.SetName r:
                     Reply(c, new L2C.SetNameResult { messageId = r.messageId, result = SetName(account, r.name) });
@@ -872,6 +873,7 @@ namespace LobbyServer
             result.map = account.map;
             result.matchId = account.matchId;
             result.sessionKey = account.sessionKey;
+            AddToMatch(account);
             return result;
         }
 
