@@ -1,15 +1,41 @@
 using ES;
+using GameClient.Loaders;
+using GameClient.Network;
 using UnityEngine;
+using UnityEngine.UI;
 
 namespace GameClient.UI.HUD
 {
     /// <summary>
-    /// The end-of-match result screen (presentation only: it prepares no queries).
+    /// The scoreboard of the finished match: shown once the result has come, with both teams' rows; its button
+    /// asks the lobby for the match's finish table, leaves the game server and goes back to the main menu.
     /// </summary>
-    public static class MatchResultScreen
+    public class MatchResultScreen : StatsWindow
     {
-        public static void Init(QueryExecutor queryExecutor)
+        protected override void Awake()
         {
+            base.Awake();
+            transform.Find("StatsWindowCanvas/StatsWindow/ToMainMenuButton").GetComponent<Button>().onClick.AddListener(ToMainMenu);
+        }
+
+        private void Update()
+        {
+            var match = GameMatch.instance;
+            if (match == null || !match.IsFinished())
+            {
+                return;
+            }
+            match.matchResultShowed = true;
+            canvasGroup.alpha = Mathf.Min(1.0f, canvasGroup.alpha + ShowSpeed * Time.deltaTime);
+            updateTeamInfo(this, 1);
+            updateTeamInfo(this, 2);
+        }
+
+        private void ToMainMenu()
+        {
+            LobbyNet.instance.SendMatchFinishInfoRequest();
+            LobbyNet.instance.DisconnectFromGameServer();
+            SceneLoader.LoadScene("MainMenu", SceneLoader.SceneType.MainMenu);
         }
     }
 
