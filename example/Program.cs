@@ -18,6 +18,7 @@ public static partial class Program
         {
             case "camera-path": return CameraPath();
             case "launcher": return BootScene();
+            case "menu": return Menu(args.Skip(1).ToArray());
             default:
                 Console.Error.WriteLine("usage: dotnet run --project example -- camera-path|launcher");
                 return 2;
@@ -84,6 +85,7 @@ public static partial class Program
         singletons.transform.SetParent(root.transform, false);
         var googlePlayGames = new GameObject("GooglePlayGames");
         googlePlayGames.SetActive(false);
+        googlePlayGames.AddComponent<GooglePlayGames.GooglePlayGamesLogin>();
         googlePlayGames.transform.SetParent(root.transform, false);
         var launcher = root.AddComponent<GameClient.Launcher>();
         foreach (var field in new[] { ("singletons", singletons), ("googlePlayGames", googlePlayGames) })
