@@ -17,6 +17,7 @@ public static partial class Program
         PlayerLoopHost.persistentDataPath = Path.Combine(Path.GetTempPath(), "game-client-menu");
         File.WriteAllText(Path.Combine(PlayerLoopHost.persistentDataPath, "tut"), "");
         AddMainMenuScene();
+        AddMapScenes();
         Transform canvas = CreateBootScene();
         if (!RunToMenu(canvas, 3000))
         {

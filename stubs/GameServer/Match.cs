@@ -26,18 +26,19 @@ namespace GameServer
         public MatchStateTables settings = new MatchStateTables();
 
         /// <summary>
-        /// Reads the map's files: the scene physics, gameserver/phy_common_data and hit_boxes from the
-        /// client's data folder, and the map points and match settings (JSON of Common.Debug.Editor)
-        /// from the server's.
+        /// Reads the map's files: the scene physics (gameserver/MAP_physics), the common physics and hit box
+        /// descriptions (gameserver/phy_common_data, hit_boxes) from the client's resources, the map points
+        /// (MAP_mappoints) and the match settings (match) from the server's data, each as Common.Debug.Editor saves.
         /// </summary>
-        public static MapData Load(byte[] scenePhysics, string clientData, string serverData, string map)
+        public static MapData Load(string clientResources, string serverData, string map)
         {
             var data = new MapData();
-            PhyBepu.ReadBepuDescMemory(scenePhysics, out data.scene);
+            string gameserver = Path.Combine(clientResources, "gameserver");
+            PhyBepu.ReadBepuDescFile(Path.Combine(gameserver, map + "_physics.bytes"), out data.scene);
             foreach (var name in new[] { "phy_common_data", "hit_boxes" })
             {
                 var part = new PhyDescTables();
-                part.UnpackJSON(File.ReadAllLines(Path.Combine(clientData, "gameserver", name + ".txt")));
+                part.UnpackJSON(File.ReadAllLines(Directory.GetFiles(gameserver, name + ".*").Single()));
                 data.physics.Merge(part);
             }
             Common.Debug.Editor.Load(data.points, Path.Combine(serverData, MapUtility.AddMapPointsNameExtension(map) + ".json"));
