@@ -202,7 +202,7 @@ namespace Common.Game
 							// CharSheetParamName must have a matching static method in the
 							// generated assembly or the build throws.
 							MethodInfo getMethod =
-								Type.GetType("ILGenerated, CommonGameGeneratedAssembly").
+								Type.GetType("ILGenerated.ILGenerated, CommonGameGeneratedAssembly").
 								GetMethod("DoAdd"+charSheetParamName.name,new Type[] {typeof(CharacterSheetParams).MakeByRefType(), typeof(float)});
 							if (getMethod == null)
 							{
@@ -219,7 +219,7 @@ namespace Common.Game
 					modMultQuery.Exec(cardTables, workingCard, gameState.cards,
 						(ulong modId, ref ModifierValue modMult, ulong cid, ref EmptyIdComponent crd, ulong charSheetParamNameId, ref CharSheetParamName charSheetParamName, ref CharSheetParamOperator oper) => {
 							MethodInfo getMethod =
-								Type.GetType("ILGenerated, CommonGameGeneratedAssembly").
+								Type.GetType("ILGenerated.ILGenerated, CommonGameGeneratedAssembly").
 								GetMethod("DoMult"+charSheetParamName.name,new Type[] {typeof(CharacterSheetParams).MakeByRefType(), typeof(float)});
 							if (getMethod == null)
 							{
