@@ -85,6 +85,7 @@ public static partial class Program
         var container = root.AddComponent<MainMenuPrefabsContainer>();
         root.AddComponent<PlayerModel3DView>();
         root.AddComponent<Animator>();
+        root.AddComponent<GameClient.Network.Pinger>();
         new GameObject("Rotator", typeof(Rotator)).transform.SetParent(root.transform, false);
 
         string basePrefabs = (string)typeof(MainMenuView).GetField("BASE_PREFABS_PATH", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null);
