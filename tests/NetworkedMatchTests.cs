@@ -8,17 +8,18 @@ using Common.Game.Physics;
 using GameClient;
 using Xunit;
 
-// The client's GameMatchWorker and Net against the game server on loopback.
+// The networked match: the client's GameMatchWorker and Net against the game server on loopback, and the whole way
+// from the menu's to-battle button through the lobby stand-in hosting the game server and back.
 public class NetworkedMatchTests : IDisposable
 {
 	const ulong User = 7, Key = 0x5EC0DE, MatchId = 31;
-	readonly GameServer.Server server;
+	GameServer.Server server;
 	readonly Net net = new Net { log = new Common.Debug.Logger(100) };
 	readonly ItemTables items = new ItemTables();
 	readonly CardTables cards = new CardTables();
 	GameServer.MatchResult result;
 
-	public NetworkedMatchTests()
+	void StartServer()
 	{
 		var profile = new UserTables();
 		MatchSimulationTests.Catalogue(items, cards, profile, User);
@@ -43,11 +44,12 @@ public class NetworkedMatchTests : IDisposable
 		File.Delete(file);
 	}
 
-	public void Dispose() { server.Dispose(); net.Kill(); }
+	public void Dispose() { server?.Dispose(); net.Kill(); }
 
 	[Fact]
 	public void TheWorkerJoinsTheServersMatch_ItsAvatarSpawnsAndWalks_TheResultEndsIt()
 	{
+		StartServer();
 		var worker = new GameMatchWorker(net, new MatchMonitor());
 		worker.Start();
 		var thread = new Thread(worker.ProcessMatch);
@@ -81,5 +83,50 @@ public class NetworkedMatchTests : IDisposable
 		Assert.Equal((MatchId, 1UL), (result.matchId, result.users[User].team));
 		worker.forceStop = true;
 		thread.Join();
+	}
+
+	[Fact]
+	public void ToBattleFromTheMenuPlaysTheServersMatch_ItsEndBringsTheAwardIntoTheProfile()
+	{
+		using (var host = new ClientHost())
+		{
+			host.ServeContent("ANDROID 1.0.0");
+			host.StartLobby();
+			var map = GameServer.MapData.Load(UnityEngine.PlayerLoopHost.resourcesPath, AppContext.BaseDirectory, "factory");
+			map.settings.matchSettings.AddReplace(1, new MatchSettings { mimimumAvatarsToStart = 0, freezeDuration = 0.2f, matchDuration = 2 });
+			server = new GameServer.Server(0, map);
+			host.Lobby.HostGames(server);
+			Program.AddMainMenuScene();
+			Assert.Null(host.Boot());
+			Assert.True(Program.RunToMenu(host.Canvas, 600));
+			var lobby = GameClient.Network.LobbyNet.instance;
+			Func<int> soft = () => lobby.Users.possession.FoldLeft(0, (int sum, ref Possession p, ulong item) => p.item == item ? sum + p.amount : sum, 2UL);
+			int before = soft();
+
+			Assert.True(UnityEngine.PlayerLoopHost.Click("ToBattleButton(Clone)"));
+			UnityEngine.PlayerLoopHost.RunUntil(() => GameClient.UI.MainMenu.MatchSearchingModel.ConfirmedScene != null, 300);
+			Assert.Equal("factory", GameClient.UI.MainMenu.MatchSearchingModel.ConfirmedScene);
+			// the map scene's match worker on the server LobbyNet handed to Net
+			GameClient.Loaders.SceneLoader.ScenePhysics = UnityEngine.Resources.Load<UnityEngine.TextAsset>("gameserver/factory_physics").bytes;
+			var worker = new GameMatchWorker(Net.instance, new MatchMonitor());
+			worker.Start();
+			var thread = new Thread(worker.ProcessMatch);
+			thread.Start();
+			Func<Func<bool>, bool> until = done => {
+				UnityEngine.PlayerLoopHost.RunUntil(() => { lock (worker.LockObject) return done(); }, 600);
+				lock (worker.LockObject) return done();
+			};
+			Assert.True(until(() => worker.localClientID != 0 && worker.lastReceivedTime > 30)); // the server's state ticks in
+			Assert.True(until(() => worker.matchResultRecieved));
+			worker.forceStop = true;
+			thread.Join();
+
+			// what the result screen's button does
+			lobby.SendMatchFinishInfoRequest();
+			lobby.DisconnectFromGameServer();
+			UnityEngine.PlayerLoopHost.RunUntil(() => lobby.LastMatchFinishTable != null && soft() != before, 600);
+			Assert.Equal(lobby.CurrentMatchId, lobby.LastMatchFinishTable.matchId);
+			Assert.Equal(before + 30, soft()); // 0:0 wins no one: the league's lose bundle
+		}
 	}
 }
