@@ -84,9 +84,17 @@ namespace GameServer
                 {
                     foreach (var match in matches.Values.ToArray())
                     {
-                        var result = match.Tick(this);
-                        if (result != null)
-                            MatchFinished?.Invoke(result);
+                        // A tick that throws is logged and the match goes on, as the client's match thread does.
+                        try
+                        {
+                            var result = match.Tick(this);
+                            if (result != null)
+                                MatchFinished?.Invoke(result);
+                        }
+                        catch (Exception e)
+                        {
+                            Console.Error.WriteLine("game server: match " + match.id + " tick failed: " + e);
+                        }
                         if (match.Over)
                         {
                             matches.Remove(match.id);
