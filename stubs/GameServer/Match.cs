@@ -117,7 +117,7 @@ namespace GameServer
             gs.tables.connectionRating.Add(client);
             mode.AddClient(gs.matchState, client);
             gs.profiles.Merge(profile);
-            gs.profiles.Version = gs.profiles.Version + 2;
+            gs.profiles.Version++;
             return client;
         }
 
