@@ -83,7 +83,7 @@ namespace GameServer
             gs.items.Copy(items);
             gs.cards.Copy(cards);
             gs.phyDescTables.Merge(map.physics);
-            gs.phyDescTables.Version = 2;
+            gs.phyDescTables.Version = 1;
             scene.CreateShootSpace(map.scene, gs.phyDescTables, queryExecutor);
             gs.tables.Merge(map.points);
             gs.MakeProcessorProduceCardsActions(queryExecutor);
@@ -127,7 +127,11 @@ namespace GameServer
                 sessions.Add(s);
             var hello = msg as Protocol.C2GS.Hello;
             if (hello != null)
+            {
+                // A client greets until its first state applies: until then it holds nothing to diff against.
                 s.hello = hello.protocolVersion == Protocol.Version;
+                s.ackState = s.ackProfiles = s.ackPhysics = -1;
+            }
             var ack = msg as Protocol.C2GS.Acknowledge;
             if (ack != null)
             {

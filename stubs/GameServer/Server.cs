@@ -48,8 +48,8 @@ namespace GameServer
         }
 
         /// <summary>
-        /// Lets the user in with the key the lobby gave; the first session of a match id makes the
-        /// match, from the lobby's catalogues and this user's profile.
+        /// Lets the user in with the key the lobby gave (again on a reconnect); the first session of a
+        /// match id makes the match, from the lobby's catalogues and this user's profile.
         /// </summary>
         public void AddSession(ulong matchId, ulong sessionKey, ulong userId, UserTables profile, ItemTables items, CardTables cards)
         {
@@ -58,7 +58,9 @@ namespace GameServer
                 Match match;
                 if (!matches.TryGetValue(matchId, out match))
                     matches[matchId] = match = new Match(matchId, map, items, cards);
-                sessions[sessionKey] = new Session { key = sessionKey, match = match, client = match.AddClient(userId, profile) };
+                ulong client = match.AddClient(userId, profile);
+                if (!sessions.ContainsKey(sessionKey))
+                    sessions[sessionKey] = new Session { key = sessionKey, match = match, client = client };
             }
         }
 
