@@ -82,6 +82,7 @@ namespace GameServer
                 if (clock.ElapsedMilliseconds < next)
                     continue;
                 next = Math.Max(next + 33, clock.ElapsedMilliseconds - 100);
+                var results = new List<MatchResult>();
                 lock (matches)
                 {
                     foreach (var match in matches.Values.ToArray())
@@ -91,7 +92,7 @@ namespace GameServer
                         {
                             var result = match.Tick(this);
                             if (result != null)
-                                MatchFinished?.Invoke(result);
+                                results.Add(result);
                         }
                         catch (Exception e)
                         {
@@ -105,6 +106,9 @@ namespace GameServer
                         }
                     }
                 }
+                // Handed on outside the lock: the host takes its own lock, under which it adds sessions.
+                foreach (var result in results)
+                    MatchFinished?.Invoke(result);
             }
         }
 
