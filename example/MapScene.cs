@@ -1,4 +1,4 @@
-// The map scenes' part: on the load of a scene whose physics the client's data holds (gameserver/<map>_physics), the
+// The map scenes' part: on the load of a scene whose physics the client's data holds (gameserver/maps/<map>), the
 // scene's physics for the match worker, the camera, the match wrapper and the AFK kick.
 using GameClient;
 using UnityEngine;
@@ -11,7 +11,7 @@ public static partial class Program
     {
         SceneManager.sceneLoaded += (scene, mode) =>
         {
-            var physics = UnityEngine.Resources.Load<TextAsset>("gameserver/" + scene.name + "_physics");
+            var physics = UnityEngine.Resources.Load<TextAsset>("gameserver/maps/" + scene.name);
             if (physics != null) CreateMapScene(physics);
         };
     }

@@ -107,7 +107,7 @@ public class NetworkedMatchTests : IDisposable
 			UnityEngine.PlayerLoopHost.RunUntil(() => GameClient.UI.MainMenu.MatchSearchingModel.ConfirmedScene != null, 300);
 			Assert.Equal("factory", GameClient.UI.MainMenu.MatchSearchingModel.ConfirmedScene);
 			// the map scene's match worker on the server LobbyNet handed to Net
-			GameClient.Loaders.SceneLoader.ScenePhysics = UnityEngine.Resources.Load<UnityEngine.TextAsset>("gameserver/factory_physics").bytes;
+			GameClient.Loaders.SceneLoader.ScenePhysics = UnityEngine.Resources.Load<UnityEngine.TextAsset>("gameserver/maps/factory").bytes;
 			var worker = new GameMatchWorker(Net.instance, new MatchMonitor());
 			worker.Start();
 			var thread = new Thread(worker.ProcessMatch);

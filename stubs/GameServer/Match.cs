@@ -26,7 +26,7 @@ namespace GameServer
         public MatchStateTables settings = new MatchStateTables();
 
         /// <summary>
-        /// Reads the map's files: the scene physics (gameserver/MAP_physics), the common physics and hit box
+        /// Reads the map's files: the scene physics (gameserver/maps/MAP), the common physics and hit box
         /// descriptions (gameserver/phy_common_data, hit_boxes) from the client's resources, the map points
         /// (MAP_mappoints) and the match settings (match) from the server's data, each as Common.Debug.Editor saves.
         /// </summary>
@@ -34,7 +34,7 @@ namespace GameServer
         {
             var data = new MapData();
             string gameserver = Path.Combine(clientResources, "gameserver");
-            PhyBepu.ReadBepuDescFile(Path.Combine(gameserver, map + "_physics.bytes"), out data.scene);
+            PhyBepu.ReadBepuDescFile(Directory.GetFiles(Path.Combine(gameserver, "maps"), map + ".*").Single(), out data.scene);
             foreach (var name in new[] { "phy_common_data", "hit_boxes" })
             {
                 var part = new PhyDescTables();
