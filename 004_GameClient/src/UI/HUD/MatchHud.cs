@@ -26,6 +26,7 @@ namespace GameClient.UI.HUD
                 return;
             }
             match.matchResultShowed = true;
+            canvasGroup.transform.parent.gameObject.SetActive(true);
             canvasGroup.alpha = Mathf.Min(1.0f, canvasGroup.alpha + ShowSpeed * Time.deltaTime);
             updateTeamInfo(this, 1);
             updateTeamInfo(this, 2);
