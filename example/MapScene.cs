@@ -1,5 +1,5 @@
-// The map scenes' part: on the load of a scene whose physics the client's data holds (gameserver/maps/<map>), the
-// scene's physics for the match worker, the camera, the match wrapper and the AFK kick.
+// The map scenes' part: on the load of a map other than the tutorial's whose physics the client's data holds
+// (gameserver/maps/<map>), the camera, the match wrapper and the AFK kick.
 using GameClient;
 using UnityEngine;
 using UnityEngine.SceneManagement;
@@ -11,14 +11,12 @@ public static partial class Program
     {
         SceneManager.sceneLoaded += (scene, mode) =>
         {
-            var physics = UnityEngine.Resources.Load<TextAsset>("gameserver/maps/" + scene.name);
-            if (physics != null) CreateMapScene(physics);
+            if (scene.name != "mobile_tutorial" && UnityEngine.Resources.Load<TextAsset>("gameserver/maps/" + scene.name) != null) CreateMapScene();
         };
     }
 
-    static void CreateMapScene(TextAsset physics)
+    static void CreateMapScene()
     {
-        GameClient.Loaders.SceneLoader.ScenePhysics = physics.bytes;
         new GameObject("Main Camera", typeof(Camera), typeof(AudioListener));
         new GameObject("GameMatch", typeof(GameMatchWrapper));
         new GameObject("AFKKick", typeof(AFKKick));
