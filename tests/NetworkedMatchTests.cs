@@ -6,6 +6,7 @@ using Common;
 using Common.Game;
 using Common.Game.Physics;
 using GameClient;
+using GameClient.UI.MainMenu;
 using Xunit;
 
 // The networked match: the client's GameMatchWorker and Net against the game server on loopback, and the whole way
@@ -97,6 +98,7 @@ public class NetworkedMatchTests : IDisposable
 			server = new GameServer.Server(0, map);
 			host.Lobby.HostGames(server);
 			Program.AddMainMenuScene();
+			Program.AddMapScenes();
 			Assert.Null(host.Boot());
 			Assert.True(Program.RunToMenu(host.Canvas, 600));
 			var lobby = GameClient.Network.LobbyNet.instance;
@@ -106,25 +108,13 @@ public class NetworkedMatchTests : IDisposable
 			Assert.True(UnityEngine.PlayerLoopHost.Click("ToBattleButton(Clone)"));
 			UnityEngine.PlayerLoopHost.RunUntil(() => GameClient.UI.MainMenu.MatchSearchingModel.ConfirmedScene != null, 300);
 			Assert.Equal("factory", GameClient.UI.MainMenu.MatchSearchingModel.ConfirmedScene);
-			// the map scene's match worker on the server LobbyNet handed to Net
-			GameClient.Loaders.SceneLoader.ScenePhysics = UnityEngine.Resources.Load<UnityEngine.TextAsset>("gameserver/maps/factory").bytes;
-			var worker = new GameMatchWorker(Net.instance, new MatchMonitor());
-			worker.Start();
-			var thread = new Thread(worker.ProcessMatch);
-			thread.Start();
-			Func<Func<bool>, bool> until = done => {
-				UnityEngine.PlayerLoopHost.RunUntil(() => { lock (worker.LockObject) return done(); }, 600);
-				lock (worker.LockObject) return done();
-			};
-			Assert.True(until(() => worker.localClientID != 0 && worker.lastReceivedTime > 30)); // the server's state ticks in
-			Assert.True(until(() => worker.matchResultRecieved));
-			worker.forceStop = true;
-			thread.Join();
-
-			// what the result screen's button does
-			lobby.SendMatchFinishInfoRequest();
-			lobby.DisconnectFromGameServer();
-			UnityEngine.PlayerLoopHost.RunUntil(() => lobby.LastMatchFinishTable != null && soft() != before, 600);
+			Assert.True(UnityEngine.PlayerLoopHost.Click("MapFound/ButtonContinue")); // the map's scene at once, not after the countdown
+			UnityEngine.PlayerLoopHost.RunUntil(() => GameMatch.instance != null && GameMatch.instance.lastReceivedTime > 30, 1500);
+			Assert.True(GameMatch.instance.localClientID != 0 && GameMatch.instance.lastReceivedTime > 30); // the server's state ticks in
+			UnityEngine.PlayerLoopHost.RunUntil(() => GameMatch.instance.IsFinished() && UnityEngine.PlayerLoopHost.FindByPath("ToMainMenuButton") != null, 1500);
+			Assert.True(UnityEngine.PlayerLoopHost.Click("ToMainMenuButton")); // the result screen's way back
+			UnityEngine.PlayerLoopHost.RunUntil(() => lobby.LastMatchFinishTable != null && soft() != before && MainMenuApplication.Instance != null, 900);
+			Assert.Equal("MainMenu", UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
 			Assert.Equal(lobby.CurrentMatchId, lobby.LastMatchFinishTable.matchId);
 			Assert.Equal(before + 30, soft()); // 0:0 wins no one: the league's lose bundle
 		}
