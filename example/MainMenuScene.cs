@@ -30,7 +30,7 @@ public static partial class Program
         {
             bool found = false;
             // As the engine does, an exception in a click handler is logged and the frames go on.
-            try { found = PlayerLoopHost.Click(path); }
+            try { found = path.StartsWith("wait:") ? Wait(float.Parse(path.Substring(5), System.Globalization.CultureInfo.InvariantCulture)) : PlayerLoopHost.Click(path); }
             catch (Exception e) { Debug.LogException(e); found = true; }
             Settle();
             Console.WriteLine("=== " + path + (found ? "" : " (nothing there)"));
