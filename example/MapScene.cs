@@ -6,13 +6,10 @@ using UnityEngine.SceneManagement;
 
 public static partial class Program
 {
-    // From now on every load of a map scene creates its objects.
-    public static void AddMapScenes()
+    // On the load of a map scene, its objects.
+    public static void MapSceneLoaded(Scene scene, LoadSceneMode mode)
     {
-        SceneManager.sceneLoaded += (scene, mode) =>
-        {
-            if (scene.name != "mobile_tutorial" && UnityEngine.Resources.Load<TextAsset>("gameserver/maps/" + scene.name) != null) CreateMapScene();
-        };
+        if (scene.name != "mobile_tutorial" && UnityEngine.Resources.Load<TextAsset>("gameserver/maps/" + scene.name) != null) CreateMapScene();
     }
 
     static void CreateMapScene()

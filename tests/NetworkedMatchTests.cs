@@ -45,7 +45,13 @@ public class NetworkedMatchTests : IDisposable
 		File.Delete(file);
 	}
 
-	public void Dispose() { server?.Dispose(); net.Kill(); }
+	public void Dispose()
+	{
+		UnityEngine.SceneManagement.SceneManager.sceneLoaded -= Program.MainMenuSceneLoaded;
+		UnityEngine.SceneManagement.SceneManager.sceneLoaded -= Program.MapSceneLoaded;
+		server?.Dispose();
+		net.Kill();
+	}
 
 	[Fact]
 	public void TheWorkerJoinsTheServersMatch_ItsAvatarSpawnsAndWalks_TheResultEndsIt()
@@ -97,8 +103,8 @@ public class NetworkedMatchTests : IDisposable
 			map.settings.matchSettings.AddReplace(1, new MatchSettings { mimimumAvatarsToStart = 0, freezeDuration = 0.2f, matchDuration = 2 });
 			server = new GameServer.Server(0, map);
 			host.Lobby.HostGames(server);
-			Program.AddMainMenuScene();
-			Program.AddMapScenes();
+			UnityEngine.SceneManagement.SceneManager.sceneLoaded += Program.MainMenuSceneLoaded;
+			UnityEngine.SceneManagement.SceneManager.sceneLoaded += Program.MapSceneLoaded;
 			Assert.Null(host.Boot());
 			Assert.True(Program.RunToMenu(host.Canvas, 600));
 			var lobby = GameClient.Network.LobbyNet.instance;

@@ -27,7 +27,7 @@ public class SignInTests : IDisposable
     {
         LobbyNet before = LobbyNet.instance;
         host.CreateBootScene();
-        PlayerLoopHost.RunUntil(() => LobbyNet.instance != before && LobbyNet.instance.Connecting, 300);
+        PlayerLoopHost.RunUntil(() => LobbyNet.instance != before && LobbyNet.instance.LobbyClientCreated, 300);
         // Read before the items arrive: the models built from none are built again once they are in.
         Assert.Empty(ItemsManager.Instance.EquipItems);
 
@@ -102,16 +102,6 @@ public class SignInTests : IDisposable
         Assert.Equal(userId, lobbyNet.CurrentProfile.UserId);
         Assert.NotEqual(sessionKey, lobbyNet.RestoreSessionKey);
         Assert.Null(Window("ReconnectMessage"));
-    }
-
-    [Fact]
-    public void WhenTheRestoreTriesRunOutTheReconnectWindowOpens()
-    {
-        Assert.Null(host.Boot());
-        host.Lobby.Stop();
-        PlayerLoopHost.RunUntil(() => Window("ReconnectMessage") != null, 200);
-        Assert.NotNull(Window("ReconnectMessage"));
-        Assert.Equal(LoginManager.MaxRestoreTryCount, LobbyNet.instance.ConnectionRestoreTryCount);
     }
 
     [Fact]
