@@ -77,7 +77,7 @@ public static partial class Program
         controller.botPathTransforms1 = Route("BotPathB", -2, 26, -1, 22, -1, 20, 1, 20);
         controller.botPathTransforms2 = Route("BotPathC", 2, 26, 1, 22, 2, 20, 4, 20);
         controller.botPathTransforms3 = Route("BotPathD", 6, 26, 4, 22, 5, 20, 7, 20);
-        controller.obstacle = Place("Obstacle", 0, 0, 18).gameObject.AddComponent<CapsuleCollider>();
+        controller.obstacle = Place("Obstacle", 8, 0, 18).gameObject.AddComponent<CapsuleCollider>();
         var car = Place("Car", 0, 0, 24).gameObject;
         controller.carAnimation = AddClip(getUp, 1.5f, "OnCarParked");
         controller.carParticles = car.AddComponent<ParticleSystem>();

@@ -1,5 +1,7 @@
 using System.Collections.Generic;
 using Common.Game.Input;
+using GameClient.Managers.Game;
+using GameClient.Storage;
 using UnityEngine;
 using UnityStandardAssets.CrossPlatformInput;
 
@@ -9,7 +11,8 @@ namespace GameClient
     /// Turns the player's input into the match's local input each frame: look axes into yaw and
     /// pitch (with the sensitivity and inversion settings), move axes into the move buttons, a
     /// full forward push into running when joystick sprint is on, the HUD's held buttons into
-    /// their buttons. A running close-combat prompt takes over the input.
+    /// their buttons; with auto-aim and auto-shoot on it turns to enemies and fires at what is
+    /// under the crosshair. A running close-combat prompt takes over the input.
     /// </summary>
     public class InputController : MonoBehaviour
     {
@@ -59,6 +62,16 @@ namespace GameClient
                     buttons |= button.Value;
                 }
             }
+            if (PlayerPreferences.AutoAim)
+            {
+                AimAtNearestEnemy(gameMatch, input);
+            }
+            var raycast = gameMatch.GetManager<RaycastManager>();
+            if (PlayerPreferences.AutoShoot && raycast != null
+                && (raycast.characterType == RaycastManager.CharacterType.Enemy || raycast.characterType == RaycastManager.CharacterType.Zombie))
+            {
+                buttons |= Buttons.Shoot;
+            }
             input.buttons = buttons;
             // A tap while dead asks for the respawn; the worker sends it once and clears it.
             if (gameMatch.localAvatarID == 0 && gameMatch.GetRespawnTime() == 0 && (buttons & Buttons.Shoot) != 0)
@@ -66,6 +79,39 @@ namespace GameClient
                 input.respawn = true;
             }
         }
+
+        /// <summary>
+        /// Turns the view, level, to the visible enemy nearest the crosshair, within about 30 degrees
+        /// of it: a level view from the player's eyes meets the enemy's head.
+        /// </summary>
+        private static void AimAtNearestEnemy(GameMatch gameMatch, Common.Game.GameMatchBase.LocalInput input)
+        {
+            var avatarManager = gameMatch.GetAvatarManager();
+            var camera = avatarManager.LocalAvatarCamera;
+            if (camera == null)
+            {
+                return;
+            }
+            Player.AvatarDescription target = null;
+            var avatars = avatarManager.handles.avatarTable;
+            for (int i = 0; i < avatars.count; i++)
+            {
+                var avatar = avatars.data[i].avatarDescription;
+                if (avatar.isEnemy && avatar.isAlive && avatar.isVisible && avatar.raycastDot > AutoAimDot && (target == null || avatar.raycastDot > target.raycastDot))
+                {
+                    target = avatar;
+                }
+            }
+            if (target == null)
+            {
+                return;
+            }
+            var direction = target.transform.position - camera.transform.position;
+            input.yaw = Mathf.Atan2(direction.x, direction.z) * Mathf.Rad2Deg;
+            input.pitch = 0;
+        }
+
+        private const float AutoAimDot = 0.85f;
 
         /// <summary>
         /// The HUD's touch buttons by the virtual button names their handlers press.

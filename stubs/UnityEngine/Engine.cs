@@ -1,6 +1,6 @@
 // Stand-in for the engine's services the client calls besides the object model: Input (axes and the mouse button as
 // the host feeds them through PlayerLoopHost; no key is ever down),
-// Random, Screen, QualitySettings, LayerMask, Physics (nothing to hit), asset bundles (empty), Android bridge (inert),
+// Random, Screen, QualitySettings, LayerMask, Physics (ray casts against capsule colliders), asset bundles (empty), Android bridge (inert),
 // script attributes and enums.
 using System;
 using System.Collections.Generic;
@@ -71,14 +71,52 @@ namespace UnityEngine
     }
     public struct RaycastHit
     {
-        public Collider collider => null;
+        internal Collider hitCollider;
+        internal Vector3 hitPoint;
+        public Collider collider => hitCollider;
         public Vector3 normal => Vector3.zero;
-        public Vector3 point => Vector3.zero;
+        public Vector3 point => hitPoint;
     }
+    // Rays hit the capsule colliders of active objects on the mask's layers (the nearest first); nothing else is solid.
     public class Physics
     {
-        public static bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance, int layerMask) { hitInfo = default(RaycastHit); return false; }
-        public static int RaycastNonAlloc(Ray ray, RaycastHit[] results, float maxDistance, int layerMask) => 0;
+        public static bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance, int layerMask)
+        {
+            hitInfo = default(RaycastHit);
+            float best = maxDistance;
+            foreach (GameObject g in PlayerLoopHost.objects)
+            {
+                if (g.destroyed || !g.activeInHierarchy || (layerMask & (1 << g.layer)) == 0) continue;
+                foreach (CapsuleCollider c in g.GetComponents<CapsuleCollider>())
+                {
+                    float t = Hit(ray, c);
+                    if (t >= 0 && t < best) { best = t; hitInfo = new RaycastHit { hitCollider = c, hitPoint = ray.origin + ray.direction * t }; }
+                }
+            }
+            return hitInfo.hitCollider != null;
+        }
+        public static int RaycastNonAlloc(Ray ray, RaycastHit[] results, float maxDistance, int layerMask)
+        {
+            if (results.Length == 0 || !Raycast(ray, out RaycastHit hit, maxDistance, layerMask)) return 0;
+            results[0] = hit;
+            return 1;
+        }
+
+        // Distance along the ray to the capsule (its axis along the object's up, sampled in steps), or -1.
+        static float Hit(Ray ray, CapsuleCollider c)
+        {
+            Vector3 center = c.transform.TransformPoint(c.center), up = c.transform.rotation * Vector3.up;
+            float half = Mathf.Max(0, c.height / 2 - c.radius), found = -1;
+            for (float s = -half; s <= half + 1e-4f; s += Mathf.Max(half / 4, 0.05f))
+            {
+                Vector3 p = center + up * s, o = p - ray.origin;
+                float along = Vector3.Dot(o, ray.direction), off = (o - ray.direction * along).sqrMagnitude;
+                if (along < 0 || off > c.radius * c.radius) continue;
+                float t = along - Mathf.Sqrt(c.radius * c.radius - off);
+                if (found < 0 || t < found) found = Mathf.Max(0, t);
+            }
+            return found;
+        }
     }
 
     public sealed class AssetBundle : Object

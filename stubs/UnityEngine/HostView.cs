@@ -1,5 +1,5 @@
 // Stand-in for a user's screen and hand: Click presses an object found by its path and Release lets it go, Screen prints
-// what the canvases show (active objects, indented, with their Text and whether buttons can be pressed); the hand also
+// what the canvases show (active objects not faded out, indented, with their Text and whether buttons can be pressed); the hand also
 // moves the input axes and presses the mouse button.
 using System.Linq;
 using System.Text;
@@ -61,7 +61,7 @@ namespace UnityEngine
             if (button != null) text.Append(button.interactable ? " [button]" : " [button, off]");
             text.AppendLine();
             foreach (Transform c in t.children.ToArray())
-                if (!c.gameObject.destroyed && c.gameObject.activeSelf) Print(c, depth + 1, text);
+                if (!c.gameObject.destroyed && c.gameObject.activeSelf && !(c.GetComponent<CanvasGroup>()?.alpha <= 0)) Print(c, depth + 1, text);
         }
 
         static string PathOf(Transform t) => t.parentT is null ? t.name : PathOf(t.parentT) + "/" + t.name;
