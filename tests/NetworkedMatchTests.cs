@@ -10,7 +10,7 @@ using GameClient.UI.MainMenu;
 using Xunit;
 
 // The networked match: the client's GameMatchWorker and Net against the game server on loopback, and the whole way
-// from the menu's to-battle button through the lobby stand-in hosting the game server and back.
+// from the menu's to-battle button through the lobby server hosting the game server and back.
 public class NetworkedMatchTests : IDisposable
 {
 	const ulong User = 7, Key = 0x5EC0DE, MatchId = 31;
