@@ -19,6 +19,7 @@ public static partial class Program
         PlayerLoopHost.persistentDataPath = Path.Combine(Path.GetTempPath(), "game-client-menu-" + Environment.ProcessId);
         File.WriteAllText(Path.Combine(PlayerLoopHost.persistentDataPath, "tut"), "");
         SceneManager.sceneLoaded += MainMenuSceneLoaded;
+        SceneManager.sceneLoaded += MapSceneLoaded;
         Transform canvas = CreateBootScene();
         if (!RunToMenu(canvas, 3000))
         {
@@ -32,7 +33,7 @@ public static partial class Program
         {
             bool found = false;
             // As the engine does, an exception in a click handler is logged and the frames go on.
-            try { found = PlayerLoopHost.Click(path); }
+            try { found = path.StartsWith("wait:") ? Wait(float.Parse(path.Substring(5), System.Globalization.CultureInfo.InvariantCulture)) : PlayerLoopHost.Click(path); }
             catch (Exception e) { Debug.LogException(e); found = true; }
             Settle();
             Console.WriteLine("=== " + path + (found ? "" : " (nothing there)"));
@@ -83,6 +84,7 @@ public static partial class Program
         var container = root.AddComponent<MainMenuPrefabsContainer>();
         root.AddComponent<PlayerModel3DView>();
         root.AddComponent<Animator>();
+        root.AddComponent<GameClient.Network.Pinger>();
         new GameObject("Rotator", typeof(Rotator)).transform.SetParent(root.transform, false);
         var tooltips = new GameObject("TooltipsPanel");
         tooltips.transform.SetParent(root.transform, false);

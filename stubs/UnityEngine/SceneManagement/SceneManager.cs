@@ -21,7 +21,7 @@ namespace UnityEngine.SceneManagement
         internal static void Clear() => active = new Scene();
         public static Scene GetActiveScene() => active;
         public static void LoadScene(string sceneName) => LoadSceneAsync(sceneName);
-        // A load takes its time: the scene is there on the tenth frame after the request.
+        // A load takes its time: the scene is there on the tenth frame after the request, once its activation is allowed.
         const int LoadFrames = 10;
         public static AsyncOperation LoadSceneAsync(string sceneName) => Load(sceneName, new AsyncOperation(), LoadFrames);
         static AsyncOperation Load(string sceneName, AsyncOperation op, int frames)

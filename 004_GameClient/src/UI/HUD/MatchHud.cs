@@ -1,18 +1,21 @@
 using ES;
+using GameClient.Loaders;
+using GameClient.Network;
 using UnityEngine;
 using UnityEngine.UI;
 
 namespace GameClient.UI.HUD
 {
     /// <summary>
-    /// The end-of-match result screen: Init prepares the query of the match's final team scores,
-    /// Result reads them (winner first).
+    /// The scoreboard of the finished match: shown once the result has come, with both teams' rows; its button
+    /// asks the lobby for the match's finish table, leaves the game server and goes back to the main menu.
+    /// Init prepares the query of the match's final team scores, Result reads them (winner first).
     /// </summary>
-    public static class MatchResultScreen
+    public class MatchResultScreen : StatsWindow
     {
         private static System.Func<Common.Game.GameState, int[]> readScores;
 
-        public static void Init(QueryExecutor queryExecutor)
+        public static new void Init(QueryExecutor queryExecutor)
         {
             var query = new Query()
                 .Join<Common.Game.MatchStateTables>()
@@ -30,6 +33,33 @@ namespace GameClient.UI.HUD
         public static int[] Result(Common.Game.GameState gamestate)
         {
             return readScores == null ? new int[0] : readScores(gamestate);
+        }
+
+        protected override void Awake()
+        {
+            base.Awake();
+            transform.Find("StatsWindowCanvas/StatsWindow/ToMainMenuButton").GetComponent<Button>().onClick.AddListener(ToMainMenu);
+        }
+
+        private void Update()
+        {
+            var match = GameMatch.instance;
+            if (match == null || !match.IsFinished())
+            {
+                return;
+            }
+            match.matchResultShowed = true;
+            canvasGroup.transform.parent.gameObject.SetActive(true);
+            canvasGroup.alpha = Mathf.Min(1.0f, canvasGroup.alpha + ShowSpeed * Time.deltaTime);
+            updateTeamInfo(this, 1);
+            updateTeamInfo(this, 2);
+        }
+
+        private void ToMainMenu()
+        {
+            LobbyNet.instance.SendMatchFinishInfoRequest();
+            LobbyNet.instance.DisconnectFromGameServer();
+            SceneLoader.LoadScene("MainMenu", SceneLoader.SceneType.MainMenu);
         }
     }
 
