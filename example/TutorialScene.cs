@@ -94,7 +94,7 @@ public static partial class Program
     // The first start: the boot scene without the 'tut' marker loads the tutorial. After the match shows, each click
     // is pressed and the screen and the match state are printed; then frames run until the main menu is loaded.
     // Clicks: a HUD object's path (a tap: pressed, held three frames, let go), hold:PATH and release:PATH,
-    // joy:X,Y (the joystick held at X,Y until moved again), look:DX,DY (one frame's drag), tap (the screen touched),
+    // joy:X,Y (the joystick, when shown, held at X,Y until moved again), look:DX,DY (one frame's drag), tap (the screen touched),
     // wait:SECONDS.
     static int Tutorial(string[] clicks)
     {
@@ -137,6 +137,7 @@ public static partial class Program
             case "hold": return PlayerLoopHost.Click(parts[1]);
             case "release": return PlayerLoopHost.Release(parts[1]);
             case "joy":
+                if (PlayerLoopHost.FindByPath("JoystickArea") == null) return false;
                 PlayerLoopHost.SetAxis("Horizontal", values[0]);
                 PlayerLoopHost.SetAxis("Vertical", values[1]);
                 break;
