@@ -94,7 +94,7 @@ public static partial class Program
     // The first start: the boot scene without the 'tut' marker loads the tutorial. After the match shows, each click
     // is pressed and the screen and the match state are printed; then frames run until the main menu is loaded.
     // Clicks: a HUD object's path (a tap: pressed, held three frames, let go), hold:PATH and release:PATH,
-    // joy:X,Y (the joystick, when shown, held at X,Y until moved again), look:DX,DY (one frame's drag), tap (the screen touched),
+    // joy:X,Y[,SECONDS] (the joystick, when shown, pushed to X,Y for half a second or the given time), look:DX,DY (one frame's drag), tap (the screen touched),
     // wait:SECONDS.
     static int Tutorial(string[] clicks)
     {
@@ -140,6 +140,10 @@ public static partial class Program
                 if (PlayerLoopHost.FindByPath("JoystickArea") == null) return false;
                 PlayerLoopHost.SetAxis("Horizontal", values[0]);
                 PlayerLoopHost.SetAxis("Vertical", values[1]);
+                float release = Time.time + (values.Length > 2 ? values[2] : 0.5f);
+                PlayerLoopHost.RunUntil(() => Time.time >= release, 100000);
+                PlayerLoopHost.SetAxis("Horizontal", 0);
+                PlayerLoopHost.SetAxis("Vertical", 0);
                 break;
             case "look":
                 PlayerLoopHost.SetAxis("Mouse X", values[0]);

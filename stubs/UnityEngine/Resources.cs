@@ -12,7 +12,7 @@
 //       Path: SomeType(field=Other/Path, count=3, label=Some text, targets=A;B/C)
 //   A value for a field of an engine object type is a path in the view ("" the root): the object there, or its
 //   component of the field's type; failing that, a resource of that path. Arrays and lists take values separated
-//   by ';'. Other values are parsed as the field's type (numbers, booleans, enums by name, strings as written).
+//   by ';' (nothing: empty). Other values are parsed as the field's type (numbers, booleans, enums by name, strings as written).
 //   Fields are set once every object of the view exists, so a value may name a later line.
 // - Load<TextAsset> gives any other file's bytes and text.
 // - Art (sprites, textures, materials, audio, mixers, animator controllers) is a blank placeholder object of
@@ -152,7 +152,7 @@ namespace UnityEngine
             Type element = type.IsArray ? type.GetElementType() : type.IsGenericType && typeof(System.Collections.IList).IsAssignableFrom(type) ? type.GetGenericArguments()[0] : null;
             if (element != null)
             {
-                object[] items = text.Split(';').Select(v => Value(root, element, v.Trim())).ToArray();
+                object[] items = text.Length == 0 ? new object[0] : text.Split(';').Select(v => Value(root, element, v.Trim())).ToArray();
                 if (type.IsArray)
                 {
                     Array array = Array.CreateInstance(element, items.Length);
