@@ -1,7 +1,7 @@
 // Stand-in for the engine's Resources (text assets and prefab views from the client's Resources folder),
 // TextAsset, PlayerPrefs (kept in a file) and JsonUtility (handed on to System.Text.Json).
 //
-// Resources.Load(path) looks for a file "<PlayerLoopHost.resourcesPath>/<path>.<any extension>".
+// Resources.Load(path) looks for a file "<PlayerLoopHost.resourcesPath>/<path>.<any extension>" (names separated by '/' or a backslash).
 // - "<path>.prefab" is a prefab view: a text file, one object per line,
 //       Path/Under/Root: ComponentType, OtherType
 //   The root itself is written with an empty path (": Canvas"); every object on a path is created; a leading
@@ -46,7 +46,7 @@ namespace UnityEngine
 
         static Object Load(string path, Type type)
         {
-            string full = Path.Combine(PlayerLoopHost.resourcesPath, path);
+            string full = Path.Combine(PlayerLoopHost.resourcesPath, path.Replace('\\', '/'));
             string dir = Path.GetDirectoryName(full), name = Path.GetFileName(full);
             if (!Directory.Exists(dir)) return null;
             string[] files = Directory.GetFiles(dir, name + ".*").Where(f => Path.GetFileNameWithoutExtension(f) == name).ToArray();
