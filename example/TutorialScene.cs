@@ -1,6 +1,6 @@
 // The tutorial scene's part: on the load of `mobile_tutorial` it creates what the scene holds (the match wrapper, the
-// tutorial controller with the level's objects its fields name, the AFK kick, the camera) and gives the level's clips
-// their events. The tutorial job boots without the 'tut' marker, prints the HUD and the match state, presses the
+// tutorial controller with the level's objects its fields name, the AFK kick, the tracer settings, the camera) and gives
+// the level's clips their events. The tutorial job boots without the 'tut' marker, prints the HUD and the match state, presses the
 // clicks given on the command line and runs the tutorial to the main menu.
 using System;
 using System.Collections.Generic;
@@ -51,6 +51,7 @@ public static partial class Program
         camera.transform.position = new Vector3(0, 1.7f, 0);
         new GameObject("GameMatch", typeof(GameMatchWrapper));
         new GameObject("AFKKick", typeof(AFKKick));
+        new GameObject("TracerManager", typeof(GameMatchWrapper).Assembly.GetType("GameClient.Managers.Game.TracerManager"));
 
         // The player wakes at the spawn point facing +z; the radio, the weapon, the door, the zombies' yard and the
         // car's street follow along z.
