@@ -73,7 +73,7 @@ public static partial class Program
         controller.zombieTrigger = Place("ZombieTrigger", 0, 0, 11);
         controller.carTrigger = Place("CarTrigger", 0, 0, 30);
         controller.zombiePathTransforms0 = Route("ZombiePathA", -4, 16, -2, 14, 0, 12);
-        controller.zombiePathTransforms1 = Route("ZombiePathB", 4, 17, 2, 15, 0, 13);
+        controller.zombiePathTransforms1 = Route("ZombiePathB", 4, 17, 2, 15, 0.5f, 12.5f);
         controller.botPathTransforms0 = Route("BotPathA", -6, 26, -4, 22, -3, 20, -5, 20);
         controller.botPathTransforms1 = Route("BotPathB", -2, 26, -1, 22, -1, 20, 1, 20);
         controller.botPathTransforms2 = Route("BotPathC", 2, 26, 1, 22, 2, 20, 4, 20);
