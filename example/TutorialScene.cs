@@ -1,6 +1,6 @@
 // The tutorial scene's part: on the load of `mobile_tutorial` it creates what the scene holds (the match wrapper, the
-// tutorial controller with the level's objects its fields name, the AFK kick, the camera) and gives the level's clips
-// their events. The tutorial job boots without the 'tut' marker, prints the HUD and the match state, presses the
+// tutorial controller with the level's objects its fields name, the AFK kick, the tracer settings, the camera) and gives
+// the level's clips their events. The tutorial job boots without the 'tut' marker, prints the HUD and the match state, presses the
 // clicks given on the command line and runs the tutorial to the main menu.
 using System;
 using System.Collections.Generic;
@@ -51,6 +51,7 @@ public static partial class Program
         camera.transform.position = new Vector3(0, 1.7f, 0);
         new GameObject("GameMatch", typeof(GameMatchWrapper));
         new GameObject("AFKKick", typeof(AFKKick));
+        new GameObject("TracerManager", typeof(GameMatchWrapper).Assembly.GetType("GameClient.Managers.Game.TracerManager"));
 
         // The player wakes at the spawn point facing +z; the radio, the weapon, the door, the zombies' yard and the
         // car's street follow along z.
@@ -72,7 +73,7 @@ public static partial class Program
         controller.zombieTrigger = Place("ZombieTrigger", 0, 0, 11);
         controller.carTrigger = Place("CarTrigger", 0, 0, 30);
         controller.zombiePathTransforms0 = Route("ZombiePathA", -4, 16, -2, 14, 0, 12);
-        controller.zombiePathTransforms1 = Route("ZombiePathB", 4, 17, 2, 15, 0, 13);
+        controller.zombiePathTransforms1 = Route("ZombiePathB", 4, 17, 2, 15, 0.5f, 12.5f);
         controller.botPathTransforms0 = Route("BotPathA", -6, 26, -4, 22, -3, 20, -5, 20);
         controller.botPathTransforms1 = Route("BotPathB", -2, 26, -1, 22, -1, 20, 1, 20);
         controller.botPathTransforms2 = Route("BotPathC", 2, 26, 1, 22, 2, 20, 4, 20);
