@@ -12,8 +12,9 @@ using UnityEngine.SceneManagement;
 
 public static partial class Program
 {
-    // Signs in as a new guest (the lobby stand-in must run), opens the menu, prints the screen, then clicks each path and
-    // prints the screen again once the menu has settled.
+    // Signs in as a new guest (the lobby stand-in must run), opens the menu, prints the screen, then presses each click
+    // (the tutorial job's notation: a path, hold:PATH, release:PATH, joy:X,Y[,SECONDS], look:DX,DY, tap, wait:SECONDS)
+    // and prints the screen, and in a match its state, again once the screen has settled.
     static int Menu(string[] clicks)
     {
         PlayerLoopHost.persistentDataPath = Path.Combine(Path.GetTempPath(), "game-client-menu-" + Environment.ProcessId);
@@ -33,11 +34,12 @@ public static partial class Program
         {
             bool found = false;
             // As the engine does, an exception in a click handler is logged and the frames go on.
-            try { found = path.StartsWith("wait:") ? Wait(float.Parse(path.Substring(5), System.Globalization.CultureInfo.InvariantCulture)) : PlayerLoopHost.Click(path); }
+            try { found = Press(path); }
             catch (Exception e) { Debug.LogException(e); found = true; }
-            Settle();
+            // A match's clock changes the screen every second: it runs on from the click's frames.
+            if (GameClient.GameMatch.instance == null || GameClient.GameMatch.instance.IsFinished()) Settle();
             Console.WriteLine("=== " + path + (found ? "" : " (nothing there)"));
-            Console.Write(PlayerLoopHost.Screen());
+            Print();
         }
         return 0;
     }

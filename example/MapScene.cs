@@ -18,12 +18,4 @@ public static partial class Program
         new GameObject("GameMatch", typeof(GameMatchWrapper));
         new GameObject("AFKKick", typeof(AFKKick));
     }
-
-    // A click of the form wait:SECONDS: frames run that long (a search's countdown, a match).
-    static bool Wait(float seconds)
-    {
-        float end = Time.time + seconds;
-        PlayerLoopHost.RunUntil(() => Time.time >= end, int.MaxValue);
-        return true;
-    }
 }

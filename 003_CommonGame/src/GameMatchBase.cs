@@ -721,10 +721,10 @@ namespace Common.Game
                         tables.endurance.AddReplace(charId);
                     } else
                     {
-                        tables.rngState.Add(charId);
-                        tables.spreadState.Add(charId, new SpreadState() {rotation = BEPUutilities.Quaternion.Identity});
-                        tables.viewKickState.Add(charId, new ViewKickState(){rotation = BEPUutilities.Quaternion.Identity});
-                        tables.gunKickState.Add(charId, new GunKickState(){rotation = BEPUutilities.Quaternion.Identity});
+                        tables.rngState.AddReplace(charId);
+                        tables.spreadState.AddReplace(charId, new SpreadState() {rotation = BEPUutilities.Quaternion.Identity});
+                        tables.viewKickState.AddReplace(charId, new ViewKickState(){rotation = BEPUutilities.Quaternion.Identity});
+                        tables.gunKickState.AddReplace(charId, new GunKickState(){rotation = BEPUutilities.Quaternion.Identity});
                     }
                     tables.barrelDirection.AddReplace(charId);
                     look.dir = Quaternion.FromEuler(new Vector3(look.pitch, look.yaw, 0));
