@@ -29,8 +29,10 @@ public sealed class ClientHost : IDisposable
         {
             string to = Path.Combine(resources, Path.GetRelativePath(from, f));
             Directory.CreateDirectory(Path.GetDirectoryName(to));
-            File.WriteAllText(to, File.ReadAllText(f).Replace("127.0.0.1:8080", "127.0.0.1:" + contentPort)
-                .Replace("<lobbyPort>4000</lobbyPort>", "<lobbyPort>" + lobbyPort + "</lobbyPort>"));
+            string text = File.ReadAllText(f), pointed = text.Replace("127.0.0.1:8080", "127.0.0.1:" + contentPort)
+                .Replace("<lobbyPort>4000</lobbyPort>", "<lobbyPort>" + lobbyPort + "</lobbyPort>");
+            if (pointed == text) File.Copy(f, to); // binary data (map physics, tables) as it is
+            else File.WriteAllText(to, pointed);
         }
         PlayerLoopHost.resourcesPath = resources;
         PlayerLoopHost.persistentDataPath = Path.Combine(dir, "persistent");

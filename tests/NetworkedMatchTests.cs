@@ -100,7 +100,7 @@ public class NetworkedMatchTests : IDisposable
 			host.ServeContent("ANDROID 1.0.0");
 			host.StartLobby();
 			var map = GameServer.MapData.Load(UnityEngine.PlayerLoopHost.resourcesPath, AppContext.BaseDirectory, "factory");
-			map.settings.matchSettings.AddReplace(1, new MatchSettings { mimimumAvatarsToStart = 0, freezeDuration = 0.2f, matchDuration = 2 });
+			map.settings.matchSettings.AddReplace(1, new MatchSettings { mimimumAvatarsToStart = 1, freezeDuration = 0.2f, matchDuration = 10 });
 			server = new GameServer.Server(0, map);
 			host.Lobby.HostGames(server);
 			UnityEngine.SceneManagement.SceneManager.sceneLoaded += Program.MainMenuSceneLoaded;
@@ -117,12 +117,23 @@ public class NetworkedMatchTests : IDisposable
 			Assert.True(UnityEngine.PlayerLoopHost.Click("MapFound/ButtonContinue")); // the map's scene at once, not after the countdown
 			UnityEngine.PlayerLoopHost.RunUntil(() => GameMatch.instance != null && GameMatch.instance.lastReceivedTime > 30, 1500);
 			Assert.True(GameMatch.instance.localClientID != 0 && GameMatch.instance.lastReceivedTime > 30); // the server's state ticks in
+			var feed = GameClient.Tutorial.DeathLog.Instance.GetComponent<UnityEngine.UI.Text>();
+			UnityEngine.PlayerLoopHost.RunUntil(() => {
+				var tables = GameMatch.instance.gamestate.tables;
+				Transformation me, zombie;
+				GameMatch.instance.localInput.respawn |= GameMatch.instance.localAvatarID == 0;
+				if (tables.zombie.count > 0 && tables.transformation.TryGetCopy(GameMatch.instance.localAvatarID, out me) && tables.transformation.TryGetCopy(tables.zombie.ids[0], out zombie))
+					GameMatch.instance.localInput.yaw = (float)(Math.Atan2(zombie.position.X - me.position.X, zombie.position.Z - me.position.Z) * 180 / Math.PI);
+				return feed.text != "" && GameMatch.instance.gamestate.matchState.teamScore.GetCopy(1).score > 0;
+			}, 1500);
+			Assert.Equal("Guest1 [rifle] Zombie", feed.text); // auto-shoot kills the zombie in the sight: the server's death log
+			Assert.Equal(10, GameMatch.instance.gamestate.matchState.teamScore.GetCopy(1).score); // the team's reward for a zombie
 			UnityEngine.PlayerLoopHost.RunUntil(() => GameMatch.instance.IsFinished() && UnityEngine.PlayerLoopHost.FindByPath("ToMainMenuButton") != null, 1500);
 			Assert.True(UnityEngine.PlayerLoopHost.Click("ToMainMenuButton")); // the result screen's way back
 			UnityEngine.PlayerLoopHost.RunUntil(() => lobby.LastMatchFinishTable != null && soft() != before && MainMenuApplication.Instance != null, 900);
 			Assert.Equal("MainMenu", UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
 			Assert.Equal(lobby.CurrentMatchId, lobby.LastMatchFinishTable.matchId);
-			Assert.Equal(before + 30, soft()); // 0:0 wins no one: the league's lose bundle
+			Assert.Equal(before + 100, soft()); // 10:0, a win: the league's win bundle
 		}
 	}
 }

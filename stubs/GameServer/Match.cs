@@ -82,6 +82,7 @@ namespace GameServer
                 new InputActionTables(), new NavAgentTables(), new AchievementTables(), null);
             gs.items.Copy(items);
             gs.cards.Copy(cards);
+            gs.items.Version = gs.cards.Version = 1;
             gs.phyDescTables.Merge(map.physics);
             gs.phyDescTables.Version = 1;
             scene.CreateShootSpace(map.scene, gs.phyDescTables, queryExecutor);
@@ -130,7 +131,7 @@ namespace GameServer
             {
                 // A client greets until its first state applies: until then it holds nothing to diff against.
                 s.hello = hello.protocolVersion == Protocol.Version;
-                s.ackState = s.ackProfiles = s.ackPhysics = -1;
+                s.ackState = s.ackProfiles = s.ackPhysics = s.ackItems = s.ackCards = -1;
             }
             var ack = msg as Protocol.C2GS.Acknowledge;
             if (ack != null)
@@ -138,6 +139,8 @@ namespace GameServer
                 s.ackState = Math.Max(s.ackState, ack.lastStateTime);
                 s.ackProfiles = ack.profileVersion;
                 s.ackPhysics = ack.physicsVersion;
+                s.ackItems = ack.itemsVersion;
+                s.ackCards = ack.cardsVersion;
             }
             var cmd = msg as Protocol.C2GS.Command;
             if (cmd != null)
@@ -205,6 +208,10 @@ namespace GameServer
                     SendFull(server, s, new Protocol.GS2C.Profiles { tablesVersion = gs.profiles.Version, ackVersion = -1 }, p => TableSetPacker.Diff(tablePacker, new UserTables(), gs.profiles, p));
                 if (s.ackPhysics != gs.phyDescTables.Version)
                     SendFull(server, s, new Protocol.GS2C.PhysicsDesc { tablesVersion = gs.phyDescTables.Version, ackVersion = -1 }, p => TableSetPacker.Diff(tablePacker, new PhyDescTables(), gs.phyDescTables, p));
+                if (s.ackItems != gs.items.Version)
+                    SendFull(server, s, new Protocol.GS2C.Items { tablesVersion = gs.items.Version, ackVersion = -1 }, p => TableSetPacker.Diff(tablePacker, new ItemTables(), gs.items, p));
+                if (s.ackCards != gs.cards.Version)
+                    SendFull(server, s, new Protocol.GS2C.Cards { tablesVersion = gs.cards.Version, ackVersion = -1 }, p => TableSetPacker.Diff(tablePacker, new CardTables(), gs.cards, p));
                 if (gs.Time % 10 == 1)
                     SendFull(server, s, new Protocol.GS2C.MatchState { tablesVersion = ms.Version, ackVersion = -1 }, p => TableSetPacker.Diff(tablePacker, new MatchStateTables(), ms, p));
                 int from = s.ackState > 1 && gs.Time - s.ackState < history.MaxHistoryCount && history.Exists(s.ackState) ? s.ackState : -1;

@@ -189,6 +189,8 @@ namespace GameServer
         public int ackState = -1;
         public int ackProfiles = -1;
         public int ackPhysics = -1;
+        public int ackItems = -1;
+        public int ackCards = -1;
         public int firstCommandTime;
         public int lastCommandTime;
         public int lateCommands;
