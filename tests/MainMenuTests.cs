@@ -147,7 +147,7 @@ public class MainMenuTests : IDisposable
     {
         OpenMenu();
         Click("QuestPreview", "60/Quest/Button", "60/Info/Button");
-        WaitForText("SlotList/60/Content/Progress", "progress: 0/5");
+        WaitForText("SlotList/60/Content/Progress", "progress: 0/3");
 
         Click("60/Content/DeactivateButton", "MessageButton(Clone)#2");
         PlayerLoopHost.RunUntil(() => PlayerLoopHost.FindByPath("SlotList/60/Empty") != null, 300);
@@ -160,10 +160,10 @@ public class MainMenuTests : IDisposable
     {
         OpenMenu();
         Click("QuestPreview", "60/Quest/Button", "60/Info/Button");
-        WaitForText("SlotList/60/Content/Progress", "progress: 0/5");
+        WaitForText("SlotList/60/Content/Progress", "progress: 0/3");
 
-        // The five kills the quest asks for, as the lobby records them in matches.
-        LobbyProfile().grantedAchievement.Add(1000, new Common.GrantedAchievement { account = LobbyNet.instance.CurrentProfile.UserId, achievement = 1, amount = 5 });
+        // The three kills the quest asks for, as the lobby records them in matches.
+        LobbyProfile().grantedAchievement.Add(1000, new Common.GrantedAchievement { account = LobbyNet.instance.CurrentProfile.UserId, achievement = 1, amount = 3 });
         ReopenMenu();
         Click("QuestPreview", "60/Content/CompleteButton");
         WaitForText("SoftPanel*/Amount*", "1200");

@@ -134,6 +134,10 @@ public class NetworkedMatchTests : IDisposable
 			Assert.Equal("MainMenu", UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
 			Assert.Equal(lobby.CurrentMatchId, lobby.LastMatchFinishTable.matchId);
 			Assert.Equal(before + 100, soft()); // 10:0, a win: the league's win bundle
+			var profile = lobby.CurrentProfile;
+			Assert.Equal((2UL, 25), (profile.Rating.league, profile.Rating.score)); // +25 for the win reaches league two's floor
+			Assert.NotNull(profile.QueryExtractor(1)); // the league's chest, beside the one a new profile has
+			Assert.Equal(1, lobby.Users.grantedAchievement.GetCopy(lobby.Users.grantedAchievement.First(a => a.achievement == 1)).amount); // the zombie, for the kills quest
 		}
 	}
 }

@@ -389,6 +389,17 @@ namespace LobbyServer
             return amount;
         }
 
+        /// <summary>Gives every item of the bundle.</summary>
+        void GiveBundle(Account account, ulong bundle, List<L2C.ItemAmountType> given)
+        {
+            for (int i = 0; i < catalogue.items.bundleContent.count; i++)
+            {
+                var content = catalogue.items.bundleContent.data[i];
+                if (content.bundle == bundle)
+                    Give(account, content.item, content.amount, content.leaseDuration, given);
+            }
+        }
+
         /// <summary>
         /// Gives an amount of an item: a chest starts opening in a free extractor slot, a lease adds its time to the
         /// lease possession, anything else adds to the possession of the item (its health and upgrade level start
@@ -605,12 +616,7 @@ namespace LobbyServer
             ulong bundle = items.bundle.First(b => b.name == product);
             if (bundle == 0 || !items.productGoogle.Exists(bundle) || !usedPurchaseTokens.Add(token ?? receipt))
                 return false;
-            for (int i = 0; i < items.bundleContent.count; i++)
-            {
-                var content = items.bundleContent.data[i];
-                if (content.bundle == bundle)
-                    Give(account, content.item, content.amount, content.leaseDuration, null);
-            }
+            GiveBundle(account, bundle, null);
             return true;
         }
 
@@ -728,12 +734,7 @@ namespace LobbyServer
             }
             users.activeExtractor.Delete(extractorId);
             ulong bundle = catalogue.items.extract.GetCopy(extractor.extract).bundle;
-            for (int i = 0; i < catalogue.items.bundleContent.count; i++)
-            {
-                var content = catalogue.items.bundleContent.data[i];
-                if (content.bundle == bundle)
-                    Give(account, content.item, content.amount, content.leaseDuration, given);
-            }
+            GiveBundle(account, bundle, given);
             return true;
         }
 
@@ -784,12 +785,7 @@ namespace LobbyServer
             if (AchievementAmount(account, quest.achievement) - active.startCount < quest.count)
                 return;
             DeactivateQuest(account, accountQuest);
-            for (int i = 0; i < catalogue.items.bundleContent.count; i++)
-            {
-                var content = catalogue.items.bundleContent.data[i];
-                if (content.bundle == quest.reward)
-                    Give(account, content.item, content.amount, content.leaseDuration, given);
-            }
+            GiveBundle(account, quest.reward, given);
         }
 
         static int AchievementAmount(Account account, ulong achievement)
