@@ -1,5 +1,7 @@
 // Stand-in for the engine's legacy Animation: a played clip runs over its length on the frame loop and fires its
-// events by message to the object's behaviours; nothing is moved.
+// events by message to the object's behaviours. A clip asset's file (Resources, listed in a prefab view's
+// `Animation(animations=Path/Clip;...)`) gives its length and the values it moves on the object's components, one per
+// line: "length: 0.25", "CanvasGroup.alpha: 0 1" (from, to, linear over the length); nothing else is moved.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -16,7 +18,19 @@ namespace UnityEngine
     public sealed class AnimationClip : Motion
     {
         internal readonly List<AnimationEvent> clipEvents = new List<AnimationEvent>();
+        internal readonly List<(string component, string member, float from, float to)> curves = new List<(string, string, float, float)>();
         public float length { get; set; }
+        internal void Read(string[] lines)
+        {
+            foreach (string line in lines.Where(l => !l.StartsWith("#") && l.Contains(':')))
+            {
+                string key = line.Substring(0, line.IndexOf(':')).Trim();
+                float[] values = line.Substring(line.IndexOf(':') + 1).Split(' ', StringSplitOptions.RemoveEmptyEntries)
+                    .Select(v => float.Parse(v, System.Globalization.CultureInfo.InvariantCulture)).ToArray();
+                if (key == "length") length = values[0];
+                else curves.Add((key.Substring(0, key.IndexOf('.')), key.Substring(key.IndexOf('.') + 1), values[0], values[1]));
+            }
+        }
         public AnimationEvent[] events => clipEvents.ToArray();
         public void AddEvent(AnimationEvent evt) => clipEvents.Add(evt);
     }
@@ -32,11 +46,13 @@ namespace UnityEngine
         float elapsed;
 
         public AnimationClip clip { get; set; }
+        public AnimationClip[] animations;
         public bool isPlaying => current != null;
-        public AnimationState this[string name] => new AnimationState { length = clips.TryGetValue(name, out AnimationClip c) ? c.length : 0 };
+        public AnimationState this[string name] => new AnimationState { length = Find(name)?.length ?? 0 };
         public void AddClip(AnimationClip clip, string newName) => clips[newName] = clip;
         public bool Play() => Start(clip);
-        public bool Play(string animation) => Start(clips.TryGetValue(animation, out AnimationClip c) ? c : null);
+        public bool Play(string animation) => Start(Find(animation));
+        AnimationClip Find(string name) => clips.TryGetValue(name, out AnimationClip c) ? c : animations?.FirstOrDefault(a => a != null && a.name == name);
         public AnimationState PlayQueued(string animation) => PlayQueued(animation, QueueMode.CompleteOthers);
         public AnimationState PlayQueued(string animation, QueueMode queue) => PlayQueued(animation, queue, PlayMode.StopSameLayer);
         public AnimationState PlayQueued(string animation, QueueMode queue, PlayMode mode)
@@ -64,6 +80,12 @@ namespace UnityEngine
             float from = elapsed;
             elapsed += dt;
             bool end = elapsed >= c.length;
+            foreach (var curve in c.curves)
+            {
+                Component target = gameObject.GetComponents<Component>().FirstOrDefault(k => k.GetType().Name == curve.component);
+                PropertyInfo member = target?.GetType().GetProperty(curve.member);
+                member?.SetValue(target, curve.from + (curve.to - curve.from) * (end ? 1f : elapsed / c.length));
+            }
             foreach (AnimationEvent e in c.clipEvents.Where(e => e.time >= from && (e.time < elapsed || end)).ToArray())
                 foreach (MonoBehaviour b in gameObject.GetComponents<MonoBehaviour>())
                     b.GetType().GetMethod(e.functionName, BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null)?.Invoke(b, null);

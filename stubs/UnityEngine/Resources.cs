@@ -69,6 +69,7 @@ namespace UnityEngine
                     ? Activator.CreateInstance(type, true) : RuntimeHelpers.GetUninitializedObject(type));
                 o.name = name;
                 if (o is RuntimeAnimatorController controller) controller.Read(File.ReadAllLines(file));
+                if (o is AnimationClip animationClip) animationClip.Read(File.ReadAllLines(file));
                 return o;
             });
         }
