@@ -121,7 +121,7 @@ public class NetworkedMatchTests : IDisposable
 			UnityEngine.PlayerLoopHost.RunUntil(() => {
 				var tables = GameMatch.instance.gamestate.tables;
 				Transformation me, zombie;
-				GameMatch.instance.localInput.respawn |= GameMatch.instance.localAvatarID == 0;
+				if (GameMatch.instance.localAvatarID == 0) UnityEngine.PlayerLoopHost.PressMouseButton(); // a tap asks for the respawn
 				if (tables.zombie.count > 0 && tables.transformation.TryGetCopy(GameMatch.instance.localAvatarID, out me) && tables.transformation.TryGetCopy(tables.zombie.ids[0], out zombie))
 					GameMatch.instance.localInput.yaw = (float)(Math.Atan2(zombie.position.X - me.position.X, zombie.position.Z - me.position.Z) * 180 / Math.PI);
 				return feed.text != "" && GameMatch.instance.gamestate.matchState.teamScore.GetCopy(1).score > 0;

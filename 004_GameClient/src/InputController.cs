@@ -74,7 +74,7 @@ namespace GameClient
             }
             input.buttons = buttons;
             // A tap while dead asks for the respawn; the worker sends it once and clears it.
-            if (gameMatch.localAvatarID == 0 && gameMatch.GetRespawnTime() == 0 && (buttons & Buttons.Shoot) != 0)
+            if (gameMatch.localAvatarID == 0 && gameMatch.GetRespawnTime() == 0 && (Input.GetMouseButtonDown(0) || (buttons & Buttons.Shoot) != 0))
             {
                 input.respawn = true;
             }
