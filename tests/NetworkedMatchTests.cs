@@ -130,14 +130,18 @@ public class NetworkedMatchTests : IDisposable
 			Assert.Equal(10, GameMatch.instance.gamestate.matchState.teamScore.GetCopy(1).score); // the team's reward for a zombie
 			UnityEngine.PlayerLoopHost.RunUntil(() => GameMatch.instance.IsFinished() && UnityEngine.PlayerLoopHost.FindByPath("ToMainMenuButton") != null, 1500);
 			Assert.True(UnityEngine.PlayerLoopHost.Click("ToMainMenuButton")); // the result screen's way back
-			UnityEngine.PlayerLoopHost.RunUntil(() => lobby.LastMatchFinishTable != null && soft() != before && MainMenuApplication.Instance != null, 900);
+			Func<string, string> label = path => UnityEngine.PlayerLoopHost.FindByPath("MatchResults*/Window*/" + path)?.GetComponent<UnityEngine.UI.Text>().text;
+			UnityEngine.PlayerLoopHost.RunUntil(() => lobby.LastMatchFinishTable != null && soft() != before && MainMenuApplication.Instance != null && label("AwardText*") != "", 900);
+			Assert.Equal(("MatchResultVictory", "+100 SoftCurrency  +0 HardCurrency"), (label("ResultText*"), label("AwardText*"))); // the results panel
 			Assert.Equal("MainMenu", UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
 			Assert.Equal(lobby.CurrentMatchId, lobby.LastMatchFinishTable.matchId);
 			Assert.Equal(before + 100, soft()); // 10:0, a win: the league's win bundle
 			var profile = lobby.CurrentProfile;
 			Assert.Equal((2UL, 25), (profile.Rating.league, profile.Rating.score)); // +25 for the win reaches league two's floor
 			Assert.NotNull(profile.QueryExtractor(1)); // the league's chest, beside the one a new profile has
-			Assert.Equal(1, lobby.Users.grantedAchievement.GetCopy(lobby.Users.grantedAchievement.First(a => a.achievement == 1)).amount); // the zombie, for the kills quest
+			int kills = lobby.LastMatchFinishTable.matchFinishUserInfo.GetCopy(profile.UserId).kills;
+			Assert.True(kills >= 1); // the zombie at least
+			Assert.Equal(kills, lobby.Users.grantedAchievement.GetCopy(lobby.Users.grantedAchievement.First(a => a.achievement == 1)).amount); // counted for the kills quest
 		}
 	}
 }

@@ -21,6 +21,9 @@ namespace GameClient.UI.MainMenu.Views.MatchResults
 		/// <summary>The match whose results were shown last, so that a later menu does not show them again.</summary>
 		private static ulong shownMatchId;
 
+		/// <summary>The last match award; it may come while the menu is loading again, before this panel exists.</summary>
+		private static L2C.MatchAward lastAward;
+
 		private IMediator<MainMenuInfo> mediator;
 		private MainMenuInfo info;
 		private bool awardShown;
@@ -57,17 +60,22 @@ namespace GameClient.UI.MainMenu.Views.MatchResults
 			awardLabel = transform.FindChildComponent<Text>("Window*/AwardText*");
 			transform.FindChildComponent<Button>("Window*/CloseButton*").onClick.AddListener(Close);
 			window.SetActive(false);
-			LobbyNet.instance.onMatchAwardReceivedCallback += ShowAward;
+			LobbyNet.instance.onMatchAwardReceivedCallback -= KeepAward;
+			LobbyNet.instance.onMatchAwardReceivedCallback += KeepAward;
 		}
 
-		private void OnDestroy()
+		private static void KeepAward(L2C.MatchAward award)
 		{
-			LobbyNet.instance.onMatchAwardReceivedCallback -= ShowAward;
+			lastAward = award;
 		}
 
 		/// <summary>Waits while the finish table is still asked for; then shows it, or reports at once when there is none.</summary>
 		private void Update()
 		{
+			if (window.activeSelf && awardLabel.text.Length == 0 && lastAward != null && lastAward.matchId == shownMatchId)
+			{
+				ShowAward(lastAward);
+			}
 			if (awardShown || window.activeSelf || LobbyNet.instance.UncompletedMatchInfoRequest)
 			{
 				return;
@@ -84,7 +92,9 @@ namespace GameClient.UI.MainMenu.Views.MatchResults
 
 		private void Show(L2C.MatchFinishTable table)
 		{
-			resultLabel.text = LocalizationManager.instance.GetLocalizedValue(table.success ? "MatchResultVictory" : "MatchResultDefeat");
+			var player = table.matchFinishUserInfo.GetCopyOrNew(LobbyNet.instance.CurrentProfile.UserId);
+			bool won = player.team == 1 ? table.score1 > table.score2 : table.score2 > table.score1;
+			resultLabel.text = LocalizationManager.instance.GetLocalizedValue(won ? "MatchResultVictory" : "MatchResultDefeat");
 			scoreLabel.text = string.Format("{0} : {1}", table.score1, table.score2);
 			int rating = LobbyNet.instance.CurrentProfile.Rating.score;
 			int change = rating - LastFixedRating.score;
@@ -94,16 +104,29 @@ namespace GameClient.UI.MainMenu.Views.MatchResults
 			SendActivityChanged(ActivityState.Active);
 		}
 
-		/// <summary>
-		/// The award has come with the profile it changed: the currencies it brought are the profile's amounts less the
-		/// ones the menu shows, which are then redrawn.
-		/// </summary>
+		/// <summary>The currencies of the award's bundles; the profile it changed is drawn again.</summary>
 		private void ShowAward(L2C.MatchAward award)
 		{
-			var shown = MainMenuApplication.Instance.Model.UserInfoModel;
-			var profile = LobbyNet.instance.CurrentProfile;
-			int soft = profile.OwnedAmount(ItemsManager.Instance.SoftCurrencyId) - shown.SoftCurrency;
-			int hard = profile.HardCurrency - shown.HardCurrency;
+			int soft = 0, hard = 0;
+			foreach (var received in award.receivedAwards)
+			{
+				foreach (var content in LobbyNet.instance.Items.bundleContent.data)
+				{
+					if (content.bundle != received.bundle)
+					{
+						continue;
+					}
+					int amount = Mathf.RoundToInt(content.amount * received.amount);
+					if (content.item == ItemsManager.Instance.SoftCurrencyId)
+					{
+						soft += amount;
+					}
+					else if (content.item == ItemsManager.Instance.HardCurrencyId)
+					{
+						hard += amount;
+					}
+				}
+			}
 			awardLabel.text = string.Format("+{0} {1}  +{2} {3}", soft, LocalizationManager.instance.GetLocalizedValue("SoftCurrency"),
 				hard, LocalizationManager.instance.GetLocalizedValue("HardCurrency"));
 			MainMenuApplication.Instance.Controller.UserInfoController.RefreshUserInfo();
