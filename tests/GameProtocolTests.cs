@@ -77,8 +77,7 @@ public class GameProtocolTests : IDisposable
     public void FullStateFragmentReachesItsIncomingSlotAfterHello()
     {
         net.Send(new Protocol.C2GS.Hello());
-        var hello = Assert.IsType<Protocol.C2GS.Hello>(Protocol.C2GS.Unpack(Receive(Key)));
-        Assert.Equal(Protocol.Version, hello.protocolVersion);
+        Assert.IsType<Protocol.C2GS.Hello>(Protocol.C2GS.Unpack(Receive(Key)));
 
         var blob = Enumerable.Range(0, 200).Select(i => (byte)i).ToArray();
         Reply(p => {

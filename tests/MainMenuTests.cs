@@ -103,10 +103,12 @@ public class MainMenuTests : IDisposable
         WaitForText("SoftPanel*/Amount*", "300");
         Assert.NotEqual(0ul, LobbyNet.instance.CurrentProfile.QueryPossessionId(15));
 
-        // The shotgun's lease costs more than the player has: the bank opens instead.
+        // The shotgun's day lease is paid in hard currency and equips it with its time left.
         Click("Content*/14/Button", "ToRentButton", "LeaseOptionButton(Clone)");
-        Assert.NotNull(PlayerLoopHost.FindByPath("BankView/BuyButton*"));
-        Click("BankView/CloseButton*", "Content*/15/Button", "EquipInfoObject/Button");
+        WaitForText("HardPanel*/Amount*", "30");
+        WaitForText("DetailedItem*/TimerText", "23HoursShort 59MinutesShort");
+        Assert.NotNull(PlayerLoopHost.FindByPath("14/EquippedMark"));
+        Click("Content*/15/Button", "EquipInfoObject/Button");
         ulong carbine = LobbyNet.instance.CurrentProfile.QueryPossessionId(15);
         PlayerLoopHost.RunUntil(() => LobbyNet.instance.Users.equipped.Any(e => e.possession == carbine), 300);
         Click("ArsenalNew*/CloseButton*");

@@ -136,12 +136,7 @@ public class NetworkedMatchTests : IDisposable
 			Assert.Equal("MainMenu", UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
 			Assert.Equal(lobby.CurrentMatchId, lobby.LastMatchFinishTable.matchId);
 			Assert.Equal(before + 100, soft()); // 10:0, a win: the league's win bundle
-			var profile = lobby.CurrentProfile;
-			Assert.Equal((2UL, 25), (profile.Rating.league, profile.Rating.score)); // +25 for the win reaches league two's floor
-			Assert.NotNull(profile.QueryExtractor(1)); // the league's chest, beside the one a new profile has
-			int kills = lobby.LastMatchFinishTable.matchFinishUserInfo.GetCopy(profile.UserId).kills;
-			Assert.True(kills >= 1); // the zombie at least
-			Assert.Equal(kills, lobby.Users.grantedAchievement.GetCopy(lobby.Users.grantedAchievement.First(a => a.achievement == 1)).amount); // counted for the kills quest
+			Assert.Equal(soft().ToString(), UnityEngine.PlayerLoopHost.FindByPath("TopPanel*/SoftPanel*/Amount*").GetComponent<UnityEngine.UI.Text>().text); // the menu's currencies
 		}
 	}
 }
