@@ -73,7 +73,7 @@ public static partial class Program
     }
 
     // The scene's root holds the application, the mobile view with its prefabs container, the 3D preview and the
-    // menu's animator (the application wakes first); under it the model turner and the tooltips panel; the spawn point
+    // menu's animator with its controller (the application wakes first); under it the model turner and the tooltips panel; the spawn point
     // at the scene's root.
     static void CreateMainMenuScene()
     {
@@ -85,7 +85,7 @@ public static partial class Program
         root.AddComponent<MainMenuViewMobile>();
         var container = root.AddComponent<MainMenuPrefabsContainer>();
         root.AddComponent<PlayerModel3DView>();
-        root.AddComponent<Animator>();
+        root.AddComponent<Animator>().runtimeAnimatorController = UnityEngine.Resources.Load<RuntimeAnimatorController>("Animators/MainMenu");
         root.AddComponent<GameClient.Network.Pinger>();
         new GameObject("Rotator", typeof(Rotator)).transform.SetParent(root.transform, false);
         var tooltips = new GameObject("TooltipsPanel");

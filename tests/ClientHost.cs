@@ -101,5 +101,13 @@ public sealed class ClientHost : IDisposable
 
     public void CreateBootScene() => Canvas = Program.CreateBootScene();
 
+    /// <summary>Runs frames until the object at the path is on screen, then presses it, as a user waits for it to show; false if it does not.</summary>
+    public static bool Press(string path)
+    {
+        bool pressed = false;
+        PlayerLoopHost.RunUntil(() => pressed = PlayerLoopHost.Click(path), 300);
+        return pressed;
+    }
+
     public Transform RunToSceneOrWindow() => Program.RunToSceneOrWindow(Canvas, 300, out _);
 }

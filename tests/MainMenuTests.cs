@@ -76,12 +76,12 @@ public class MainMenuTests : IDisposable
         OpenMenu();
     }
 
-    // Presses each path in turn, a frame after the one before.
+    // Presses each path in turn once it is on screen, a frame after the one before.
     static void Click(params string[] paths)
     {
         foreach (string path in paths)
         {
-            Assert.True(PlayerLoopHost.Click(path), path);
+            Assert.True(ClientHost.Press(path), path);
             PlayerLoopHost.RunFrame();
         }
     }
@@ -231,7 +231,9 @@ public class MainMenuTests : IDisposable
     public void TheProfileTabsShowTheLeagueTopAndTheLeaguesAward()
     {
         OpenMenu();
-        Click("OpenProfileButton*", "LeaderboardsButton*");
+        Click("OpenProfileButton*");
+        Assert.Contains("Nickname* \"" + LobbyNet.instance.CurrentProfile.PlayerName + "\"", PlayerLoopHost.Screen()); // the window fades in
+        Click("LeaderboardsButton*");
         WaitForText("Content*/Item*(Clone)/Player*", LobbyNet.instance.CurrentProfile.PlayerName);
         Assert.Equal("1", Label("Content*/Item*(Clone)/Index*"));
 

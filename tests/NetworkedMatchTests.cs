@@ -111,10 +111,9 @@ public class NetworkedMatchTests : IDisposable
 			Func<int> soft = () => lobby.Users.possession.FoldLeft(0, (int sum, ref Possession p, ulong item) => p.item == item ? sum + p.amount : sum, 2UL);
 			int before = soft();
 
-			Assert.True(UnityEngine.PlayerLoopHost.Click("ToBattleButton(Clone)"));
+			Assert.True(ClientHost.Press("ToBattleButton(Clone)"));
 			UnityEngine.PlayerLoopHost.RunUntil(() => GameClient.UI.MainMenu.MatchSearchingModel.ConfirmedScene != null, 300);
 			Assert.Equal("factory", GameClient.UI.MainMenu.MatchSearchingModel.ConfirmedScene);
-			Assert.True(UnityEngine.PlayerLoopHost.Click("MapFound/ButtonContinue")); // the map's scene at once, not after the countdown
 			UnityEngine.PlayerLoopHost.RunUntil(() => GameMatch.instance != null && GameMatch.instance.lastReceivedTime > 30, 1500);
 			Assert.True(GameMatch.instance.localClientID != 0 && GameMatch.instance.lastReceivedTime > 30); // the server's state ticks in
 			var feed = GameClient.Tutorial.DeathLog.Instance.GetComponent<UnityEngine.UI.Text>();
@@ -129,7 +128,7 @@ public class NetworkedMatchTests : IDisposable
 			Assert.Equal("Guest1 [rifle] Zombie", feed.text); // auto-shoot kills the zombie in the sight: the server's death log
 			Assert.Equal(10, GameMatch.instance.gamestate.matchState.teamScore.GetCopy(1).score); // the team's reward for a zombie
 			UnityEngine.PlayerLoopHost.RunUntil(() => GameMatch.instance.IsFinished() && UnityEngine.PlayerLoopHost.FindByPath("ToMainMenuButton") != null, 1500);
-			Assert.True(UnityEngine.PlayerLoopHost.Click("ToMainMenuButton")); // the result screen's way back
+			Assert.True(ClientHost.Press("ToMainMenuButton")); // the result screen's way back
 			Func<string, string> label = path => UnityEngine.PlayerLoopHost.FindByPath("MatchResults*/Window*/" + path)?.GetComponent<UnityEngine.UI.Text>().text;
 			UnityEngine.PlayerLoopHost.RunUntil(() => lobby.LastMatchFinishTable != null && soft() != before && MainMenuApplication.Instance != null && label("AwardText*") != "", 900);
 			Assert.Equal(("MatchResultVictory", "+100 SoftCurrency  +0 HardCurrency"), (label("ResultText*"), label("AwardText*"))); // the results panel

@@ -132,9 +132,10 @@ namespace UnityEngine
 
     public class AndroidJavaObject : IDisposable
     {
-        // The static calls of the Java class where it has a stand-in; null: every call is inert.
+        // The static calls and fields of the Java class where it has a stand-in; null: every call is inert.
         internal Func<string, object[], object> java;
-        public FieldType GetStatic<FieldType>(string fieldName) => default(FieldType);
+        internal Func<string, object> javaField;
+        public FieldType GetStatic<FieldType>(string fieldName) => javaField?.Invoke(fieldName) is FieldType f ? f : default(FieldType);
         public ReturnType CallStatic<ReturnType>(string methodName, params object[] args) => java?.Invoke(methodName, args) is ReturnType r ? r : default(ReturnType);
         public void CallStatic(string methodName, params object[] args) => java?.Invoke(methodName, args);
         public void Dispose() { }
@@ -143,7 +144,9 @@ namespace UnityEngine
     {
         public AndroidJavaClass(string className)
         {
-            if (className.Substring(className.LastIndexOf('.') + 1) == VK.VkWrapper.ClassName) java = VK.VkWrapper.CallStatic;
+            if (className.Substring(className.LastIndexOf('.') + 1) != VK.VkWrapper.ClassName) return;
+            java = VK.VkWrapper.CallStatic;
+            javaField = VK.VkWrapper.GetStatic;
         }
     }
 

@@ -1,4 +1,4 @@
-// Stand-in for a user's screen and hand: Click presses an object found by its path and Release lets it go, Screen prints
+// Stand-in for a user's screen and hand: Click presses an object on screen found by its path and Release lets it go, Screen prints
 // what the canvases show (active objects not faded out, indented, with their Text and whether buttons can be pressed); the hand also
 // moves the input axes and presses the mouse button.
 using System.Linq;
@@ -14,18 +14,30 @@ namespace UnityEngine
         /// The active object whose path from its root ends with the given path ("Root/Child", "Child"); "Child#2" is the
         /// second of the objects on that path.
         /// </summary>
-        public static GameObject FindByPath(string path)
+        public static GameObject FindByPath(string path) => FindByPath(path, false);
+
+        // With shown, only among the objects that Screen prints.
+        static GameObject FindByPath(string path, bool shown)
         {
             int hash = path.LastIndexOf('#'), n;
             if (hash < 0 || !int.TryParse(path.Substring(hash + 1), out n)) n = 1;
             else path = path.Substring(0, hash);
-            return objects.Where(g => !g.destroyed && g.activeInHierarchy && ("/" + PathOf(g.transform)).EndsWith("/" + path)).Skip(n - 1).FirstOrDefault();
+            return objects.Where(g => !g.destroyed && g.activeInHierarchy && (!shown || Shown(g.transform)) && ("/" + PathOf(g.transform)).EndsWith("/" + path)).Skip(n - 1).FirstOrDefault();
         }
 
-        /// <summary>Presses the object at the path: its pointer-down, then its click handlers. False when nothing is there.</summary>
+        // Under a top canvas, with no canvas group faded out between them, as Screen prints it.
+        static bool Shown(Transform t)
+        {
+            for (; !(t is null); t = t.parentT)
+                if (t.GetComponent<Canvas>() != null && (t.parentT is null || t.parentT.GetComponentInParent<Canvas>() == null)) return true;
+                else if (t.GetComponent<CanvasGroup>()?.alpha <= 0) return false;
+            return false;
+        }
+
+        /// <summary>Presses the object at the path that the screen shows: its pointer-down, then its click handlers. False when nothing is there.</summary>
         public static bool Click(string path)
         {
-            GameObject target = FindByPath(path);
+            GameObject target = FindByPath(path, true);
             if (target == null) return false;
             var data = new PointerEventData(null);
             foreach (IPointerDownHandler h in target.GetComponents<IPointerDownHandler>()) h.OnPointerDown(data);
@@ -36,7 +48,7 @@ namespace UnityEngine
         /// <summary>Lets go of the object at the path pressed with Click: its pointer-up handlers. False when nothing is there.</summary>
         public static bool Release(string path)
         {
-            GameObject target = FindByPath(path);
+            GameObject target = FindByPath(path, true);
             if (target == null) return false;
             foreach (IPointerUpHandler h in target.GetComponents<IPointerUpHandler>()) h.OnPointerUp(new PointerEventData(null));
             return true;

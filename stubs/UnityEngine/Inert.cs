@@ -1,7 +1,8 @@
 // Stand-in for the engine's rendering, camera, physics bodies, animator, particles and audio components and assets:
 // inert holders of their fields (nothing is drawn, simulated or played). An animator controller's file may list, per
 // trigger, the animation events its state calls ("Trigger: Function, Function"); they reach the animator's object's
-// behaviours the frame after the trigger is set.
+// behaviours the frame after the trigger is set. Per bool it may name an object under the animator's and the clips
+// played on it when the bool is set and when it is cleared ("Bool: Child/Path, SetClip, ClearedClip").
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -130,7 +131,18 @@ namespace UnityEngine
         public bool IsInTransition(int layerIndex) => false;
         public bool GetBool(string name) => GetFloat(name) != 0;
         public float GetFloat(string name) => values.TryGetValue(StringToHash(name), out float v) ? v : 0;
-        public void SetBool(string name, bool value) => SetBool(StringToHash(name), value);
+        public void SetBool(string name, bool value)
+        {
+            if (GetBool(name) != value && runtimeAnimatorController != null && runtimeAnimatorController.events.TryGetValue(name, out string[] target))
+            {
+                AnimationClip clip = Resources.Load<AnimationClip>(target[value ? 1 : 2]);
+                GameObject owner = transform.Find(target[0]).gameObject;
+                Animation animation = owner.GetComponent<Animation>() ?? owner.AddComponent<Animation>();
+                animation.AddClip(clip, clip.name);
+                animation.Play(clip.name);
+            }
+            SetBool(StringToHash(name), value);
+        }
         public void SetBool(int id, bool value) => values[id] = value ? 1 : 0;
         public void SetFloat(string name, float value) => SetFloat(StringToHash(name), value);
         public void SetFloat(int id, float value) => values[id] = value;

@@ -17,7 +17,7 @@
 // - Load<TextAsset> gives any other file's bytes and text.
 // - Art (sprites, textures, materials, audio, mixers, animator controllers) is a blank placeholder object of
 //   the asked type, given when a file of that path exists (an empty file will do); an animator controller's file
-//   may list the animation events of its triggers (see Inert.cs).
+//   may list the animation events of its triggers and the clips of its bools (see Inert.cs).
 // - Nothing found gives null, as the engine does.
 using System;
 using System.Collections.Generic;
