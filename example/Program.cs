@@ -56,14 +56,18 @@ public static partial class Program
     }
 
     // The boot scene: Launcher with `singletons` (holding SingletonManager) and `googlePlayGames` (holding Google
-    // sign-in) under it, and the canvas. Frames run until the requested scene is loaded or a window opens (Launcher's
-    // error window, the sign-in's reconnect window or a fatal error's); the log is printed as it goes. Without the 'tut'
-    // marker in persistent data the tutorial scene is requested first.
+    // sign-in) under it, and the canvas; the scenes it may load (the tutorial, MainMenu, a map) get their parts. Frames
+    // run until the requested scene is loaded or a window opens (Launcher's error window, the sign-in's reconnect window
+    // or a fatal error's); the log is printed as it goes. Without the 'tut' marker in persistent data the tutorial scene
+    // is requested first.
     static int BootScene()
     {
         PlayerLoopHost.persistentDataPath = Path.Combine(Path.GetTempPath(), "game-client");
         string marker = Path.Combine(PlayerLoopHost.persistentDataPath, "tut");
         Console.WriteLine("persistent data: " + PlayerLoopHost.persistentDataPath + (File.Exists(marker) ? "" : " (no 'tut' marker: tutorial first)"));
+        SceneManager.sceneLoaded += TutorialSceneLoaded;
+        SceneManager.sceneLoaded += MainMenuSceneLoaded;
+        SceneManager.sceneLoaded += MapSceneLoaded;
         Transform canvas = CreateBootScene();
         int frames;
         Transform window = RunToSceneOrWindow(canvas, 900, out frames);
@@ -79,7 +83,11 @@ public static partial class Program
         }
         PlayerLoopHost.RunUntil(() => false, 5);
         Console.WriteLine($"scene {SceneManager.GetActiveScene().name} loaded after {frames} frames");
-        return SceneManager.GetActiveScene().name == "" ? 1 : 0;
+        Console.Write(PlayerLoopHost.Screen());
+        int result = SceneManager.GetActiveScene().name == "" ? 1 : 0;
+        // The engine closes: its objects are destroyed (a match stops its worker).
+        PlayerLoopHost.Reset();
+        return result;
     }
 
     // Creates the boot scene's objects, sets Launcher's serialized fields and activates it; returns the canvas.

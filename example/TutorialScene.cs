@@ -13,14 +13,10 @@ using GameClient.Tutorial;
 
 public static partial class Program
 {
-    // Creates the tutorial level's objects when the tutorial scene is loaded.
-    public static void AddTutorialScene()
+    // The engine's scene-loaded callback: a load of the tutorial scene creates the tutorial level's objects.
+    public static void TutorialSceneLoaded(Scene scene, LoadSceneMode mode)
     {
-        SceneManager.sceneLoaded += (scene, mode) =>
-        {
-            if (scene.name == "mobile_tutorial")
-                CreateTutorialScene();
-        };
+        if (scene.name == "mobile_tutorial") CreateTutorialScene();
     }
 
     static Transform Place(string name, float x, float y, float z, Transform parent = null)
@@ -92,17 +88,20 @@ public static partial class Program
 
 public static partial class Program
 {
-    // The first start: the boot scene without the 'tut' marker loads the tutorial. After the match shows, each click
-    // is pressed and the screen and the match state are printed; then frames run until the main menu is loaded.
+    // The first start of a new install (an empty persistent data folder): the boot scene without the 'tut' marker loads
+    // the tutorial. After the match shows, each click is pressed and the screen and the match state are printed; then
+    // frames run until the main menu is open, and its screen is printed.
     // Clicks: a HUD object's path (a tap: pressed, held three frames, let go), hold:PATH and release:PATH,
     // joy:X,Y[,SECONDS] (the joystick, when shown, pushed to X,Y for half a second or the given time), look:DX,DY (one frame's drag), tap (the screen touched),
     // wait:SECONDS.
     static int Tutorial(string[] clicks)
     {
-        PlayerLoopHost.persistentDataPath = Path.Combine(System.IO.Path.GetTempPath(), "game-client-tutorial");
+        string folder = Path.Combine(System.IO.Path.GetTempPath(), "game-client-tutorial");
+        if (Directory.Exists(folder)) Directory.Delete(folder, true);
+        PlayerLoopHost.persistentDataPath = folder;
         string marker = Path.Combine(PlayerLoopHost.persistentDataPath, "tut");
-        File.Delete(marker);
-        AddTutorialScene();
+        SceneManager.sceneLoaded += TutorialSceneLoaded;
+        SceneManager.sceneLoaded += MainMenuSceneLoaded;
         Transform canvas = CreateBootScene();
         int frames = PlayerLoopHost.RunUntil(() => canvas.Find("LaunchError(Clone)") != null
             || GameMatch.instance != null && GameMatch.instance.localAvatarID != 0 && GameMatch.instance.GetAvatarManager().LocalAvatarCamera != null, 3000);
@@ -123,9 +122,13 @@ public static partial class Program
             }
             Print();
         }
-        frames = PlayerLoopHost.RunUntil(() => SceneManager.GetActiveScene().name == "MainMenu", 30 * 60);
-        Console.WriteLine($"scene {SceneManager.GetActiveScene().name} after {frames} more frames; 'tut' marker {(File.Exists(marker) ? "written" : "missing")}");
-        return SceneManager.GetActiveScene().name == "MainMenu" && File.Exists(marker) ? 0 : 1;
+        bool menu = RunToMenu(canvas, 30 * 60);
+        Console.WriteLine($"scene {SceneManager.GetActiveScene().name}{(menu ? ", menu open" : "")}; 'tut' marker {(File.Exists(marker) ? "written" : "missing")}");
+        if (!menu)
+            return 1;
+        Settle();
+        Console.Write(PlayerLoopHost.Screen());
+        return 0;
     }
 
     static bool Press(string click)

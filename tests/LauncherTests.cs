@@ -1,5 +1,7 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
+using System.Reflection;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
@@ -57,6 +59,36 @@ public class LauncherTests : IDisposable
         Assert.Null(host.RunToSceneOrWindow());
         Assert.Equal("MainMenu", SceneManager.GetActiveScene().name);
         Assert.Equal(new[] { "/content_android/Version.txt" }, host.requests);
+    }
+
+    [Fact]
+    public void AnIdlePlayerKickedFromTheTutorialReachesTheSignedInMenuAndIsOfferedTheTutorialAgain()
+    {
+        host.ServeContent("ANDROID 1.0.0");
+        host.StartLobby();
+        string marker = Path.Combine(PlayerLoopHost.persistentDataPath, "tut");
+        File.Delete(marker);
+        SceneManager.sceneLoaded += Program.TutorialSceneLoaded;
+        SceneManager.sceneLoaded += Program.MainMenuSceneLoaded;
+        try
+        {
+            host.CreateBootScene();
+            PlayerLoopHost.RunUntil(() => GameClient.GameMatch.instance != null && GameClient.GameMatch.instance.localAvatarID != 0, 600);
+            Assert.Equal("mobile_tutorial", SceneManager.GetActiveScene().name);
+            // The idle time runs out.
+            typeof(GameClient.AFKKick).GetField("kickTime", BindingFlags.Instance | BindingFlags.NonPublic)
+                .SetValue(UnityEngine.Object.FindObjectOfType<GameClient.AFKKick>(), Time.time);
+
+            Assert.True(Program.RunToMenu(host.Canvas, 600));
+            Assert.True(GameClient.LoginManager.instance.SignedIn);
+            Assert.False(File.Exists(marker));
+        }
+        finally
+        {
+            SceneManager.sceneLoaded -= Program.TutorialSceneLoaded;
+            SceneManager.sceneLoaded -= Program.MainMenuSceneLoaded;
+            GameClient.AFKKick.kickForBeingIdle = false;
+        }
     }
 
     [Fact]

@@ -5,6 +5,7 @@ using GameClient;
 using GameClient.Managers;
 using UnityEngine;
 using UnityEngine.EventSystems;
+using UnityEngine.SceneManagement;
 using Xunit;
 
 // The first start as example/ builds it: the boot scene without the 'tut' marker loads the tutorial, whose scene part
@@ -23,6 +24,7 @@ public class TutorialMatchTests : IDisposable
 
     public void Dispose()
     {
+        SceneManager.sceneLoaded -= Program.TutorialSceneLoaded;
         PlayerLoopHost.Reset();
         Directory.Delete(dir, true);
     }
@@ -39,7 +41,7 @@ public class TutorialMatchTests : IDisposable
     [Fact]
     public void TutorialMatchStartsFromTheBootAndTheShootButtonFires()
     {
-        Program.AddTutorialScene();
+        SceneManager.sceneLoaded += Program.TutorialSceneLoaded;
         Program.CreateBootScene();
         PlayerLoopHost.RunUntil(() => GameMatch.instance != null && Ammo(GameMatch.instance).ammoInClip > 0, 600);
         GameMatch match = GameMatch.instance;

@@ -40,6 +40,8 @@ namespace GameClient {
 
 		private Transform errorMessage = null;
 
+		private bool kickedFromTutorial = false;
+
 		public static Config ConfigStorage {
 			get { return instance.storage; }
 		}
@@ -80,6 +82,12 @@ namespace GameClient {
 						TutorialController.TutorialFinished = false;
 						File.Create(Application.persistentDataPath + "/tut");
 
+						state = State.ConfirmVersion;
+					}
+					// A player kicked from the tutorial for being idle goes on to the menu too, but without the
+					// marker, so the next launch enters the tutorial again.
+					else if(AFKKick.kickForBeingIdle && LoginManager.instance == null && !kickedFromTutorial) {
+						kickedFromTutorial = true;
 						state = State.ConfirmVersion;
 					}
 					break;

@@ -47,12 +47,14 @@ namespace GameClient.Loaders
 		public static void LoadScene(string name, SceneType type)
 		{
 			ClientMonitor.logger.Log(LogTag.PROGRAM_FLOW, "Loading scene " + name + " (" + type + ")");
+			// A second request for the scene still loading keeps that load.
+			bool loadingIt = loading != null && !loading.isDone && name == sceneName;
 			sceneName = name;
 			sceneType = type;
 			Load = false;
 			MainCanvas.ShowLoadingScreen();
-			loading = SceneManager.LoadSceneAsync(name);
-			loading.allowSceneActivation = type != SceneType.MainMenu || LoginManager.instance.SignedIn;
+			if (!loadingIt) loading = SceneManager.LoadSceneAsync(name);
+			loading.allowSceneActivation = type != SceneType.MainMenu || LoginManager.instance != null && LoginManager.instance.SignedIn;
 		}
 
 		/// <summary>Lets the scene being loaded start once it is in.</summary>
