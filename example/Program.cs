@@ -14,15 +14,23 @@ public static partial class Program
     static int Main(string[] args)
     {
         string job = args.Length > 0 ? args[0] : "camera-path";
-        switch (job)
+        try
         {
-            case "camera-path": return CameraPath();
-            case "launcher": return BootScene();
-            case "menu": return Menu(args.Skip(1).ToArray());
-            case "tutorial": return Tutorial(args.Skip(1).ToArray());
-            default:
-                Console.Error.WriteLine("usage: dotnet run --project example -- camera-path|launcher|menu|tutorial [clicks...]");
-                return 2;
+            switch (job)
+            {
+                case "camera-path": return CameraPath();
+                case "launcher": return BootScene();
+                case "menu": return Menu(args.Skip(1).ToArray());
+                case "tutorial": return Tutorial(args.Skip(1).ToArray());
+                default:
+                    Console.Error.WriteLine("usage: dotnet run --project example -- camera-path|launcher|menu|tutorial [clicks...]");
+                    return 2;
+            }
+        }
+        finally
+        {
+            // The engine closes: its objects are destroyed (a match stops its worker).
+            PlayerLoopHost.Reset();
         }
     }
 
@@ -84,10 +92,7 @@ public static partial class Program
         PlayerLoopHost.RunUntil(() => false, 5);
         Console.WriteLine($"scene {SceneManager.GetActiveScene().name} loaded after {frames} frames");
         Console.Write(PlayerLoopHost.Screen());
-        int result = SceneManager.GetActiveScene().name == "" ? 1 : 0;
-        // The engine closes: its objects are destroyed (a match stops its worker).
-        PlayerLoopHost.Reset();
-        return result;
+        return SceneManager.GetActiveScene().name == "" ? 1 : 0;
     }
 
     // Creates the boot scene's objects, sets Launcher's serialized fields and activates it; returns the canvas.

@@ -662,7 +662,6 @@ namespace GameClient
                                             // prompt is removed, a result stays for 1.5 s of
                                             // ticks, and 1000 melee damage goes to the zombie. The
                                             // id of the fight row is the player's avatar.
-                                            gs.tables.qteFight.Delete(fightId);
                                             gs.tables.qteResult.AddReplace(fightId, new QteResult() { endTime = gs.Time + 1.5f.ToTicks(), attackerPos = qteFight.attackerPos });
                                             gs.tables.damage.Add(gs.tables.gameEntity.Next(), new Damage() {
                                                 attackerAvatar = fightId,
@@ -670,6 +669,7 @@ namespace GameClient
                                                 dmgType = Damage.DamageType.Melee,
                                                 healthAmount = 1000
                                             });
+                                            gs.tables.qteFight.Delete(fightId);
                                         });
 
                 // Old results are dropped here, after new ones were added this tick.
