@@ -29,10 +29,13 @@ namespace UnityEngine
         static bool Shown(Transform t)
         {
             for (; !(t is null); t = t.parentT)
-                if (t.GetComponent<Canvas>() != null && (t.parentT is null || t.parentT.GetComponentInParent<Canvas>() == null)) return true;
+                if (TopCanvas(t)) return true;
                 else if (t.GetComponent<CanvasGroup>()?.alpha <= 0) return false;
             return false;
         }
+
+        // A canvas with no canvas above it: Screen prints from there.
+        static bool TopCanvas(Transform t) => t.GetComponent<Canvas>() != null && (t.parentT is null || t.parentT.GetComponentInParent<Canvas>() == null);
 
         /// <summary>Presses the object at the path that the screen shows: its pointer-down, then its click handlers. False when nothing is there.</summary>
         public static bool Click(string path)
@@ -65,7 +68,7 @@ namespace UnityEngine
         {
             var text = new StringBuilder();
             foreach (GameObject g in objects.ToArray())
-                if (!g.destroyed && g.activeInHierarchy && g.GetComponent<Canvas>() != null && (g.transform.parentT is null || g.transform.parentT.GetComponentInParent<Canvas>() == null))
+                if (!g.destroyed && g.activeInHierarchy && TopCanvas(g.transform))
                     Print(g.transform, 0, text);
             return text.ToString();
         }
