@@ -13,8 +13,9 @@ using UnityEngine.SceneManagement;
 public static partial class Program
 {
     // Signs in as a new guest (the lobby stand-in must run), opens the menu, prints the screen, then presses each click
-    // (the tutorial job's notation: a path, hold:PATH, release:PATH, joy:X,Y[,SECONDS], look:DX,DY, tap, wait:SECONDS)
-    // and prints the screen, and in a match its state, again once the screen has settled.
+    // (the tutorial job's notation: a path, hold:PATH, release:PATH, joy:X,Y[,SECONDS], look:DX,DY, tap, drag:PATH,DX,DY,
+    // type:PATH,TEXT, key:NAME, wait:SECONDS) and prints the screen, and in a match its state, again once the screen has
+    // settled; the job ends when the application quits.
     static int Menu(string[] clicks)
     {
         PlayerLoopHost.persistentDataPath = Path.Combine(Path.GetTempPath(), "game-client-menu-" + Environment.ProcessId);
@@ -36,6 +37,11 @@ public static partial class Program
             // As the engine does, an exception in a click handler is logged and the frames go on.
             try { found = Press(path); }
             catch (Exception e) { Debug.LogException(e); found = true; }
+            if (PlayerLoopHost.quitRequested)
+            {
+                Console.WriteLine("=== " + path + ": the application quit");
+                return 0;
+            }
             // A match's clock changes the screen every second: it runs on from the click's frames.
             if (GameClient.GameMatch.instance == null || GameClient.GameMatch.instance.IsFinished()) Settle();
             Console.WriteLine("=== " + path + (found ? "" : " (nothing there)"));

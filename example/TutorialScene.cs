@@ -93,7 +93,7 @@ public static partial class Program
     // frames run until the main menu is open, and its screen is printed.
     // Clicks: a HUD object's path (a tap: pressed, held three frames, let go), hold:PATH and release:PATH,
     // joy:X,Y[,SECONDS] (the joystick, when shown, pushed to X,Y for half a second or the given time), look:DX,DY (one frame's drag), tap (the screen touched),
-    // wait:SECONDS.
+    // drag:PATH,DX,DY (an object dragged over five frames), type:PATH,TEXT (typed into an input field), key:NAME (a key pressed for a frame), wait:SECONDS.
     static int Tutorial(string[] clicks)
     {
         string folder = Path.Combine(System.IO.Path.GetTempPath(), "game-client-tutorial");
@@ -134,12 +134,20 @@ public static partial class Program
     static bool Press(string click)
     {
         string[] parts = click.Split(':');
-        float[] values = parts.Length > 1 && parts[0] != "hold" && parts[0] != "release"
-            ? parts[1].Split(',').Select(v => float.Parse(v, System.Globalization.CultureInfo.InvariantCulture)).ToArray() : null;
+        float[] values = parts.Length > 1 && (parts[0] == "joy" || parts[0] == "look" || parts[0] == "wait" || parts[0] == "drag")
+            ? parts[1].Split(',').Skip(parts[0] == "drag" ? 1 : 0).Select(v => float.Parse(v, System.Globalization.CultureInfo.InvariantCulture)).ToArray() : null;
         switch (parts[0])
         {
             case "hold": return PlayerLoopHost.Click(parts[1]);
             case "release": return PlayerLoopHost.Release(parts[1]);
+            case "drag":
+                if (!PlayerLoopHost.Drag(parts[1].Split(',')[0], new Vector2(values[0], values[1]))) return false;
+                break;
+            case "type":
+                int comma = parts[1].IndexOf(',');
+                if (!PlayerLoopHost.TypeInto(parts[1].Substring(0, comma), parts[1].Substring(comma + 1))) return false;
+                break;
+            case "key": PlayerLoopHost.PressKey((KeyCode)Enum.Parse(typeof(KeyCode), parts[1])); break;
             case "joy":
                 if (PlayerLoopHost.FindByPath("JoystickArea") == null) return false;
                 PlayerLoopHost.SetAxis("Horizontal", values[0]);

@@ -272,7 +272,7 @@ public class MainMenuTests : IDisposable
     }
 
     [Fact]
-    public void SettingsKeepAnAcceptedChangeCancelTakesItBackAndTheButtonArrangerCloses()
+    public void SettingsKeepAnAcceptedChangeCancelTakesItBackAndTheButtonArrangerStoresADraggedButton()
     {
         OpenMenu();
         const string inverse = "SettingsWindow(Clone)/Window/TabPanel/ControlsTab/Container/InverseToggle";
@@ -282,8 +282,12 @@ public class MainMenuTests : IDisposable
         Click("OptionsButton*", inverse, "SettingsWindow(Clone)/Window/Bottom/AcceptButton");
         Assert.True(GameClient.Storage.PlayerPreferences.SettingsMouseInvert);
 
-        Click("OptionsButton*", "ArrangeButton", "ButtonArranger(Clone)/Window/Bottom/AcceptButton");
+        float shootX = GameClient.Storage.PlayerPreferences.ShootButtonCoord.x;
+        Click("OptionsButton*", "ArrangeButton");
+        Assert.True(PlayerLoopHost.Drag("ShootButton", new Vector2(100, 0)));
+        Click("ButtonArranger(Clone)/Window/Bottom/AcceptButton");
         Assert.Null(PlayerLoopHost.FindByPath("ButtonArranger(Clone)"));
+        Assert.Equal(shootX + 100, GameClient.Storage.PlayerPreferences.ShootButtonCoord.x);
     }
 
     [Fact]

@@ -136,6 +136,7 @@ namespace LobbyServer
                         break;
                     }
                 case C2L.GetLeaderboardTop r:
+                    Log("   league " + r.league);
                     Reply(c, LeaderboardTop(account, r));
                     break;
                 case C2L.GetLeaderboardRankByScore r:

@@ -14,10 +14,11 @@ namespace UnityEngine
     {
         internal static readonly Dictionary<string, float> axes = new Dictionary<string, float>();
         internal static int mouseDownFrame = -1;
+        internal static readonly Dictionary<KeyCode, int> keyDownFrames = new Dictionary<KeyCode, int>();
         public static Vector3 mousePosition => Vector3.zero;
         public static bool anyKeyDown => mouseDownFrame == PlayerLoopHost.frameCount;
-        public static bool GetKey(KeyCode key) => false;
-        public static bool GetKeyDown(KeyCode key) => false;
+        public static bool GetKey(KeyCode key) => GetKeyDown(key);
+        public static bool GetKeyDown(KeyCode key) => keyDownFrames.TryGetValue(key, out int frame) && frame == PlayerLoopHost.frameCount;
         public static bool GetMouseButtonDown(int button) => button == 0 && mouseDownFrame == PlayerLoopHost.frameCount;
         public static float GetAxis(string axisName) => axes.TryGetValue(axisName, out float v) ? v : 0;
         public static void ResetInputAxes() => axes.Clear();

@@ -1,6 +1,6 @@
-// Stand-in for a user's screen and hand: Click presses an object on screen found by its path and Release lets it go, Screen prints
-// what the canvases show (active objects not faded out, indented, with their Text and whether buttons can be pressed); the hand also
-// moves the input axes and presses the mouse button.
+// Stand-in for a user's screen and hand: Click presses an object on screen found by its path and Release lets it go, Drag drags it,
+// TypeInto types into an input field, Screen prints what the canvases show (active objects not faded out, indented, with their Text and
+// whether buttons can be pressed); the hand also moves the input axes and presses the mouse button and keys.
 using System.Linq;
 using System.Text;
 using UnityEngine.EventSystems;
@@ -56,6 +56,41 @@ namespace UnityEngine
             foreach (IPointerUpHandler h in target.GetComponents<IPointerUpHandler>()) h.OnPointerUp(new PointerEventData(null));
             return true;
         }
+
+        /// <summary>
+        /// Drags the object at the path that the screen shows by the delta over a few frames, as the event system delivers it
+        /// before the frame's Updates to the nearest object upwards with a drag handler: begin and the first part of the delta,
+        /// a part each frame, then end in the frame after. False when nothing is there.
+        /// </summary>
+        public static bool Drag(string path, Vector2 delta, int frames = 5)
+        {
+            Transform target = FindByPath(path, true)?.transform;
+            while (!(target is null) && target.GetComponent<IDragHandler>() == null) target = target.parentT;
+            if (target is null) return false;
+            GameObject dragged = target.gameObject;
+            var data = new PointerEventData(null) { delta = delta / frames };
+            for (int i = 0; i < frames; i++)
+            {
+                if (i == 0) nextFrame.Add(() => { foreach (IBeginDragHandler h in dragged.GetComponents<IBeginDragHandler>()) h.OnBeginDrag(data); });
+                nextFrame.Add(() => { foreach (IDragHandler h in dragged.GetComponents<IDragHandler>()) h.OnDrag(data); });
+                RunFrame();
+            }
+            nextFrame.Add(() => { foreach (IEndDragHandler h in dragged.GetComponents<IEndDragHandler>()) h.OnEndDrag(data); });
+            RunFrame();
+            return true;
+        }
+
+        /// <summary>Types the text into the input field at the path that the screen shows, as the keyboard sets it. False when nothing is there.</summary>
+        public static bool TypeInto(string path, string text)
+        {
+            InputField field = FindByPath(path, true)?.GetComponent<InputField>();
+            if (field == null || !field.interactable) return false;
+            field.text = text;
+            return true;
+        }
+
+        /// <summary>Presses the key for the next frame: GetKeyDown and GetKey answer true in it.</summary>
+        public static void PressKey(KeyCode key) => Input.keyDownFrames[key] = frameCount + 1;
 
         /// <summary>Holds an input axis ("Horizontal", "Mouse X", ...) at the value until set again.</summary>
         public static void SetAxis(string axisName, float value) => Input.axes[axisName] = value;

@@ -114,7 +114,7 @@ namespace UnityEngine
             Application.targetFrameRate = -1;
             quitRequested = false;
             Resources.Clear();
-            Input.axes.Clear(); Input.mouseDownFrame = -1;
+            Input.axes.Clear(); Input.mouseDownFrame = -1; Input.keyDownFrames.Clear();
             PlayerPrefs.Clear();
             SceneManagement.SceneManager.Clear();
         }

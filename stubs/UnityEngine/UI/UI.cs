@@ -1,6 +1,6 @@
 // Stand-in for UnityEngine.UI and the engine's UI components (Canvas, CanvasGroup, CanvasRenderer, RectTransform):
-// graphics and layout are inert holders of their fields; Button, Toggle (with its group) and Slider keep their values
-// and raise their events, so a host or test can press them; an InputField holds the text typed in it.
+// graphics and layout are inert holders of their fields; Button, Toggle (with its group) and Slider (moved by a drag along it)
+// keep their values and raise their events, so a host or test can press them; an InputField holds the text typed in it.
 using System.Collections.Generic;
 using UnityEngine.Events;
 using UnityEngine.EventSystems;
@@ -111,7 +111,8 @@ namespace UnityEngine.UI
         internal List<Toggle> toggles = new List<Toggle>();
         public bool allowSwitchOff { get; set; }
     }
-    public class Slider : Selectable
+    [RequireComponent(typeof(RectTransform))]
+    public class Slider : Selectable, IDragHandler
     {
         public class SliderEvent : UnityEvent<float> { }
         float current;
@@ -122,6 +123,11 @@ namespace UnityEngine.UI
         {
             get => current;
             set { float v = Mathf.Clamp(value, minValue, maxValue); if (v == current) return; current = v; onValueChanged.Invoke(v); }
+        }
+        // A drag along the slider moves its value by the drag's share of the slider's width.
+        public virtual void OnDrag(PointerEventData eventData)
+        {
+            if (interactable && isActiveAndEnabled) value += eventData.delta.x / ((RectTransform)transform).rect.width * (maxValue - minValue);
         }
     }
     public class InputField : Selectable
