@@ -69,9 +69,9 @@ namespace UnityEngine
             if (target is null) return false;
             GameObject dragged = target.gameObject;
             var data = new PointerEventData(null) { delta = delta / frames };
+            nextFrame.Add(() => { foreach (IBeginDragHandler h in dragged.GetComponents<IBeginDragHandler>()) h.OnBeginDrag(data); });
             for (int i = 0; i < frames; i++)
             {
-                if (i == 0) nextFrame.Add(() => { foreach (IBeginDragHandler h in dragged.GetComponents<IBeginDragHandler>()) h.OnBeginDrag(data); });
                 nextFrame.Add(() => { foreach (IDragHandler h in dragged.GetComponents<IDragHandler>()) h.OnDrag(data); });
                 RunFrame();
             }
