@@ -1099,7 +1099,7 @@ namespace Common.Game
 
         private void RecvMatchState(Protocol.GS2C.MatchState m, BitPacker packer)
         {
-            sendAck = localTime == 0;
+            sendAck |= localTime == 0;
             if (gamestate.matchState.Version >= m.tablesVersion) return;
 
             matchFragments.Add(m, packer);
@@ -1752,8 +1752,8 @@ namespace Common.Game
                 {
                     localTime = netServerTime + netLeadTime;
                     ApplyFullState(ref history[lastReceivedTime & MaxHistoryMask]);
-                    lag = Math.Max(localTime - netServerTime, 0);
                     localTime = lastReceivedTime;
+                    lag = localTime - netServerTime;
                 }
                 int lag2 = netLeadTime - lag;
                 while ((lag2 -= 1) > 0)
