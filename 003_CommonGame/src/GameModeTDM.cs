@@ -88,9 +88,9 @@ namespace Common.Game
             {
                 if (gamestate.Time >= mst.matchModeSwitchTime)
                 {
-                    // restartGame defaults to null, so a mode created without it throws when the
-                    // freeze ends.
-                    restartGame();
+                    // restartGame defaults to null, so it is only called when one was given.
+                    if (restartGame != null)
+                        restartGame();
 
                     MatchSettings ms = matchState.matchSettings.GetCopy(1);
                     mst.matchMode = MatchMode.Gameplay;
