@@ -230,8 +230,11 @@ namespace Common.Game
                     {
 
                         // A one-by-one reload moves a single round per count.
-                        ammo.ammoInInventory = ammo.ammoInInventory - 1u;
-                        ammo.ammoInClip = ammo.ammoInClip + 1u;
+                        if (ammo.ammoInInventory > 0u)
+                        {
+                            ammo.ammoInInventory = ammo.ammoInInventory - 1u;
+                            ammo.ammoInClip = ammo.ammoInClip + 1u;
+                        }
                         return;
                     }
 
@@ -509,11 +512,12 @@ namespace Common.Game
                                 break;
                             }
 
-                            // An empty clip stops firing and also ends any burst in progress. The
-                            // clip value is written back as zero.
+                            // An empty clip stops firing, restarts the shot schedule at now and
+                            // ends any burst in progress. The clip value is written back as zero.
                             if (ammo.ammoInClip <= 0)
                             {
                                 ammo.ammoInClip = 0;
+                                weapon.nextShotMoment = time;
                                 if (isBurst)
                                 {
                                     weapon.nextShotNumberInFireBurst = 0u;
@@ -543,10 +547,10 @@ namespace Common.Game
                                 });
                             }
 
-                            // This is how far the scheduled shot moment lies behind the current
-                            // tick. It is used to interpolate the trace between the previous and
-                            // current barrel pose.
-                            float delta = (time - weapon.nextShotMoment);
+                            // This is where the scheduled shot moment lies between the previous
+                            // tick (0) and the current tick (1). It is used to interpolate the
+                            // trace between the previous and current barrel pose.
+                            float delta = 1.0f - (time - weapon.nextShotMoment);
                             int bulletsPerShot = (int)charSheetParams.bulletsPerShot;
                             {
                                 Vector3 traceOrigin = new Vector3(
