@@ -86,7 +86,7 @@ namespace Common.Game
 						}
 					}
 					if (wasMoveCommands)
-						break;
+						continue;
 
 					// Penalties are added to the live score as they are, then cleared so they are
 					// counted only once. longestCombo keeps the highest totalScore seen.
@@ -666,7 +666,7 @@ namespace Common.Game
 						if (victimAccountQuery.Item1.client == 0)
 							continue;
 
-						if (victimAccountQuery.Item1.client == victimAvatarId)
+						if (victimAccountQuery.entityId == victimAvatarId)
 						{
 							victimAccount = victimAccountQuery.Item3.name;
 							break;
