@@ -168,8 +168,8 @@ namespace Common.Game {
 							}
 
 							{
-								// BuyMenu and B each record a vote keyed by the weapon slot type,
-								// then skip all weapon handling for this character. The vote
+								// BuyMenu or B records a vote keyed by the weapon slot type, and
+								// the weapon switch below is skipped for this character. The vote
 								// reaches matchFSM only on a client; on the server it is a no-op.
 								if ((buttons.key & Input.Buttons.BuyMenu) > 0) {
 									(gs as GameClientState)?.matchFSM.UpdateVotes(
@@ -178,19 +178,18 @@ namespace Common.Game {
 											player = character, votes = 1UL << currentWeaponCopy.pos.type,
 										}
 									);
-									continue;
-								}
-								if ((buttons.key & Input.Buttons.B) > 0) {
+								} else if ((buttons.key & Input.Buttons.B) > 0) {
 									(gs as GameClientState)?.matchFSM.UpdateVotes(
 										new Vote
 										{
 											player = character, votes = 1UL << currentWeaponCopy.pos.type,
 										}
 									);
-									continue;
 								}
 
-								if (currentWeaponCopy.pos.type != 0) {
+								if (currentWeaponCopy.pos.type != 0 &&
+									(buttons.key & Input.Buttons.BuyMenu) == 0 &&
+									(buttons.key & Input.Buttons.B) == 0) {
 									bool modeChanged = cc.data[i].state.buttons.key !=
 													   cmd.buttons.key;
 									ChangingWeapon.Type weaponChanged = ChangingWeapon.Type.none;
@@ -253,7 +252,7 @@ namespace Common.Game {
 												// Clears both reload flags so the new weapon does
 												// not inherit a reload in progress.
 												weaponsAmmos.data[weaponIndex].state &=
-													0 ^ (
+													~(
 														ShootCooldown.State.ReloadingSemi |
 														ShootCooldown.State.ReloadingSpec
 													);
@@ -294,7 +293,7 @@ namespace Common.Game {
 															currentWeaponCopy.weapon
 														);
 														weaponsAmmos.data[weaponIndex].state &=
-															0 ^ (
+															~(
 																ShootCooldown.State.ReloadingSemi |
 																ShootCooldown.State.ReloadingSpec
 															);
@@ -324,7 +323,7 @@ namespace Common.Game {
 													character
 												);
 												weaponsAmmos.data[weaponIndex].state &=
-													0 ^ (
+													~(
 														ShootCooldown.State.ReloadingSemi |
 														ShootCooldown.State.ReloadingSpec
 													);
@@ -395,7 +394,7 @@ namespace Common.Game {
 															}
 														);
 														weaponsAmmos.data[weaponIndex].state &=
-															0 ^ (
+															~(
 																ShootCooldown.State.ReloadingSemi |
 																ShootCooldown.State.ReloadingSpec
 															);
@@ -419,7 +418,7 @@ namespace Common.Game {
 															}
 														);
 														weaponsAmmos.data[weaponIndex].state &=
-															0 ^ (
+															~(
 																ShootCooldown.State.ReloadingSemi |
 																ShootCooldown.State.ReloadingSpec
 															);
@@ -1014,7 +1013,7 @@ namespace Common.Game {
 					if (ammo.durability > 0) {
 						// A special reload loads one round at a time; other reloads fill up to the
 						// clip capacity.
-						ushort clipCapacity = reloading.type == Reloading.Type.Special ? (ushort)1 : weapon.data.clipCapacity;
+						ushort clipCapacity = reloading.type == Reloading.Type.Special ? (ushort)Math.Min(ammo.clip + 1, weapon.data.clipCapacity) : weapon.data.clipCapacity;
 						ammo.clip = Math.Min((ushort)(ammo.clip + reloading.arg), clipCapacity);
 
 						// A reload argument of zero empties durability.
@@ -1073,7 +1072,7 @@ namespace Common.Game {
 							break;
 					}
 					if (re.state == Reloading.State.Finish) {
-						ammo.state &= 0 ^ (ShootCooldown.State.ReloadingSemi | ShootCooldown.State.ReloadingSpec);
+						ammo.state &= ~(ShootCooldown.State.ReloadingSemi | ShootCooldown.State.ReloadingSpec);
 						re.state = Reloading.State.none;
 					}
 				});
@@ -1377,10 +1376,12 @@ namespace Common.Game {
 								}
 							}
 
-							// This subtraction is unsigned, so it wraps if observedTime is later
-							// than ackTime.
+							// This subtraction is unsigned, so it is taken only when observedTime
+							// is earlier than ackTime.
 							var observedPastOverhead =
-								gs.tables.gameNet.data[0].ackTime - trigger.data.observedTime;
+								gs.tables.gameNet.data[0].ackTime > trigger.data.observedTime
+									? gs.tables.gameNet.data[0].ackTime - trigger.data.observedTime
+									: 0U;
 							var observedForward =
 								trigger.data.observedTime > gs.tables.gameNet.data[0].ackTime
 									? trigger.data.observedTime - gs.tables.gameNet.data[0].ackTime
