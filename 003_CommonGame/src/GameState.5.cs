@@ -68,7 +68,7 @@ namespace Common.Game
                                         }
                                         return false;
                                     },
-                                    attackerAvatar, victimAvatar, gs.Time
+                                    attackerAvatar, victimAvatar, attackEndTime
                                 ))
                             {
                                 // A new pair expires 5 seconds after now. The last loop in OnKill
@@ -382,10 +382,10 @@ namespace Common.Game
                                 {
                                     int victimMask = victimClient.mask;
                                     var killerAvatarClientID = killerAvatar.client;
-                                    // There is one KilledEnemy row per killer client. It is reused
-                                    // if present and otherwise made new, then replaced with the
-                                    // latest victim's mask. It expires 60 seconds after now.
-                                    var killedEnemyID = gs.tables.killedEnemy.First(c => c.killerClient == killerAvatarClientID);
+                                    // There is one KilledEnemy row per killer client and victim
+                                    // mask. It is reused if present and otherwise made new, then
+                                    // replaced. It expires 60 seconds after now.
+                                    var killedEnemyID = gs.tables.killedEnemy.First(c => c.killerClient == killerAvatarClientID && c.enemyMask == victimMask);
                                     if (killedEnemyID == 0)
                                         killedEnemyID = gs.tables.killedEnemyEntity.Next();
                                     gs.tables.killedEnemy.AddReplace(
