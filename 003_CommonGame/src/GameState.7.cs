@@ -225,8 +225,8 @@ namespace Common.Game
 
                     // Squared lengths are compared with squared dead zones to avoid a square root.
                     // Both values must be below their thresholds for the gun to count as at rest.
-                    var isStaticTransform = gunKickStateFromCharacter.gunKickV.LengthSquared() < charSheetParamsFromCharacter.gunKickDeadZone * charSheetParamsFromCharacter.gunKickDeadZone &&
-                        gunKickStateFromCharacter.gunKickPos.LengthSquared() < charSheetParamsFromCharacter.gunKickVelocityDeadZone * charSheetParamsFromCharacter.gunKickVelocityDeadZone;
+                    var isStaticTransform = gunKickStateFromCharacter.gunKickPos.LengthSquared() < charSheetParamsFromCharacter.gunKickDeadZone * charSheetParamsFromCharacter.gunKickDeadZone &&
+                        gunKickStateFromCharacter.gunKickV.LengthSquared() < charSheetParamsFromCharacter.gunKickVelocityDeadZone * charSheetParamsFromCharacter.gunKickVelocityDeadZone;
 
                     // At rest, tiny leftover motion is snapped to exactly zero so the first shot
                     // of a new burst starts from a clean state.
