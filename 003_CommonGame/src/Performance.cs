@@ -94,9 +94,8 @@ namespace Common.Game
 					// idx = [startHistOfs, endHistOfs)
 					uint startHistIdx = (uint) sinceTime;
 					// Example with HistorySize 90: sinceTime 10, lastHistory 50 gives end 50;
-					// sinceTime 60, lastHistory 50 gives end 140, walking a full lap of the ring.
-					uint endHistIdx = (sinceTime % Performance.HistorySize < lastHistory % Performance.HistorySize) ?
-							(lastHistory) : (lastHistory + Performance.HistorySize);
+					// sinceTime 60, lastHistory 50 gives end 50, so nothing is walked.
+					uint endHistIdx = lastHistory;
 					// Once the ring has wrapped, a request older than what it still holds is
 					// clamped to the oldest kept sample; lastHistory 200 and sinceTime 5 start at
 					// 111.
