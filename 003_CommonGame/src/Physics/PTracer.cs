@@ -65,6 +65,7 @@ namespace Common.Game.Physics
             int i, numPlanes, bestplane;
             float ofs;
             float enterFraction = -1;
+            float leaveFraction = 1;
 
             numPlanes = brush.planes.Length;
             bestplane = -1;
@@ -115,6 +116,18 @@ namespace Common.Game.Physics
                         bestplane = i;
                     }
                 }
+                else
+                {
+                    f = (d1 + DIST_EPSILON) / (d1 - d2);
+
+                    if (f > 1)
+                        f = 1;
+
+                    if (f < leaveFraction)
+                    {
+                        leaveFraction = f;
+                    }
+                }
             }
 
             // Every plane had start and end inside, so the capsule is embedded for the whole move.
@@ -122,6 +135,11 @@ namespace Common.Game.Physics
             {
                 trace.allsolid = true;
                 trace.fraction = 0.0f;
+                return;
+            }
+
+            if (enterFraction >= leaveFraction)
+            {
                 return;
             }
 
