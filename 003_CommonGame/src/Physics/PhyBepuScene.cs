@@ -842,8 +842,8 @@ namespace Common.Game.Physics {
                             if(RayCast(ray, centralPos, rot, hitBoxDesc.size * 3, hitTestResult.radius, out distance) && distance > -hitTestResult.radius.X) {
                                 hitTestResult.distance = distance;
                                 hitTestResult.hitBoxDesc = hitBoxDescId;
+                                hit = true;
                             }
-                            hit = true;
                         }
                     });
                 }
@@ -883,7 +883,7 @@ namespace Common.Game.Physics {
                                 Quaternion rot = transformRotation * hitBoxDesc.rotation;
                                 float distance2; 
 
-                                if(RayCast(ray, centralPos, rot, hitBoxDesc.size, hitTestResult.radius, out distance2) && distance2 > -hitTestResult.radius.X) {
+                                if(RayCast(ray, centralPos, rot, hitBoxDesc.size, hitTestResult.radius, out distance2) && distance2 > -hitTestResult.radius.X && distance2 < hitTestResult.distance) {
                                     hitTestResult.distance = distance2;
                                     hitTestResult.victim = id;
                                     hitTestResult.hitBoxType = hitBoxDesc.hitBoxType;
