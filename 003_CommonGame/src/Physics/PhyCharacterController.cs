@@ -516,8 +516,8 @@ namespace Common.Game.Physics
 					numplanes = 0;
 				}
 
-				// Stops once the fractions summed over the sweeps reach the whole tick.
-				if (fractionLeft >= 1.0f)
+				// Stops once a sweep covers all of the remaining time.
+				if (localTraceInfo.fraction >= 1.0f)
 				{
 					break;
 				}
