@@ -172,7 +172,7 @@ namespace Common.Game.Physics
                 // The capsule being cast is skipped so it does not hit its own brush.
                 if (capsule != capsules[i] && hitBounds)
                 {
-                    if (tracer.TraceCapsuleThroughBrush(ref capsules[i].brush, capsule.HalfHeight, capsule.Radius * 0.5f, ref startingPosition, ref sweep, out hit))
+                    if (tracer.TraceCapsuleThroughBrush(ref capsules[i].brush, capsuleHeight, capsuleWidth, ref startingPosition, ref sweep, out hit))
                     {
                         outputCastResults.Add(hit);
                         hitShape = true;
