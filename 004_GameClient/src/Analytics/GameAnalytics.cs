@@ -187,9 +187,8 @@ namespace GameClient.Analytics
             var request = new HTTPRequest(new Uri(url), HTTPMethods.Post, callback) { RawData = bytes };
 
             request.AddHeader("Content-Type", "application/json");
-            // json.Length counts UTF-16 chars, not bytes; it equals the byte count only when the
-            // JSON is ASCII.
-            request.AddHeader("Content-Length", json.Length.ToString());
+            // The length is the count of the UTF-8 body bytes, not of UTF-16 chars.
+            request.AddHeader("Content-Length", bytes.Length.ToString());
 
             request.AddHeader("Authorization", authorInfo);
 
