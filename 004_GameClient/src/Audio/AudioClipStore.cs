@@ -25,6 +25,9 @@ namespace GameClient.Audio
 
         public List<AudioClip> clips = new List<AudioClip>();
 
+        private bool loadStarted;
+        private int failedCount;
+
         public AudioClipHandle(string name, ResourceType type, int totalVariationsCountCount)
         {
             this.name = name;
@@ -72,6 +75,16 @@ namespace GameClient.Audio
                 return;
             }
 
+            // Loads that are still outstanding are left to finish before any retry.
+            if (this.loadStarted && this.clips.Count + this.failedCount < this.totalVariationsCount)
+            {
+                return;
+            }
+
+            this.loadStarted = true;
+            this.failedCount = 0;
+            this.clips.Clear();
+
             if (this.totalVariationsCount == 1)
             {
                 this.LoadClip(this.name, -1);
@@ -95,11 +108,10 @@ namespace GameClient.Audio
 
             this.Load();
 
-            // Polls once per frame until every variation arrives; if any variation fails to load,
-            // this never ends.
+            // Polls once per frame until every variation has either arrived or failed to load.
             while (true)
             {
-                if (this.clips.Count == this.totalVariationsCount)
+                if (this.clips.Count + this.failedCount >= this.totalVariationsCount)
                 {
                     ClientMonitor.logger.Trace(LogTag.GameResources, string.Format("Clip loaded async '{0}': {1} of {2}", this.name, this.clips.Count, this.totalVariationsCount));
                     this.IsLoaded = true;
@@ -118,7 +130,7 @@ namespace GameClient.Audio
             {
                 // Resources.Load paths are relative to a Resources folder and carry no file
                 // extension.
-                string fileName = "content\\" + ResourceUtility.ResourceTypeToString(type) + "\\" + ResourceUtility.ResourceFormatToString(ResourceFormat.Sound) + "\\" + clipName;
+                string fileName = "content/" + ResourceUtility.ResourceTypeToString(type) + "/" + ResourceUtility.ResourceFormatToString(ResourceFormat.Sound) + "/" + clipName;
                 if (index >= 0)
                 {
                     fileName = fileName + "_" + index;
@@ -142,6 +154,7 @@ namespace GameClient.Audio
                 {
                     string str = "Could not load audio Clip from local Resources! File: " + fileName;
                     ClientMonitor.logger.Error(LogTag.GameResources, str);
+                    this.failedCount++;
                 }
             }
             else
@@ -169,6 +182,7 @@ namespace GameClient.Audio
                         {
                             string str = "Could not load audio Clip! File: " + clipName + ". Use Asset Exporter for building valid AssetBundle!";
                             ClientMonitor.logger.Error(LogTag.GameResources, str);
+                            this.failedCount++;
                         }
                     }
                 );
