@@ -68,6 +68,11 @@ namespace GameClient.Audio
 
             while (true)
             {
+                if (this.SourcesReleased())
+                {
+                    break;
+                }
+
                 var finished = true;
                 foreach (var chainItem in this.chainItems)
                 {
@@ -91,6 +96,7 @@ namespace GameClient.Audio
                 yield return new WaitForEndOfFrame();
             }
 
+            var released = this.SourcesReleased();
             this.startPlayTime = -1;
 
             for (var i = 0; i < this.chainItems.Count; i++)
@@ -98,14 +104,18 @@ namespace GameClient.Audio
                 var chainItem = this.chainItems[i];
                 if (chainItem.playingItem != null)
                 {
-                    chainItem.playingItem.source.volume = originalVolume[i];
-                    // Cancels the pending timed return so the source is not returned to the pool
-                    // twice.
-                    chainItem.playingItem.CancelInvoke("ReturnToPool");
-                    chainItem.playingItem.ReturnToPool();
-                    // Volume is set to 1 after the return, so a pooled source comes back at full
-                    // volume.
-                    chainItem.playingItem.source.volume = 1f;
+                    if (!released)
+                    {
+                        chainItem.playingItem.source.volume = originalVolume[i];
+                        // Cancels the pending timed return so the source is not returned to the pool
+                        // twice.
+                        chainItem.playingItem.CancelInvoke("ReturnToPool");
+                        chainItem.playingItem.ReturnToPool();
+                        // Volume is set to 1 after the return, so a pooled source comes back at full
+                        // volume.
+                        chainItem.playingItem.source.volume = 1f;
+                    }
+
                     chainItem.playingItem = null;
                 }
             }
@@ -115,6 +125,7 @@ namespace GameClient.Audio
 
         public override void Reset()
         {
+            var released = this.SourcesReleased();
             this.startPlayTime = -1;
 
             var count = this.chainItems.Count;
@@ -122,13 +133,24 @@ namespace GameClient.Audio
             {
                 if (this.chainItems[i].playingItem != null)
                 {
-                    this.chainItems[i].playingItem.CancelInvoke("ReturnToPool");
-                    this.chainItems[i].playingItem.ReturnToPool();
+                    if (!released)
+                    {
+                        this.chainItems[i].playingItem.CancelInvoke("ReturnToPool");
+                        this.chainItems[i].playingItem.ReturnToPool();
+                    }
+
                     this.chainItems[i].playingItem = null;
                 }
             }
 
             this.IsPlaying = false;
+        }
+
+        // Sources go back to the pool on their own once the chain length plus ExtraLifetime has
+        // passed since the start.
+        private bool SourcesReleased()
+        {
+            return Time.time >= this.startPlayTime + this.totalDuration + ExtraLifetime;
         }
 
         public override AudioSourcePoolItem Play(bool randomPitch = true)
