@@ -19,7 +19,7 @@ namespace GameClient.Audio
 
         public override void Reset()
         {
-            IsPlaying = false;
+            FinishLoop();
         }
 
         #region Properties
