@@ -59,9 +59,13 @@ namespace GameClient.Audio
             }
             else
             {
-                // While playing, this only queues the track; the switch happens only after Stop
-                // starts the fade.
+                // While playing, this queues the track and starts the fade; the switch happens
+                // once the fade ends.
                 instance.scheduledTrack = trackName;
+                if (instance.state == State.Playing)
+                {
+                    instance.state = State.Stopping;
+                }
             }
         }
 
