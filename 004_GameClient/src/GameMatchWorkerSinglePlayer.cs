@@ -216,6 +216,7 @@ namespace GameClient
 		{
 			gamestate.ProduceCardsActions();
 
+			timer.Start();
 			while(!forceStop)
 			{
 				long tickStartTime = timer.ElapsedMilliseconds;
