@@ -79,12 +79,12 @@ namespace GameClient {
         /// Converts an Unity Matrix4x4 to a Bepu Matrix.
         /// </summary>
         public static Matrix ToBepu(UnityEngine.Matrix4x4 m) {
-            // Unity mRC maps to BEPU M(R+1)(C+1), so m00 goes to M11 and m33 to M44; element
-            // positions are kept as they are.
-            return new Matrix(m.m00, m.m01, m.m02, m.m03,
-                              m.m10, m.m11, m.m12, m.m13,
-                              m.m20, m.m21, m.m22, m.m23,
-                              m.m30, m.m31, m.m32, m.m33);
+            // Unity mRC maps to BEPU M(C+1)(R+1), so m00 goes to M11 and m33 to M44; the
+            // matrix is transposed from column vectors to row vectors.
+            return new Matrix(m.m00, m.m10, m.m20, m.m30,
+                              m.m01, m.m11, m.m21, m.m31,
+                              m.m02, m.m12, m.m22, m.m32,
+                              m.m03, m.m13, m.m23, m.m33);
         }
         
         /// <summary>
@@ -93,20 +93,20 @@ namespace GameClient {
         public static void ToBepu(UnityEngine.Matrix4x4 m, out Matrix result) {
             // Same element mapping as the returning overload.
             result.M11 = m.m00;
-            result.M12 = m.m01;
-            result.M13 = m.m02;
-            result.M14 = m.m03;
-            result.M21 = m.m10;
+            result.M12 = m.m10;
+            result.M13 = m.m20;
+            result.M14 = m.m30;
+            result.M21 = m.m01;
             result.M22 = m.m11;
-            result.M23 = m.m12;
-            result.M24 = m.m13;
-            result.M31 = m.m20;
-            result.M32 = m.m21;
+            result.M23 = m.m21;
+            result.M24 = m.m31;
+            result.M31 = m.m02;
+            result.M32 = m.m12;
             result.M33 = m.m22;
-            result.M34 = m.m23;
-            result.M41 = m.m30;
-            result.M42 = m.m31;
-            result.M43 = m.m32;
+            result.M34 = m.m32;
+            result.M41 = m.m03;
+            result.M42 = m.m13;
+            result.M43 = m.m23;
             result.M44 = m.m33;
         }
 
@@ -190,20 +190,20 @@ namespace GameClient {
         public static void ToUnity(Matrix m, out UnityEngine.Matrix4x4 result) {
             // Inverse of the ToBepu mapping: M11 to m00 through M44 to m33.
             result.m00 = m.M11;
-            result.m01 = m.M12;
-            result.m02 = m.M13;
-            result.m03 = m.M14;
-            result.m10 = m.M21;
+            result.m01 = m.M21;
+            result.m02 = m.M31;
+            result.m03 = m.M41;
+            result.m10 = m.M12;
             result.m11 = m.M22;
-            result.m12 = m.M23;
-            result.m13 = m.M24;
-            result.m20 = m.M31;
-            result.m21 = m.M32;
+            result.m12 = m.M32;
+            result.m13 = m.M42;
+            result.m20 = m.M13;
+            result.m21 = m.M23;
             result.m22 = m.M33;
-            result.m23 = m.M34;
-            result.m30 = m.M41;
-            result.m31 = m.M42;
-            result.m32 = m.M43;
+            result.m23 = m.M43;
+            result.m30 = m.M14;
+            result.m31 = m.M24;
+            result.m32 = m.M34;
             result.m33 = m.M44;
         }
 
