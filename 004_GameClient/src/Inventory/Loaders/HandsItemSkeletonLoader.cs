@@ -181,6 +181,10 @@ namespace GameClient.Inventory.Loaders
         protected override void OnDestroy()
         { 
             Clear();
+            if (ItemRoot != null)
+            {
+                Destroy(ItemRoot);
+            }
         }
 
         /// <summary>
@@ -215,6 +219,22 @@ namespace GameClient.Inventory.Loaders
             while (handsSkeletonPrefab == null)
             {
                 yield return new WaitForSeconds(0.03f);
+            }
+
+            // The previous root is removed and the model instances and loaders unbound from its
+            // bones so they are bound to the new skeleton below.
+            if (ItemRoot != null)
+            {
+                foreach (var loader in modelLoaders)
+                {
+                    loader.ItemRoot = null;
+                    if (loader.ItemInstance != null)
+                    {
+                        loader.ItemInstance.transform.parent = null;
+                    }
+                }
+
+                Destroy(ItemRoot);
             }
 
             // Animator is null while the new root is built so ResetAnimation cannot act on a
