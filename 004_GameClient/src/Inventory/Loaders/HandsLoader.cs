@@ -10,6 +10,7 @@ namespace GameClient.Inventory.Loaders
     public class HandsLoader : ItemLoader
     {
         private UnityEngine.GameObject handsInstance;
+        private int loadVersion;
 
         protected override void OnDestroy()
         {
@@ -22,9 +23,15 @@ namespace GameClient.Inventory.Loaders
 
         protected override void ItemNameChanged()
         {
+            var requestVersion = ++loadVersion;
             ResourceLoader.LoadAsync(ResourceUtility.GetPathForResource(GetResourceName(), ResourceType.Hands, ResourceFormat.Model),
                 (asset) =>
                 {
+                    if (requestVersion != loadVersion)
+                    {
+                        return;
+                    }
+
                     // The previous hands are destroyed before the new load's instance replaces
                     // them, so only one set exists.
                     if (handsInstance != null)
