@@ -16,8 +16,8 @@ namespace GameClient.Inventory.Loaders
     {
 
         /// <summary>
-        /// Each flag is cleared by a load callback. The array starts all false and nothing here
-        /// sets a flag to true, so the wait below does not hold for pending loads.
+        /// Each flag is set true before its load starts and cleared by the load callback, so the
+        /// wait below holds for pending loads.
         /// </summary>
         private bool[] loading = new bool[6];
 
@@ -43,6 +43,7 @@ namespace GameClient.Inventory.Loaders
 
             if (!string.IsNullOrEmpty(weaponLoader.Description.firstPersonShotEffect.resourceName))
             {
+                loading[0] = true;
                 ResourceLoader.LoadAsync(ResourceUtility.GetPathForResource(weaponLoader.Description.firstPersonShotEffect.resourceName, ResourceType.Weapon, ResourceFormat.ParticlesEffect),
                     (asset) => { loading[0] = false; });
             }
@@ -51,30 +52,35 @@ namespace GameClient.Inventory.Loaders
             // clears the shared flag.
             if (!string.IsNullOrEmpty(weaponLoader.Description.firstPersonShotEffect2.resourceName))
             {
+                loading[0] = true;
                 ResourceLoader.LoadAsync(ResourceUtility.GetPathForResource(weaponLoader.Description.firstPersonShotEffect2.resourceName, ResourceType.Weapon, ResourceFormat.ParticlesEffect),
                     (asset) => { loading[0] = false; });
             }
 
 	        if (!string.IsNullOrEmpty(weaponLoader.Description.firstPersonInAimShotEffect))
 	        {
+		        loading[1] = true;
 		        ResourceLoader.LoadAsync(ResourceUtility.GetPathForResource(weaponLoader.Description.firstPersonInAimShotEffect, ResourceType.Weapon, ResourceFormat.ParticlesEffect),
 			        (asset) => { loading[1] = false; });
 	        }
 
             if (!string.IsNullOrEmpty(weaponLoader.Description.thirdPersonShotEffect.resourceName))
             {
+                loading[2] = true;
                 ResourceLoader.LoadAsync(ResourceUtility.GetPathForResource(weaponLoader.Description.thirdPersonShotEffect.resourceName, ResourceType.Weapon, ResourceFormat.ParticlesEffect),
                     (asset) => { loading[2] = false; });
             }
 
             if (!string.IsNullOrEmpty(weaponLoader.Description.thirdPersonShotEffect2.resourceName))
             {
+                loading[2] = true;
                 ResourceLoader.LoadAsync(ResourceUtility.GetPathForResource(weaponLoader.Description.thirdPersonShotEffect2.resourceName, ResourceType.Weapon, ResourceFormat.ParticlesEffect),
                     (asset) => { loading[2] = false; });
             }
 
             if (!string.IsNullOrEmpty(weaponLoader.Description.weaponHideSoundEffect))
             {
+                loading[3] = true;
                 ResourceLoader.LoadAsync(ResourceUtility.GetPathForResource(weaponLoader.Description.weaponHideSoundEffect, ResourceType.Weapon, ResourceFormat.Sound),
                     (asset) =>
                     {
@@ -84,6 +90,7 @@ namespace GameClient.Inventory.Loaders
 
             if (!string.IsNullOrEmpty(weaponLoader.Description.weaponShowSoundEffect))
             {
+                loading[5] = true;
                 ResourceLoader.LoadAsync(ResourceUtility.GetPathForResource(weaponLoader.Description.weaponShowSoundEffect, ResourceType.Weapon, ResourceFormat.Sound),
                     (asset) => { loading[5] = false; });
             }
