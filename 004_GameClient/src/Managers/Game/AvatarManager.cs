@@ -223,6 +223,19 @@ namespace GameClient.Managers.Game
 			};
 		}
 
+		private void LoadLocalWeaponMods(GameMatch match, WeaponDescription weaponDescription, ulong avatarId, List<Component> modComponents)
+		{
+			var existing = new HashSet<Component>(firstPersonAvatar.GetComponents<Component>());
+			weaponModLoadAction(match, weaponDescription, avatarId);
+			foreach (var component in firstPersonAvatar.GetComponents<Component>())
+			{
+				if (!existing.Contains(component))
+				{
+					modComponents.Add(component);
+				}
+			}
+		}
+
 		private void AddCorpseToPool(AvatarPool pool)
 		{
 			DeferredDeleter deleter = handles.GetDeferredDeleter(handles.corpseTable);
@@ -379,7 +392,7 @@ namespace GameClient.Managers.Game
 									avatarManager_.firstPersonPrimaryWeaponDescription.weaponLoader = avatarManager_.firstPersonPrimaryWeaponLoader;
 									avatarManager_.firstPersonPrimaryWeaponDescription.weaponLoader.ItemName = item.name;
 
-									avatarManager_.weaponModLoadAction(gameMatch, avatarManager_.firstPersonPrimaryWeaponDescription, avatarId);
+									avatarManager_.LoadLocalWeaponMods(gameMatch, avatarManager_.firstPersonPrimaryWeaponDescription, avatarId, avatarManager_.firstPersonPrimaryModComponents);
 								}
 							}
 							else if (equippedItem.slot == EquipmentSlot.SecondWeapon)
@@ -413,7 +426,7 @@ namespace GameClient.Managers.Game
 									avatarManager_.firstPersonSecondaryWeaponDescription.weaponLoader = avatarManager_.firstPersonSecondaryWeaponLoader;
 									avatarManager_.firstPersonSecondaryWeaponDescription.weaponLoader.ItemName = item.name;
 
-									avatarManager_.weaponModLoadAction(gameMatch, avatarManager_.firstPersonSecondaryWeaponDescription, avatarId);
+									avatarManager_.LoadLocalWeaponMods(gameMatch, avatarManager_.firstPersonSecondaryWeaponDescription, avatarId, avatarManager_.firstPersonSecondaryModComponents);
 								}
 							}
 						}
