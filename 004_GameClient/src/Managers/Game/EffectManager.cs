@@ -297,13 +297,13 @@ namespace GameClient.Managers.Game
 					queryAddExplosionEffect.Exec(gameState, gameState.comparer.tables, gameState.tables, delegate (GameState gs2, ulong addedID, ref CompareComponent compareComponent, ulong explosionId, ref ExplosionEffect explosionEffect)
 					{
 						GameObject gameObject = null;
-						// When the prefab has not loaded yet, no handle is stored and only the
-						// sound plays, so nothing has to be destroyed later.
+						// When the prefab has not loaded yet, a handle without an object is stored
+						// and only the sound plays, so nothing has to be destroyed later.
 						if (explosionPrefab != null)
 						{
 							gameObject = (GameObject)UnityEngine.Object.Instantiate(explosionPrefab, Geom.ToUnity(explosionEffect.position), Quaternion.identity);
-							handles.explosionEffect.Add(explosionId, new ExplosionEffectHandle() { gameObject = gameObject });
 						}
+						handles.explosionEffect.Add(explosionId, new ExplosionEffectHandle() { gameObject = gameObject });
 						AudioManager.PlayGrenadeExplosion(Geom.ToUnity(explosionEffect.position));
 					});
 				}
@@ -316,7 +316,8 @@ namespace GameClient.Managers.Game
 					queryDelExplosionEffect.Exec(gameState, gameState.comparer.tables, handles, delegate (GameState gs2, ulong deletedID, ref CompareComponent compareComponent, ulong explosionId, ref ExplosionEffectHandle explosionEffectHandle)
 					{
 						deleter.Delete(deletedID);
-						UnityEngine.Object.Destroy(explosionEffectHandle.gameObject);
+						if (explosionEffectHandle.gameObject != null)
+							UnityEngine.Object.Destroy(explosionEffectHandle.gameObject);
 					});
 
 					handles.Commit();
