@@ -309,9 +309,11 @@ namespace GameClient.Managers.Game
 
 		private void CreateZombie(ulong id, Common.Game.Transformation tr)
 		{
-			// GetFreeZombie returns -1 once all 15 instances are occupied, and that value is used
-			// as an index here without a check.
+			// GetFreeZombie returns -1 once all 15 instances are occupied; the zombie then gets no
+			// handle and is added again by a later Compare once a slot is free.
 			int index = GetFreeZombie();
+			if (index < 0)
+				return;
 			ZombiePoolInstance curZombie = zombiePool[index];
 
 			GameObject zombie = curZombie.obj;
