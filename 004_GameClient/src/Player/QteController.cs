@@ -180,6 +180,9 @@ namespace GameClient.Player
 
             qteButtonPressed = false;
             AttackingZombieId = qteFight.attacker;
+            AttackingZombie = GameMatch.instance.GetManager<ZombieManager>().TryGetZombieGameObject(AttackingZombieId);
+            if (AttackingZombie == null)
+                return;
 
             CurrentQteState = QteState.Starting;
             stateNormalizedTime = 0;
@@ -193,9 +196,8 @@ namespace GameClient.Player
             firstPersonCamera.DetachCamera();
             firstPersonCamera.WorldCameraObject.transform.SetParent(cameraQteRoot.transform, false);
 
-            AttackingZombie = GameMatch.instance.GetManager<ZombieManager>().TryGetZombieGameObject(AttackingZombieId);
-            // Assumes the zombie object exists and has the dummy, Skin and hands loader children;
-            // a missing one throws here.
+            // Assumes the zombie object has the dummy, Skin and hands loader children; a missing
+            // one throws here.
             attackingZombieCameraRoot = Utility.FindChildRecursively(AttackingZombie.transform, "cameraRootDummy");
             attackingZombieSkin = AttackingZombie.transform.Find("Skin").gameObject;
             attackingZombieAnimator = attackingZombieSkin.GetComponent<Animator>();
@@ -351,8 +353,11 @@ namespace GameClient.Player
                 return;
 
             // The zombie's QTE animation layer is switched off only after the camera has returned.
-            var layerIndex = attackingZombieAnimator.GetLayerIndex("First person qte");
-            attackingZombieAnimator.SetLayerWeight(layerIndex, 0f);
+            if (attackingZombieAnimator != null)
+            {
+                var layerIndex = attackingZombieAnimator.GetLayerIndex("First person qte");
+                attackingZombieAnimator.SetLayerWeight(layerIndex, 0f);
+            }
             attackingZombieAnimator = null;
 
             qteButtonPressed = false;
