@@ -8,7 +8,7 @@ namespace GameClient.UI.HUD
 	public class LocalAvatarElement : MonoBehaviour
 	{
 		private CanvasGroup canvasGroup;
-		private bool localHide;
+		private bool localHide = true;
 
 		private void Awake()
 		{
@@ -19,9 +19,9 @@ namespace GameClient.UI.HUD
 			}
 
 			canvasGroup.alpha = 0;
-			// Starts hidden but interactable; with localHide false the first Update with no avatar
-			// keeps alpha 0 and turns interactable off.
-			canvasGroup.interactable = true;
+			// Starts hidden and not interactable, matching localHide true; the first Update with an avatar
+			// sets alpha 1 and turns interactable on.
+			canvasGroup.interactable = false;
 		}
 
 		private void Update()
