@@ -128,7 +128,7 @@ namespace GameClient.UI.HUD
                 raycastManager = GameMatch.instance.GetManager<RaycastManager>();
             }
             
-            AvatarDescription description = avatarManager.LocalAvatarDescription;
+            AvatarDescription description = avatarManager != null ? avatarManager.LocalAvatarDescription : null;
             if (description != null && GameMatch.instance.localAvatarID != 0)
             {
                 CharacterSheetParams sheetParams = GameMatch.instance.localCharSheetParams;
