@@ -85,7 +85,7 @@ namespace GameClient.UI.HUD
 
 		private void Update()
         {
-            // Hides the panel but does not return, so the checks below still run.
+            // Hides the panel and returns, so the checks below do not run.
             if (GameMatch.instance.IsFinished() ||
                 GameMatch.instance.replayMode ||
                 GameMatch.instance.localAvatarID == 0)
@@ -94,6 +94,8 @@ namespace GameClient.UI.HUD
                 {
 			        IsVisible = false;
                 }
+
+                return;
             }
 
             // Without a local avatar there is no description to read, so nothing more is done.
