@@ -564,7 +564,7 @@ namespace GameClient.Network {
             });
         }
 
-        public void RequestEquip(ulong possesion, ulong loadout, EquipmentSlot slot, Action onComplete) {
+        public void RequestEquip(ulong possesion, ulong loadout, EquipmentSlot slot, Action onComplete, Action onError = null) {
             ClientMonitor.logger.Log(LogTag.PROGRAM_FLOW,
                 string.Format("Requesting equip possession={2}, loadout={0}, slot={1}...", loadout, slot, possesion), CurrentProfile.UserId);
 
@@ -573,13 +573,15 @@ namespace GameClient.Network {
                 loadout = loadout,
                 slot = slot
             }, (EquipResult equipResult) => {
-                // A failed equip or unequip calls neither onComplete nor any error callback.
+                // A failed equip calls onError when one is given.
                 if (equipResult.result == EquipResult.Result.Success) {
                     Functions.EquipPossession(Users, equipResult.equippedId, loadout, possesion, slot);
                     ClientMonitor.logger.Log(LogTag.PROGRAM_FLOW,
                         string.Format("...equip response errorCode={0}", 
                             equipResult.result.ToString()), CurrentProfile.UserId);
                     onComplete();
+                } else if (onError != null) {
+                    onError();
                 }
             });
         }

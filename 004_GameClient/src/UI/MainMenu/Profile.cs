@@ -140,9 +140,9 @@ namespace GameClient.UI.MainMenu
 		}
 
 		/// <summary>Equips the possession in its slot of the current loadout.</summary>
-		public void RequiestEquip(EquipItemPossession item, Action onComplete)
+		public void RequiestEquip(EquipItemPossession item, Action onComplete, Action onError = null)
 		{
-			LobbyNet.instance.RequestEquip(item.PossessionId, CurrentLoadout.Id, item.Slot, onComplete);
+			LobbyNet.instance.RequestEquip(item.PossessionId, CurrentLoadout.Id, item.Slot, onComplete, onError);
 		}
 
 		public void RequiestUnequip(EquipmentSlot slot, Action onComplete)

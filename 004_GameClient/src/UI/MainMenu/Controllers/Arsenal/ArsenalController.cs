@@ -209,8 +209,8 @@ namespace GameClient.UI.MainMenu.Controllers.Arsenal
         }
 
         /// <summary>
-        /// A null item is rejected with a warning. No failure callback is given to RequestEquip, so
-        /// the lock is cleared only on success.
+        /// A null item is rejected with a warning. On failure, OnError clears the lock and shows an
+        /// error message.
         /// </summary>
         public void RequestEquip(EquipItemPossession item, Action onSuccess = null)
         {
@@ -226,7 +226,7 @@ namespace GameClient.UI.MainMenu.Controllers.Arsenal
             {
                 OnItemEquipSuccessful(item);
                 if (onSuccess != null) onSuccess();
-             });
+             }, OnError);
         }
 
         /// <summary>

@@ -69,12 +69,11 @@ namespace GameClient.UI.MainMenu.Controllers.Arsenal
         {
             var itemName =  LocalizationManager.instance.GetLocalizedValue(itemPossession.Name);
             MainMenuApplication.Instance.View.LockView.Enable(LocalizationManager.instance.GetLocalizedValue("WaitMessageOnEquipClick"), 0.5f);
-	        // No failure callback is given, and OnEquipSuccess does nothing, so the lock enabled
-	        // above is never released here.
+	        // OnEquipSuccess does nothing, so the lock enabled above is released only on failure.
 	        LobbyNet.instance.RequestEquip(itemPossession.PossessionId, LobbyNet.instance.CurrentProfile.CurrentLoadout.Id, itemPossession.Slot, () =>
 	        {
                 OnEquipSuccess(itemPossession);
-            });
+            }, MainMenuApplication.Instance.View.LockView.Disable);
         }
 
 	    private void OnEquipSuccess(EquipItemPossession itemPossession)

@@ -18,13 +18,12 @@ namespace GameClient.UI.MainMenu.Controllers.Arsenal
         {
             var lockView = MainMenuApplication.Instance.View.LockView;
             lockView.Enable(LocalizationManager.instance.GetLocalizedValue("WaitMessageOnEquipClick"), 1);
-            // No failure callback is given, so on failure the lock is cleared only by the lock
-            // view itself.
+            // On failure only the lock is cleared.
             LobbyNet.instance.CurrentProfile.RequiestEquip(item, () =>
             {
                 lockView.Disable();
                 MainMenuApplication.Instance.View.UserInfoView.RefreshUserInfo();
-            });
+            }, lockView.Disable);
         }
 
         public void OnUnequipClick(EquipItemPossession item)
