@@ -122,9 +122,9 @@ namespace GameClient.UI.MainMenu.Controllers.Arsenal
             var header = LocalizationManager.instance.GetLocalizedValue("ErrorMessageEquipUpgradeFailedHeader");
             var text = LocalizationManager.instance.GetLocalizedValue("ErrorMessageEquipUpgradeFailedText");
             MainMenuApplication.Instance.View.MessagesPanelView.ShowMessage(header, text);
-            // A failure also lowers the pending count, so after any failure the later successes
-            // can never bring it to zero, and the upgrade is not started.
-            --materialsCount;
+            // A failed material purchase also counts as finished; a failed upgrade, with no
+            // purchase pending, leaves the count at zero.
+            if (materialsCount > 0) --materialsCount;
         }
     }
 }
