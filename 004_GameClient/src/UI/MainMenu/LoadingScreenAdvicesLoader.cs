@@ -50,6 +50,8 @@ namespace GameClient.UI.MainMenu
 		{
 			// Wraps back to the first tip after the last; texts stays null when no advice list was
 			// given.
+			if (texts == null || texts.Length == 0)
+				return;
 			if (currentTextIndex > texts.Length - 1)
 				currentTextIndex = 0;
 			label.text = texts[currentTextIndex++];
