@@ -57,8 +57,8 @@ namespace GameClient.UI.MainMenu
 			_soundNames.Add(SoundType.buy, "buy");
 			_soundNames.Add(SoundType.buttonClick, "Tap_2");
 			_soundNames.Add(SoundType.close, "Tap_close");
-			_soundNames.Add(SoundType.win, "Game_lose");
-			_soundNames.Add(SoundType.lose, "Game_win");
+			_soundNames.Add(SoundType.win, "Game_win");
+			_soundNames.Add(SoundType.lose, "Game_lose");
 			_soundNames.Add(SoundType.ChestShow, "Chest_swoosh");
 			_soundNames.Add(SoundType.ExpMenu, "Exp_menu");
 			_soundNames.Add(SoundType.ExpMenu2, "Exp_menu2");
