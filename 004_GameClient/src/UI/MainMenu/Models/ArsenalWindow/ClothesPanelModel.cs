@@ -49,6 +49,10 @@ namespace GameClient.UI.MainMenu.Models.ArsenalWindow
 			{
 				if (allClothes == null)
 				{
+					if (wasRefreshed == false)
+					{
+						OnUserInfoRefresh();
+					}
 					allClothes = new List<EquipItemInfo>();
 					foreach (var item in ItemsManager.Instance.EquipItems)
 					{
@@ -58,8 +62,8 @@ namespace GameClient.UI.MainMenu.Models.ArsenalWindow
 						}
 					}
 
-					// Sorting calls FindItemInPossessed, which may refresh and clear this same
-					// list during the sort.
+					// Sorting calls FindItemInPossessed, so the refresh is done before this list
+					// is built.
 					allClothes.Sort(ItemsListComparer);
 				}
 				return allClothes;
