@@ -46,6 +46,10 @@ namespace GameClient.UI.MainMenu.Models.ArsenalWindow
 		{
 			get
 			{
+				if(!wasRefreshed)
+				{
+					RefreshUserInfo();
+				}
 				if(allItems == null)
 				{
 					allItems = new List<EquipItemInfo>();
@@ -56,8 +60,8 @@ namespace GameClient.UI.MainMenu.Models.ArsenalWindow
 							allItems.Add(item);
 						}
 					}
-					// The comparer searches Possessed, which triggers RefreshUserInfo. That refill
-					// clears and rebuilds this same list while it is being sorted.
+					// The comparer searches Possessed, which has already been refreshed above, so
+					// it does not rebuild this list while it is being sorted.
 					allItems.Sort(ItemsListComparer);
 				}
 				return allItems;
