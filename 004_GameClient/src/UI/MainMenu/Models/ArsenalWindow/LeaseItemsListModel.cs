@@ -21,6 +21,7 @@ namespace GameClient.UI.MainMenu.Models.ArsenalWindow
 		private List<LeaseEquipItemPossession> possessedItems;
 		public System.Action<ulong> onItemLeaseDurationOver;
 		private ulong itemWithMinLeaseDurationId;
+		private readonly object possessedItemsLock = new object();
 
 		public LeaseEquipItemInfo[] AllItems
 		{
@@ -45,12 +46,17 @@ namespace GameClient.UI.MainMenu.Models.ArsenalWindow
 					// a thread-pool thread, not Unity's main thread.
 					timer.Elapsed += (source, args) =>
 					{
-						UpdatePossessedItems();
-						if (onItemLeaseDurationOver != null)
+						ulong expiredItemId;
+						lock (possessedItemsLock)
+						{
+							expiredItemId = itemWithMinLeaseDurationId;
+							UpdatePossessedItems();
+						}
+						if (onItemLeaseDurationOver != null && FindItemInPossessed(expiredItemId) == null)
 						{
 							// Reports the item that was due to expire first at the last update,
 							// not one found expired now.
-							onItemLeaseDurationOver.Invoke(itemWithMinLeaseDurationId);
+							onItemLeaseDurationOver.Invoke(expiredItemId);
 						}
 					};
 
@@ -62,7 +68,10 @@ namespace GameClient.UI.MainMenu.Models.ArsenalWindow
 
 		public LeaseEquipItemPossession FindItemInPossessed(ulong itemId)
 		{
-			return ItemsManager.Instance.SearchItemInCollection(itemId, possessedItems);
+			lock (possessedItemsLock)
+			{
+				return ItemsManager.Instance.SearchItemInCollection(itemId, possessedItems);
+			}
 		}
 
 		public LeaseEquipItemInfo TryFindItem(ulong itemId)
@@ -95,7 +104,10 @@ namespace GameClient.UI.MainMenu.Models.ArsenalWindow
 
 		public void RefreshUserInfo()
 		{
-			UpdatePossessedItems();
+			lock (possessedItemsLock)
+			{
+				UpdatePossessedItems();
+			}
 		}
 
 		private void UpdatePossessedItems()
@@ -134,7 +146,7 @@ namespace GameClient.UI.MainMenu.Models.ArsenalWindow
 			{
 				// The extra 1 ms makes the timer fire just after expiry, when the rental no longer
 				// counts as live. 5000 ms left gives a 5001 ms interval.
-				timer.Interval = minExpiredTime + 1;
+				timer.Interval = Math.Min(minExpiredTime + 1, int.MaxValue);
 
 				timer.Start();
 			}

@@ -292,7 +292,8 @@ namespace GameClient.UI.MainMenu.Views.Arsenal
                 {
                     // Only one id is handled per call. With three leases ending in one frame, the
                     // last tab is refreshed two Update calls after the first.
-                    UpdateItemCallback(leaseOverItemIds.Dequeue());
+                    lock (leaseOverItemIds)
+                        UpdateItemCallback(leaseOverItemIds.Dequeue());
                 }
             }
 
@@ -326,10 +327,11 @@ namespace GameClient.UI.MainMenu.Views.Arsenal
                     prefabsManager.Take().Init(leaseItemsList.AllItems[i], itemsToggleGroup);
                 }
                 // The handler only enqueues and never touches tabs, so the model can raise it many
-                // times in a row without the view changing under it.
+                // times in a row, from its timer thread, without the view changing under it.
                 leaseItemsList.onItemLeaseDurationOver += (itemId) =>
                 {
-                    leaseOverItemIds.Enqueue(itemId);
+                    lock (leaseOverItemIds)
+                        leaseOverItemIds.Enqueue(itemId);
                 };
             }
 
