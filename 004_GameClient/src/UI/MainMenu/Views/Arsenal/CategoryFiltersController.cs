@@ -69,6 +69,7 @@ namespace GameClient.UI.MainMenu.Views.Arsenal
 			decorTransform = controllerTransform.Find("Decor");
 
 			layoutGroup = controllerTransform.GetComponent<VerticalLayoutGroup>();
+			defaultSpacing = layoutGroup.spacing;
 
 			TransformationSpeed = 5f;
 			Expanded = true;
