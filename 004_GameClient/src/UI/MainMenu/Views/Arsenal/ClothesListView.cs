@@ -80,7 +80,7 @@ namespace GameClient.UI.MainMenu.Views.Arsenal
             {
                 set
                 {
-                    EquippedImage.enabled = !value;
+                    EquippedImage.enabled = false;
                     UnlockedImage.enabled = !value;
                     
                     if (value)
