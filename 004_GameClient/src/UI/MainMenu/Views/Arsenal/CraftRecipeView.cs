@@ -57,6 +57,8 @@ namespace GameClient.UI.MainMenu.Views.Arsenal
             // label shows regardless.
             if (GetCurrentItemAmount() >= currentItem.CraftRecipe.MaterialRequirements[0].Amount)
                 buyButtonConcealer.Show();
+            else
+                buyButtonConcealer.Hide();
         }
 
         protected virtual void SetCostLabel()
