@@ -127,7 +127,10 @@ namespace GameClient.UI.MainMenu.Views.Arsenal
 			// OnLeaseOver. The label is still written with the final value.
 			if (this.detector.ItemPossession.TimeLeft <= TimeSpan.Zero)
 			{
-				this.updater.RemoveObserver(this);
+				if (this.updater != null)
+				{
+					this.updater.RemoveObserver(this);
+				}
 				this.timerConcealer.Hide();
 				if (OnLeaseOver != null)
 				{
