@@ -67,8 +67,8 @@ namespace GameClient.UI.MainMenu.Views.Arsenal
             {
                 foreach (var defaultMod in defaultmods)
                 {
-                    // Skin never becomes a key in mods, so this check never skips a default skin.
-                    if (!mods.ContainsKey(defaultMod.slot))
+                    // Skin never becomes a key in mods, so a fitted skin is detected through the skin loader.
+                    if (!mods.ContainsKey(defaultMod.slot) && !(defaultMod.slot == WeaponModifierSlot.Skin && weaponSkinLoader != null))
                     {
                         AttachMod(defaultMod.name, defaultMod.slot);
                     }
