@@ -249,14 +249,14 @@ namespace GameClient.UI.MainMenu.Views.Arsenal
                     costObject = itemCopy.transform.Find("CostObject").gameObject
                 };
 
-                // Rows for modifiers the player does not own show their price. This assumes the
-                // modifier is in modStats, or the indexer throws.
-                if (modifierPossessionId == 0)
+                // Rows for modifiers the player does not own show their price. Modifiers without
+                // an entry in modStats show no price.
+                ModStats modStat;
+                if (modifierPossessionId == 0 && modStats.TryGetValue(weaponModifierFit.modifier, out modStat))
                 {
                     item.costObject.SetActive(true);
 
                     var itemCostText = item.costObject.transform.FindChildComponent<Text>("CostText");
-                    var modStat = modStats[weaponModifierFit.modifier];
                     itemCostText.text = modStat.softCurrencyAmount.ToString();
                 }
 
@@ -295,12 +295,12 @@ namespace GameClient.UI.MainMenu.Views.Arsenal
         {
             var currentItem = items[lastActiveIndex];
             var possessionId = LobbyNet.instance.Users.possession.First(p => p.item == currentItem.id);
-            if (possessionId == 0)
+            ModStats rowStat;
+            if (possessionId == 0 && modStats.TryGetValue(currentItem.id, out rowStat))
             {
                 currentItem.costObject.SetActive(true);
                 var itemCostText = currentItem.costObject.transform.FindChildComponent<Text>("CostText");
-                var modStat = modStats[currentItem.id];
-                itemCostText.text = modStat.softCurrencyAmount.ToString();
+                itemCostText.text = rowStat.softCurrencyAmount.ToString();
             }
             else
             {
