@@ -162,8 +162,8 @@ namespace GameClient.UI.MainMenu.Views
 
         public void OnUserInfoRefresh()
         {
-            // No tabs exist until the window has been built.
-            if (bookmarks.Count == 0)
+            // No tabs exist until the window is built; a closed window's tabs are destroyed.
+            if (transform == null || bookmarks.Count == 0)
             {
                 return;
             }
@@ -292,7 +292,9 @@ namespace GameClient.UI.MainMenu.Views
             {
                 if (onWindowClose != null)
                 {
-                    onWindowClose.Invoke();
+                    Action callback = onWindowClose;
+                    onWindowClose = null;
+                    callback.Invoke();
                 }
 
                 Destroy();
