@@ -148,6 +148,12 @@ namespace GameClient.UI.MainMenu.Views
                     chests[i].open.SetActive(false);
                     chests[i].time.SetActive(false);
                     chests[i].emptyText.text = LocalizationManager.instance.GetLocalizedValue("EmptyExtractorHeader");
+                    chests[i].button.onClick.RemoveAllListeners();
+                    chests[i].button.GetComponent<ButtonAudioPlayer>().AddListener();
+                    if (i == 2 && extractorToBy != 0)
+                    {
+                        chests[i].button.onClick.AddListener(BuyExtractor);
+                    }
                 }
             }
             
@@ -356,6 +362,7 @@ namespace GameClient.UI.MainMenu.Views
 
             // Chests the player already owns are skipped. Chests that are not sold as a bundle are
             // skipped too.
+            bool buyListenerAdded = false;
             for (int i = 0; i < LobbyNet.instance.Items.extractor.count; i++)
             {
                 ulong extractor = LobbyNet.instance.Items.extractor.ids[i];
@@ -411,13 +418,16 @@ namespace GameClient.UI.MainMenu.Views
                         extractorToBy = extractor;
                         extractorHardCurrencyRequirement = content.amount;
                         extractorPrice = priceIndex;
-                        // This listener is added only once per Init. Update removes all listeners
-                        // from slot buttons that hold an active chest, which would also remove
-                        // this one.
-                        buyButton.onClick.AddListener(() =>
+                        // This listener is added once per Init. Update re-adds BuyExtractor each
+                        // tick while slot 2 is empty and the offer stands.
+                        if (!buyListenerAdded)
                         {
-                            BuyExtractor();
-                        });
+                            buyButton.onClick.AddListener(() =>
+                            {
+                                BuyExtractor();
+                            });
+                            buyListenerAdded = true;
+                        }
                         break;
                     }
                 }
