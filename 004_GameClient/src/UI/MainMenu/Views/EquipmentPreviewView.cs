@@ -461,31 +461,25 @@ namespace GameClient.UI.MainMenu.Views
 
 		private void LoadCurrentItems()
 		{
-			// Slots are filled in a fixed order; a missing slot stops the remaining ones, so the
-			// order decides which slots still get filled.
+			// Slots are filled in a fixed order; a missing slot is skipped and the remaining ones
+			// are still filled.
 			var loadoutInfo = LobbyNet.instance.CurrentProfile.CurrentLoadout;
 			var items = MainMenuApplication.Instance.Model.ArsenalPanelModel.LeaseItemsListModel;
 
-			EquipmentSlot currentItemSlot = EquipmentSlot.Weapon;
-			try
+			EquipmentSlot[] slots = { EquipmentSlot.Weapon, EquipmentSlot.Head, EquipmentSlot.Body, EquipmentSlot.Legs, EquipmentSlot.Boost };
+			foreach (EquipmentSlot currentItemSlot in slots)
 			{
-				currentItemSlot = EquipmentSlot.Weapon;
-				UpdateSlotPreview(loadoutInfo.Content[EquipmentSlot.Weapon]);
-				currentItemSlot = EquipmentSlot.Head;
-				UpdateSlotPreview(loadoutInfo.Content[EquipmentSlot.Head]);
-				currentItemSlot = EquipmentSlot.Body;
-				UpdateSlotPreview(loadoutInfo.Content[EquipmentSlot.Body]);
-				currentItemSlot = EquipmentSlot.Legs;
-				UpdateSlotPreview(loadoutInfo.Content[EquipmentSlot.Legs]);
-				currentItemSlot = EquipmentSlot.Boost;
-				UpdateSlotPreview(loadoutInfo.Content[EquipmentSlot.Boost]);
-			}
-			catch (System.Collections.Generic.KeyNotFoundException)
-			{
-				// An empty Boost slot is expected and not logged.
-				if (currentItemSlot != EquipmentSlot.Boost)
+				try
 				{
-					ClientMonitor.logger.Warning(Common.Debug.LogTag.Client, "User does't have equipped item in slot: " + currentItemSlot, 0);
+					UpdateSlotPreview(loadoutInfo.Content[currentItemSlot]);
+				}
+				catch (System.Collections.Generic.KeyNotFoundException)
+				{
+					// An empty Boost slot is expected and not logged.
+					if (currentItemSlot != EquipmentSlot.Boost)
+					{
+						ClientMonitor.logger.Warning(Common.Debug.LogTag.Client, "User does't have equipped item in slot: " + currentItemSlot, 0);
+					}
 				}
 			}
 		}
