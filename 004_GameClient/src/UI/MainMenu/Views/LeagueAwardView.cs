@@ -217,6 +217,10 @@ namespace GameClient.UI.MainMenu.Views {
                     }
 
                     foreach(ILeagueAwardViewObserver observer in observers) {
+                        if(observer == null) {
+                            continue;
+                        }
+
                         observer.ProcessAwardReceived(title, rewDesc.ToArray());
                     }
 
