@@ -76,6 +76,7 @@ namespace GameClient.UI.MainMenu.Views.MatchSearching
         public void Hide()
         {
             isSearching = false;
+            CancelInvoke("ShowMatchSearchingScreen");
             isMapSearchingScreen = false;
             isWaitingForSceneLoadingStart = false;
             mapsMiniImagesMover.MovementEnabled = false;
