@@ -1263,8 +1263,7 @@ namespace GameClient.UI.MainMenu.Views.Notifications
 
 		/// <summary>
 		/// Turns the counters that reached the limit into item infos by looking them up in the full
-		/// equipment catalogue. Ids missing from the catalogue are added as-is, whatever
-		/// SearchItemInCollection returns for them.
+		/// equipment catalogue. Ids missing from the catalogue are skipped.
 		/// </summary>
 		private EquipItemInfo[] FindItemsRequiredActionMarkers(NotificationsInfo.DurabilityInfo[] allItems, int durabilityLimit)
 		{
@@ -1273,7 +1272,11 @@ namespace GameClient.UI.MainMenu.Views.Notifications
 			{
 				if (itemInfo.durability >= durabilityLimit)
 				{
-					resultCollect.Add(ItemsManager.Instance.SearchItemInCollection(itemInfo.id, ItemsManager.Instance.EquipItems));
+					EquipItemInfo item = ItemsManager.Instance.SearchItemInCollection(itemInfo.id, ItemsManager.Instance.EquipItems);
+					if (item != null)
+					{
+						resultCollect.Add(item);
+					}
 				}
 			}
 
