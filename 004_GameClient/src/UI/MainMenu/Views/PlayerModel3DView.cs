@@ -1,6 +1,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Linq;
 using Common;
 using GameClient.Inventory.Loaders;
 using GameClient.Network;
@@ -62,7 +63,7 @@ namespace GameClient.UI.MainMenu.Views
 
             public virtual string GetLoadedItemName()
             {
-                return loader.name;
+                return loader.ItemName;
             }
 
             protected abstract ItemLoader InitLoader(EquipmentSlot slot, GameObject modelObject);
@@ -84,9 +85,10 @@ namespace GameClient.UI.MainMenu.Views
                 : base(item, modelObject, onLoaded)
             {
                 var loader = this.loader as ClothesLoader;
-                // Covers a load that completed synchronously during construction; Clothes must
-                // already hold at least one entry here.
-                OnItemLoaded(loader.Clothes[0]);
+                // Covers a load that completed synchronously during construction; otherwise the
+                // OnClothesCreated callback reports the load later.
+                if (loader.Clothes != null && loader.Clothes.Any() && loader.Clothes[0] != null)
+                    OnItemLoaded(loader.Clothes[0]);
             }
 
             protected override ItemLoader InitLoader(Common.EquipmentSlot slot, GameObject modelObject)
@@ -131,8 +133,11 @@ namespace GameClient.UI.MainMenu.Views
 
                 // Same synchronous-load case as the clothes slot; the animation is set right away
                 // so the pose matches the weapon type.
-                OnItemLoaded(thirdPersonWeaponLoader.Weapon);
-                SetAnimation();
+                if (thirdPersonWeaponLoader.Weapon != null)
+                {
+                    OnItemLoaded(thirdPersonWeaponLoader.Weapon);
+                    SetAnimation();
+                }
             }
 
             protected override ItemLoader InitLoader(Common.EquipmentSlot slot, GameObject modelObject)
@@ -277,10 +282,10 @@ namespace GameClient.UI.MainMenu.Views
                 if (!loadout.Content.ContainsKey(val) || loadout.Content[val] == null)
                     continue;
 
-                if (((ItemsManager.Instance.clothesSlots & val) | EquipmentSlot.PrimaryWeapon) != val)
+                if ((ItemsManager.Instance.clothesSlots & val) != val && val != EquipmentSlot.PrimaryWeapon)
                     continue;
 
-                if (equipedSlots[val].GetLoadedItemName() == loadout.Content[val].Name)
+                if (!equipedSlots.ContainsKey(val) || equipedSlots[val].GetLoadedItemName() == loadout.Content[val].Name)
                     continue;
 
                 SetPreloaderState(true);
