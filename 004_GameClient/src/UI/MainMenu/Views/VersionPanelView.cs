@@ -16,7 +16,7 @@ namespace GameClient.UI.MainMenu.Views
         {
             versionText = transform.FindChildComponent<Text>("VersionImg*/VersionText*");
             versionImage = transform.FindChildComponent<Image>("VersionImg*");
-            url = Launcher.ConfigStorage.resourceUrl + path + ".xml";
+            url = "content_android/" + path;
             TryShowVersion();
         }
 
