@@ -75,7 +75,7 @@ namespace GameClient.UI
 			{
 				// The previous model is destroyed, so the setter takes ownership of whatever
 				// object it is given.
-				if (model != null)
+				if (model != null && model != value)
 				{
 					UnityEngine.Object.Destroy(model);
 					model = null;
@@ -121,20 +121,20 @@ namespace GameClient.UI
 					new float[] { mesh.bounds.extents.x, mesh.bounds.extents.y, mesh.bounds.extents.z });
 
 			// For example, an extent of 1.5, a Distance of 0.5 and a near plane of 0.3 move the
-			// pivot 2.3 units forward along world z.
+			// pivot 2.3 units forward along the camera's forward axis.
 			float distanceToObject = dist + distance + renderingCamera.nearClipPlane;
 
-			pivotGameObject.transform.position = new Vector3(pivotGameObject.transform.position.x,
-				pivotGameObject.transform.position.y, pivotGameObject.transform.position.z + distanceToObject);
+			pivotGameObject.transform.position = pivotGameObject.transform.position +
+				renderingCamera.transform.forward * distanceToObject;
 
 			// Must run after the pivot is placed, because it re-centres the mesh on the pivot's
 			// final position.
 			CompareCenters(pivotGameObject, mesh);
 
 			// With a 512x256 texture, t is 2, so an extent of 1.5 gives an orthographicSize of
-			// 0.75.
+			// 0.75, or the height extent when that is larger.
 			float t = renderTexture.width / (float)renderTexture.height;
-			renderingCamera.orthographicSize = dist / t;
+			renderingCamera.orthographicSize = Mathf.Max(mesh.bounds.extents.y, dist / t);
 
 
 			// When depth is the largest extent, the pivot is turned 90 degrees about y so that the
