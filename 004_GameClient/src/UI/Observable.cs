@@ -41,7 +41,7 @@ namespace GameClient.UI
 
 			set
 			{
-				movementEnabled = true;
+				movementEnabled = value;
 				if (movementEnabled)
 				{
 					updater.AddObserver(this);
