@@ -17,6 +17,8 @@ namespace GameClient.UI
 
 		public override void OnPointerDown(PointerEventData eventData)
 		{
+			if (!IsInteractable())
+				return;
 			isOn = !isOn;
 
 			if (isOn)

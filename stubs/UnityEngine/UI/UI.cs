@@ -67,6 +67,7 @@ namespace UnityEngine.UI
     {
         public Graphic targetGraphic { get; set; }
         public bool interactable { get; set; } = true;
+        public virtual bool IsInteractable() => interactable;
         public virtual void OnPointerDown(PointerEventData eventData) { }
     }
     public class Button : Selectable, IPointerClickHandler
