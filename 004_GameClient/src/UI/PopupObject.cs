@@ -199,7 +199,7 @@ namespace GameClient.UI
 
 		private void ApplyScale()
 		{
-			if (transform.localScale.x == scale)
+			if (((RectTransform)transform).sizeDelta == defaultSize * scale)
 			{
 				return;
 			}
