@@ -180,9 +180,8 @@ namespace GameClient.UI
 				Initialize();
 				SetParent(parent);
 			}
-			// Idle is not handled in Update, so after Reinit the reveal waits until state is set
-			// elsewhere.
-			state = State.Idle;
+			// Restarts the reveal from the Spark state so Update animates it again.
+			state = State.Spark;
 			progress = 0f;
 		}
 
