@@ -135,6 +135,16 @@ namespace GameClient.UI
 				// removes it, so the next Show rebuilds.
 				Instantiate();
 			}
+			else
+			{
+				// Rewards from an earlier reveal are rebuilt so they start closed again.
+				foreach (Reward reward in rewards)
+				{
+					reward.Destroy();
+				}
+				rewards.Clear();
+				launchedSparks = 0;
+			}
 
 			mainCanvasGroup.alpha = 0;
 			mainCanvasGroup.blocksRaycasts = true;
@@ -272,8 +282,8 @@ namespace GameClient.UI
 
 		private void PrepareRewards()
 		{
-			// Reward objects are reused across shows; the list grows or shrinks to match the item
-			// count.
+			// The list is empty here (cleared by Destroy or by Show), so one reward is built per
+			// item.
 			while (items.Length > rewards.Count)
 			{
 				rewards.Add(CreateNewReward());
