@@ -34,6 +34,12 @@ namespace GameClient.UI
 
 		protected override bool UpdateShowAnimation()
 		{
+			if (isShakingState && IsHiding)
+			{
+				shaker.Disable();
+				isShakingState = false;
+			}
+
 			if (isShakingState)
 			{
 				// Linear falloff: with ShakingTime 0.5 and 0.25 s left, ranges are half their
