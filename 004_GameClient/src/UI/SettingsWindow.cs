@@ -111,8 +111,8 @@ namespace GameClient.UI
 			initialJoyStrafe = Storage.PlayerPreferences.SettingsJoySprint;
 			initialAutoShoot = Storage.PlayerPreferences.AutoShoot;
 			initialAutoAim = Storage.PlayerPreferences.AutoAim;
-			// The static joystick value is not read back here; cancelling always sets it to false.
-			initialStaticJoystick = false;
+			// The static joystick value is read back here so cancelling restores it.
+			initialStaticJoystick = Storage.PlayerPreferences.SettingsStaticJoystick;
 		}
 
 		private void FillSettings()
