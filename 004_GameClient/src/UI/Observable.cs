@@ -73,7 +73,8 @@ namespace GameClient.UI
 				this.updater.RemoveObserver(this);
 			}
 			this.updater = updater;
-			MovementEnabled = movementEnabled;
+			if (updater != null)
+				MovementEnabled = movementEnabled;
 		}
 
 		public virtual void Update()

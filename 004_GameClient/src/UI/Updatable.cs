@@ -52,7 +52,7 @@ namespace GameClient.UI
 			}
 			this.updater = updater;
 
-			if (updateEnabled)
+			if (updateEnabled && updater != null)
 			{
 				updater.AddObserver(this);
 			}
