@@ -66,10 +66,18 @@ namespace Common.Analytics
 							dt = dt.ToUniversalTime();
 							v = "\"" + dt.ToString("s") + "Z\"";
 						}
+						else if(val is bool)
+						{
+							v = (bool)val ? "true" : "false";
+						}
+						else if(val is Enum)
+						{
+							v = "\"" + val.ToString() + "\"";
+						}
 						else
 						{
-							// Other types are written using ToString, so enums appear unquoted as
-							// their names and bools as True or False.
+							// Other types are written using ToString. Enums are written above as
+							// quoted names and bools as true or false.
 							v = val.ToString();
 						}
 						jsonLogs.Append(v);
