@@ -234,10 +234,10 @@ namespace Common.Lobby
 					return;
 				}
 
-				// A synchronous completion recurses while the lock is still held, because Monitor
-				// is reentrant.
+				// A synchronous completion is processed on a pool thread so that the stack does not
+				// grow with each receive.
 				if (!async)
-					ProcessReceive();
+					ThreadPool.QueueUserWorkItem(_ => ProcessReceive());
 			}
 		}
 
@@ -350,29 +350,33 @@ namespace Common.Lobby
 		{
 			var count = 0;
 
-			lock (incomingMessagesQueue)
+			while (true)
 			{
-				while (incomingMessagesQueue.Count > 0)
+				LobbyMessageParser.IncomingMessage incomingMessage;
+				lock (incomingMessagesQueue)
 				{
-					count++;
+					if (incomingMessagesQueue.Count == 0)
+						break;
 
-					var incomingMessage = incomingMessagesQueue.Dequeue();
-
-					Callback callback;
-					lock (callbacks)
-					{
-						// An id with no registered callback just leaves callback null, so only the
-						// kind handler runs.
-						if (callbacks.TryGetValue(incomingMessage.message.messageId, out callback))
-							callbacks.Remove(incomingMessage.message.messageId);
-					}
-
-					if (callback != null)
-						callback.callback.DynamicInvoke(incomingMessage.message);
-
-					if (incomingMessage.handler != null)
-						incomingMessage.handler.DynamicInvoke(incomingMessage.message);
+					incomingMessage = incomingMessagesQueue.Dequeue();
 				}
+
+				count++;
+
+				Callback callback;
+				lock (callbacks)
+				{
+					// An id with no registered callback just leaves callback null, so only the
+					// kind handler runs.
+					if (callbacks.TryGetValue(incomingMessage.message.messageId, out callback))
+						callbacks.Remove(incomingMessage.message.messageId);
+				}
+
+				if (callback != null)
+					callback.callback.DynamicInvoke(incomingMessage.message);
+
+				if (incomingMessage.handler != null)
+					incomingMessage.handler.DynamicInvoke(incomingMessage.message);
 			}
 
 			return count;
