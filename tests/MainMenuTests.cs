@@ -41,6 +41,12 @@ public class MainMenuTests : IDisposable
         Assert.Equal(profile.PlayerName, Label("TopPanel*/NameObject*/PlayerName*"));
         // The home panels follow the match results' report that there is no award to show.
         Assert.Equal(profile.CurrentLoadout.Content[Common.EquipmentSlot.Weapon].Name, Label("EquipmentPreview/Equipment/Weapon/NameText"));
+
+        // A loadout without a helmet still shows the slots after it.
+        var users = LobbyProfile();
+        users.equipped.Delete(users.equipped.First(e => e.slot == Common.EquipmentSlot.Head));
+        ReopenMenu();
+        Assert.Equal(LobbyNet.instance.CurrentProfile.CurrentLoadout.Content[Common.EquipmentSlot.Body].Name, Label("EquipmentPreview/Equipment/Body/NameText"));
     }
 
     // The screens below are pressed by their paths, as the example's menu job presses them.
@@ -279,8 +285,11 @@ public class MainMenuTests : IDisposable
         Click("OptionsButton*", inverse, "SettingsWindow(Clone)/Window/Bottom/CancelButton");
         Assert.False(GameClient.Storage.PlayerPreferences.SettingsMouseInvert);
 
-        Click("OptionsButton*", inverse, "SettingsWindow(Clone)/Window/Bottom/AcceptButton");
+        const string staticJoystick = "SettingsWindow(Clone)/Window/TabPanel/ControlsTab/Container/StaticJoystickToggle";
+        Click("OptionsButton*", inverse, staticJoystick, "SettingsWindow(Clone)/Window/Bottom/AcceptButton");
         Assert.True(GameClient.Storage.PlayerPreferences.SettingsMouseInvert);
+        Click("OptionsButton*", "SettingsWindow(Clone)/Window/Bottom/CancelButton");
+        Assert.True(GameClient.Storage.PlayerPreferences.SettingsStaticJoystick);
 
         float shootX = GameClient.Storage.PlayerPreferences.ShootButtonCoord.x;
         Click("OptionsButton*", "ArrangeButton");

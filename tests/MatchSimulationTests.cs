@@ -126,7 +126,15 @@ public class MatchSimulationTests
 		Assert.NotEqual(0UL, m.Avatar); // made on the tick of the command
 
 		m.Tick(20);
+		var at = m.T.transformation.GetCopy(zombie);
+		var aside = at;
+		aside.position.X += 3;
+		m.T.transformation.AddReplace(zombie, ref aside);
 		m.aimAt = zombie;
+		m.Tick(1, Buttons.Shoot);
+		Assert.Equal(100, m.Hp(zombie)); // the ray passes the named hit box
+		m.T.transformation.AddReplace(zombie, ref at);
+		m.Tick(10);
 		m.Tick(1, Buttons.Shoot);
 		Assert.Equal(40, m.T.health.GetCopy(zombie).hp); // 30 within 10 m, double in the head
 		m.ShootDead(zombie);

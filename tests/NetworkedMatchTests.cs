@@ -128,6 +128,7 @@ public class NetworkedMatchTests : IDisposable
 			Assert.Equal("Guest1 [rifle] Zombie", feed.text); // auto-shoot kills the zombie in the sight: the server's death log
 			Assert.Equal(10, GameMatch.instance.gamestate.matchState.teamScore.GetCopy(1).score); // the team's reward for a zombie
 			UnityEngine.PlayerLoopHost.RunUntil(() => GameMatch.instance.IsFinished() && UnityEngine.PlayerLoopHost.FindByPath("ToMainMenuButton") != null, 1500);
+			Assert.False(GameClient.UI.HUD.WeaponInfoPanel.Instance.IsVisible); // the finished match hides the weapon panel
 			Assert.True(ClientHost.Press("ToMainMenuButton")); // the result screen's way back
 			Func<string, string> label = path => UnityEngine.PlayerLoopHost.FindByPath("MatchResults*/Window*/" + path)?.GetComponent<UnityEngine.UI.Text>().text;
 			UnityEngine.PlayerLoopHost.RunUntil(() => lobby.LastMatchFinishTable != null && soft() != before && MainMenuApplication.Instance != null && label("AwardText*") != "", 900);

@@ -47,6 +47,12 @@ public class PhysicsTests
 		Assert.InRange(path[39].Z, 2.59f, 2.6f);
 		Assert.InRange(path[39].Y, 0f, 0.01f);
 		Assert.True(path[39].X - path[29].X > 1.5f);
+
+		// A sweep that leaves the side of a box before it reaches the line of its front passes the corner.
+		var at = new RigidTransform(new Vector3(0, 1.5f, 3), Quaternion.Identity);
+		var pillar = PBox.CreateBrushFromBox(1, 1.5f, 1, ref at);
+		Vector3 start = new Vector3(1, 1.5f, 1), sweep = new Vector3(1, 0, 1);
+		Assert.False(new PTracer().TraceCapsuleThroughBrush(ref pillar, 0.5f, 0.4f, ref start, ref sweep, out _));
 	}
 
 	[Fact]
