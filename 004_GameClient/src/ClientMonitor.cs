@@ -1,57 +1,39 @@
+using Common;
 using Common.Debug;
+using ES;
+using ES.Constraints;
+using ES.Events;
 using UnityEngine;
 
 namespace GameClient
 {
-    public class LoggerConfig
+    public class ClientMonitor : ES.Monitor
     {
-        public string Token;
-        public LoggingMode LoggingMode;
-        public Common.Debug.LogLevel MinLevel;
-        public string UserIdList;
-    }
-    
-    /// <summary>
-    /// The constructor registers this object with SingletonManager, which then drives its
-    /// initialize, update and destroy calls.
-    /// </summary>
-    internal class Monitor : IInitializator, IUpdater, IDestructor
-    {
-        private AutoServer.AutoServerProxy proxy;
-        private AutoServer.Server www;
+        public static ClientLogger logger;
 
-        public Monitor()
+        public static ClientMonitor instance;
+
+        public ClientMonitor()
         {
-            SingletonManager.AddInitializator(this);
-            SingletonManager.AddUpdater(this);
-            SingletonManager.AddDestructor(this);
+            instance = this;
+            logger = ClientLogger.Instance;
+            Schema = new Schema();
+            base.Init(logger);
         }
 
-        public void Initialize()
+        /// <summary>
+        /// Hides the base method with an empty body, so calls made through the ClientMonitor type
+        /// register nothing.
+        /// </summary>
+        public new void AddTableset(string name, ITableSet tableset)
         {
-            // The constructor result is not stored. The code that follows reads
-            // ClientMonitor.instance.
-            new ClientMonitor();
-
-            ClientMonitor.instance.UpdateTime();
-
-            www = null;
-            Debug.Log("AutoServer disabled in client");
-
-            // Analytics is created after the monitor so that it can use ClientMonitor.logger, and
-            // Update relies on this instance existing.
-            Analytics.ClientAnalytics.instance = new Analytics.ClientAnalytics(ClientMonitor.logger);
         }
 
-        public void Update()
+        public void UpdateTime()
         {
-            ClientMonitor.instance.UpdateTime();
-            Analytics.ClientAnalytics.instance.Update();
-        }
-        
-
-        public void Destroy()
-        {
+            // Stores time in microseconds since startup as an int; the int range is passed after
+            // about 2147 seconds of runtime.
+            time = (int)(Time.realtimeSinceStartup * 1000000.0);
         }
     }
 }

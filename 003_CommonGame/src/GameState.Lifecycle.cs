@@ -6,8 +6,8 @@ using ES;
 
 namespace Common.Game
 {
-	// Members of GameState.3.cs and GameState.4.cs that GameState.5-14 and the client call; those two files are
-	// written against another query API and are not compiled.
+	// Members of GameState.ScoreAndDeathReplaced.cs and GameState.InputAndShootingReplaced.cs that the other
+	// pieces and the client call; those two files are written against another query API and are not compiled.
 	public partial class GameState
 	{
 		public Monitor Monitor { get; private set; }

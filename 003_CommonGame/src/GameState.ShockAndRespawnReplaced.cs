@@ -7,7 +7,7 @@ using Vector3 = BEPUutilities.Vector3;
 
 namespace Common.Game
 {
-    // GameState.5.cs makers that a System of GameState.6-14 replaces (InitShock, UpdateShock, respawn);
+    // Older makers that a System of the other pieces replaces (InitShock, UpdateShock, respawn);
     // kept out of the build.
     public partial class GameState
     {
