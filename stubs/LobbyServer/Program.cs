@@ -13,10 +13,10 @@ namespace LobbyServer
             int port = args.Length > 0 ? int.Parse(args[0]) : 4000;
             var server = new Server(port);
             string resources = AppContext.BaseDirectory;
-            while (!Directory.Exists(Path.Combine(resources, "004_GameClient", "Resources")))
+            while (!Directory.Exists(Path.Combine(resources, "GameClient", "Resources")))
                 resources = Path.GetDirectoryName(resources.TrimEnd(Path.DirectorySeparatorChar));
             // The game server it hosts plays the map the client's data and the server's data describe.
-            server.HostGames(new GameServer.Server(server.GameServerPort, GameServer.MapData.Load(Path.Combine(resources, "004_GameClient", "Resources"), AppContext.BaseDirectory, "factory")));
+            server.HostGames(new GameServer.Server(server.GameServerPort, GameServer.MapData.Load(Path.Combine(resources, "GameClient", "Resources"), AppContext.BaseDirectory, "factory")));
             server.Start();
             Thread.Sleep(Timeout.Infinite);
         }

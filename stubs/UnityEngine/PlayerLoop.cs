@@ -32,7 +32,7 @@ namespace UnityEngine
         public static int frameCount { get; private set; }
         public static string dataPath { get => Folder(ref data, "Data"); set => data = value; }
         public static string persistentDataPath { get => Folder(ref persistent, "PersistentData"); set => persistent = value; }
-        /// <summary>The client's Resources folder; default: the nearest 004_GameClient/Resources above the current or program directory.</summary>
+        /// <summary>The client's Resources folder; default: the nearest GameClient/Resources above the current or program directory.</summary>
         public static string resourcesPath { get => resources ?? (resources = FindResources()); set => resources = value; }
         /// <summary>Set by Application.Quit; RunUntil stops.</summary>
         public static bool quitRequested { get; internal set; }
@@ -41,7 +41,7 @@ namespace UnityEngine
             foreach (string start in new[] { Directory.GetCurrentDirectory(), AppContext.BaseDirectory })
                 for (DirectoryInfo d = new DirectoryInfo(start); d != null; d = d.Parent)
                 {
-                    string p = Path.Combine(d.FullName, "004_GameClient", "Resources");
+                    string p = Path.Combine(d.FullName, "GameClient", "Resources");
                     if (Directory.Exists(p)) return p;
                 }
             return Path.Combine(Directory.GetCurrentDirectory(), "Resources");

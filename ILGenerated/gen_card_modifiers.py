@@ -1,10 +1,10 @@
 #!/usr/bin/env python3
-"""Writes src/ILGenerated.CardModifiers.cs: for every float field F of CharacterSheetParams (005_Common/src/CardTables.cs)
+"""Writes src/ILGenerated.CardModifiers.cs: for every float field F of CharacterSheetParams (Common/src/CardTables.cs)
 the DoAddF and DoMultF steps that GameState's pregenerated card actions look up by name."""
 import os, re
 
 here = os.path.dirname(os.path.abspath(__file__))
-source = open(os.path.join(here, '..', '005_Common', 'src', 'CardTables.cs')).read()
+source = open(os.path.join(here, '..', 'Common', 'src', 'CardTables.cs')).read()
 start = source.index('struct CharacterSheetParams')
 body = source[start:source.index('\n\t}', start)]
 fields = [name.strip() for decl in re.findall(r'public float ([^;]+);', body) for name in decl.split(',')]
