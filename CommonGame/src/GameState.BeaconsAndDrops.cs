@@ -46,7 +46,7 @@ public partial class GameState {
 
 	[ProcessorMaker(ProcessorName.TakeDrop)]
 	public static Action<GameState> MakeProcessorTakeDrop(QueryExecutor queryExecutor) {
-		var system = new an();
+		var system = new TakeDropSystem();
 		system.queryAvatarSelfTake = new Query().Join<GameStateTables>().Components(ts => ts.transformation, ts => ts.drop)
 			.Join<GameStateTables>(ts => ts.drop, c => c.owner).Components(ts => ts.avatar, ts => ts.transformation, ts => ts.characterSheetParams).Prepare(queryExecutor);
 		system.queryAction = new Query().Join<InputActionTables>().Components(ts => ts.takeDropAction, ts => ts.inputAction)
@@ -61,21 +61,21 @@ public partial class GameState {
 	
 //-----------------------------------------------------------------------------
 
-	private sealed partial class h {
+	private sealed partial class KillAchievements {
 		public GameState gs;
 		public int defaultEndTime;
 
-		internal sealed partial class j {
+		internal sealed partial class KillFeedScope {
 			public ulong id, victimID, killerID, killerClientID;
 
-			internal sealed class n { }
+			internal sealed class VictimInfo { }
 
-			internal sealed partial class q {
-				public j brm;
-				public h brn;
+			internal sealed partial class AttackScope {
+				public KillFeedScope killFeedScope;
+				public KillAchievements owner;
 				public int rescues, rescuedTeam;
 				public ulong victimPrimaryWeapon;
-				private static Table<ClientScore>.AssignCallback<int> brp;
+				private static Table<ClientScore>.AssignCallback<int> incrementAssistsCallback;
 
 				/// <summary>
 				/// An attack on this kill's victim by anyone other than the killer counts as an
@@ -83,38 +83,38 @@ public partial class GameState {
 				/// killer counts as a rescue credited to the killer.
 				/// </summary>
 				public void ProcessAttack(ulong attackID, ref Attack attack) {
-					if (attack.victim == brm.victimID && attack.attacker != brm.killerID) {
-						brm.id = brn.gs.pendingAchievements.achievmentEntity.Next();
+					if (attack.victim == killFeedScope.victimID && attack.attacker != killFeedScope.killerID) {
+						killFeedScope.id = owner.gs.pendingAchievements.achievmentEntity.Next();
 						Avatar assistAvatar;
-						if (brn.gs.tables.avatar.TryGetCopy(attack.attacker, out assistAvatar)) {
-							brn.gs.pendingAchievements.awardedClient.Add(brm.id, new AwardedClient(){client=assistAvatar.client,endTime=brn.defaultEndTime});
-							brn.gs.pendingAchievements.assistKill.Add(brm.id);
+						if (owner.gs.tables.avatar.TryGetCopy(attack.attacker, out assistAvatar)) {
+							owner.gs.pendingAchievements.awardedClient.Add(killFeedScope.id, new AwardedClient(){client=assistAvatar.client,endTime=owner.defaultEndTime});
+							owner.gs.pendingAchievements.assistKill.Add(killFeedScope.id);
 							// The assist delegate is created on first use and then reused, so
 							// later assists do not allocate a new delegate.
-							if (brp == null) {
-								brp = IncrementAssists;
+							if (incrementAssistsCallback == null) {
+								incrementAssistsCallback = IncrementAssists;
 							}
 							// Assists are scored only when the assisting avatar row exists.
 							// Otherwise the pending entries above are not created either.
-							brn.gs.matchState.liveScore.Assign(assistAvatar.client, brp, 0);
+							owner.gs.matchState.liveScore.Assign(assistAvatar.client, incrementAssistsCallback, 0);
 						}
-					} else if (attack.attacker == brm.victimID && attack.victim != brm.killerID) {
+					} else if (attack.attacker == killFeedScope.victimID && attack.victim != killFeedScope.killerID) {
 						rescues++;
-						brm.id = brn.gs.pendingAchievements.achievmentEntity.Next();
-						brn.gs.pendingAchievements.awardedClient.Add(brm.id, new AwardedClient(){client=brm.killerClientID,endTime=brn.defaultEndTime});
-						brn.gs.pendingAchievements.rescueKill.Add(brm.id);
+						killFeedScope.id = owner.gs.pendingAchievements.achievmentEntity.Next();
+						owner.gs.pendingAchievements.awardedClient.Add(killFeedScope.id, new AwardedClient(){client=killFeedScope.killerClientID,endTime=owner.defaultEndTime});
+						owner.gs.pendingAchievements.rescueKill.Add(killFeedScope.id);
 						// This is an equality test, so the rescuer achievement is queued once, on
 						// the third rescue only, and not again on later ones.
 						if (rescues == 3) {
-							brm.id = brn.gs.pendingAchievements.achievmentEntity.Next();
-							brn.gs.pendingAchievements.awardedClient.Add(brm.id, new AwardedClient(){client=brm.killerClientID,endTime=brn.defaultEndTime});
-							brn.gs.pendingAchievements.rescuer.Add(brm.id);
+							killFeedScope.id = owner.gs.pendingAchievements.achievmentEntity.Next();
+							owner.gs.pendingAchievements.awardedClient.Add(killFeedScope.id, new AwardedClient(){client=killFeedScope.killerClientID,endTime=owner.defaultEndTime});
+							owner.gs.pendingAchievements.rescuer.Add(killFeedScope.id);
 						}
 
 						Avatar rescuedAvatar;
-						if (brn.gs.tables.avatar.TryGetCopy(attack.victim, out rescuedAvatar)) {
+						if (owner.gs.tables.avatar.TryGetCopy(attack.victim, out rescuedAvatar)) {
 							Client rescuedClient;
-							if (brn.gs.tables.client.TryGetCopy(rescuedAvatar.client, out rescuedClient)) {
+							if (owner.gs.tables.client.TryGetCopy(rescuedAvatar.client, out rescuedClient)) {
 								// Teams are collected as bit masks, so rescuing several players
 								// from one team sets that team's bit once.
 								rescuedTeam |= rescuedClient.mask;
@@ -133,10 +133,10 @@ public partial class GameState {
 			}
 
 			internal sealed class KilledEnemyFilter {
-				public q attackScope;
-				public n victimInfo;
-				public j killFeedScope;
-				public h owner;
+				public AttackScope attackScope;
+				public VictimInfo victimInfo;
+				public KillFeedScope killFeedScope;
+				public KillAchievements owner;
 				public int victimMask;
 				public ulong killerAvatarClientID;
 
@@ -434,7 +434,7 @@ public partial class GameState {
 
 	//--
 
-	private sealed partial class an {
+	private sealed partial class TakeDropSystem {
 		public ES.Query.Entity1JoinTo0By0<GameStateTables>.E1Components2cc<Transformation, Drop>.Entity2JoinTo1By2<GameStateTables>.E2Components3ccc<Avatar, Transformation, CharacterSheetParams>.Prepared queryAvatarSelfTake;
 		public ES.Query.Entity1JoinTo0By0<InputActionTables>.E1Components2cc<TakeDropAction, InputAction>.Entity2JoinTo1By2<GameStateTables>.E2Components3ccc<Health, Transformation, CharacterSheetParams>.Prepared queryAction;
 		public ES.Query.Entity1JoinTo0By0<GameStateTables>.E1Components2cc<Drop, Transformation>.Prepared queryDrop;
@@ -442,7 +442,7 @@ public partial class GameState {
 		public ES.Query.Entity1JoinTo0By0<GameStateTables>.E1Components3ccc<Weapon, WeaponAmmo, EquippedItem>.Entity2JoinTo1By3<ItemTables>.E2Components1f<Item>.Prepared queryWeapon;
 
 		public void Exec(GameState gs) {
-			var pickup = new ao();
+			var pickup = new DropPickup();
 			pickup.owner = this;
 			pickup.gs = gs;
 			pickup.dropDeleter = gs.tables.GetDeferredDeleter(gs.tables.drop);
@@ -455,8 +455,8 @@ public partial class GameState {
 			queryAction.Exec(gs.inputActions, gs.tables, pickup.TakeDrop);
 		}
 
-		internal sealed partial class ao {
-			public an owner;
+		internal sealed partial class DropPickup {
+			public TakeDropSystem owner;
 			public DeferredDeleter dropDeleter;
 			public DeferredDeleter transformDeleter;
 			public GameState gs;
@@ -500,9 +500,9 @@ public partial class GameState {
 			public void TakeDrop(ulong actionId, ref TakeDropAction takeDropAction, ref InputAction inputAction, ulong characterId, ref Health health, ref Transformation transform, ref CharacterSheetParams charSheetParams) {
 				// The nearest-drop search starts from float.MaxValue, with id 0 meaning no drop
 				// has been found yet.
-				var nearest = new au();
-				nearest.bub = this;
-				nearest.buc = owner;
+				var nearest = new NearestDropSearch();
+				nearest.pickup = this;
+				nearest.owner = owner;
 				nearest.characterId = characterId;
 				nearest.dropId = 0;
 				nearest.dropItem = default(Drop);
@@ -510,19 +510,19 @@ public partial class GameState {
 				nearest.pos = transform.position;
 				nearest.posH = transform.position;
 				nearest.posH.Y = 0;
-				owner.queryDrop.Exec(gs.tables, nearest.bud);
+				owner.queryDrop.Exec(gs.tables, nearest.CheckDrop);
 
 				// If no drop was found, the action does nothing.
 				if (nearest.dropId != 0) {
 					if (nearest.dropItem.type == Drop.DropType.Health) {
 						health.hp += (int)charSheetParams.pickupHealth;
 					} else {
-						var weaponPickup = new av();
-						weaponPickup.bue = nearest;
-						weaponPickup.buf = this;
-						weaponPickup.bug = owner;
+						var weaponPickup = new AmmoPickup();
+						weaponPickup.nearest = nearest;
+						weaponPickup.pickup = this;
+						weaponPickup.owner = owner;
 						weaponPickup.amount = (uint)charSheetParams.pickupAmmo;
-						owner.queryWeapon.Exec(gs.tables, gs.items, weaponPickup.buh);
+						owner.queryWeapon.Exec(gs.tables, gs.items, weaponPickup.AddAmmo);
 					}
 					// This drop is removed at once, not deferred, so a later action on the same
 					// pass cannot take it again.
@@ -532,9 +532,9 @@ public partial class GameState {
 			}
 
 			/// <summary>Search for the nearest drop within pickup range of a character.</summary>
-			internal sealed class au {
-				public ao bub;
-				public an buc;
+			internal sealed class NearestDropSearch {
+				public DropPickup pickup;
+				public TakeDropSystem owner;
 				public ulong characterId;
 				public ulong dropId;
 				public Drop dropItem;
@@ -542,7 +542,7 @@ public partial class GameState {
 				public BEPUutilities.Vector3 pos;
 				public BEPUutilities.Vector3 posH;
 
-				public void bud(ulong id, ref Drop drop, ref Transformation transform) {
+				public void CheckDrop(ulong id, ref Drop drop, ref Transformation transform) {
 					var dropPositionH = transform.position;
 					dropPositionH.Y = 0;
 					float distanceH = BEPUutilities.Vector3.Distance(dropPositionH, posH);
@@ -557,14 +557,14 @@ public partial class GameState {
 			}
 
 			/// <summary>Adds picked-up ammo to every weapon of the character.</summary>
-			internal sealed class av {
-				public au bue;
-				public ao buf;
-				public an bug;
+			internal sealed class AmmoPickup {
+				public NearestDropSearch nearest;
+				public DropPickup pickup;
+				public TakeDropSystem owner;
 				public uint amount;
 
-				public void buh(ulong weaponId, ref Weapon weapon, ref WeaponAmmo weaponAmmo, ref EquippedItem eq, ulong itemId, ref Item item) {
-					if (weapon.owner == bue.characterId) {
+				public void AddAmmo(ulong weaponId, ref Weapon weapon, ref WeaponAmmo weaponAmmo, ref EquippedItem eq, ulong itemId, ref Item item) {
+					if (weapon.owner == nearest.characterId) {
 						weaponAmmo.ammoInInventory += amount;
 					}
 				}
