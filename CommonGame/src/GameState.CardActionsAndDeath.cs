@@ -481,7 +481,7 @@ namespace Common.Game
 				public DeferredDeleter equippedDeleter;
 				public DeferredDeleter equippedPossessionDeleter;
 				public GameState gs;
-				private static Table<Beacon>.FindAndAssignCallback<ulong, GameState> cbu;
+				private static Table<Beacon>.FindAndAssignCallback<ulong, GameState> beaconCallback;
 
 				public void OnMine(ulong equippedItemID, ref MineBag mineBag, ref EquippedItem equippedItem, ulong avatarID, ref DestroyAvatar destroyAvatar)
 				{

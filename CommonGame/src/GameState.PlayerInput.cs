@@ -128,15 +128,15 @@ namespace Common.Game{
                     gs.tables.sniperSway.Delete( id );
 
                     // Beacons of the avatar - suicide each one
-                    if( cbu == null ){
+                    if( beaconCallback == null ){
                         // The delegate is cached in a field so that no new delegate is allocated
                         // on every destroy.
-                        cbu = DamageOwnedBeacon;
+                        beaconCallback = DamageOwnedBeacon;
                     }
                     // Suicide damage is queued for each beacon the avatar owns before the beacon
                     // rows are removed. The damage goes through the normal damage path, not a
                     // direct delete.
-                    gs.tables.beacon.FindAndAssign( cbu, id, gs );
+                    gs.tables.beacon.FindAndAssign( beaconCallback, id, gs );
 
                     gs.tables.beacon.RemoveAll( c => c.owner == id );
                     gs.tables.detected.RemoveAll( c => c.pry == id );

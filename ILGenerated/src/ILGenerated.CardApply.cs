@@ -14,10 +14,10 @@ namespace ILGenerated
 		/// </summary>
 		public static void DoApply(TablePacker tablePacker,System.Int32 tag,CardTables before,CardTables after)
 		{
-			// cp is where the referred IDs for the reference columns are assigned. suuToSend is
+			// cp is where the referred IDs for the reference columns are assigned. size is
 			// read once here, and its bits are reassigned before each group of columns below.
 			var cp = tablePacker.columnPatcher;
-			var suuToSend = cp.size;
+			var size = cp.size;
 			// First pass: every table in index order, before any single column is patched.
 			tablePacker.Apply<BaseCharacterSheetName>(0,before.baseCharacterSheetName,after.baseCharacterSheetName);
 			tablePacker.Apply<CharacterSheetParams>(1,before.baseCharacterSheetParams,after.baseCharacterSheetParams);
@@ -32,7 +32,7 @@ namespace ILGenerated
 			// This width covers column 0 of BaseCharacterSheetName and also all 112
 			// CharacterSheetParams columns that follow, since nothing here assigns bits again
 			// until the Card column.
-			suuToSend.bits = 256;
+			size.bits = 256;
 			// Second pass: one ProcessPatch per column. Each call passes that column's entry from
 			// TableColumnsPatcher<T>.apply together with the table index, and the width in effect
 			// is whatever was last assigned above it.
@@ -155,19 +155,19 @@ namespace ILGenerated
 			tablePacker.ProcessPatch<CharacterSheetParams>(1,before.baseCharacterSheetParams,after.baseCharacterSheetParams, TableColumnsPatcher<CharacterSheetParams>.apply[(int)111]);
 			// Each later table assigns its own width before its first column instead of relying on
 			// what the previous table left behind.
-			suuToSend.bits = 256;
+			size.bits = 256;
 			tablePacker.ProcessPatch<Card>(2,before.card,after.card, TableColumnsPatcher<Card>.apply[(int)0]);
 			// One bit gives two distinct values, 0 and 1.
-			suuToSend.bits = 1;
+			size.bits = 1;
 			tablePacker.ProcessPatch<CardAimState>(3,before.cardAimState,after.cardAimState, TableColumnsPatcher<CardAimState>.apply[(int)0]);
 			// One bit again, the same as the aim state column.
-			suuToSend.bits = 1;
+			size.bits = 1;
 			tablePacker.ProcessPatch<CardBodyState>(4,before.cardBodyState,after.cardBodyState, TableColumnsPatcher<CardBodyState>.apply[(int)0]);
 			// Two bits give four distinct values, 0 to 3. A value of 4 would need a third bit.
-			suuToSend.bits = 2;
+			size.bits = 2;
 			tablePacker.ProcessPatch<CardMoveState>(5,before.cardMoveState,after.cardMoveState, TableColumnsPatcher<CardMoveState>.apply[(int)0]);
 			// 32 bits give 2^32 distinct values, the same count as a 32-bit integer.
-			suuToSend.bits = 32;
+			size.bits = 32;
 			tablePacker.ProcessPatch<CardWeaponLevel>(6,before.cardWeaponLevel,after.cardWeaponLevel, TableColumnsPatcher<CardWeaponLevel>.apply[(int)0]);
 			// Column 1 of CardWeaponLevel resolves against weapon IDs taken from cp.items rather
 			// than from either snapshot. Its width therefore depends on the weapon count held
@@ -179,11 +179,11 @@ namespace ILGenerated
 			// The width is derived from the referred ID count, not fixed. It must come after
 			// referredIDCount is assigned so that it reads the count just set and not the one left
 			// over from an earlier column.
-			suuToSend.bits = Utility.CalcUsedBits(cp.referredIDCount);
+			size.bits = Utility.CalcUsedBits(cp.referredIDCount);
 			tablePacker.ProcessPatch<CardWeaponLevel>(6,before.cardWeaponLevel,after.cardWeaponLevel, TableColumnsPatcher<CardWeaponLevel>.apply[(int)1]);
-			suuToSend.bits = 256;
+			size.bits = 256;
 			tablePacker.ProcessPatch<CharSheetParamName>(7,before.charSheetParamName,after.charSheetParamName, TableColumnsPatcher<CharSheetParamName>.apply[(int)0]);
-			suuToSend.bits = 1;
+			size.bits = 1;
 			tablePacker.ProcessPatch<CharSheetParamOperator>(8,before.charSheetParamOperator,after.charSheetParamOperator, TableColumnsPatcher<CharSheetParamOperator>.apply[(int)0]);
 			// The first ModifierValue column resolves against the card IDs of the new snapshot,
 			// after.card, not of before.card. Its width is worked out from after.card.count, so it
@@ -192,14 +192,14 @@ namespace ILGenerated
 			cp.referredIDCount = after.card.count;
 			// As above, this comes after the count assignment so the width matches the IDs these
 			// columns refer to.
-			suuToSend.bits = Utility.CalcUsedBits(cp.referredIDCount);
+			size.bits = Utility.CalcUsedBits(cp.referredIDCount);
 			tablePacker.ProcessPatch<ModifierValue>(9,before.modifierValue,after.modifierValue, TableColumnsPatcher<ModifierValue>.apply[(int)0]);
 			// Columns 1 and 2 of ModifierValue both resolve against the charSheetParamName IDs of
 			// the new snapshot. The two ProcessPatch calls below share this setup, because nothing
 			// is reassigned between them.
 			cp.referredIDs = after.charSheetParamName.ids;
 			cp.referredIDCount = after.charSheetParamName.count;
-			suuToSend.bits = Utility.CalcUsedBits(cp.referredIDCount);
+			size.bits = Utility.CalcUsedBits(cp.referredIDCount);
 			tablePacker.ProcessPatch<ModifierValue>(9,before.modifierValue,after.modifierValue, TableColumnsPatcher<ModifierValue>.apply[(int)1]);
 			// Runs with the same referred IDs and the same width as column 1 just above.
 			tablePacker.ProcessPatch<ModifierValue>(9,before.modifierValue,after.modifierValue, TableColumnsPatcher<ModifierValue>.apply[(int)2]);
