@@ -520,39 +520,39 @@ namespace Common.Game
                             // ClientScore is boxed before FieldInfo.SetValue because setting a
                             // field on an unboxed struct would write to a temporary copy; the
                             // boxed copy is then unboxed back into the ref parameter.
-                            var obj1 = (object)totalScore;
-                            fieldInfo.SetValue(obj1, (float)fieldInfo.GetValue(totalScore) + val);
-                            totalScore = (ClientScore)obj1;
-                            var obj2 = (object)liveScore;
-                            fieldInfo.SetValue(obj2, 0f);
-                            liveScore = (ClientScore)obj2;
+                            var boxedTotal = (object)totalScore;
+                            fieldInfo.SetValue(boxedTotal, (float)fieldInfo.GetValue(totalScore) + val);
+                            totalScore = (ClientScore)boxedTotal;
+                            var boxedLive = (object)liveScore;
+                            fieldInfo.SetValue(boxedLive, 0f);
+                            liveScore = (ClientScore)boxedLive;
 
                             // bestScore
                             var bestScoreVal = (float)fieldInfo.GetValue(bestScore);
                             if (val > bestScoreVal)
                             {
-                                var obj3 = (object)bestScore;
-                                fieldInfo.SetValue(obj3, val);
-                                bestScore = (ClientScore)obj3;
+                                var boxedBest = (object)bestScore;
+                                fieldInfo.SetValue(boxedBest, val);
+                                bestScore = (ClientScore)boxedBest;
                             }
                         }
                         else
                         {
                             var val = (int)fieldInfo.GetValue(liveScore);
-                            var obj1 = (object)totalScore;
-                            fieldInfo.SetValue(obj1, (int)fieldInfo.GetValue(totalScore) + val);
-                            totalScore = (ClientScore)obj1;
-                            var obj2 = (object)liveScore;
-                            fieldInfo.SetValue(obj2, 0);
-                            liveScore = (ClientScore)obj2;
+                            var boxedTotal = (object)totalScore;
+                            fieldInfo.SetValue(boxedTotal, (int)fieldInfo.GetValue(totalScore) + val);
+                            totalScore = (ClientScore)boxedTotal;
+                            var boxedLive = (object)liveScore;
+                            fieldInfo.SetValue(boxedLive, 0);
+                            liveScore = (ClientScore)boxedLive;
 
                             // bestScore
                             var bestScoreVal = (int)fieldInfo.GetValue(bestScore);
                             if (val > bestScoreVal)
                             {
-                                var obj3 = (object)bestScore;
-                                fieldInfo.SetValue(obj3, val);
-                                bestScore = (ClientScore)obj3;
+                                var boxedBest = (object)bestScore;
+                                fieldInfo.SetValue(boxedBest, val);
+                                bestScore = (ClientScore)boxedBest;
                             }
                         }
                     }

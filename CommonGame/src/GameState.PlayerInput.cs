@@ -536,8 +536,8 @@ namespace Common.Game{
                     // A move action is queued on every processed command, also during a QTE,
                     // because it carries pitch, yaw and aim-target data that are applied each
                     // tick.
-                    var action1 = gs.NewInputAction( command.observeTime, avatarID );
-                    action.moveAction.Add( action1, new MoveAction { pitch = command.pitch, yaw = command.yaw, jump = jump, wishDirection = localDirection, mannequinAtGunPoint = command.hitMannequinID, hitBoxType = command.hitBoxType } );            
+                    var moveActionId = gs.NewInputAction( command.observeTime, avatarID );
+                    action.moveAction.Add( moveActionId, new MoveAction { pitch = command.pitch, yaw = command.yaw, jump = jump, wishDirection = localDirection, mannequinAtGunPoint = command.hitMannequinID, hitBoxType = command.hitBoxType } );            
 
                     // Queue state changes as actions
 
@@ -550,23 +550,23 @@ namespace Common.Game{
                     // still holds the old states, apart from the run and hold-breath triggers
                     // written above.
                     if(charState.move != move) {
-                        var action2 = gs.NewInputAction( command.observeTime, avatarID );
-                        action.changeMoveState.Add( action2, new ChangeMoveState { state = move } );
+                        var moveStateActionId = gs.NewInputAction( command.observeTime, avatarID );
+                        action.changeMoveState.Add( moveStateActionId, new ChangeMoveState { state = move } );
                     }
 
                     if(charState.body != body) {
-                        var action3 = gs.NewInputAction( command.observeTime, avatarID );
-                        action.changeBodyState.Add( action3, new ChangeBodyState { state = body } );
+                        var bodyStateActionId = gs.NewInputAction( command.observeTime, avatarID );
+                        action.changeBodyState.Add( bodyStateActionId, new ChangeBodyState { state = body } );
                     }
 
                     if(charState.aim != aim) {
-                        var action4 = gs.NewInputAction( command.observeTime, avatarID );
-                        action.changeAimState.Add( action4, new ChangeAimState { state = aim } );
+                        var aimStateActionId = gs.NewInputAction( command.observeTime, avatarID );
+                        action.changeAimState.Add( aimStateActionId, new ChangeAimState { state = aim } );
                     }
 
                     if((command.buttons & Input.Buttons.Suicide) != 0) {
-                        var action5 = gs.NewInputAction( command.observeTime, avatarID );
-                        action.suicide.Add( action5, new Suicide { suicider = avatarID } );
+                        var suicideActionId = gs.NewInputAction( command.observeTime, avatarID );
+                        action.suicide.Add( suicideActionId, new Suicide { suicider = avatarID } );
                     }
 
                 }   );

@@ -65,15 +65,15 @@ namespace GameClient.UI.HUD {
                     if (drop.team == localTeam || drop.team == 0) {
                         Transformation localTransform;
                         if (tables.transformation.TryGetCopy(GameMatch.instance.localAvatarID, out localTransform)) {
-                            var dist1 = localTransform.position;
-                            dist1.Y = 0.0f;
-                            var dist2 = transform.position;
-                            dist2.Y = 0.0f;
+                            var avatarPositionH = localTransform.position;
+                            avatarPositionH.Y = 0.0f;
+                            var dropPositionH = transform.position;
+                            dropPositionH.Y = 0.0f;
 
                             // In range means within 0.9 horizontally and within 1.8 vertically,
                             // and the player does not own the drop. The vertical test uses the raw
-                            // Y values because dist1 and dist2 were flattened.
-                            if (BEPUutilities.Vector3.Distance(dist1, dist2) <= 0.9f && Mathf.Abs(localTransform.position.Y - transform.position.Y) < 1.8f && drop.owner!=GameMatch.instance.localAvatarID) {
+                            // Y values because avatarPositionH and dropPositionH were flattened.
+                            if (BEPUutilities.Vector3.Distance(avatarPositionH, dropPositionH) <= GameState.pickupDistanceH && Mathf.Abs(localTransform.position.Y - transform.position.Y) < GameState.pickupDistanceV && drop.owner!=GameMatch.instance.localAvatarID) {
                                 self.canPickup = true;
                                 // Checked before adding this frame's time, so keyPressed turns on
                                 // one frame after holdTime passes 2.5 s.
