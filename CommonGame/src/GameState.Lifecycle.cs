@@ -144,22 +144,22 @@ namespace Common.Game
 				phyDescTables.Copy(gs2.phyDescTables);
 			}
 
-			if (((TableSet<UserTables>) profiles).Version != ((TableSet<UserTables>) gs2.profiles).Version)
+			if (profiles.Version != gs2.profiles.Version)
 			{
-				((TableSet<UserTables>) profiles).Copy(gs2.profiles);
+				profiles.Copy(gs2.profiles);
 			}
 
-			if (((TableSet<ItemTables>) items).Version != ((TableSet<ItemTables>) gs2.items).Version)
+			if (items.Version != gs2.items.Version)
 			{
-				((TableSet<ItemTables>) items).Copy(gs2.items);
+				items.Copy(gs2.items);
 			}
 
-			if (((TableSet<CardTables>) cards).Version != ((TableSet<CardTables>) gs2.cards).Version)
+			if (cards.Version != gs2.cards.Version)
 			{
-				((TableSet<CardTables>) cards).Copy(gs2.cards);
+				cards.Copy(gs2.cards);
 			}
 
-			((TableSet<CardTables>) megaCards).Copy(gs2.megaCards);
+			megaCards.Copy(gs2.megaCards);
 
 			if (matchState.Version != gs2.matchState.Version)
 			{

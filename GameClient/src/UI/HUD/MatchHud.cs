@@ -113,7 +113,7 @@ namespace GameClient.UI.HUD
             }
             var matchState = gameMatch.gamestate.matchState;
             scoreText.text = matchState.teamScore.GetCopyOrNew(1).score + " : " + matchState.teamScore.GetCopyOrNew(2).score;
-            int seconds = Mathf.Max(0, (matchState.matchState.GetCopyOrNew(1).matchModeSwitchTime - gameMatch.gamestate.Time) / 30);
+            int seconds = Mathf.Max(0, (matchState.matchState.GetCopyOrNew(1).matchModeSwitchTime - gameMatch.gamestate.Time) / Common.Game.GameState.HZ);
             timeText.text = (seconds / 60) + ":" + (seconds % 60).ToString("00");
         }
     }
