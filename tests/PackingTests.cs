@@ -221,12 +221,12 @@ public class PackingTests
 	static LobbyMessage RoundTrip<T>(T msg, Func<byte, BitPacker, LobbyMessage> unpacker) where T : LobbyMessage
 	{
 		var buf = new byte[8192];
-		var p = new BitPacker(buf, 4, buf.Length - 4);
+		var p = new BitPacker(buf, MessageParser.MessageHeaderSize, buf.Length - MessageParser.MessageHeaderSize);
 		ProtocolUtility.Pack(msg, p);
 		ProtocolUtility.PackHeader(msg.Kind, (uint)p.Length, buf, 0);
 		LobbyMessage got = null;
 		var parser = new LobbyMessageParser(unpacker, m => got = m.message, 64);
-		int available = p.Length + 4;
+		int available = p.Length + MessageParser.MessageHeaderSize;
 		parser.Parse(buf, 0, buf.Length, ref available, null);
 		Assert.Equal(0, available);
 		return got;
