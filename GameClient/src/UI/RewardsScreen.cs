@@ -138,12 +138,7 @@ namespace GameClient.UI
 			else
 			{
 				// Rewards from an earlier reveal are rebuilt so they start closed again.
-				foreach (Reward reward in rewards)
-				{
-					reward.Destroy();
-				}
-				rewards.Clear();
-				launchedSparks = 0;
+				DestroyRewards();
 			}
 
 			mainCanvasGroup.alpha = 0;
@@ -282,8 +277,7 @@ namespace GameClient.UI
 
 		private void PrepareRewards()
 		{
-			// The list is empty here (cleared by Destroy or by Show), so one reward is built per
-			// item.
+			// The list is empty here (cleared by DestroyRewards), so one reward is built per item.
 			while (items.Length > rewards.Count)
 			{
 				rewards.Add(CreateNewReward());
@@ -328,14 +322,19 @@ namespace GameClient.UI
 
 		private void Destroy()
 		{
+			DestroyRewards();
+			Object.Destroy(background.gameObject);
+			UpdateEnabled = false;
+		}
+
+		private void DestroyRewards()
+		{
 			foreach (Reward reward in rewards)
 			{
 				reward.Destroy();
 			}
 			rewards.Clear();
 			launchedSparks = 0;
-			Object.Destroy(background.gameObject);
-			UpdateEnabled = false;
 		}
 	}
 }

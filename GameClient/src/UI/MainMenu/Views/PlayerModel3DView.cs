@@ -1,7 +1,6 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using System.Linq;
 using Common;
 using GameClient.Inventory.Loaders;
 using GameClient.Network;
@@ -87,7 +86,7 @@ namespace GameClient.UI.MainMenu.Views
                 var loader = this.loader as ClothesLoader;
                 // Covers a load that completed synchronously during construction; otherwise the
                 // OnClothesCreated callback reports the load later.
-                if (loader.Clothes != null && loader.Clothes.Any() && loader.Clothes[0] != null)
+                if (loader.Clothes != null && loader.Clothes.Length > 0 && loader.Clothes[0] != null)
                     OnItemLoaded(loader.Clothes[0]);
             }
 

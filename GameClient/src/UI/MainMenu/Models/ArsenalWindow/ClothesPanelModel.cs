@@ -47,12 +47,12 @@ namespace GameClient.UI.MainMenu.Models.ArsenalWindow
 		{
 			get
 			{
+				if (wasRefreshed == false)
+				{
+					OnUserInfoRefresh();
+				}
 				if (allClothes == null)
 				{
-					if (wasRefreshed == false)
-					{
-						OnUserInfoRefresh();
-					}
 					allClothes = new List<EquipItemInfo>();
 					foreach (var item in ItemsManager.Instance.EquipItems)
 					{

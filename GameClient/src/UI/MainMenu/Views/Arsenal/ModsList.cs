@@ -295,12 +295,13 @@ namespace GameClient.UI.MainMenu.Views.Arsenal
         {
             var currentItem = items[lastActiveIndex];
             var possessionId = LobbyNet.instance.Users.possession.First(p => p.item == currentItem.id);
-            ModStats rowStat;
-            if (possessionId == 0 && modStats.TryGetValue(currentItem.id, out rowStat))
+            ModStats modStat;
+            bool priced = modStats.TryGetValue(currentItem.id, out modStat);
+            if (possessionId == 0 && priced)
             {
                 currentItem.costObject.SetActive(true);
                 var itemCostText = currentItem.costObject.transform.FindChildComponent<Text>("CostText");
-                itemCostText.text = rowStat.softCurrencyAmount.ToString();
+                itemCostText.text = modStat.softCurrencyAmount.ToString();
             }
             else
             {
@@ -333,9 +334,8 @@ namespace GameClient.UI.MainMenu.Views.Arsenal
                 modEquipButtonObject.SetActive(false);
                 modUnequipButtonObject.SetActive(false);
 
-                ModStats modStat;
                 // The buy panel is hidden for unowned items that have no price entry.
-                if (!modStats.TryGetValue(currentItem.id, out modStat))
+                if (!priced)
                 {
                     modBuyObject.SetActive(false);
                 }
