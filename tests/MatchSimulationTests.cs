@@ -191,6 +191,10 @@ public class MatchSimulationTests
 	public void Grenade_ExplodesAtItsTime_HurtsWhoIsInRange_NotWhoIsBehindThePillar()
 	{
 		var m = new Sim();
+		var sheet = m.gs.cards.baseCharacterSheetParams.GetCopy(100);
+		(sheet.regenerationCooldown, sheet.regenerationThreshold, sheet.regenerationAmount, sheet.regenerationTickTime) = (1, 40, 5, 1);
+		(sheet.fallDamageSpeedMinimum, sheet.fallDamageSpeedMedium, sheet.fallDamageSpeedMaximum) = (10, 15, 20);
+		m.gs.cards.baseCharacterSheetParams.AddReplace(100, ref sheet);
 		m.Spawn();
 		ulong a = m.Avatar, zombie = m.T.zombie.First();
 		Func<float, int, ulong> grenade = (x, fuse) =>
@@ -210,6 +214,9 @@ public class MatchSimulationTests
 		Assert.True(m.T.grenade.Exists(left));
 		m.Tick();
 		Assert.Equal((44, 85), (m.Hp(a), m.Hp(zombie)));
+
+		m.Tick(40); // regeneration resumes a second after the damage where hp stands, above its threshold too
+		Assert.Equal(49, m.Hp(a));
 	}
 
 	[Fact]
@@ -257,6 +264,11 @@ public class MatchSimulationTests
 		var m = new Sim();
 		m.Spawn();
 		var avatar = m.Avatar;
+		// A beacon the avatar placed, as the physics places one.
+		ulong beacon = m.T.gameEntity.Next();
+		m.T.beacon.Add(beacon, new Common.Game.Beacon { owner = avatar });
+		m.T.transformation.Add(beacon, new Transformation { position = new Vector3(0, 0, 1), rotation = Quaternion.Identity });
+		m.T.health.Add(beacon, new Health { hp = 100, maxHp = 100 });
 		m.Tick(1, Buttons.Suicide);
 		Assert.Equal(0UL, m.Avatar);
 		Assert.True(m.T.corpse.Exists(avatar));
@@ -264,6 +276,7 @@ public class MatchSimulationTests
 		Assert.Equal((1, 0), (score.deaths, score.score));
 		m.Tick(18.ToTicks() - 1);
 		Assert.Equal(0UL, m.Avatar);
+		Assert.False(m.T.beacon.Exists(beacon) || m.T.transformation.Exists(beacon) || m.T.health.Exists(beacon)); // it died with its owner
 		m.Tick();
 		Assert.NotEqual(0UL, m.Avatar);
 	}

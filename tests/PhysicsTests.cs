@@ -53,6 +53,12 @@ public class PhysicsTests
 		var pillar = PBox.CreateBrushFromBox(1, 1.5f, 1, ref at);
 		Vector3 start = new Vector3(1, 1.5f, 1), sweep = new Vector3(1, 0, 1);
 		Assert.False(new PTracer().TraceCapsuleThroughBrush(ref pillar, 0.5f, 0.4f, ref start, ref sweep, out _));
+		// One that starts just inside the box is kept there only while it moves inward.
+		start = new Vector3(0, 1.5f, 1.7f);
+		sweep = new Vector3(0, 0, -1);
+		Assert.False(new PTracer().TraceCapsuleThroughBrush(ref pillar, 0.5f, 0.4f, ref start, ref sweep, out _));
+		sweep = new Vector3(0, 0, 0.1f);
+		Assert.True(new PTracer().TraceCapsuleThroughBrush(ref pillar, 0.5f, 0.4f, ref start, ref sweep, out RayHit embedded) && embedded.T == 0);
 	}
 
 	[Fact]

@@ -602,11 +602,11 @@ namespace Common.Game
                         // Regeneration was paused and is resumed, recalculate regen time
                         if (regen.paused)
                         {
-                            // On resume, hp is left unchanged: Math.Max of maxHp and hp only
-                            // raises hp to maxHp, and only when hp already meets the threshold.
+                            // On resume, hp is left unchanged: Math.Min of maxHp and hp only
+                            // lowers hp to maxHp, and only when hp already meets the threshold.
                             if (health.hp >= (int)charSheetParams.regenerationThreshold)
                             {
-                                health.hp = Math.Max(health.maxHp, health.hp);
+                                health.hp = Math.Min(health.maxHp, health.hp);
                             }
 
                             regen.paused = false;

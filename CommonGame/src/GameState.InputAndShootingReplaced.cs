@@ -313,11 +313,12 @@ namespace Common.Game {
 												weaponsReloading.Remove(currentWeaponCopy.weapon);
 												weaponsChangingWeapons.Remove(currentWeaponCopy.weapon);
 											}
-											// The non-short-circuit | means both Remove calls
-											// always run, so a pending reload and a pending weapon
-											// change are both cleared.
-											if (weaponsReloading.Remove(currentWeaponCopy.weapon) |
-												weaponsChangingWeapons.Remove(currentWeaponCopy.weapon)) {
+											// A stun clears a pending reload and a pending weapon
+											// change; the non-short-circuit | runs both Remove
+											// calls.
+											if (charactersStates.data[i].fsm == CharacterState.Type.stunned &&
+												(weaponsReloading.Remove(currentWeaponCopy.weapon) |
+												weaponsChangingWeapons.Remove(currentWeaponCopy.weapon))) {
 												gs.inputActions.NewShootAction(
 													(int) cmd.observeTime,
 													character
@@ -805,14 +806,14 @@ namespace Common.Game {
 						AntiRegistered<InputAction> action, AntiRegistered<ChangeBodyState> change,
 						Reg<Mannequin> characterMannequin, Registrator<CharacterState> charactersStates
 					) => {
-						// && binds tighter than ||, so a semiprone character passes this test even
-						// during warmup or while knocked.
+						// Only a standing or semiprone character changes body state, and neither
+						// during warmup nor while knocked.
 						if (!gs.matchState.matchFSM.Allows(Common.Match.State.Warmup) &&
 							!gs.tables.knockStates.data.Any(c => c.data.character == action.data.character) &&
-							(charactersStates.data[characterMannequin.data.originator].fsm ==
+							((charactersStates.data[characterMannequin.data.originator].fsm ==
 							 CharacterState.Type.aliveStanding) ||
 							(charactersStates.data[characterMannequin.data.originator].fsm ==
-							 CharacterState.Type.aliveSemiprone)) {
+							 CharacterState.Type.aliveSemiprone))) {
 							// When fsm equals fsmGoal the character goes semiprone; otherwise it
 							// stands.
 							charactersStates.Entity(

@@ -133,12 +133,10 @@ namespace Common.Game{
                         // on every destroy.
                         beaconCallback = DamageOwnedBeacon;
                     }
-                    // Suicide damage is queued for each beacon the avatar owns before the beacon
-                    // rows are removed. The damage goes through the normal damage path, not a
-                    // direct delete.
+                    // Suicide damage is queued for each beacon the avatar owns. The damage goes
+                    // through the normal damage path, whose beacon death removes the beacon rows.
                     gs.tables.beacon.FindAndAssign( beaconCallback, id, gs );
 
-                    gs.tables.beacon.RemoveAll( c => c.owner == id );
                     gs.tables.detected.RemoveAll( c => c.pry == id );
 
                     gs.tables.marker.Delete( id );

@@ -31,9 +31,8 @@ namespace GameClient
 
         public void UpdateTime()
         {
-            // Stores time in microseconds since startup as an int; the int range is passed after
-            // about 2147 seconds of runtime.
-            time = (int)(Time.realtimeSinceStartup * 1000000.0);
+            // Stores time in microseconds since startup.
+            time = (long)(Time.realtimeSinceStartup * 1000000.0);
         }
     }
 }

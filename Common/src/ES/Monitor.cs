@@ -26,7 +26,7 @@ namespace ES
 		public Editor Editor { get; protected set; }
 		public IDictionary<string, ITableSet> tablesets = new Dictionary<string, ITableSet>();
 		public readonly List<Action<AutoServer.Server, Editor>> wwwHandlers = new List<Action<AutoServer.Server, Editor>>();
-		public int time;
+		public long time;
 
 		public void Init(ILogger logger)
 		{

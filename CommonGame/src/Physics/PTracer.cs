@@ -24,7 +24,7 @@ namespace Common.Game.Physics
 
         /// <summary>
         /// Returns true when the sweep enters the brush before reaching its end. hit.T is the entry
-        /// fraction, and a sweep that starts embedded reports 0 at the start.
+        /// fraction, and a sweep that starts embedded and never leaves reports 0 at the start.
         /// </summary>
         public bool TraceCapsuleThroughBrush(ref Brush brush, float height, float radius, ref Vector3 startPos, ref Vector3 sweep, out RayHit hit)
         {
@@ -130,11 +130,15 @@ namespace Common.Game.Physics
                 }
             }
 
-            // Every plane had start and end inside, so the capsule is embedded for the whole move.
+            // No plane was entered, so the start is inside. Only when no plane was left either is
+            // the capsule embedded for the whole move; a move that leaves the brush is free.
             if (bestplane == -1)
             {
-                trace.allsolid = true;
-                trace.fraction = 0.0f;
+                if (leaveFraction == 1)
+                {
+                    trace.allsolid = true;
+                    trace.fraction = 0.0f;
+                }
                 return;
             }
 

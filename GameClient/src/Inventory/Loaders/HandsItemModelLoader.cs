@@ -46,13 +46,13 @@ namespace GameClient.Inventory.Loaders
             }
             ItemInstance = Instantiate(itemModel, transform.position, transform.rotation) as GameObject;
 
+            // Created hidden; other code decides when it is shown.
+            ItemInstance.SetActive(false);
+
             if (SkeletonLoader != null)
             {
                 SkeletonLoader.ResetAnimation();
             }
-
-            // Created hidden; other code decides when it is shown.
-            ItemInstance.SetActive(false);
 
             ActionAudioClip = AudioClipStore.Add(name, ResourceType.HandsItem, (byte)AudioId.Fire, false);
             // With a skeleton loader this is a first-person item and plays through the

@@ -162,11 +162,11 @@ namespace GameClient.UI.MainMenu.Views
             // again.
             if (extractorToBy != 0)
             {
-                // First seems to return a row id and 0 when nothing matches, so a non-zero result
-                // means the player owns the item.
+                // First returns a row id and 0 when nothing matches, so a non-zero result means
+                // the player owns the item, as Init counts it: an amount above zero.
                 if (LobbyNet.instance.Users.possession.First(p =>
                 {
-                    return p.item == extractorToBy && p.account == LobbyNet.instance.CurrentProfile.UserId;
+                    return p.item == extractorToBy && p.account == LobbyNet.instance.CurrentProfile.UserId && p.amount > 0;
                 }) != 0)
                 {
                     extractorToBy = 0;
@@ -199,7 +199,7 @@ namespace GameClient.UI.MainMenu.Views
             {
                 if (LobbyNet.instance.Users.possession.First(p =>
                 {
-                    return p.item == extractorToDeserve && p.account == LobbyNet.instance.CurrentProfile.UserId;
+                    return p.item == extractorToDeserve && p.account == LobbyNet.instance.CurrentProfile.UserId && p.amount > 0;
                 }) != 0)
                 {
                     extractorToDeserve = 0;
