@@ -264,7 +264,7 @@ public class MatchSimulationTests
 		var m = new Sim();
 		m.Spawn();
 		var avatar = m.Avatar;
-		// A beacon the avatar placed, as the physics places one.
+		// A beacon the avatar placed, with the rows the physics gives one but its mannequin.
 		ulong beacon = m.T.gameEntity.Next();
 		m.T.beacon.Add(beacon, new Common.Game.Beacon { owner = avatar });
 		m.T.transformation.Add(beacon, new Transformation { position = new Vector3(0, 0, 1), rotation = Quaternion.Identity });
